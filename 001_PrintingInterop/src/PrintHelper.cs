@@ -1,0 +1,12 @@
+namespace PrintingInterop
+{
+    /// <summary>
+    /// Holds no state; every instance is interchangeable.
+    /// </summary>
+    public class PrintHelper
+    {
+        public PrintHelper()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Xilium.CefGlue
+{
+    partial interface ICefCallback
+    {
+
+    }
+}

@@ -1,0 +1,12 @@
+namespace MailClient.Contact
+{
+    /// <summary>
+    /// DistributionList changes how the contact's addresses are joined.
+    /// </summary>
+    public enum ContactType
+    {
+        Contact,
+        DistributionList,
+        Organization
+    }
+}

@@ -1,0 +1,144 @@
+using System;
+
+using MailClient.Accounts;
+using MailClient.Mail;
+using MailClient.Storage;
+using MailClient.Storage.Application;
+using MailClient.Storage.Application.Mail;
+
+using MailExceptions = MailClient.Exceptions;
+
+namespace MailClient.Filters.Sieve
+{
+	internal class FileIntoAction : ISieveAction
+	{
+		private readonly IMail mail;
+
+		private readonly string destination;
+
+		private readonly MailFlags flags;
+
+		public FileIntoAction(IMail mail, string destination, MailFlags flags)
+		{
+			this.destination = destination;
+			this.mail = mail;
+			this.flags = flags;
+		}
+
+		/// <summary>
+		/// The special names resolve only for a MailItem whose account has a binding mail account.
+		/// Otherwise the literal destination is looked up by path, and callers treat a null result
+		/// as an unknown folder.
+		/// </summary>
+		private Folder GetDestinationFolder()
+		{
+			MailItem mailItem = this.mail as MailItem;
+			Folder result;
+			bool flag = this.destination == "special://Trash";
+			if (flag)
+			{
+				bool flag2 = mailItem != null;
+				if (flag2)
+				{
+					MailAccount bindingMailAccount = MailClient.Utils.Accounts.GetBindingMailAccount(mailItem.Account);
+					bool flag3 = bindingMailAccount != null;
+					if (flag3)
+					{
+						result = bindingMailAccount.GetSpecialFolder(SpecialFolderType.Trash);
+						return result;
+					}
+				}
+			}
+			else
+			{
+				bool flag4 = this.destination == "special://Spam";
+				if (flag4)
+				{
+					bool flag5 = mailItem != null;
+					if (flag5)
+					{
+						MailAccount bindingMailAccount2 = MailClient.Utils.Accounts.GetBindingMailAccount(mailItem.Account);
+						bool flag6 = bindingMailAccount2 != null;
+						if (flag6)
+						{
+							result = bindingMailAccount2.GetSpecialFolder(SpecialFolderType.Spam);
+							return result;
+						}
+					}
+				}
+			}
+			result = Folder.GetFolder(this.destination);
+			return result;
+		}
+
+		public void PerformMove()
+		{
+			try
+			{
+				Folder destinationFolder = this.GetDestinationFolder();
+				// A message that is not a MailItem throws InvalidCastException here, and the catch
+				// below does not wrap it.
+				MailItem mailItem = (MailItem)this.mail;
+				bool flag = destinationFolder == null;
+				if (flag)
+				{
+					throw new SieveException(string.Format(Resources.Filters.Sieve.DestinationFolderForFileinto, this.destination));
+				}
+				// Moving requires a mail folder. Perform does not check this.
+				bool flag2 = (destinationFolder.Type & FolderType.Mail) == 0;
+				if (flag2)
+				{
+					throw new SieveException(string.Format(Resources.Filters.Sieve.DestinationFolderForFileinto1, this.destination));
+				}
+				mailItem.Flags = this.flags;
+				mailItem.Folder.MailItems.Move(mailItem, destinationFolder);
+			}
+			catch (MailExceptions.Exception ex)
+			{
+				throw new SieveException(Resources.Filters.Sieve.SavingMailFailed, ex);
+			}
+		}
+
+		public void Perform()
+		{
+			try
+			{
+				Folder destinationFolder = this.GetDestinationFolder();
+				MailItem mailItem = this.mail as MailItem;
+				bool flag = destinationFolder == null;
+				if (flag)
+				{
+					throw new SieveException(string.Format(Resources.Filters.Sieve.DestinationFolderForFileinto, this.destination));
+				}
+				bool flag2 = mailItem != null;
+				if (flag2)
+				{
+					mailItem.Flags = this.flags;
+				}
+				// Adds a new MailItem built from the message to the folder. The original item
+				// stays where it is.
+				destinationFolder.MailItems.Add(new MailItem(this.mail));
+			}
+			catch (MailExceptions.Exception ex)
+			{
+				throw new SieveException(Resources.Filters.Sieve.SavingMailFailed, ex);
+			}
+		}
+
+		public override string ToString()
+		{
+			// Reserved bits are ignored when deciding whether to list the flags.
+			bool flag = (this.flags & ~MailFlags.Reserved) != 0;
+			string result;
+			if (flag)
+			{
+				result = string.Format("fileinto with flags {1} -> {0}", this.destination, MailClient.Imap.ImapFlags.FromMailFlags(this.flags));
+			}
+			else
+			{
+				result = string.Format("fileinto -> {0}", this.destination);
+			}
+			return result;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace MailClient.IM {
+    /// <summary>
+    /// Plain message versus chat-session message.
+    /// </summary>
+    public enum MessageType {
+        Message,
+        ChatMessage
+    }
+}

@@ -1,0 +1,10 @@
+namespace MailClient.Jabber {
+    /// <summary>
+    /// Location tag of an address entry.
+    /// </summary>
+    public enum AddressLocation {
+        home,
+        work,
+        unknown
+    }
+}

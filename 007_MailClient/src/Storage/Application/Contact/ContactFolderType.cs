@@ -1,0 +1,10 @@
+namespace MailClient.Storage.Application.Contact
+{
+	/// <summary>
+	/// Undefined is the only member.
+	/// </summary>
+	public enum ContactFolderType
+	{
+		Undefined
+	}
+}

@@ -1,0 +1,12 @@
+namespace MailClient.Storage
+{
+    /// <summary>
+    /// Kind of item that owns attachments.
+    /// </summary>
+    public enum AttachmentsItemType
+    {
+        Contact,
+        Event,
+        Task
+    }
+}

@@ -1,0 +1,7 @@
+namespace MailClient.Storage.Data
+{
+	public interface IRepositoryItemWithAccount : IRepositoryItem
+	{
+		string AccountId { get; set; }
+	}
+}

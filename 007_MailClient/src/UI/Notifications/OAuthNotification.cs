@@ -1,0 +1,14 @@
+using A = MailClient.Utils.AttributeUtils;
+
+namespace MailClient.UI.Notifications
+{
+	/// <summary>
+	/// Carries an account configuration as its item, with no account.
+	/// </summary>
+	public class OAuthNotification : Notification
+	{
+		public OAuthNotification(MailClient.Accounts.IAccountConfiguration configuration) : base(configuration, null)
+		{
+		}
+	}
+}
