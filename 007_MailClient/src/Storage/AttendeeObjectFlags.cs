@@ -9,6 +9,8 @@ namespace MailClient.Storage
     [Flags]
     public enum AttendeeObjectFlags
     {
+        None = 0,
+
         // original Rsvp flag used in Outlook
         Rsvp = 0x00000004
     }

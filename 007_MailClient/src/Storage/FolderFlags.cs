@@ -8,6 +8,7 @@ namespace MailClient.Storage
     [Flags]
     public enum FolderFlags
     {
+        None = 0,
         // http://tools.ietf.org/html/rfc3501#section-7.2.1
         NoInferiors = 0x00000001,
 
@@ -24,6 +25,8 @@ namespace MailClient.Storage
 
         // custom
         HasUnseen = 0x00000010,
+        // folder whose items are reminders only
+        Reminders = 0x00000020,
 
         // deleted folder
         Deleted = 0x00010000

@@ -40,6 +40,16 @@ namespace MailClient.Storage
             this.propertyNames = new List<String>(propertyNames);
         }
 
+        public ItemPropertyChangedEventArgs(T item, params String[] propertyNames)
+            : this(item, (IEnumerable<String>)propertyNames)
+        {
+        }
+
+        public ItemPropertyChangedEventArgs(IEnumerable<T> items, params String[] propertyNames)
+            : this(items, (IEnumerable<String>)propertyNames)
+        {
+        }
+
         /// <summary>
         /// Lets a list of a derived type S be raised as events of the base type T without copying
         /// the list first.

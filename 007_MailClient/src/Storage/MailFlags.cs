@@ -8,6 +8,7 @@ namespace MailClient.Storage
     [Flags]
     public enum MailFlags
     {
+        None                        = 0,
         // maps directly to outlook
         HasBeenRead                 = 0x00000002,
         Flagged                     = 0x00000004,

@@ -28,6 +28,7 @@ namespace MailClient.Storage
         /// <summary>
         /// Collection's contnet has been changed. Useful when whole collection was refreshed from source.
         /// </summary>
-        Reset
+        Reset,
+        Change
     }
 }

@@ -12,6 +12,8 @@ namespace MailClient.Storage
         // maps directly to outlook
 
         Flagged = 0x00000004,
+        // an exception row of a recurring series
+        IsException = 0x00000100,
 
         // base class flags
 

@@ -429,7 +429,7 @@ namespace MailClient.Storage.Application
     #endregion
 
     #region Events
-    void folder_NewItems(object sender, MailClient.Storage.Application.ItemEventArgs<TItem> e)
+    void folder_NewItems(object sender, MailClient.Storage.ItemEventArgs<TItem> e)
     {
       var changeEvent = new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Add, e.Items);
       // Changes are marshalled to the UI thread when called from another thread, so listeners
@@ -440,7 +440,7 @@ namespace MailClient.Storage.Application
         UpdateAndNotify(changeEvent);
     }
 
-    void folder_RemoveItems(object sender, MailClient.Storage.Application.ItemEventArgs<TItem> e)
+    void folder_RemoveItems(object sender, MailClient.Storage.ItemEventArgs<TItem> e)
     {
       var changeEvent = new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Remove, e.Items);
       if (dispatcher != null && !dispatcher.CheckAccess())

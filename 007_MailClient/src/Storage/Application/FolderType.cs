@@ -9,6 +9,7 @@ namespace MailClient.Storage.Application
 	[Flags]
 	public enum FolderType
 	{
+		Undefined = 0,
 		Root = 1,
 
 		Mail = 2,
@@ -17,6 +18,7 @@ namespace MailClient.Storage.Application
 
 		Event = 8,
 
-		Task = 16
+		Task = 16,
+		Generic = 32
 	}
 }

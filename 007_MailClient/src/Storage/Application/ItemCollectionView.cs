@@ -145,7 +145,7 @@ namespace MailClient.Storage.Application
 				// items being null here.
 				if (!folder.IsGhost)
 				{
-					this.items = this.folder.GetItems<TItem>();
+					this.items = (ItemCollection<TItem, TStorageItem>)this.folder.GetItems<TItem>();
 					this.items.NewItems += new EventHandler<ItemEventArgs<TItem>>(folder_NewItems);
 					this.items.RemoveItems += new EventHandler<ItemEventArgs<TItem>>(folder_RemoveItems);
 					this.items.RefreshItems += new EventHandler<ItemPropertyChangedEventArgs<TItem>>(folder_RefreshItems);
@@ -382,7 +382,7 @@ namespace MailClient.Storage.Application
 
 		private void folder_RefreshItems(object sender, ItemPropertyChangedEventArgs<TItem> e)
 		{
-			string[] propertyNames = e.PropertyNames;
+			string[] propertyNames = new List<string>(e.PropertyNames).ToArray();
 			for (int i = 0; i < propertyNames.Length; i++)
 			{
 				string text = propertyNames[i];
@@ -391,7 +391,7 @@ namespace MailClient.Storage.Application
 				if (!text.Equals("versionId") && !text.Equals("syncFlags") && !text.StartsWith("partContent:") && !text.StartsWith("partHeader:"))
 				{
 					bool flag = false;
-					string[] propertyNames2 = e.PropertyNames;
+					string[] propertyNames2 = new List<string>(e.PropertyNames).ToArray();
 					for (int j = 0; j < propertyNames2.Length; j++)
 					{
 						string text2 = propertyNames2[j];

@@ -86,5 +86,14 @@ namespace MailClient.Storage.Data
         {
             return RepositoryFactory.PrivacyListRepository.AddPrivacyItem(parentItem, newItems, items);
         }
+
+        /// <summary>
+        /// Removes the item from the list and from the repository.
+        /// </summary>
+        public virtual void RemovePrivacyItem(PrivacyItemRepositoryItem privacyItem)
+        {
+            items.Remove(privacyItem);
+            RepositoryFactory.PrivacyListRepository.RemovePrivacyItem(privacyItem);
+        }
     }
 }

@@ -49,6 +49,12 @@ namespace MailClient.Storage.Data
 		public Folder(ulong parentFolderId, string name, char delimiter, string path, FolderFlags flags, object uniqueId, object versionId)
 			: this(0, parentFolderId, name, delimiter, path, flags, uniqueId, versionId)
 		{ }
+		/// <summary>
+		/// A local folder, without synchronization identifiers.
+		/// </summary>
+		public Folder(ulong parentFolderId, string name, char delimiter, string path, FolderFlags flags)
+			: this(0, parentFolderId, name, delimiter, path, flags, null, null)
+		{ }
 	
 		public Folder(ulong oid, ulong parentFolderId, string name, char delimiter, string path, FolderFlags flags, object uniqueId, object versionId)
 			: base(oid)

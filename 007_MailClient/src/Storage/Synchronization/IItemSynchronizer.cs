@@ -4,6 +4,7 @@ using MailClient.Contact;
 using MailClient.Storage.Application;
 using MailClient.Storage.Data;
 using MailClient.Commands;
+using Folder = MailClient.Storage.Application.Folder;
 
 namespace MailClient.Storage.Synchronization
 {

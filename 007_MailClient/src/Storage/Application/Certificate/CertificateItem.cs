@@ -292,7 +292,7 @@ namespace MailClient.Storage.Application.Certificate
         {
             get
             {
-                return (this.Flags & CertificateObjectFlags.CertificationAuthority) > 0;
+                return (this.Flags & CertificateObjectFlags.IsCA) > 0;
             }
         }
 
@@ -313,7 +313,7 @@ namespace MailClient.Storage.Application.Certificate
         {
             get
             {
-                return (this.Flags & CertificateObjectFlags.HasSubjectEmail) > 0;
+                return (this.Flags & CertificateObjectFlags.HasEmail) > 0;
             }
         }
 
@@ -479,8 +479,8 @@ namespace MailClient.Storage.Application.Certificate
                 (certificate.HasPrivateKey ? (int)CertificateObjectFlags.HasPrivateKey : 0) |
                 ((certificate.Subject == certificate.Issuer && ValidateSignature(certificate, certificate)) ? (int)CertificateObjectFlags.SelfSigned : 0) |
                 (useSignCertificates ? (int)CertificateObjectFlags.UseSignCertificates : 0) |
-                (isCA ? (int)CertificateObjectFlags.CertificationAuthority : 0) |
-                (values["E"].Count > 0 ? (int)CertificateObjectFlags.HasSubjectEmail : 0));
+                (isCA ? (int)CertificateObjectFlags.IsCA : 0) |
+                (values["E"].Count > 0 ? (int)CertificateObjectFlags.HasEmail : 0));
         }
         #endregion
 

@@ -237,7 +237,7 @@ namespace MailClient.Storage.Application.Contact
 		/// Gets the contact items in this folder.
 		/// </summary>
 		/// <value>The contact items.</value>
-		public override Storage.ContactItemCollection ContactItems
+		public override ContactItemCollection ContactItems
 		{
 			get
 			{

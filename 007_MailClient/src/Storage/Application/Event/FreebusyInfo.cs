@@ -78,7 +78,7 @@ namespace MailClient.Storage.Application.Event {
 			foreach ( IAccount acc in account.MailConfiguration.Accounts )
 				accountUids.Add(acc.Configuration.ConfigurationUID.ToString());
 			
-			return Storage.Folder.AllItems.CreateFilteredFolder
+			return Storage.Application.Folder.AllItems.CreateFilteredFolder
 				( new QueryDefinition( new ListQuery( "account", accountUids ) ) ).EventItems.FreebusyInformation;
 		
 		}

@@ -244,7 +244,7 @@ namespace MailClient.Storage.Application.Event
 		/// Gets the event items in this folder.
 		/// </summary>
 		/// <value>The event items.</value>
-		public override Storage.EventItemCollection EventItems
+		public override EventItemCollection EventItems
 		{
 			get
 			{

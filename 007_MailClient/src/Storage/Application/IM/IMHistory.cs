@@ -7,6 +7,7 @@ namespace MailClient.Storage.Application.IM
     using MailClient.Storage.Application.Contact;
     using MailClient.Storage.Data;
     using MailClient.Storage.Query;
+    using ContactIM = MailClient.Storage.Application.Contact.ContactIM;
 
     /// <summary>
     /// Reads and writes chat history through the repository supplied by RepositoryFactory; created

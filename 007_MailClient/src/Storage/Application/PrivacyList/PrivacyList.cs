@@ -5,6 +5,8 @@ using MailClient.Storage.Data;
 
 namespace MailClient.Storage.Application.PrivacyList
 {
+	using IM = MailClient.IM;
+
 	/// <summary>
 	/// Represents privacy list.
 	/// </summary>

@@ -13,6 +13,7 @@ namespace MailClient.Storage.Application.Task
     using MailClient.Schedule.Calendar;
     using MailClient.TimeZone;
     using MailClient.Storage.Application.Schedule;
+    using TimeZoneInfo = MailClient.TimeZone.TimeZoneInfo;
     
     /// <summary>
     /// Task stored in a folder, or one occurrence of a recurring task when built with a parent item

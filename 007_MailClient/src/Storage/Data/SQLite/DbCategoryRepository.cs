@@ -384,7 +384,7 @@ namespace MailClient.Storage.Data.SQLite
       // Cuts each invalidated item's link to its stored copy; every item here must be a
       // DbCategoryRepositoryItem, or the cast yields null and the assignment throws.
       foreach (ICategoryRepositoryItem categoryRepositoryItem in items)
-        (categoryRepositoryItem as DbCategoryRepositoryItem).store = (ICategoryRepositoryItem) null;
+        (categoryRepositoryItem as DbCategoryRepositoryItem).store = null;
     }
 
     protected override bool FindCallback(QueryCondition query, object context, out string processedQuery)

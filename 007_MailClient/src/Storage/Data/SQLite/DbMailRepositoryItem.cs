@@ -21,6 +21,14 @@ namespace MailClient.Storage.Data.SQLite
             this.store = store;
             this.categoryStore = categoryStore;
         }
+
+        /// <summary>
+        /// Relations start null so they are loaded from the category store on first access.
+        /// </summary>
+        public DbMailRepositoryItem(ulong oid, DbMailRepository store, ICategoryRepository categoryStore, IMailEnvelope envelope, IMimePart structure, MailFlags flags, MailType type, long size, long operationsPerformed, TimeSpan editTime, string accountId, ulong folderId, object uniqueId, object versionId, ulong synchronizationFlags, ulong oldFolderId, DateTime receivedDate)
+            : this(oid, store, categoryStore, envelope, structure, flags, type, size, operationsPerformed, editTime, accountId, folderId, uniqueId, versionId, synchronizationFlags, oldFolderId, receivedDate, null)
+        {
+        }
         /// <summary>
         /// Relations start null so they are loaded from the category store on first access, and not
         /// taken from the source item.

@@ -48,7 +48,7 @@ namespace MailClient.Storage.Query.Db
                 foreach (SortField field in query.Order.Fields)
                 {
                     stmt.AppendFormat("{0} {1},",
-                        field.Expression, (field.Sort == QuerySortType.Ascending ? "ASC" : "DESC")
+                        field.Expression, (field.Sort == SortField.SortOrder.Ascending ? "ASC" : "DESC")
                     );
                 }
                 // Drops the trailing comma left after the last sort field.
