@@ -90,6 +90,230 @@ namespace MailClient.Storage.Data.SQLite
 		readonly int ordinalIMId, ordinalIMDisplayName, ordinalIMImType, ordinalIMUin, ordinalIMUri, ordinalIMSpecificUin, ordinalIMBoundAccount, ordinalIMPurpose, ordinalIMDescription, ordinalIMAvatarHash;
 
 		/// <summary>
+		/// Opens the contact store: the contacts with their e-mails, web pages, phones, addresses
+		/// and messenger ids, and their other properties (card, pictures). Folders and categories
+		/// are attached for reading, for queries and sorts on them.
+		/// </summary>
+		/// <param name="compactor">Compactor passed to the base repository</param>
+		public DbContactRepository(Compactor compactor)
+			: base(compactor, "contact_index.ContactItems", new string[] { "contact_index", "contact_data" }, new string[] { "folders", "category_index" })
+		{
+			addCommand = databaseConnection.CreateCommand();
+			addCommand.CommandText = @"INSERT INTO contact_index.ContactItems (""uniqueId"", ""versionId"", ""syncFlags"", ""folder"", ""syncFolder"", ""type"", ""account"", ""flags"", ""gender"", ""birthday"", ""salutation"", ""firstName"", ""middleName"", ""lastName"", ""suffix"", ""displayName"", ""nickName"", ""initials"", ""fileAs"", ""listSubscribe"", ""listUnsubscribe"", ""listHelp"", ""comment"", ""description"", ""organization"", ""title"", ""languageList"", ""prefix"", ""assistantsName"", ""assistantsPhone"", ""managersName"", ""managersPhone"", ""referredBy"", ""spouse"", ""children"", ""anniversary"", ""hobbies"", ""department"", ""created"", ""updated"", ""profession"", ""office"", ""bankAccount"", ""class"") VALUES (@uniqueId, @versionId, @syncFlags, @folder, @syncFolder, @type, @account, @flags, @gender, @birthday, @salutation, @firstName, @middleName, @lastName, @suffix, @displayName, @nickName, @initials, @fileAs, @listSubscribe, @listUnsubscribe, @listHelp, @comment, @description, @organization, @title, @languageList, @prefix, @assistantsName, @assistantsPhone, @managersName, @managersPhone, @referredBy, @spouse, @children, @anniversary, @hobbies, @department, @created, @updated, @profession, @office, @bankAccount, @class);SELECT last_insert_rowid()";
+			addCommand.Prepare();
+
+			addDataCommand = databaseConnection.CreateCommand();
+			addDataCommand.CommandText = @"INSERT INTO contact_data.ContactItemContents (""id"", ""propertyName"", ""propertyId"", ""properties"") VALUES (@id, @propertyName, @propertyId, @properties)";
+			addDataCommand.Prepare();
+
+			loadDataCommand = databaseConnection.CreateCommand();
+			loadDataCommand.CommandText = @"SELECT ""properties"" FROM contact_data.ContactItemContents WHERE ""id""=@id AND ""propertyName""=@propertyName AND ""propertyId""=@propertyId";
+			loadDataCommand.Prepare();
+
+			updateDataCommand = databaseConnection.CreateCommand();
+			updateDataCommand.CommandText = @"UPDATE contact_data.ContactItemContents SET ""properties""=@properties WHERE ""id""=@id AND ""propertyName""=@propertyName AND ""propertyId""=@propertyId";
+			updateDataCommand.Prepare();
+
+			removeDataCommand = databaseConnection.CreateCommand();
+			removeDataCommand.CommandText = @"DELETE FROM contact_data.ContactItemContents WHERE ""id""=@id AND ""propertyName""=@propertyName AND ""propertyId""=@propertyId";
+			removeDataCommand.Prepare();
+
+			addEmailCommand = databaseConnection.CreateCommand();
+			addEmailCommand.CommandText = @"INSERT INTO contact_index.ContactEmails (""parentId"", ""email"", ""displayName"", ""purpose"", ""description"", ""isPrimary"") VALUES (@parentId, @email, @displayName, @purpose, @description, @isPrimary);SELECT last_insert_rowid()";
+			addEmailCommand.Prepare();
+
+			loadEmailCommand = databaseConnection.CreateCommand();
+			loadEmailCommand.CommandText = @"SELECT * FROM contact_index.ContactEmails WHERE ""parentId""=@parentId ORDER BY ""id""";
+			loadEmailCommand.Prepare();
+
+			addHomepageCommand = databaseConnection.CreateCommand();
+			addHomepageCommand.CommandText = @"INSERT INTO contact_index.ContactHomepages (""parentId"", ""url"", ""purpose"", ""description"") VALUES (@parentId, @url, @purpose, @description);SELECT last_insert_rowid()";
+			addHomepageCommand.Prepare();
+
+			loadHomepageCommand = databaseConnection.CreateCommand();
+			loadHomepageCommand.CommandText = @"SELECT * FROM contact_index.ContactHomepages WHERE ""parentId""=@parentId ORDER BY ""id""";
+			loadHomepageCommand.Prepare();
+
+			addTelephoneCommand = databaseConnection.CreateCommand();
+			addTelephoneCommand.CommandText = @"INSERT INTO contact_index.ContactTelephones (""parentId"", ""prefix"", ""telephone"", ""suffix"", ""purpose"", ""description"", ""isPrimary"") VALUES (@parentId, @prefix, @telephone, @suffix, @purpose, @description, @isPrimary);SELECT last_insert_rowid()";
+			addTelephoneCommand.Prepare();
+
+			loadTelephoneCommand = databaseConnection.CreateCommand();
+			loadTelephoneCommand.CommandText = @"SELECT * FROM contact_index.ContactTelephones WHERE ""parentId""=@parentId ORDER BY ""id""";
+			loadTelephoneCommand.Prepare();
+
+			addAddressCommand = databaseConnection.CreateCommand();
+			addAddressCommand.CommandText = @"INSERT INTO contact_index.ContactAddresses (""parentId"", ""mailingName"", ""street"", ""city"", ""county"", ""country"", ""zip"", ""purpose"", ""description"", ""geo"", ""isPrimary"") VALUES (@parentId, @mailingName, @street, @city, @county, @country, @zip, @purpose, @description, @geo, @isPrimary);SELECT last_insert_rowid()";
+			addAddressCommand.Prepare();
+
+			loadAddressCommand = databaseConnection.CreateCommand();
+			loadAddressCommand.CommandText = @"SELECT * FROM contact_index.ContactAddresses WHERE ""parentId""=@parentId ORDER BY ""id""";
+			loadAddressCommand.Prepare();
+
+			addIMCommand = databaseConnection.CreateCommand();
+			addIMCommand.CommandText = @"INSERT INTO contact_index.ContactIM (""parentId"", ""displayName"", ""imType"", ""uin"", ""uri"", ""specificUin"", ""boundAccount"", ""purpose"", ""description"", ""avatarHash"") VALUES (@parentId, @displayName, @imType, @uin, @uri, @specificUin, @boundAccount, @purpose, @description, @avatarHash);SELECT last_insert_rowid()";
+			addIMCommand.Prepare();
+
+			loadIMCommand = databaseConnection.CreateCommand();
+			loadIMCommand.CommandText = @"SELECT * FROM contact_index.ContactIM WHERE ""parentId""=@parentId ORDER BY ""id""";
+			loadIMCommand.Prepare();
+
+			// The messenger lookups run on the read connection under their own locks.
+			findContactBySpecificUinCommand = databaseReadConnection.CreateCommand();
+			findContactBySpecificUinCommand.CommandText = @"SELECT ""parentId"" FROM contact_index.ContactIM WHERE ""specificUin""=@specificUin";
+			findContactBySpecificUinCommand.Prepare();
+
+			findContactByIMIdCommand = databaseReadConnection.CreateCommand();
+			findContactByIMIdCommand.CommandText = @"SELECT ""parentId"" FROM contact_index.ContactIM WHERE ""id""=@id";
+			findContactByIMIdCommand.Prepare();
+
+			// Column ordinals are read once from the tables, so Load does not depend on the
+			// column order.
+			using (IDbCommand command = databaseConnection.CreateCommand())
+			{
+				command.CommandText = "SELECT * FROM contact_index.ContactItems";
+				using (IDataReader reader = command.ExecuteReader())
+				{
+					ordinalId = reader.GetOrdinal("id");
+					ordinalUniqueId = reader.GetOrdinal("uniqueId");
+					ordinalVersionId = reader.GetOrdinal("versionId");
+					ordinalSyncFlags = reader.GetOrdinal("syncFlags");
+					ordinalFolder = reader.GetOrdinal("folder");
+					ordinalSyncFolder = reader.GetOrdinal("syncFolder");
+					ordinalType = reader.GetOrdinal("type");
+					ordinalAccount = reader.GetOrdinal("account");
+					ordinalFlags = reader.GetOrdinal("flags");
+					ordinalGender = reader.GetOrdinal("gender");
+					ordinalBirthday = reader.GetOrdinal("birthday");
+					ordinalSalutation = reader.GetOrdinal("salutation");
+					ordinalFirstName = reader.GetOrdinal("firstName");
+					ordinalMiddleName = reader.GetOrdinal("middleName");
+					ordinalLastName = reader.GetOrdinal("lastName");
+					ordinalSuffix = reader.GetOrdinal("suffix");
+					ordinalDisplayName = reader.GetOrdinal("displayName");
+					ordinalNickName = reader.GetOrdinal("nickName");
+					ordinalInitials = reader.GetOrdinal("initials");
+					ordinalFileAs = reader.GetOrdinal("fileAs");
+					ordinalListSubscribe = reader.GetOrdinal("listSubscribe");
+					ordinalListUnsubscribe = reader.GetOrdinal("listUnsubscribe");
+					ordinalListHelp = reader.GetOrdinal("listHelp");
+					ordinalComment = reader.GetOrdinal("comment");
+					ordinalDescription = reader.GetOrdinal("description");
+					ordinalOrganization = reader.GetOrdinal("organization");
+					ordinalTitle = reader.GetOrdinal("title");
+					ordinalLanguageList = reader.GetOrdinal("languageList");
+					ordinalPrefix = reader.GetOrdinal("prefix");
+					ordinalAssistantsName = reader.GetOrdinal("assistantsName");
+					ordinalAssistantsPhone = reader.GetOrdinal("assistantsPhone");
+					ordinalManagersName = reader.GetOrdinal("managersName");
+					ordinalManagersPhone = reader.GetOrdinal("managersPhone");
+					ordinalReferredBy = reader.GetOrdinal("referredBy");
+					ordinalSpouse = reader.GetOrdinal("spouse");
+					ordinalChildren = reader.GetOrdinal("children");
+					ordinalAnniversary = reader.GetOrdinal("anniversary");
+					ordinalHobbies = reader.GetOrdinal("hobbies");
+					ordinalDepartment = reader.GetOrdinal("department");
+					ordinalCreated = reader.GetOrdinal("created");
+					ordinalUpdated = reader.GetOrdinal("updated");
+					ordinalProfession = reader.GetOrdinal("profession");
+					ordinalOffice = reader.GetOrdinal("office");
+					ordinalBankAccount = reader.GetOrdinal("bankAccount");
+					ordinalClass = reader.GetOrdinal("class");
+				}
+			}
+
+			using (IDbCommand command = databaseConnection.CreateCommand())
+			{
+				command.CommandText = "SELECT * FROM contact_index.ContactEmails";
+				using (IDataReader reader = command.ExecuteReader())
+				{
+					ordinalEmailId = reader.GetOrdinal("id");
+					ordinalEmailEmail = reader.GetOrdinal("email");
+					ordinalEmailDisplayName = reader.GetOrdinal("displayName");
+					ordinalEmailPurpose = reader.GetOrdinal("purpose");
+					ordinalEmailDescription = reader.GetOrdinal("description");
+					ordinalEmailIsPrimary = reader.GetOrdinal("isPrimary");
+				}
+			}
+
+			using (IDbCommand command = databaseConnection.CreateCommand())
+			{
+				command.CommandText = "SELECT * FROM contact_index.ContactHomepages";
+				using (IDataReader reader = command.ExecuteReader())
+				{
+					ordinalHomepageId = reader.GetOrdinal("id");
+					ordinalHomepageUrl = reader.GetOrdinal("url");
+					ordinalHomepagePurpose = reader.GetOrdinal("purpose");
+					ordinalHomepageDescription = reader.GetOrdinal("description");
+				}
+			}
+
+			using (IDbCommand command = databaseConnection.CreateCommand())
+			{
+				command.CommandText = "SELECT * FROM contact_index.ContactTelephones";
+				using (IDataReader reader = command.ExecuteReader())
+				{
+					ordinalTelephoneId = reader.GetOrdinal("id");
+					ordinalTelephonePrefix = reader.GetOrdinal("prefix");
+					ordinalTelephoneTelephone = reader.GetOrdinal("telephone");
+					ordinalTelephoneSuffix = reader.GetOrdinal("suffix");
+					ordinalTelephonePurpose = reader.GetOrdinal("purpose");
+					ordinalTelephoneDescription = reader.GetOrdinal("description");
+					ordinalTelephoneIsPrimary = reader.GetOrdinal("isPrimary");
+				}
+			}
+
+			using (IDbCommand command = databaseConnection.CreateCommand())
+			{
+				command.CommandText = "SELECT * FROM contact_index.ContactAddresses";
+				using (IDataReader reader = command.ExecuteReader())
+				{
+					ordinalAddressId = reader.GetOrdinal("id");
+					ordinalAddressMailingName = reader.GetOrdinal("mailingName");
+					ordinalAddressStreet = reader.GetOrdinal("street");
+					ordinalAddressCity = reader.GetOrdinal("city");
+					ordinalAddressCounty = reader.GetOrdinal("county");
+					ordinalAddressCountry = reader.GetOrdinal("country");
+					ordinalAddressZip = reader.GetOrdinal("zip");
+					ordinalAddressPurpose = reader.GetOrdinal("purpose");
+					ordinalAddressDescription = reader.GetOrdinal("description");
+					ordinalAddressGeo = reader.GetOrdinal("geo");
+					ordinalAddressIsPrimary = reader.GetOrdinal("isPrimary");
+				}
+			}
+
+			using (IDbCommand command = databaseConnection.CreateCommand())
+			{
+				command.CommandText = "SELECT * FROM contact_index.ContactIM";
+				using (IDataReader reader = command.ExecuteReader())
+				{
+					ordinalIMId = reader.GetOrdinal("id");
+					ordinalIMDisplayName = reader.GetOrdinal("displayName");
+					ordinalIMImType = reader.GetOrdinal("imType");
+					ordinalIMUin = reader.GetOrdinal("uin");
+					ordinalIMUri = reader.GetOrdinal("uri");
+					ordinalIMSpecificUin = reader.GetOrdinal("specificUin");
+					ordinalIMBoundAccount = reader.GetOrdinal("boundAccount");
+					ordinalIMPurpose = reader.GetOrdinal("purpose");
+					ordinalIMDescription = reader.GetOrdinal("description");
+					ordinalIMAvatarHash = reader.GetOrdinal("avatarHash");
+				}
+			}
+
+			// Attachments and category relations of contacts live in their own repositories;
+			// category changes of contacts are passed on as changes of the contacts, and Dispose
+			// detaches these handlers.
+			attachmentRepository = RepositoryFactory.AttachmentRepository;
+			categoryRepository = RepositoryFactory.CategoryRepository;
+			categoryRepository.AddingRelations += new EventHandler<ItemEventArgs<ICategorizableRepositoryItem>>(categoryRepository_AddingRelations);
+			categoryRepository.AddedRelations += new EventHandler<ItemEventArgs<ICategorizableRepositoryItem>>(categoryRepository_AddedRelations);
+			categoryRepository.ModifyingRelations += new EventHandler<ItemPropertyChangedEventArgs<CategoryRelation>>(categoryRepository_ModifyingRelations);
+			categoryRepository.ModifiedRelations += new EventHandler<ItemPropertyChangedEventArgs<CategoryRelation>>(categoryRepository_ModifiedRelations);
+			categoryRepository.RemovingRelations += new EventHandler<ItemEventArgs<CategoryRelation>>(categoryRepository_RemovingRelations);
+			categoryRepository.RemovedRelations += new EventHandler<ItemEventArgs<CategoryRelation>>(categoryRepository_RemovedRelations);
+		}
+
+		/// <summary>
 		/// Removes object and frees any resources bound to it
 		/// </summary>
 		/// <param name="disposing"></param>

@@ -63,6 +63,144 @@ namespace MailClient.Storage.Data.SQLite
         private readonly object setLock;
         #endregion Private variables
 
+        /// <summary>
+        /// Opens the mail store: the index (messages and their addresses), the MIME parts and the
+        /// full-text indexes of bodies and subjects. Folders and categories are attached for
+        /// reading, for queries and sorts on them.
+        /// </summary>
+        /// <param name="compactor">Compactor passed to the base repository</param>
+        public DbMailRepository(Compactor compactor)
+            : base(compactor, "mail_index.LocalMails", new string[] { "mail_index", "mail_data", "mail_fti" }, new string[] { "folders", "category_index" })
+        {
+            setLock = new object();
+
+            addCommand = databaseConnection.CreateCommand();
+            addCommand.CommandText = @"INSERT INTO mail_index.LocalMails (""folder"", ""subject"", ""importance"", ""date"", ""type"", ""account"", ""inReplyTo"", ""messageId"", ""flags"", ""size"", ""editTime"", ""operationsPerformed"", ""uniqueId"", ""versionId"", ""syncFlags"", ""syncFolder"", ""receivedDate"")
+    VALUES (@folder, @subject, @importance, @date, @type, @account, @inReplyTo, @messageId, @flags, @size, @editTime, @operationsPerformed, @uniqueId, @versionId, @syncFlags, @syncFolder, @receivedDate);SELECT last_insert_rowid()";
+            addCommand.Prepare();
+
+            // The subject index row takes the message id as its docid.
+            addSubjectCommand = databaseConnection.CreateCommand();
+            addSubjectCommand.CommandText = @"INSERT INTO mail_fti.SubjectIndex (""docid"", ""subject"") VALUES (@id, @subject)";
+            addSubjectCommand.Prepare();
+
+            addAddressCommand = databaseConnection.CreateCommand();
+            addAddressCommand.CommandText = @"INSERT INTO mail_index.MailAddresses (""parentId"", ""type"", ""position"", ""displayName"", ""address"") VALUES (@parentId, @type, @position, @displayName, @address)";
+            addAddressCommand.Prepare();
+
+            addPartCommand = databaseConnection.CreateCommand();
+            addPartCommand.CommandText = @"INSERT INTO mail_data.LocalMailContents (""id"", ""partName"", ""contentType"", ""contentId"", ""contentDescription"", ""contentTransferEncoding"", ""contentMD5"", ""contentDisposition"", ""contentLanguage"", ""contentLocation"", ""partHeader"", ""partBody"", ""synchronizationKey"", ""contentLength"")
+    VALUES (@id, @partName, @contentType, @contentId, @contentDescription, @contentTransferEncoding, @contentMD5, @contentDisposition, @contentLanguage, @contentLocation, @partHeader, @partBody, @synchronizationKey, @contentLength)";
+            addPartCommand.Prepare();
+
+            addFtiCommand = databaseConnection.CreateCommand();
+            addFtiCommand.CommandText = @"INSERT INTO mail_fti.LocalMailsIndex3 (""id"", ""partName"", ""content"") VALUES (@id, @partName, @content)";
+            addFtiCommand.Prepare();
+
+            // Load runs inside the read of a message row, on the read connection.
+            loadAddressesCommand = databaseReadConnection.CreateCommand();
+            loadAddressesCommand.CommandText = @"SELECT * FROM mail_index.MailAddresses WHERE ""parentId""=@parentId ORDER BY ""type"", ""position""";
+            loadAddressesCommand.Prepare();
+
+            // Each address is returned once, however many messages carry it.
+            findAddressesCommand = databaseConnection.CreateCommand();
+            findAddressesCommand.CommandText = @"SELECT * FROM mail_index.MailAddresses WHERE ""displayName""=@displayName GROUP BY ""address""";
+            findAddressesCommand.Prepare();
+
+            // The part bodies and headers are not read here, only whether they are present.
+            loadPartCommand = databaseConnection.CreateCommand();
+            loadPartCommand.CommandText = @"SELECT ""partName"", ""contentType"", ""contentId"", ""contentDescription"", ""contentTransferEncoding"", ""contentMD5"", ""contentDisposition"", ""contentLanguage"", ""contentLocation"", ""synchronizationKey"", ""contentLength"",
+    ""partHeader"" IS NULL AS ""partHeaderIsNull"", ""partBody"" IS NULL AS ""partBodyIsNull"" FROM mail_data.LocalMailContents WHERE ""id""=@id";
+            loadPartCommand.Prepare();
+
+            loadPartContentCommand = databaseConnection.CreateCommand();
+            loadPartContentCommand.CommandText = @"SELECT ""partHeader"", ""partBody"" FROM mail_data.LocalMailContents WHERE ""id""=@id AND ""partName""=@partName";
+            loadPartContentCommand.Prepare();
+
+            // Decoded text parts are kept only in the full-text index; its content table is read
+            // by message id and part name.
+            loadPartFtiCommand = databaseConnection.CreateCommand();
+            loadPartFtiCommand.CommandText = @"SELECT ""c2content"" FROM mail_fti.LocalMailsIndex3_content WHERE ""c0id""=@id AND ""c1partName""=@partName";
+            loadPartFtiCommand.Prepare();
+
+            modifyCommand = databaseConnection.CreateCommand();
+            modifyCommand.CommandText = @"UPDATE mail_index.LocalMails SET ""flags""=@flags WHERE ""id""=@id";
+            modifyCommand.Prepare();
+
+            modifySyncFlagsCommand = databaseConnection.CreateCommand();
+            modifySyncFlagsCommand.CommandText = @"UPDATE mail_index.LocalMails SET ""syncFlags""=@syncFlags WHERE ""id""=@id";
+            modifySyncFlagsCommand.Prepare();
+
+            modifyUniqueIdCommand = databaseConnection.CreateCommand();
+            modifyUniqueIdCommand.CommandText = @"UPDATE mail_index.LocalMails SET ""uniqueId""=@uniqueId WHERE ""id""=@id";
+            modifyUniqueIdCommand.Prepare();
+
+            modifyVersionIdCommand = databaseConnection.CreateCommand();
+            modifyVersionIdCommand.CommandText = @"UPDATE mail_index.LocalMails SET ""versionId""=@versionId WHERE ""id""=@id";
+            modifyVersionIdCommand.Prepare();
+
+            modifyOldFolderIdCommand = databaseConnection.CreateCommand();
+            modifyOldFolderIdCommand.CommandText = @"UPDATE mail_index.LocalMails SET ""syncFolder""=@syncFolder WHERE ""id""=@id";
+            modifyOldFolderIdCommand.Prepare();
+
+            modifyFolderCommand = databaseConnection.CreateCommand();
+            modifyFolderCommand.CommandText = @"UPDATE mail_index.LocalMails SET ""folder""=@folderId WHERE ""id""=@id";
+            modifyFolderCommand.Prepare();
+
+            modifyAccountCommand = databaseConnection.CreateCommand();
+            modifyAccountCommand.CommandText = @"UPDATE mail_index.LocalMails SET ""account""=@account WHERE ""id""=@id";
+            modifyAccountCommand.Prepare();
+
+            // Column ordinals are read once from the tables, so Load does not depend on the
+            // column order.
+            using (IDbCommand command = databaseConnection.CreateCommand())
+            {
+                command.CommandText = "SELECT * FROM mail_index.LocalMails";
+                using (IDataReader reader = command.ExecuteReader())
+                {
+                    ordinalId = reader.GetOrdinal("id");
+                    ordinalDate = reader.GetOrdinal("date");
+                    ordinalSubject = reader.GetOrdinal("subject");
+                    ordinalInReplyTo = reader.GetOrdinal("inReplyTo");
+                    ordinalMessageId = reader.GetOrdinal("messageId");
+                    ordinalImportance = reader.GetOrdinal("importance");
+                    ordinalAccount = reader.GetOrdinal("account");
+                    ordinalFlags = reader.GetOrdinal("flags");
+                    ordinalType = reader.GetOrdinal("type");
+                    ordinalSize = reader.GetOrdinal("size");
+                    ordinalOperationsPerformed = reader.GetOrdinal("operationsPerformed");
+                    ordinalEditTime = reader.GetOrdinal("editTime");
+                    ordinalFolder = reader.GetOrdinal("folder");
+                    ordinalUniqueId = reader.GetOrdinal("uniqueId");
+                    ordinalVersionId = reader.GetOrdinal("versionId");
+                    ordinalSynchronizationFlags = reader.GetOrdinal("syncFlags");
+                    ordinalOldFolderId = reader.GetOrdinal("syncFolder");
+                    ordinalReceivedDate = reader.GetOrdinal("receivedDate");
+                }
+            }
+
+            using (IDbCommand command = databaseConnection.CreateCommand())
+            {
+                command.CommandText = "SELECT * FROM mail_index.MailAddresses";
+                using (IDataReader reader = command.ExecuteReader())
+                {
+                    ordinalAddressesType = reader.GetOrdinal("type");
+                    ordinalAddressesDisplayName = reader.GetOrdinal("displayName");
+                    ordinalAddressesAddress = reader.GetOrdinal("address");
+                }
+            }
+
+            // Category changes of messages are passed on as changes of the messages; Dispose
+            // detaches these handlers.
+            categoryRepository = RepositoryFactory.CategoryRepository;
+            categoryRepository.AddingRelations += new EventHandler<ItemEventArgs<ICategorizableRepositoryItem>>(categoryRepository_AddingRelations);
+            categoryRepository.AddedRelations += new EventHandler<ItemEventArgs<ICategorizableRepositoryItem>>(categoryRepository_AddedRelations);
+            categoryRepository.ModifyingRelations += new EventHandler<ItemPropertyChangedEventArgs<CategoryRelation>>(categoryRepository_ModifyingRelations);
+            categoryRepository.ModifiedRelations += new EventHandler<ItemPropertyChangedEventArgs<CategoryRelation>>(categoryRepository_ModifiedRelations);
+            categoryRepository.RemovingRelations += new EventHandler<ItemEventArgs<CategoryRelation>>(categoryRepository_RemovingRelations);
+            categoryRepository.RemovedRelations += new EventHandler<ItemEventArgs<CategoryRelation>>(categoryRepository_RemovedRelations);
+        }
+
         #region DbRepository Members
 
         protected override void Dispose(bool disposing)

@@ -98,6 +98,132 @@ namespace MailClient.Storage.Data.SQLite
 
 		protected abstract CategoryParentTypes categoryRepositoryParentType { get; }
 
+		/// <summary>
+		/// Opens the store of one kind of schedule items (events or tasks): the items with their
+		/// recurrence rules in the index database, their attendees beside them, and their other
+		/// properties (the calendar text) in the data database. Folders and categories are attached
+		/// for reading, for queries and sorts on them.
+		/// </summary>
+		/// <param name="compactor">Compactor passed to the base repository</param>
+		/// <param name="indexDb">name of the index database</param>
+		/// <param name="dataDb">name of the data database</param>
+		/// <param name="itemsTable">table of the items in the index database</param>
+		/// <param name="contentsTable">table of the item properties in the data database</param>
+		/// <param name="attendeesTable">table of the attendees in the index database</param>
+		/// <param name="attachmentsItemType">the kind under which the attachments of the items are stored</param>
+		protected DbScheduleRepository(Compactor compactor, string indexDb, string dataDb, string itemsTable, string contentsTable, string attendeesTable, AttachmentsItemType attachmentsItemType)
+			: base(compactor, indexDb + "." + itemsTable, new string[] { indexDb, dataDb }, new string[] { "folders", "category_index" })
+		{
+			this.dataTable = dataDb + "." + contentsTable;
+			this.attendeesTable = indexDb + "." + attendeesTable;
+			this.attachmentItemType = attachmentsItemType;
+			this.categoryParentType = categoryRepositoryParentType;
+
+			addCommand = databaseConnection.CreateCommand();
+			addCommand.CommandText = @"INSERT INTO " + indexTable + @" (""folder"", ""flags"", ""parent"", ""type"", ""created"", ""start"", ""startUtc"", ""startTzId"", ""end"", ""endUtc"", ""endTzId"", ""completed"", ""summary"", ""description"", ""location"", ""category"", ""scheduleClass"", ""transparency"", ""reminderAdvance"", ""nextReminder"", ""percentComplete"", ""status"", ""componentUid"", ""componentSequence"", ""componentDtStamp"", ""organizerDisplayName"", ""organizerAddress"", ""account"", ""recurrenceStart"", ""recurrenceDuration"", ""frequency"", ""until"", ""count"", ""interval"", ""bySecond"", ""byMinute"", ""byHour"", ""byDay"", ""byMonthDay"", ""byYearDay"", ""byWeekNo"", ""byMonth"", ""bySetpos"", ""weekStart"", ""exceptionRecurrenceIds"", ""overriddenRecurrenceIds"", ""nextRemindedOccurrence"", ""recurrenceId"", ""recurrenceIdUtc"", ""recurrenceIdTzId"", ""uniqueId"", ""versionId"", ""syncFlags"", ""syncFolder"")
+	VALUES (@folder, @flags, @parent, @type, @created, @start, @startUtc, @startTzId, @end, @endUtc, @endTzId, @completed, @summary, @description, @location, @category, @scheduleClass, @transparency, @reminderAdvance, @nextReminder, @percentComplete, @status, @componentUid, @componentSequence, @componentDtStamp, @organizerDisplayName, @organizerAddress, @account, @recurrenceStart, @recurrenceDuration, @frequency, @until, @count, @interval, @bySecond, @byMinute, @byHour, @byDay, @byMonthDay, @byYearDay, @byWeekNo, @byMonth, @bySetpos, @weekStart, @exceptionRecurrenceIds, @overriddenRecurrenceIds, @nextRemindedOccurrence, @recurrenceId, @recurrenceIdUtc, @recurrenceIdTzId, @uniqueId, @versionId, @syncFlags, @syncFolder);SELECT last_insert_rowid()";
+			addCommand.Prepare();
+
+			addDataCommand = databaseConnection.CreateCommand();
+			addDataCommand.CommandText = @"INSERT INTO " + dataTable + @" (""id"", ""propertyName"", ""properties"") VALUES (@id, @propertyName, @properties)";
+			addDataCommand.Prepare();
+
+			loadDataCommand = databaseConnection.CreateCommand();
+			loadDataCommand.CommandText = @"SELECT ""properties"" FROM " + dataTable + @" WHERE ""id""=@id AND ""propertyName""=@propertyName";
+			loadDataCommand.Prepare();
+
+			updateDataCommand = databaseConnection.CreateCommand();
+			updateDataCommand.CommandText = @"UPDATE " + dataTable + @" SET ""properties""=@properties WHERE ""id""=@id AND ""propertyName""=@propertyName";
+			updateDataCommand.Prepare();
+
+			addAttendeeCommand = databaseConnection.CreateCommand();
+			addAttendeeCommand.CommandText = @"INSERT INTO " + this.attendeesTable + @" (""parentId"", ""flags"", ""contactId"", ""displayName"", ""attendeeAddress"", ""type"", ""role"", ""partStatus"", ""delegatedTo"", ""delegatedFrom"", ""sentBy"", ""lastSequence"", ""lastDtStamp"")
+	VALUES (@parentId, @flags, @contactId, @displayName, @attendeeAddress, @type, @role, @partStatus, @delegatedTo, @delegatedFrom, @sentBy, @lastSequence, @lastDtStamp);SELECT last_insert_rowid()";
+			addAttendeeCommand.Prepare();
+
+			loadAttendeeCommand = databaseConnection.CreateCommand();
+			loadAttendeeCommand.CommandText = @"SELECT * FROM " + this.attendeesTable + @" WHERE ""parentId""=@parentId ORDER BY ""id""";
+			loadAttendeeCommand.Prepare();
+
+			// Column ordinals are read once from the table, so Load does not depend on the column
+			// order.
+			using (IDbCommand command = databaseConnection.CreateCommand())
+			{
+				command.CommandText = "SELECT * FROM " + indexTable;
+				using (IDataReader reader = command.ExecuteReader())
+				{
+					ordinalId = reader.GetOrdinal("id");
+					ordinalFolder = reader.GetOrdinal("folder");
+					ordinalFlags = reader.GetOrdinal("flags");
+					ordinalParent = reader.GetOrdinal("parent");
+					ordinalType = reader.GetOrdinal("type");
+					ordinalCreated = reader.GetOrdinal("created");
+					ordinalStart = reader.GetOrdinal("start");
+					ordinalStartUtc = reader.GetOrdinal("startUtc");
+					ordinalStartTzId = reader.GetOrdinal("startTzId");
+					ordinalEnd = reader.GetOrdinal("end");
+					ordinalEndUtc = reader.GetOrdinal("endUtc");
+					ordinalEndTzId = reader.GetOrdinal("endTzId");
+					ordinalCompleted = reader.GetOrdinal("completed");
+					ordinalSummary = reader.GetOrdinal("summary");
+					ordinalDescription = reader.GetOrdinal("description");
+					ordinalLocation = reader.GetOrdinal("location");
+					ordinalCategory = reader.GetOrdinal("category");
+					ordinalScheduleClass = reader.GetOrdinal("scheduleClass");
+					ordinalTransparency = reader.GetOrdinal("transparency");
+					ordinalReminderAdvance = reader.GetOrdinal("reminderAdvance");
+					ordinalNextReminder = reader.GetOrdinal("nextReminder");
+					ordinalPercentComplete = reader.GetOrdinal("percentComplete");
+					ordinalStatus = reader.GetOrdinal("status");
+					ordinalComponentUid = reader.GetOrdinal("componentUid");
+					ordinalComponentSequence = reader.GetOrdinal("componentSequence");
+					ordinalComponentDtStamp = reader.GetOrdinal("componentDtStamp");
+					ordinalOrganizerDisplayName = reader.GetOrdinal("organizerDisplayName");
+					ordinalOrganizerAddress = reader.GetOrdinal("organizerAddress");
+					ordinalAccount = reader.GetOrdinal("account");
+					ordinalRecurrenceStart = reader.GetOrdinal("recurrenceStart");
+					ordinalRecurrenceDuration = reader.GetOrdinal("recurrenceDuration");
+					ordinalFrequency = reader.GetOrdinal("frequency");
+					ordinalUntil = reader.GetOrdinal("until");
+					ordinalCount = reader.GetOrdinal("count");
+					ordinalInterval = reader.GetOrdinal("interval");
+					ordinalBySecond = reader.GetOrdinal("bySecond");
+					ordinalByMinute = reader.GetOrdinal("byMinute");
+					ordinalByHour = reader.GetOrdinal("byHour");
+					ordinalByDay = reader.GetOrdinal("byDay");
+					ordinalByMonthDay = reader.GetOrdinal("byMonthDay");
+					ordinalByYearDay = reader.GetOrdinal("byYearDay");
+					ordinalByWeekNo = reader.GetOrdinal("byWeekNo");
+					ordinalByMonth = reader.GetOrdinal("byMonth");
+					ordinalBySetPos = reader.GetOrdinal("bySetpos");
+					ordinalWeekStart = reader.GetOrdinal("weekStart");
+					ordinalExceptionRecurrenceIds = reader.GetOrdinal("exceptionRecurrenceIds");
+					ordinalOverriddenRecurrenceIds = reader.GetOrdinal("overriddenRecurrenceIds");
+					ordinalNextRemindedOccurrence = reader.GetOrdinal("nextRemindedOccurrence");
+					ordinalRecurrenceId = reader.GetOrdinal("recurrenceId");
+					ordinalRecurrenceIdUtc = reader.GetOrdinal("recurrenceIdUtc");
+					ordinalRecurrenceIdTzId = reader.GetOrdinal("recurrenceIdTzId");
+					ordinalUniqueId = reader.GetOrdinal("uniqueId");
+					ordinalVersionId = reader.GetOrdinal("versionId");
+					ordinalSyncFlags = reader.GetOrdinal("syncFlags");
+					ordinalSyncFolder = reader.GetOrdinal("syncFolder");
+				}
+			}
+
+			timeZoneRegistry = TimeZoneRegistry.Instance;
+			attachmentRepository = RepositoryFactory.AttachmentRepository;
+
+			// Category changes of the items are passed on as changes of the items; Dispose
+			// detaches these handlers.
+			categoryRepository = RepositoryFactory.CategoryRepository;
+			categoryRepository.AddingRelations += new EventHandler<ItemEventArgs<ICategorizableRepositoryItem>>(categoryRepository_AddingRelations);
+			categoryRepository.AddedRelations += new EventHandler<ItemEventArgs<ICategorizableRepositoryItem>>(categoryRepository_AddedRelations);
+			categoryRepository.ModifyingRelations += new EventHandler<ItemPropertyChangedEventArgs<CategoryRelation>>(categoryRepository_ModifyingRelations);
+			categoryRepository.ModifiedRelations += new EventHandler<ItemPropertyChangedEventArgs<CategoryRelation>>(categoryRepository_ModifiedRelations);
+			categoryRepository.RemovingRelations += new EventHandler<ItemEventArgs<CategoryRelation>>(categoryRepository_RemovingRelations);
+			categoryRepository.RemovedRelations += new EventHandler<ItemEventArgs<CategoryRelation>>(categoryRepository_RemovedRelations);
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			// Handlers are detached so that the category repository no longer calls into or holds
