@@ -10,14 +10,14 @@ namespace MailClient.Storage.Application.Event
 		/// sort with their series.
 		/// </summary>
 		public static readonly SortField HasAttachments = new SortField("flags",
-			@"(coalesce(EventItems.flags & 131072, 0) OR coalesce((select flags from EventItems as ParentItems where ParentItems.id = EventItems.parentId) & 131072, 0))",
+			@"(coalesce(EventItems.flags & 131072, 0) OR coalesce((select flags from EventItems as ParentItems where ParentItems.id = EventItems.parent) & 131072, 0))",
 			SortField.SortOrder.Ascending);
 
 		/// <summary>
 		/// A reminder advance of -1 means no reminder, taken from the event or its parent.
 		/// </summary>
 		public static readonly SortField HasReminder = new SortField("flags",
-			@"(coalesce(EventItems.reminderAdvance != -1, 0) OR coalesce(select ParentItems.reminderAdvance != -1 from EventItems as ParentItems where ParentItems.id = EventItems.parentId, 0))",
+			@"(coalesce(EventItems.reminderAdvance != -1, 0) OR coalesce((select ParentItems.reminderAdvance != -1 from EventItems as ParentItems where ParentItems.id = EventItems.parent), 0))",
 			SortField.SortOrder.Ascending);
 
 		/// <summary>

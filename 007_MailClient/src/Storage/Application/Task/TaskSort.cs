@@ -26,7 +26,7 @@ namespace MailClient.Storage.Application.Task
 		public static readonly SortField HasAttachments = new SortField(
 			"flags",
 			"(coalesce(TaskItems.flags & 131072, 0) OR " +
-			"coalesce((select flags from TaskItems as ParentItems where ParentItems.id = TaskItems.parentId) & 131072, 0))",
+			"coalesce((select flags from TaskItems as ParentItems where ParentItems.id = TaskItems.parent) & 131072, 0))",
 			SortField.SortOrder.Ascending);
 
 		/// <summary>
@@ -36,7 +36,7 @@ namespace MailClient.Storage.Application.Task
 		public static readonly SortField HasReminder = new SortField(
 			"flags",
 			"(coalesce(TaskItems.reminderAdvance != -1, 0) OR " +
-			"coalesce((select ParentItems.reminderAdvance != -1 from TaskItems as ParentItems where ParentItems.id = TaskItems.parentId), 0))",
+			"coalesce((select ParentItems.reminderAdvance != -1 from TaskItems as ParentItems where ParentItems.id = TaskItems.parent), 0))",
 			SortField.SortOrder.Ascending);
 
 		/// <summary>
