@@ -361,7 +361,7 @@ namespace MailClient.Sync.Crypto
 
 		public UserAsymmetricKey CreateNewEcdsaAsymmetricKey()
 		{
-			using ECDsa ecdsa = ECDsa.Create();
+			using ECDsa ecdsa = new BouncyCastleECDsa();
 			Byte[] privateKey = Array.Empty<Byte>();
 			Byte[] publicKey = Array.Empty<Byte>();
 			try

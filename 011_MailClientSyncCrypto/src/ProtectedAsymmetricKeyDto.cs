@@ -136,7 +136,7 @@ public sealed class ProtectedAsymmetricKeyDto
         StrongBox<string> encryptedAsymmetricKeyBox = new();
         key.EncryptedAsymmetricKey.RevealAndUse(encryptedAsymmetricKeyBox, static (span, state) =>
         {
-            state.Value = Convert.ToBase64String(span);
+            state.Value = Convert.ToBase64String(span.ToArray());
         });
 
         return encryptedAsymmetricKeyBox.Value ?? throw new InvalidOperationException("Failed to reveal encrypted asymmetric key.");
@@ -157,7 +157,7 @@ public sealed class ProtectedAsymmetricKeyDto
         // callback.
         key.PublicKey.RevealAndUse(publicKeyBox, static (span, state) =>
         {
-            state.Value = Convert.ToBase64String(span);
+            state.Value = Convert.ToBase64String(span.ToArray());
         });
 
         return publicKeyBox.Value ?? throw new InvalidOperationException("Failed to reveal public key.");

@@ -92,7 +92,7 @@ public sealed class ProtectedSymmetricKeyDto
         // through the StrongBox.
         key.Key.RevealAndUse(sb, (span, state) =>
         {
-            state.Value = Convert.ToBase64String(span, Base64FormattingOptions.None);
+            state.Value = Convert.ToBase64String(span.ToArray(), Base64FormattingOptions.None);
         });
 
         return sb.Value ?? throw new InvalidOperationException("Failed to reveal encrypted symmetric key.");

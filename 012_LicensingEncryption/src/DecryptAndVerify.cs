@@ -37,7 +37,7 @@ namespace Licensing.Encryption
 
 			if (!string.IsNullOrWhiteSpace(signatureVerificationKeyPem))
 			{
-				this.signatureVerificationAlgorithmV2 = ECDsa.Create();
+				this.signatureVerificationAlgorithmV2 = new BouncyCastleECDsa();
 				this.signatureVerificationAlgorithmV2.ImportFromPem(signatureVerificationKeyPem.AsSpan());
 				if (!EcdsaKeyValidator.IsNistP256(this.signatureVerificationAlgorithmV2))
 				{

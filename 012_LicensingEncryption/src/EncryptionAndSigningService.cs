@@ -26,7 +26,7 @@ namespace Licensing.Encryption
 
             if (!string.IsNullOrWhiteSpace(signingKeyPem))
             {
-                this.signAlgorithmV2 = ECDsa.Create();
+                this.signAlgorithmV2 = new BouncyCastleECDsa();
                 this.signAlgorithmV2.ImportFromPem(signingKeyPem.AsSpan());
                 if (!EcdsaKeyValidator.IsNistP256(this.signAlgorithmV2))
                 {

@@ -151,13 +151,13 @@ internal static class JsonPointers
     /// "~" is escaped before "/"; the other order would turn "a/b" into "a~01b" instead of "a~1b".
     /// </summary>
     public static string Append(string path, string segment) =>
-        $"{path}/{segment.Replace("~", "~0", StringComparison.Ordinal).Replace("/", "~1", StringComparison.Ordinal)}";
+        $"{path}/{segment.Replace("~", "~0").Replace("/", "~1")}";
 
     /// <summary>
     /// "~1" is decoded before "~0", so "~01" becomes "~1" and not "/".
     /// </summary>
     private static string Decode(string segment) =>
-        segment.Replace("~1", "/", StringComparison.Ordinal).Replace("~0", "~", StringComparison.Ordinal);
+        segment.Replace("~1", "/").Replace("~0", "~");
 
     /// <summary>
     /// NumberStyles.None rejects signs and whitespace but accepts leading zeros, so "01" selects

@@ -177,7 +177,7 @@ internal static class JsonSchemaSubsetValidator
             return;
         var valid = format.GetString() switch
         {
-            "date" => DateOnly.TryParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out _),
+            "date" => DateTime.TryParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out _),
             "email" => IsEmail(value),
             _ => true
         };

@@ -25,11 +25,24 @@ public interface IPromptComposer
 
 public sealed class PromptCatalogActionNotFoundException : Exception
 {
+    public PromptCatalogActionNotFoundException(string actionId)
+        : base($"The prompt catalog has no action '{actionId}'.")
+    {
+        ActionId = actionId;
+    }
+
     public string ActionId { get; }
 }
 
 public sealed class PromptCatalogContractNotFoundException : Exception
 {
+    public PromptCatalogContractNotFoundException(string actionId, string contractId)
+        : base($"The prompt catalog action '{actionId}' has no contract '{contractId}'.")
+    {
+        ActionId = actionId;
+        ContractId = contractId;
+    }
+
     public string ActionId { get; }
 
     public string ContractId { get; }
@@ -141,7 +154,7 @@ internal sealed class PromptCatalogRequestBuilder
             ActionId: actionId,
             ContractId: action.ContractId,
             Revision: action.Revision,
-            Input: processedInput.Clone(),
+            NormalizedInput: processedInput.Clone(),
             Instructions: BuildInstructions(fragments),
             UserInput: processedInput.GetRawText(),
             Output: new PromptOutputDefinition(

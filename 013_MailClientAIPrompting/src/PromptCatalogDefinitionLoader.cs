@@ -199,7 +199,7 @@ internal sealed class PromptCatalogDefinitionLoader
         // Line endings are normalized to "\n" and outer whitespace is trimmed, so fragment text
         // does not depend on how the file was saved. For example, "  a\r\nb\r" becomes "a\nb".
         return reader.ReadToEnd()
-            .Replace("\r\n", "\n", StringComparison.Ordinal)
+            .Replace("\r\n", "\n")
             .Replace('\r', '\n')
             .Trim();
     }

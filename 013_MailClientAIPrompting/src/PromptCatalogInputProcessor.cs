@@ -178,7 +178,7 @@ internal sealed class PromptCatalogInputProcessor(TimeProvider timeProvider)
             selectedItems, settings, settings.MinimumExcerptCharacters))
         {
             // Drop the newest messages until the rest fit at the configured lower limit.
-            selectedItems = selectedItems[..^1];
+            Array.Resize(ref selectedItems, selectedItems.Length - 1);
         }
         if (!FitsSerializedBudget(
             selectedItems, settings, settings.MinimumExcerptCharacters))
@@ -346,12 +346,12 @@ internal sealed class PromptCatalogInputProcessor(TimeProvider timeProvider)
     {
         if (sourceNode is not JsonValue value ||
             !value.TryGetValue(out string? date) ||
-            !DateOnly.TryParseExact(
+            !DateTime.TryParseExact(
                 date,
                 "yyyy-MM-dd",
                 CultureInfo.InvariantCulture,
                 DateTimeStyles.None,
-                out DateOnly parsedDate))
+                out DateTime parsedDate))
         {
             throw PromptCatalogValidation.Error(
                 "/input/parameters/reference_date",
@@ -498,9 +498,9 @@ internal sealed class PromptCatalogInputProcessor(TimeProvider timeProvider)
         if (SplitsSurrogatePair(value, suffixStart))
             suffixStart++;
         return string.Concat(
-            value.AsSpan(0, prefixLength),
+            value.Substring(0, prefixLength),
             separator,
-            value.AsSpan(suffixStart));
+            value.Substring(suffixStart));
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ public static class PromptCatalogPaths
                 Path.DirectorySeparatorChar,
                 Path.AltDirectorySeparatorChar);
         string prefix = string.Concat(
-            rootSpan,
+            rootSpan.ToString(),
             Path.DirectorySeparatorChar.ToString());
         // Resolving against the full root catches escapes that segment checks alone miss, such as
         // symbolic forms the platform expands.
@@ -43,7 +43,7 @@ public static class PromptCatalogPaths
     public static string NormalizeRelativePath(string relativePath)
     {
         if (string.IsNullOrWhiteSpace(relativePath) ||
-            Path.IsPathFullyQualified(relativePath))
+            Path.IsPathRooted(relativePath))
         {
             throw new InvalidDataException(
                 $"Unsafe prompt catalog path '{relativePath}'.");
