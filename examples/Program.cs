@@ -10,6 +10,9 @@ namespace Examples
     {
         private static readonly Dictionary<string, Action> examples = new Dictionary<string, Action>(StringComparer.OrdinalIgnoreCase)
         {
+            { "sync-crypto", SyncCryptoExample.Run },
+            { "licensing", LicensingExample.Run },
+            { "prompting", PromptingExample.Run },
         };
 
         private static int Main(string[] args)

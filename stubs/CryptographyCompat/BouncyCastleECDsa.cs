@@ -33,7 +33,15 @@ public sealed class BouncyCastleECDsa : ECDsa
     public override int KeySize
     {
         get { return KeySizeValue; }
-        set { base.KeySize = value; }
+        set
+        {
+            // A new size drops the key; the next use generates one on the matching curve.
+            if (value == KeySizeValue)
+                return;
+            base.KeySize = value;
+            _privateKey = null;
+            _publicKey = null;
+        }
     }
 
     public override byte[] SignHash(byte[] hash)
