@@ -337,7 +337,7 @@ namespace MailClient.Sync.Crypto
 
 		private UserAsymmetricKey CreateNewUserAsymmetricKey(Int32 keySizeInBits)
 		{
-			using RSA rsa = RSA.Create(keySizeInBits);
+			using RSA rsa = new RSACryptoServiceProvider(keySizeInBits);
 			Byte[] privateKey = Array.Empty<Byte>();
 			Byte[] publicKey = Array.Empty<Byte>();
 			try
