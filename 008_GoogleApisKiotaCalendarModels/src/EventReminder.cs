@@ -1,0 +1,51 @@
+using Microsoft.Kiota.Abstractions.Serialization;
+using System;
+using System.Collections.Generic;
+using System.CodeDom.Compiler;
+namespace Google.Apis.Kiota.Calendar.Models {
+    /// <summary>
+    /// One of the default reminders that the authenticated user has for a calendar.
+    /// </summary>
+    [GeneratedCode("Kiota", "1.0.0")]
+    #pragma warning disable CS1591
+    public class EventReminder : IAdditionalDataHolder, IParsable {
+        /// <summary>Stores additional data not described in the OpenAPI description found when deserializing. Can be used for serialization as well.</summary>
+        public IDictionary<string, object> AdditionalData { get; set; }
+        /// <summary>
+        /// Instantiates a new <see cref="global::Google.Apis.Kiota.Calendar.Models.EventReminder"/> and sets the default values.
+        /// </summary>
+        public EventReminder() {
+            // No member of this object is read by the client, so every field the service sends
+            // is kept in AdditionalData and written back as it came.
+            AdditionalData = new Dictionary<string, object>();
+        }
+        /// <summary>
+        /// Creates a new instance of the appropriate class based on discriminator value
+        /// </summary>
+        /// <returns>A <see cref="global::Google.Apis.Kiota.Calendar.Models.EventReminder"/></returns>
+        /// <param name="parseNode">The parse node to use to read the discriminator value and create the object</param>
+        public static global::Google.Apis.Kiota.Calendar.Models.EventReminder CreateFromDiscriminatorValue(IParseNode parseNode) {
+            // No discriminator is read, so this always returns a plain instance.
+            _ = parseNode ?? throw new ArgumentNullException(nameof(parseNode));
+            return new global::Google.Apis.Kiota.Calendar.Models.EventReminder();
+        }
+        /// <summary>
+        /// The deserialization information for the current model
+        /// </summary>
+        /// <returns>A IDictionary&lt;string, Action&lt;IParseNode&gt;&gt;</returns>
+        public virtual IDictionary<string, Action<IParseNode>> GetFieldDeserializers() {
+            // The map is empty on purpose: every member falls through to AdditionalData.
+            return new Dictionary<string, Action<IParseNode>> {
+            };
+        }
+        /// <summary>
+        /// Serializes information the current object
+        /// </summary>
+        /// <param name="writer">Serialization writer to use to serialize this model</param>
+        public virtual void Serialize(ISerializationWriter writer) {
+            _ = writer ?? throw new ArgumentNullException(nameof(writer));
+            writer.WriteAdditionalData(AdditionalData);
+        }
+    }
+}
+#pragma warning restore CS1591

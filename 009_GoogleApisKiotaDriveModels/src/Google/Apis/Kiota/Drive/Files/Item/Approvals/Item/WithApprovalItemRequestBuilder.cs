@@ -1,0 +1,171 @@
+#pragma warning disable CS0618
+using Google.Apis.Kiota.Drive.Models;
+using Google.Apis.Kiota.Models;
+using Microsoft.Kiota.Abstractions;
+using Microsoft.Kiota.Abstractions.Extensions;
+using Microsoft.Kiota.Abstractions.Serialization;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+namespace Google.Apis.Kiota.Drive.Files.Item.Approvals.Item
+{
+    /// <summary>
+    /// Builds and executes requests for operations under \files\{fileId}\approvals/{approvalId}{?%24%2Exgafv*,access_token*,alt*,callback*,fields*,key*,oauth_token*,prettyPrint*,quotaUser*,uploadType*,upload_protocol*}
+    /// </summary>
+    [global::System.CodeDom.Compiler.GeneratedCode("Kiota", "1.0.0")]
+    public partial class WithApprovalItemRequestBuilder : BaseRequestBuilder
+    {
+        /// <summary>
+        /// Instantiates a new <see cref="global::Google.Apis.Kiota.Drive.Files.Item.Approvals.Item.WithApprovalItemRequestBuilder"/> and sets the default values.
+        /// </summary>
+        /// <param name="pathParameters">Path parameters for the request</param>
+        /// <param name="requestAdapter">The request adapter to use to execute the requests.</param>
+#pragma warning disable CS8604 // Possible null reference argument.
+        public WithApprovalItemRequestBuilder(Dictionary<string, object> pathParameters, IRequestAdapter requestAdapter) : base(requestAdapter, "{+baseurl}/files/{fileId}/approvals/{approvalId}{?%24%2Exgafv*,access_token*,alt*,callback*,fields*,key*,oauth_token*,prettyPrint*,quotaUser*,uploadType*,upload_protocol*}", pathParameters)
+        {
+        }
+        /// <summary>
+        /// Instantiates a new <see cref="global::Google.Apis.Kiota.Drive.Files.Item.Approvals.Item.WithApprovalItemRequestBuilder"/> and sets the default values.
+        /// </summary>
+        /// <param name="rawUrl">The raw URL to use for the request builder.</param>
+        /// <param name="requestAdapter">The request adapter to use to execute the requests.</param>
+        public WithApprovalItemRequestBuilder(string rawUrl, IRequestAdapter requestAdapter) : base(requestAdapter, "{+baseurl}/files/{fileId}/approvals/{approvalId}{?%24%2Exgafv*,access_token*,alt*,callback*,fields*,key*,oauth_token*,prettyPrint*,quotaUser*,uploadType*,upload_protocol*}", rawUrl)
+        {
+        }
+#pragma warning restore CS8604 // Possible null reference argument.
+        /// <summary>
+        /// Gets an Approval by ID.
+        /// </summary>
+        /// <returns>A <see cref="global::Google.Apis.Kiota.Drive.Models.Approval"/></returns>
+        /// <param name="requestConfiguration">Configuration for the request such as headers, query parameters, and middleware options.</param>
+        /// <param name="cancellationToken">Cancellation token to use when cancelling requests</param>
+        /// <exception cref="global::Google.Apis.Kiota.Models.GoogleApiException">When receiving a 4XX or 5XX status code</exception>
+#if NETSTANDARD2_1_OR_GREATER || NETCOREAPP3_1_OR_GREATER
+#nullable enable
+        public async Task<global::Google.Apis.Kiota.Drive.Models.Approval?> GetAsync(Action<RequestConfiguration<global::Google.Apis.Kiota.Drive.Files.Item.Approvals.Item.WithApprovalItemRequestBuilder.WithApprovalItemRequestBuilderGetQueryParameters>>? requestConfiguration = default, CancellationToken cancellationToken = default)
+#nullable restore
+#else
+        public async Task<global::Google.Apis.Kiota.Drive.Models.Approval> GetAsync(Action<RequestConfiguration<global::Google.Apis.Kiota.Drive.Files.Item.Approvals.Item.WithApprovalItemRequestBuilder.WithApprovalItemRequestBuilderGetQueryParameters>> requestConfiguration = default, CancellationToken cancellationToken = default)
+#endif
+        {
+            var requestInfo = ToGetRequestInformation(requestConfiguration);
+            var errorMapping = new Dictionary<string, ParsableFactory<IParsable>> {
+                {"XXX", global::Google.Apis.Kiota.Models.GoogleApiException.CreateFromDiscriminatorValue},
+            };
+            return await this.RequestAdapter.SendAsync<global::Google.Apis.Kiota.Drive.Models.Approval>(requestInfo, global::Google.Apis.Kiota.Drive.Models.Approval.CreateFromDiscriminatorValue, errorMapping, cancellationToken).ConfigureAwait(false);
+        }
+        /// <summary>
+        /// Gets an Approval by ID.
+        /// </summary>
+        /// <returns>A <see cref="RequestInformation"/></returns>
+        /// <param name="requestConfiguration">Configuration for the request such as headers, query parameters, and middleware options.</param>
+        public RequestInformation ToGetRequestInformation(Action<RequestConfiguration<global::Google.Apis.Kiota.Drive.Files.Item.Approvals.Item.WithApprovalItemRequestBuilder.WithApprovalItemRequestBuilderGetQueryParameters>>? requestConfiguration = default)
+        {
+            var requestInfo = new RequestInformation(Method.GET, UrlTemplate, PathParameters);
+            requestInfo.Configure(requestConfiguration);
+            requestInfo.Headers.TryAdd("Accept", "application/json");
+            return requestInfo;
+        }
+        /// <summary>
+        /// Returns a request builder with the provided arbitrary URL. Using this method means any other path or query parameters are ignored.
+        /// </summary>
+        /// <returns>A <see cref="global::Google.Apis.Kiota.Drive.Files.Item.Approvals.Item.WithApprovalItemRequestBuilder"/></returns>
+        /// <param name="rawUrl">The raw URL to use for the request builder.</param>
+        public WithApprovalItemRequestBuilder WithUrl(string rawUrl)
+        {
+            return new global::Google.Apis.Kiota.Drive.Files.Item.Approvals.Item.WithApprovalItemRequestBuilder(rawUrl, RequestAdapter);
+        }
+        /// <summary>
+        /// Gets an Approval by ID.
+        /// </summary>
+        [global::System.CodeDom.Compiler.GeneratedCode("Kiota", "1.0.0")]
+        public partial class WithApprovalItemRequestBuilderGetQueryParameters
+        {
+            /// <summary>
+            /// OAuth access token.
+            /// </summary>
+            [QueryParameter("access_token")]
+            public string? AccessToken { get; set; }
+#nullable enable
+            /// <summary>
+            /// Data format for the response.
+            /// </summary>
+            [Obsolete("This property is deprecated, use AltAsGetAltQueryParameterType instead")]
+            [QueryParameter("alt")]
+            public string? Alt { get; set; }
+#nullable restore
+            /// <summary>
+            /// Data format for the response.
+            /// </summary>
+            [QueryParameter("alt")]
+            public global::Google.Apis.Kiota.Drive.Files.Item.Approvals.Item.GetAltQueryParameterType? AltAsGetAltQueryParameterType { get; set; }
+#nullable enable
+            /// <summary>
+            /// JSONP
+            /// </summary>
+            [QueryParameter("callback")]
+            public string? Callback { get; set; }
+            /// <summary>
+            /// Selector specifying which fields to include in a partial response.
+            /// </summary>
+            [QueryParameter("fields")]
+            public string? Fields { get; set; }
+            /// <summary>
+            /// API key. Your API key identifies your project and provides you with API access, quota, and reports. Required unless you provide an OAuth 2.0 token.
+            /// </summary>
+            [QueryParameter("key")]
+            public string? Key { get; set; }
+            /// <summary>
+            /// OAuth 2.0 token for the current user.
+            /// </summary>
+            [QueryParameter("oauth_token")]
+            public string? OauthToken { get; set; }
+#nullable restore
+#nullable enable
+#nullable restore
+            /// <summary>
+            /// Returns response with indentations and line breaks.
+            /// </summary>
+            [QueryParameter("prettyPrint")]
+            public bool? PrettyPrint { get; set; }
+            /// <summary>
+            /// Available to use for quota purposes for server-side applications. Can be any arbitrary string assigned to a user, but should not exceed 40 characters.
+            /// </summary>
+            [QueryParameter("quotaUser")]
+            public string? QuotaUser { get; set; }
+#nullable enable
+            /// <summary>
+            /// Upload protocol for media (e.g. "raw", "multipart").
+            /// </summary>
+            [QueryParameter("upload_protocol")]
+            public string? UploadProtocol { get; set; }
+            /// <summary>
+            /// Legacy upload protocol for media (e.g. "media", "multipart").
+            /// </summary>
+            [QueryParameter("uploadType")]
+            public string? UploadType { get; set; }
+            /// <summary>
+            /// V1 error format.
+            /// </summary>
+            [Obsolete("This property is deprecated, use XgafvAsGetXgafvQueryParameterType instead")]
+            [QueryParameter("%24%2Exgafv")]
+            public string? Xgafv { get; set; }
+#nullable restore
+            /// <summary>
+            /// V1 error format.
+            /// </summary>
+            [QueryParameter("%24%2Exgafv")]
+            public global::Google.Apis.Kiota.Drive.Files.Item.Approvals.Item.GetXgafvQueryParameterType? XgafvAsGetXgafvQueryParameterType { get; set; }
+        }
+        /// <summary>
+        /// Configuration for the request such as headers, query parameters, and middleware options.
+        /// </summary>
+        [Obsolete("This class is deprecated. Please use the generic RequestConfiguration class generated by the generator.")]
+        [global::System.CodeDom.Compiler.GeneratedCode("Kiota", "1.0.0")]
+        public partial class WithApprovalItemRequestBuilderGetRequestConfiguration : RequestConfiguration<global::Google.Apis.Kiota.Drive.Files.Item.Approvals.Item.WithApprovalItemRequestBuilder.WithApprovalItemRequestBuilderGetQueryParameters>
+        {
+        }
+    }
+}
+#pragma warning restore CS0618

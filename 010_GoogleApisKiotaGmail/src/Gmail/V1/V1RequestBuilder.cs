@@ -1,0 +1,42 @@
+using Microsoft.Kiota.Abstractions;
+using Microsoft.Kiota.Abstractions.Serialization;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+#pragma warning disable CS0618
+namespace Google.Apis.Kiota.Gmail.Gmail.V1
+{
+    /// <summary>
+    /// Builds and executes requests for operations under \gmail\v1
+    /// </summary>
+    [global::System.CodeDom.Compiler.GeneratedCode("Kiota", "1.0.0")]
+    public partial class V1RequestBuilder : BaseRequestBuilder
+    {
+        /// <summary>
+        /// The users property
+        /// </summary>
+        public global::Google.Apis.Kiota.Gmail.Gmail.V1.Users.UsersRequestBuilder Users
+        {
+            get => new global::Google.Apis.Kiota.Gmail.Gmail.V1.Users.UsersRequestBuilder(PathParameters, RequestAdapter);
+        }
+        /// <summary>
+        /// Instantiates a new <see cref="global::Google.Apis.Kiota.Gmail.Gmail.V1.V1RequestBuilder"/> and sets the default values.
+        /// </summary>
+        /// <param name="pathParameters">Path parameters for the request</param>
+        /// <param name="requestAdapter">The request adapter to use to execute the requests.</param>
+        public V1RequestBuilder(Dictionary<string, object> pathParameters, IRequestAdapter requestAdapter) : base(requestAdapter, "{+baseurl}/gmail/v1", pathParameters)
+        {
+        }
+        /// <summary>
+        /// Instantiates a new <see cref="global::Google.Apis.Kiota.Gmail.Gmail.V1.V1RequestBuilder"/> and sets the default values.
+        /// </summary>
+        /// <param name="rawUrl">The raw URL to use for the request builder.</param>
+        /// <param name="requestAdapter">The request adapter to use to execute the requests.</param>
+        public V1RequestBuilder(string rawUrl, IRequestAdapter requestAdapter) : base(requestAdapter, "{+baseurl}/gmail/v1", rawUrl)
+        {
+        }
+    }
+}
+#pragma warning restore CS0618
