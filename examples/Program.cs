@@ -10,6 +10,7 @@ namespace Examples
     {
         private static readonly Dictionary<string, Action> examples = new Dictionary<string, Action>(StringComparer.OrdinalIgnoreCase)
         {
+            { "kiota", KiotaExample.Run },
         };
 
         private static int Main(string[] args)
