@@ -6,5 +6,7 @@ namespace MailClient.Sync.Client.Generated.Models {
     public enum EntityType
     #pragma warning restore CS1591
     {
+        // No file of the sync client names the entity kinds, so no member is declared yet: an
+        // entityFilter read into SyncRequest parses to null, which SyncRequest treats as a full pull.
     }
 }
