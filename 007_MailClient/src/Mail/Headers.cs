@@ -1,0 +1,4 @@
+// Files of other areas name this namespace in a using directive only; it holds no types.
+namespace MailClient.Mail.Headers
+{
+}
