@@ -1011,5 +1011,37 @@ namespace MailClient.Resources
 		internal UI_base()
 		{
 		}
+
+		internal static string Attending
+		{
+			get
+			{
+				return UI_base.ResourceManager.GetString("Attending", UI_base.resourceCulture);
+			}
+		}
+
+		internal static string MaybeAttending
+		{
+			get
+			{
+				return UI_base.ResourceManager.GetString("MaybeAttending", UI_base.resourceCulture);
+			}
+		}
+
+		internal static string MenuHelpDumpHeap
+		{
+			get
+			{
+				return UI_base.ResourceManager.GetString("MenuHelpDumpHeap", UI_base.resourceCulture);
+			}
+		}
+
+		internal static string NotAttending
+		{
+			get
+			{
+				return UI_base.ResourceManager.GetString("NotAttending", UI_base.resourceCulture);
+			}
+		}
 	}
 }

@@ -1603,5 +1603,14 @@ namespace MailClient.Resources.UI {
                 return ResourceManager.GetString("YouAreNotConnectedToJabberAccount", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Flagged.
+        /// </summary>
+        internal static string Flagged {
+            get {
+                return ResourceManager.GetString("Flagged", resourceCulture);
+            }
+        }
     }
 }
