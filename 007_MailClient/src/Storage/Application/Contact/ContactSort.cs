@@ -1,4 +1,5 @@
 using MailClient.Storage.Query;
+using MailClient.Contact;
 using MailClient.Storage.Application.Folders;
 
 namespace MailClient.Storage.Application.Contact
@@ -167,6 +168,6 @@ namespace MailClient.Storage.Application.Contact
         /// is a joined id string, it orders by id text, not by category name.
         /// CategorySort.LocalizeCategories is handed to SortField alongside the expression.
         /// </summary>
-        public static readonly SortField Category = new SortField("category", "(COALESCE((SELECT group_concat(categoryId, \",\") FROM (SELECT category_index.CategoryRelations.categoryId AS categoryId FROM category_index.CategoryRelations JOIN category_index.Categories ON category_index.CategoryRelations.categoryId = category_index.Categories.id WHERE category_index.CategoryRelations.parentId = contact_index.ContactItems.id AND category_index.CategoryRelations.parentType = " + (int)EmailEventObjectType.ContactItem + " ORDER BY category_index.Categories.priority DESC, category_index.Categories.id ASC)),''))", SortField.SortOrder.Ascending, MailClient.Storage.Application.Categories.CategorySort.LocalizeCategories);
+        public static readonly SortField Category = new SortField("category", "(COALESCE((SELECT group_concat(categoryId, \",\") FROM (SELECT category_index.CategoryRelations.categoryId AS categoryId FROM category_index.CategoryRelations JOIN category_index.Categories ON category_index.CategoryRelations.categoryId = category_index.Categories.id WHERE category_index.CategoryRelations.parentId = contact_index.ContactItems.id AND category_index.CategoryRelations.parentType = " + (int)MailClient.Categories.CategoryParentTypes.Contact + " ORDER BY category_index.Categories.priority DESC, category_index.Categories.id ASC)),''))", SortField.SortOrder.Ascending, MailClient.Storage.Application.Categories.CategorySort.LocalizeCategories);
 	}
 }

@@ -189,7 +189,7 @@ namespace MailClient.Storage.Application.Mail
 
 							if (Folder != null && folder.MailItems.ItemSynchronizer != null)
 							{
-								folder.MailItems.ItemSynchronizer.Modify(Folder, new RepositoryItemPair <IMailRepositoryItem>[] { actionPair }, "flags");
+								folder.MailItems.ItemSynchronizer.Modify(Folder, new RepositoryItemPair <IMailRepositoryItem>[] { actionPair }, new string[] { "flags" });
 							}
 						}
 					}
@@ -565,7 +565,7 @@ namespace MailClient.Storage.Application.Mail
 
 				// The relation item is rebound to the stored relation returned by the data object
 				// and parented to this mail.
-				foreach (Data.CategoryRelation newRelation in this.dataObject.AddCategoryRelation(item.dataObject))
+				foreach (Data.CategoryRelation newRelation in this.dataObject.AddCategoryRelation(new Data.CategoryRelation[] { item.dataObject }))
 				{
 					item.dataObject = newRelation;
 					item.parentItem = this;
@@ -583,7 +583,7 @@ namespace MailClient.Storage.Application.Mail
 			{
 				CategoryRelationItem<MailItem, IMailRepositoryItem> item = action.UpdatedObject as CategoryRelationItem<MailItem, IMailRepositoryItem>;
 
-				this.dataObject.RemoveCategoryRelation(item.dataObject);
+				this.dataObject.RemoveCategoryRelation(new Data.CategoryRelation[] { item.dataObject });
 
 				// The relations collection is notified only if it has been created already.
 				if (categoryRelations != null)

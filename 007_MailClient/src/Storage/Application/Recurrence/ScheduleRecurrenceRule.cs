@@ -100,8 +100,8 @@ namespace MailClient.Storage.Application.Recurrence
 
                     // Frequency None is the only value that makes the item a plain one; any other
                     // frequency makes it recurring.
-                    var newType = (value == RecurrenceFrequency.None ?
-                        RecurringItemType.Normal : RecurringItemType.Recurring);
+                    var newType = (value == RecurrenceFrequency.NoRecurrence ?
+                        RecurringItemType.Single : RecurringItemType.Recurring);
                     // Type is rewritten and reported only when the frequency crosses between None
                     // and a real value. A change such as Daily to Weekly leaves Type alone and
                     // reports only "frequency".
@@ -113,7 +113,7 @@ namespace MailClient.Storage.Application.Recurrence
                         // When an item stops recurring, its own Start and End are set from the
                         // rule, so the single event keeps the slot of the series. For example, a
                         // start of 09:00 with a duration of 1:30 gives Start 09:00 and End 10:30.
-                        if (newType == RecurringItemType.Normal)
+                        if (newType == RecurringItemType.Single)
                         {
                             // Make start and end the same as recurrence start and end
                             parentItem.DataObject.Start = RecurrenceStart;

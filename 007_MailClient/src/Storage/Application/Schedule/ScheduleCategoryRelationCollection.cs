@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MailClient.Categories;
 using MailClient.Storage.Application.Categories;
 using MailClient.Storage.Data;
 

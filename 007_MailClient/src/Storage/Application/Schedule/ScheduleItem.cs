@@ -517,7 +517,7 @@ namespace MailClient.Storage.Application.Schedule
             {
                 if (parentItem != null)
                 {
-                    if (dataObject == null || dataObject.Transparency == ScheduleTransparency.Default)
+                    if (dataObject == null || dataObject.Transparency == ScheduleTransparency.None)
                     {
                         return parentItem.dataObject.Transparency;
                     }
@@ -1220,7 +1220,7 @@ namespace MailClient.Storage.Application.Schedule
             }
             set
             {
-                if (recurrence != null && recurrence.Frequency != RecurrenceFrequency.None)
+                if (recurrence != null && recurrence.Frequency != RecurrenceFrequency.NoRecurrence)
                 {
                     throw new InvalidOperationException(MailClient.Resources.Storage.Application.Schedule.CannotSetStartOfARecurring2);
                 }
@@ -1260,7 +1260,7 @@ namespace MailClient.Storage.Application.Schedule
             }
             set
             {
-                if (recurrence != null && recurrence.Frequency != RecurrenceFrequency.None)
+                if (recurrence != null && recurrence.Frequency != RecurrenceFrequency.NoRecurrence)
                 {
                     throw new InvalidOperationException(MailClient.Resources.Storage.Application.Schedule.CannotSetStartOfARecurring2);
                 }
@@ -2412,7 +2412,7 @@ namespace MailClient.Storage.Application.Schedule
                         null, //organizerAddress
                         null, //class
                         null, //categories
-                        ScheduleTransparency.Default, //transparency
+                        ScheduleTransparency.None, //transparency
                         new TimeSpan(0), //reminderAdvance
                         DateTime.MinValue, //nextReminder
                         0, //percentCompleted - not supported

@@ -14,6 +14,7 @@ namespace MailClient.Storage.Application.Task
     using MailClient.TimeZone;
     using MailClient.Storage.Application.Schedule;
     using TimeZoneInfo = MailClient.TimeZone.TimeZoneInfo;
+    using Folder = MailClient.Storage.Application.Folder;
     
     /// <summary>
     /// Task stored in a folder, or one occurrence of a recurring task when built with a parent item

@@ -262,7 +262,7 @@ namespace MailClient.Storage.Data.SQLite
     {
       // Colours are stored as 24-bit RGB, so the alpha byte is forced back to opaque on load: a
       // stored 0x3366CC becomes 0xFF3366CC (OR with -16777216, which is 0xFF000000 as an int).
-      return (ICategoryRepositoryItem) new DbCategoryRepositoryItem((ulong) reader.GetInt64(this.ordinalId), (ICategoryRepository) this, (CategoryObjectFlags) reader.GetInt64(this.ordinalFlags), reader.GetString(this.ordinalName), reader.GetString(this.ordinalFixedName), new ColorPreset(Color.FromArgb(reader.GetInt32(this.ordinalColor) | -16777216)), reader.GetInt32(this.ordinalPriority));
+      return (ICategoryRepositoryItem) new DbCategoryRepositoryItem((ulong) reader.GetInt64(this.ordinalId), this, (CategoryObjectFlags) reader.GetInt64(this.ordinalFlags), reader.GetString(this.ordinalName), reader.GetString(this.ordinalFixedName), new ColorPreset(Color.FromArgb(reader.GetInt32(this.ordinalColor) | -16777216)), reader.GetInt32(this.ordinalPriority));
     }
 
     protected override ICategoryRepositoryItem Store(ICategoryRepositoryItem item)
@@ -277,7 +277,7 @@ namespace MailClient.Storage.Data.SQLite
       MailClient.Db.Database.AddParameter(this.addCommand, "@flags", (object) (long) item.Flags);
       MailClient.Db.Database.AddParameter(this.addCommand, "@priority", (object) item.Priority);
       ulong oid = (ulong) (long) this.addCommand.ExecuteScalar();
-      return (ICategoryRepositoryItem) new DbCategoryRepositoryItem(oid, (ICategoryRepository) this, item);
+      return (ICategoryRepositoryItem) new DbCategoryRepositoryItem(oid, this, item);
     }
 
     /// <summary>

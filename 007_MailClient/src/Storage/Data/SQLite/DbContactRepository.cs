@@ -1753,7 +1753,7 @@ namespace MailClient.Storage.Data.SQLite
 				{
 					// "folderFlags" is turned into a flags query on the folders table, and
 					// contacts are matched by the folder they are in.
-					string folderQuery = Query.Db.QueryProcessor.ConvertQuery(new FieldQuery("flags", fieldQuery.Value as string, fieldQuery.Match));
+					string folderQuery = Query.Db.QueryProcessor.ConvertQuery(new FieldQuery("flags", fieldQuery.Value as string, fieldQuery.Match), null, null);
 					string folderFlags = (fieldQuery.Value as string).Replace("\"", "");
 
 					// We are looking for all contacs in folders where flags are set

@@ -6,7 +6,6 @@ using System.Data.Common;
 using MailClient.Db;
 using MailClient.Storage.Protocols;
 using MailClient.Storage.Query;
-using MailClient.Storage.Collections;
 
 namespace MailClient.Storage.Data.SQLite
 {

@@ -4,6 +4,7 @@ using System.Data;
 using MailClient.Db;
 using MailClient.IM;
 using MailClient.Storage.Application;
+using PrivacyList = MailClient.Storage.Application.PrivacyList;
 
 namespace MailClient.Storage.Data.SQLite
 {

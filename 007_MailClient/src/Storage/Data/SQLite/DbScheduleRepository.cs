@@ -11,7 +11,6 @@ using MailClient.Schedule;
 using MailClient.Schedule.Attendee;
 using MailClient.Schedule.Recurrence;
 using MailClient.Storage.Application.TimeZone;
-using MailClient.Storage.Data.SQLite.Category;
 using MailClient.Storage.Query;
 using MailClient.Storage.Query.Db;
 using MailClient.TimeZone;
@@ -301,7 +300,7 @@ namespace MailClient.Storage.Data.SQLite
 			{
 				DateTime recurrenceStart = reader.IsDBNull(ordinalRecurrenceStart) ? DateTime.MinValue : reader.GetDateTime(ordinalRecurrenceStart);
 				TimeSpan recurrenceDuration = reader.IsDBNull(ordinalRecurrenceDuration) ? TimeSpan.Zero : new TimeSpan(reader.GetInt64(ordinalRecurrenceDuration));
-				RecurrenceFrequency frequency = reader.IsDBNull(ordinalFrequency) ? RecurrenceFrequency.None : (RecurrenceFrequency)reader.GetInt64(ordinalFrequency);
+				RecurrenceFrequency frequency = reader.IsDBNull(ordinalFrequency) ? RecurrenceFrequency.NoRecurrence : (RecurrenceFrequency)reader.GetInt64(ordinalFrequency);
 				DateTime until = reader.IsDBNull(ordinalUntil) ? DateTime.MaxValue : reader.GetDateTime(ordinalUntil);
 				int count = reader.IsDBNull(ordinalCount) ? int.MaxValue : (int)reader.GetInt64(ordinalCount);
 				int interval = reader.IsDBNull(ordinalInterval) ? 1 : (int)reader.GetInt64(ordinalInterval);
