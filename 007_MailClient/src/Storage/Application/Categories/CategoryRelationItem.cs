@@ -7,6 +7,7 @@ using MailClient.Storage.Query;
 using MailClient.Utils;
 using MailClient.Structures;
 using MailClient.Storage.Data;
+using CategoryRelation = MailClient.Storage.Data.CategoryRelation;
 using MailClient.Storage.Data.Collections;
 using MailClient.Storage.Application.MailMessage;
 using MailClient.Categories;

@@ -128,7 +128,7 @@ namespace MailClient.Storage.Application.Contact
         public static readonly SortField MSN = new SortField("uin", "(COALESCE((SELECT lower(\"uin\") FROM \"ContactIM\" WHERE \"parentId\"=\"ContactItems\".\"id\" AND \"imType\"=" + (int)IMType.MSN + "),''))", SortField.SortOrder.Ascending);
         public static readonly SortField Skype = new SortField("uin", "(COALESCE((SELECT lower(\"uin\") FROM \"ContactIM\" WHERE \"parentId\"=\"ContactItems\".\"id\" AND \"imType\"=" + (int)IMType.Skype + "),''))", SortField.SortOrder.Ascending);
         public static readonly SortField Yahoo = new SortField("uin", "(COALESCE((SELECT lower(\"uin\") FROM \"ContactIM\" WHERE \"parentId\"=\"ContactItems\".\"id\" AND \"imType\"=" + (int)IMType.Yahoo + "),''))", SortField.SortOrder.Ascending);
-        public static readonly SortField OtherIM = new SortField("uin", "(COALESCE((SELECT lower(\"uin\") FROM \"ContactIM\" WHERE \"parentId\"=\"ContactItems\".\"id\" AND \"imType\"=" + (int)IMType.Other + "),''))", SortField.SortOrder.Ascending);
+        public static readonly SortField OtherIM = new SortField("uin", "(COALESCE((SELECT lower(\"uin\") FROM \"ContactIM\" WHERE \"parentId\"=\"ContactItems\".\"id\" AND \"imType\"=" + (int)IMType.Unknown + "),''))", SortField.SortOrder.Ascending);
 
         /// <summary>
         /// Web addresses are stored in ContactHomepages and told apart by purpose slot, including

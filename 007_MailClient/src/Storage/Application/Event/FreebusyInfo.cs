@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using MailClient.Schedule;
 using MailClient.Schedule.Recurrence;
 using MailClient.Schedule.Freebusy;
 using MailClient.Storage.Query;

@@ -12,6 +12,7 @@ using MailClient.Utils;
 using System.IO;
 using MailClient.Storage.Synchronization;
 using MailClient.Categories;
+using CategoryRelation = MailClient.Storage.Data.CategoryRelation;
 
 namespace MailClient.Storage.Application.Mail
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using MailClient.Categories;
 using MailClient.Storage.Application.Categories;
 using MailClient.Storage.Data;
+using CategoryRelation = MailClient.Storage.Data.CategoryRelation;
 
 namespace MailClient.Storage.Application.Schedule
 {
