@@ -10,7 +10,6 @@ namespace MailClient.Storage.Application.Task
     using MailClient.Storage.Query;
     using MailClient.Attachments;
     using MailClient.Storage.Data.Providers.SQLite;
-    using MailClient.Schedule.Calendar;
     using MailClient.TimeZone;
     using MailClient.Storage.Application.Schedule;
     using TimeZoneInfo = MailClient.TimeZone.TimeZoneInfo;
