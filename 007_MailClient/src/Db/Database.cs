@@ -9,9 +9,10 @@ namespace MailClient.Db
 {
 	/// <summary>
 	/// The local database of the profile: one SQLite file "&lt;name&gt;.dat" per database in the
-	/// folder named by the DBLocation setting (which ends with a path separator). Every connection
-	/// opens "main"; the repositories attach the other files. The first access creates the schema
-	/// of a new profile. Dates are stored as ticks, so queries compare them as numbers.
+	/// folder named by the DBLocation setting (which ends with a path separator). The helpers of
+	/// this class work on "main.dat"; each repository opens connections of its own and attaches the
+	/// files it uses, so that its transactions lock only those files. The first access creates the
+	/// schema of a new profile. Dates are stored as ticks, so queries compare them as numbers.
 	/// </summary>
 	public class Database
 	{
@@ -48,7 +49,7 @@ namespace MailClient.Db
 
 			Directory.CreateDirectory(location);
 			this.location = location;
-			this.connection = OpenConnection(null);
+			this.connection = OpenConnection("main");
 
 			CreateSchema();
 		}
@@ -127,13 +128,14 @@ namespace MailClient.Db
 		}
 
 		/// <summary>
-		/// Opens a new connection to a database of the profile; null names the main database.
-		/// The caller closes it.
+		/// Opens a new connection to a database of the profile. With null the connection opens an
+		/// empty database in memory, to which the caller attaches the files it works on (a
+		/// transaction then locks only those). The caller closes it.
 		/// </summary>
 		public IDbConnection OpenConnection(string name)
 		{
 			SqliteConnectionStringBuilder builder = new SqliteConnectionStringBuilder();
-			builder.DataSource = location + (name ?? "main") + ".dat";
+			builder.DataSource = name == null ? ":memory:" : location + name + ".dat";
 			builder.DateTimeFormat = SQLiteDateFormats.Ticks;
 
 			IDbConnection result = new SqliteConnection(builder.ConnectionString);
@@ -147,7 +149,7 @@ namespace MailClient.Db
 		/// </summary>
 		public IDbConnection GetOpenedConnection(bool newConnection)
 		{
-			return newConnection ? OpenConnection(null) : connection;
+			return newConnection ? OpenConnection("main") : connection;
 		}
 
 		/// <summary>
