@@ -11,7 +11,6 @@ using MailClient.AppLinks;
 using MailClient.Common;
 using MailClient.Interop.MailClientApplication;
 using MailClient.Utils;
-using MailClient.Utils.Text;
 using MailClient.Utils.Threading;
 using UserNotifications;
 

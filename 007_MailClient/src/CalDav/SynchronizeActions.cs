@@ -9,6 +9,7 @@ namespace MailClient.CalDav
     [Flags]
     internal enum SynchronizeActions
     {
+        None = 0,
         CreateFolder = 1,
         UploadItems = 2,
         SynchronizeItems = 4,

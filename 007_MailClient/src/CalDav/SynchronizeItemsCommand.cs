@@ -220,7 +220,7 @@ namespace MailClient.CalDav
 					}
 				}
 			}
-			catch (Exception e)
+			catch (System.Exception e)
 			{
 				// Any failure ends the sync and is rethrown with the full exception text. In that
 				// case the summary caption below is not set.

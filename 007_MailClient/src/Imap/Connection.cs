@@ -8,7 +8,6 @@ using System.Threading;
 using MailClient.Utils;
 using MailClient.Resources;
 using Protocols = MailClient.Resources.Protocols;
-using MailClient.MailExceptions;
 using MailClient.Imap.Base;
 using MailClient.Accounts;
 using MailClient.UI;

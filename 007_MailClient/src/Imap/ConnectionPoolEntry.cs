@@ -3,8 +3,8 @@ using System.Threading;
 using System.Windows.Forms;
 using MailClient.Accounts;
 using MailClient.Commands;
-using MailClient.Exceptions;
 using MailClient.Imap.Base;
+using Command = MailClient.Imap.Base.Command;
 using MailClient.Resources.Protocols;
 using MailClient.Sasl;
 using MailClient.Sasl.Mechanisms;
@@ -201,7 +201,7 @@ namespace MailClient.Imap
 
 		public void Connect()
 		{
-			if (connection.ConnectionState == ConnectionState.Closed)
+			if (connection.ConnectionState == ConnectionState.Disconnected)
 			{
 				Reconnect();
 			}
@@ -379,7 +379,7 @@ namespace MailClient.Imap
 				// Capabilities from an earlier session must not be trusted.
 				gotCapabilities = false;
 
-				if (connection.ConnectionState == ConnectionState.Closed)
+				if (connection.ConnectionState == ConnectionState.Disconnected)
 				{
 					if (noReconnect)
 					{

@@ -19,7 +19,7 @@ namespace MailClient.Imap
 	public class ImapException: OperationException
 	{
 		public ImapException(string message): base(message) {}
-		public ImapException(string message, Exception innerException) : base(message, innerException) {}
+		public ImapException(string message, MailExceptions.Exception innerException) : base(message, innerException) {}
 		public ImapException(string message, string serverMessage): base(message, serverMessage) {}
 		public ImapException(IAccount account, string message) : base(account, message) {}
 		public ImapException(IAccount account, string message, string serverMessage) : base(account, message, serverMessage) {}

@@ -843,7 +843,7 @@ namespace MailClient.Jabber
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="ex">Exception response.</param>
-        void jabberClient_OnError(object sender, Exception ex)
+        void jabberClient_OnError(object sender, System.Exception ex)
         {
             Marshaling.SafeBeginInvoke(this.invokeControl, delegate() 
             {

@@ -37,11 +37,11 @@ internal static partial class McpUtils
 	/// </summary>
 	private const int MaxUnixSocketPathLength = 104;
 
-	[LibraryImport("/usr/lib/libSystem.B.dylib", EntryPoint = "confstr")]
-	private static partial nuint Confstr(int name, nint buffer, nuint length);
+	[DllImport("/usr/lib/libSystem.B.dylib", EntryPoint = "confstr")]
+	private static extern nuint Confstr(int name, nint buffer, nuint length);
 
-	[LibraryImport("/usr/lib/libSystem.B.dylib", EntryPoint = "confstr")]
-	private static partial nuint Confstr(int name, [Out] byte[]? buffer, nuint length);
+	[DllImport("/usr/lib/libSystem.B.dylib", EntryPoint = "confstr")]
+	private static extern nuint Confstr(int name, [Out] byte[]? buffer, nuint length);
 
 	/// <summary>
 	/// Returns the transport socket path for a database location: a name hashed from the location inside macOS's
@@ -225,7 +225,7 @@ internal static partial class McpUtils
 
 		string temporaryDirectory = Encoding.UTF8.GetString(buffer, 0, buffer.Length - 1);
 
-		if (!Path.IsPathFullyQualified(temporaryDirectory))
+		if (!Path.IsPathRooted(temporaryDirectory))
 		{
 			throw new InvalidOperationException("Cannot resolve the macOS per-user temporary directory.");
 		}

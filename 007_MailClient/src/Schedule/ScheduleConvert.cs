@@ -240,7 +240,7 @@ namespace MailClient.Schedule
 				foreach (IAttachment attach in attachments) {
 					// Must have the same type.
 					if (attach.AttachmentType == attachment.AttachmentType) {
-						if (attach.AttachmentType == AttachmentType.Uri) {
+						if (attach.AttachmentType == AttachmentType.Reference) {
 							// URI attachment is equal in case it has the same URI value.
 							if (attach.ReferenceUri == attachment.ReferenceUri) {
 								a = attach;

@@ -43,10 +43,10 @@ namespace MailClient.UI
 			CertUNTRUSTEDCA					= 0x800B0112,
 		};
 
-		Settings settings;
+		Settings.Settings settings;
 		Dictionary<string, bool> perSessionPolicy;
 
-		public CertificatePolicyManager(Settings settings)
+		public CertificatePolicyManager(Settings.Settings settings)
 		{
 			this.settings = settings;
 			this.perSessionPolicy = new Dictionary<string, bool>();

@@ -36,7 +36,6 @@ using MailClient.Utils.Environment;
 using MailClient.Utils.IO;
 using MailClient.Utils.Json;
 using MailClient.Utils.Network;
-using MailClient.Utils.Text;
 using MailClient.WindowManagement;
 using Microsoft.Extensions.DependencyInjection;
 using ServiceManagement;
@@ -516,7 +515,7 @@ namespace MailClient.Utils
 			var r = b.ResourcePath.EnsureNotNull();
 			// A relative name is checked as Contents/Resources/<name> in the signature manifest.
 			// An absolute path inside the bundle is made relative to Contents.
-			var relativeFrom = !Path.IsPathFullyQualified(fileName);
+			var relativeFrom = !Path.IsPathRooted(fileName);
 			if (relativeFrom || fileName.StartsWith(r, StringComparison.OrdinalIgnoreCase))
 			{
 				var relativePath = relativeFrom ? Path.Combine("Resources", fileName) : fileName.Substring(Path.Combine(b.BundlePath, "Contents").Length).TrimStart(Path.DirectorySeparatorChar);

@@ -39,8 +39,8 @@ namespace MailClient.Utils {
 		/// executable.
 		/// </summary>
 		public void PlaySound() {
-			if (Settings.Instance.GetBoolValue("PlaySound", true))
-				this.playSound(Settings.Instance.GetValue("NotifySoundFilename", Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + @"\sound\new_mail.wav"));
+			if (Settings.Settings.Instance.GetBoolValue("PlaySound", true))
+				this.playSound(Settings.Settings.Instance.GetValue("NotifySoundFilename", Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + @"\sound\new_mail.wav"));
 		}
 		
 		void playSound(string filename)
@@ -70,7 +70,7 @@ namespace MailClient.Utils {
 				}
 			catch
 				{
-				UI.GUIStatus.Instance.AddAction("Sound Alert", Resources.UI.Forms.CanTPlaySound);
+				MailClient.UI.GUIStatus.Instance.AddAction("Sound Alert", Resources.UI.Forms.CanTPlaySound);
 				SystemSounds.Exclamation.Play();
 				}
 			}

@@ -6,7 +6,6 @@ using MailClient.Storage;
 using MailClient.Storage.Application;
 using MailClient.Storage.Application.Mail;
 
-using MailExceptions = MailClient.Exceptions;
 
 namespace MailClient.Filters.Sieve
 {

@@ -260,7 +260,7 @@ namespace MailClient.Mac.Scripting
         }
 
         static void ObservedAccounts_CollectionChanged(object? sender,
-            MailClient.Collections.NotifyCollectionChangedEventArgs<MailClient.Accounts.IAccount> e)
+            MailClient.Storage.NotifyCollectionChangedEventArgs<MailClient.Accounts.IAccount> e)
         {
             // Added accounts may contain their own account lists. Subscribing to them recursively
             // means changes deep in the tree also refresh the wrappers.

@@ -204,10 +204,10 @@ namespace MailClient.Protocols.Jabber {
 					filename = filename.Substring(0, filename.IndexOf("?"));
 				filename = Path.GetFileName(filename);
 
-				string directory = Settings.Instance.GetValue("IncomingFilesDir", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Downloaded Files"));
+				string directory = Settings.Settings.Instance.GetValue("IncomingFilesDir", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Downloaded Files"));
 
 				// automatically accepts / rejects files
-				if (Settings.Instance.GetBoolValue("AutoAcceptIncomingFiles", false) && !string.IsNullOrEmpty(directory)) {
+				if (Settings.Settings.Instance.GetBoolValue("AutoAcceptIncomingFiles", false) && !string.IsNullOrEmpty(directory)) {
 					// we're being nice -> accept the file
 					StartReceivingFile(filename, Path.Combine(directory, filename), iq);
 				} else {

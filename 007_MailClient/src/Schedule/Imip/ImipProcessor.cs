@@ -179,7 +179,7 @@ namespace MailClient.Schedule.Imip
                 mailAccount.GetSpecialFolder(SpecialFolderType.Outbox).MailItems.Add(mail);
                 // The mail is already in the outbox; when immediate sending is off it just waits
                 // there.
-                if (Settings.Instance.GetBoolValue("SendImmediately", true))
+                if (Settings.Settings.Instance.GetBoolValue("SendImmediately", true))
                 {
                     // A deleted account throws after its mail was queued, so the message stays in
                     // the outbox unsent.
@@ -193,7 +193,7 @@ namespace MailClient.Schedule.Imip
             {
                 var mail = CreateOrganizerMail(calendar, action.CalendarUser, mailAccount);
                 mailAccount.GetSpecialFolder(SpecialFolderType.Outbox).MailItems.Add(mail);
-                if (Settings.Instance.GetBoolValue("SendImmediately", true))
+                if (Settings.Settings.Instance.GetBoolValue("SendImmediately", true))
                 {
                     if (!(mailAccount.Configuration as AccountConfiguration).Deleted)
                         mailAccount.SendAsync();
@@ -207,7 +207,7 @@ namespace MailClient.Schedule.Imip
             {
                 var mail = CreateAttendeeMail(calendar, mailAccount);
                 mailAccount.GetSpecialFolder(SpecialFolderType.Outbox).MailItems.Add(mail);
-                if (Settings.Instance.GetBoolValue("SendImmediately", true))
+                if (Settings.Settings.Instance.GetBoolValue("SendImmediately", true))
                 {
                     if (!(mailAccount.Configuration as AccountConfiguration).Deleted)
                         mailAccount.SendAsync();

@@ -9,7 +9,6 @@ using MailClient.Storage.Data;
 using MailClient.Storage.Query;
 using MailClient.Storage.Synchronization;
 using System.Globalization;
-using MailExceptions = MailClient.Exceptions;
 
 namespace MailClient.Storage.Application
 {

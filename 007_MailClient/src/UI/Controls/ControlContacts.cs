@@ -1307,7 +1307,7 @@ namespace MailClient.UI.Controls
             if (!UIUtils.DesignMode)
             {
                 DataGrid.BindingFontColorSelectionProperty = "Categories.PrimaryCategoryColor";
-                DataGrid.UseBindingFontColorSelection = Settings.Instance.GetBoolValue("UseCategoryColorsForLists", true);
+                DataGrid.UseBindingFontColorSelection = Settings.Settings.Instance.GetBoolValue("UseCategoryColorsForLists", true);
             }
             // The Categorize menu acts on this control, which supplies the items through
             // ICategoryGroupEditable.

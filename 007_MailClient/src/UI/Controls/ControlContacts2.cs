@@ -107,10 +107,10 @@ namespace MailClient.UI.Controls {
 					this.sortByOnlineStatus = value;
 					
 					if (this.sortByOnlineStatus) {
-						Settings.Instance.SetValue("ContactListSortStyle", "byonlinestatus");
+						Settings.Settings.Instance.SetValue("ContactListSortStyle", "byonlinestatus");
 					}
 					else {
-						Settings.Instance.SetValue("ContactListSortStyle", "alphabetically");
+						Settings.Settings.Instance.SetValue("ContactListSortStyle", "alphabetically");
 					}
 
 					lock (contactListLocker) {
@@ -147,7 +147,7 @@ namespace MailClient.UI.Controls {
 
 			// Settings are not read in the designer.
 			if (!UIUtils.DesignMode) {
-				sortByOnlineStatus = (Settings.Instance.GetValue("ContactListSortStyle", "Alphabetically") == "alphabetically" ? false : true);
+				sortByOnlineStatus = (Settings.Settings.Instance.GetValue("ContactListSortStyle", "Alphabetically") == "alphabetically" ? false : true);
 			}
 		}
 
@@ -1183,7 +1183,7 @@ namespace MailClient.UI.Controls {
 				// installed. Otherwise it counts as non-Skype. A contact with no IM entries sets
 				// neither flag and gets no IM items.
 				foreach (IContactIM im in contact.InstantMessengers) {
-					if (im.IMType == IMType.Skype && Settings.Instance.GetBoolValue("UseSkypeInterop", true) && SkypeListener.Instance.SkypeInstalled) {
+					if (im.IMType == IMType.Skype && Settings.Settings.Instance.GetBoolValue("UseSkypeInterop", true) && SkypeListener.Instance.SkypeInstalled) {
 						isSkypeContact = true;
 					}
 					else {

@@ -324,7 +324,7 @@ namespace MailClient.UI.Controls
 
                 // The stored setting is 0-based from Monday. Adding 1 maps it onto DayOfWeek; for
                 // example, 0 gives 1, which is Monday, and 6 gives 7, which wraps to Sunday.
-                int firstDayOfWeek = Settings.Instance.GetIntValue("CalendarFirstDayOfWeek", 0) + 1;
+                int firstDayOfWeek = Settings.Settings.Instance.GetIntValue("CalendarFirstDayOfWeek", 0) + 1;
 
                 return (firstDayOfWeek == 7 ? DayOfWeek.Sunday : (DayOfWeek)firstDayOfWeek);
             }
@@ -505,7 +505,7 @@ namespace MailClient.UI.Controls
             // called in the designer.
             if (!UIUtils.DesignMode)
             {
-                weatherProvider = new AccuWeatherProvider(Settings.Instance.GetBoolValue("UseCelsiusWeatherFormat", false) ?
+                weatherProvider = new AccuWeatherProvider(Settings.Settings.Instance.GetBoolValue("UseCelsiusWeatherFormat", false) ?
                                     AccuWeatherProvider.TemperatureFormat.Celsius : AccuWeatherProvider.TemperatureFormat.Farenheit);
                 weatherProvider.GetWeatherCompleted += weatherProvider_GetWeatherCompleted;
                 weatherProvider.IPCityLookupCompleted += weatherProvider_IPCityLookupCompleted;
@@ -696,7 +696,7 @@ namespace MailClient.UI.Controls
                 }
                 else
                 {
-                    workDays[(day + 1) % 7] = Settings.Instance.GetBoolValue("CalendarWorkDay" + (day + 1).ToString(), isWorkDay);
+                    workDays[(day + 1) % 7] = Settings.Settings.Instance.GetBoolValue("CalendarWorkDay" + (day + 1).ToString(), isWorkDay);
                 }
             }
         }
@@ -922,15 +922,15 @@ namespace MailClient.UI.Controls
         }
 
         /// <summary>
-        /// Replace and Refresh are forwarded only as refreshes of NewItems. Any other action is
+        /// Replace and Change are forwarded only as refreshes of NewItems. Any other action is
         /// split into a removal of OldItems followed by an addition of NewItems.
         /// </summary>
-        void cachedEvents_CollectionChanged(object sender, Collections.NotifyCollectionChangedEventArgs<EventItem> e)
+        void cachedEvents_CollectionChanged(object sender, Storage.NotifyCollectionChangedEventArgs<EventItem> e)
         {
             switch (e.Action)
             {
-                case Collections.NotifyCollectionChangedAction.Refresh:
-                case Collections.NotifyCollectionChangedAction.Replace:
+                case Storage.NotifyCollectionChangedAction.Change:
+                case Storage.NotifyCollectionChangedAction.Replace:
                     OnRefreshItems(new ItemEventArgs<EventItem>(e.NewItems));
                     break;
                 default:
@@ -1347,7 +1347,7 @@ namespace MailClient.UI.Controls
             // on the selected date. The setting must be in H:mm format, or ParseExact throws.
             if (activeView.SelectedDateTimeByRightClick <= DateTime.MinValue)
             {
-                DateTime startTime = DateTime.ParseExact(Settings.Instance.GetValue("WorkDayStart", "8:00"), "H:mm", System.Globalization.CultureInfo.InvariantCulture);
+                DateTime startTime = DateTime.ParseExact(Settings.Settings.Instance.GetValue("WorkDayStart", "8:00"), "H:mm", System.Globalization.CultureInfo.InvariantCulture);
                 dateTimeStart = new DateTime(SelectedDate.Year, SelectedDate.Month, SelectedDate.Day, startTime.Hour, startTime.Minute, startTime.Second);
             }
             else
@@ -1845,10 +1845,10 @@ namespace MailClient.UI.Controls
         /// </summary>
         public void RefreshWeather()
         {
-            weatherProvider.Format = Settings.Instance.GetBoolValue("UseCelsiusWeatherFormat", false) ?
+            weatherProvider.Format = Settings.Settings.Instance.GetBoolValue("UseCelsiusWeatherFormat", false) ?
                                         AccuWeatherProvider.TemperatureFormat.Celsius : AccuWeatherProvider.TemperatureFormat.Farenheit;
 
-            string locationCode = Settings.Instance.GetValue("AccuWeatherLocationCode", string.Empty);
+            string locationCode = Settings.Settings.Instance.GetValue("AccuWeatherLocationCode", string.Empty);
             if (locationCode != string.Empty)
             {
                 weatherProvider.GetWeather(locationCode);
@@ -1865,9 +1865,9 @@ namespace MailClient.UI.Controls
             // prevents RefreshWeather from repeating the IP lookup in a loop.
             if ((e.Error == null) && (e.City != null) && (e.City.Code != string.Empty))
             {
-                Settings.Instance.SetValue("AccuWeatherLocationCity", e.City.CityName);
-                Settings.Instance.SetValue("AccuWeatherLocationState", e.City.State);
-                Settings.Instance.SetValue("AccuWeatherLocationCode", e.City.Code);
+                Settings.Settings.Instance.SetValue("AccuWeatherLocationCity", e.City.CityName);
+                Settings.Settings.Instance.SetValue("AccuWeatherLocationState", e.City.State);
+                Settings.Settings.Instance.SetValue("AccuWeatherLocationCode", e.City.Code);
 
                 RefreshWeather();
             }

@@ -996,7 +996,7 @@ namespace MailClient.UI.Controls
 					td.MainIcon = MessageBoxIcon.Question;
 				}
 				
-				if (Settings.Instance.GetBoolValue("AskBeforeDeletingFolder", true))
+				if (Settings.Settings.Instance.GetBoolValue("AskBeforeDeletingFolder", true))
 				{
 					td.WindowTitle = Resources.UI.Controls_base.DeleteFolder;
 					td.CommonButtons = TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No;
@@ -1011,7 +1011,7 @@ namespace MailClient.UI.Controls
 
 					// The "don't ask again" choice is saved only after the user confirmed with
 					// Yes.
-					Settings.Instance.SetBoolValue("AskBeforeDeletingFolder", !td.VerificationFlagChecked);
+					Settings.Settings.Instance.SetBoolValue("AskBeforeDeletingFolder", !td.VerificationFlagChecked);
 				}
 
 				try
@@ -1976,7 +1976,7 @@ namespace MailClient.UI.Controls
 				}
 				else
 				  expandPaths = new List<string>(
-				  Settings.Instance.GetValue(settingsKey, String.Empty).Split(new char[]{'\n'}, StringSplitOptions.RemoveEmptyEntries));
+				  Settings.Settings.Instance.GetValue(settingsKey, String.Empty).Split(new char[]{'\n'}, StringSplitOptions.RemoveEmptyEntries));
                 
 				if (String.IsNullOrEmpty(SettingsKeyChecked))
 				{
@@ -1984,7 +1984,7 @@ namespace MailClient.UI.Controls
 				}
 				else
 				  checkedPaths = new List<string>(
-				  Settings.Instance.GetValue(SettingsKeyChecked, String.Empty).Split(new char[]{'\n'}, StringSplitOptions.RemoveEmptyEntries));
+				  Settings.Settings.Instance.GetValue(SettingsKeyChecked, String.Empty).Split(new char[]{'\n'}, StringSplitOptions.RemoveEmptyEntries));
 
         AttachCallbacks();
         LoadSpecialNodes();
@@ -2204,10 +2204,10 @@ namespace MailClient.UI.Controls
           // Paths are stored newline-separated with a trailing newline. LoadNodes splits on '\n'
           // with RemoveEmptyEntries, so the trailing empty entry is dropped.
           if (!String.IsNullOrEmpty(settingsKey) && expandPaths != null)
-            MailClient.Settings.Instance.SetValue(settingsKey, String.Join("\n", expandPaths.ToArray()) + "\n");
+            MailClient.Settings.Settings.Instance.SetValue(settingsKey, String.Join("\n", expandPaths.ToArray()) + "\n");
 
           if (!String.IsNullOrEmpty(settingsKeyChecked) && checkedPaths != null)
-            MailClient.Settings.Instance.SetValue(settingsKeyChecked, String.Join("\n", checkedPaths.ToArray()) + "\n");
+            MailClient.Settings.Settings.Instance.SetValue(settingsKeyChecked, String.Join("\n", checkedPaths.ToArray()) + "\n");
 				
           if (folderToNode != null)
 					foreach (Folder f in folderToNode.Keys)
@@ -2445,7 +2445,7 @@ namespace MailClient.UI.Controls
 			{
         // The new event starts today at the WorkDayStart setting, which defaults to "8:00" and is
         // parsed as H:mm. For example, "9:30" gives today at 09:30.
-        DateTime start = DateTime.ParseExact(Settings.Instance.GetValue("WorkDayStart", "8:00"), "H:mm", CultureInfo.InvariantCulture);
+        DateTime start = DateTime.ParseExact(Settings.Settings.Instance.GetValue("WorkDayStart", "8:00"), "H:mm", CultureInfo.InvariantCulture);
 				formEvent.ShowEventForm(folder, new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, start.Hour, start.Minute, 0), false);
 			}
 			else if ((folder.Type & FolderType.Task) != 0)
@@ -2495,7 +2495,7 @@ namespace MailClient.UI.Controls
 
 			TaskDialog.TaskDialog td;
 
-			if (Settings.Instance.GetBoolValue("AskBeforeEmptyingFolder", true))
+			if (Settings.Settings.Instance.GetBoolValue("AskBeforeEmptyingFolder", true))
 			{
 				td = new TaskDialog.TaskDialog();
 
@@ -2513,7 +2513,7 @@ namespace MailClient.UI.Controls
                 
 				// save new value
 
-        MailClient.Settings.Instance.SetBoolValue("AskBeforeEmptyingFolder", !td.VerificationFlagChecked);
+        MailClient.Settings.Settings.Instance.SetBoolValue("AskBeforeEmptyingFolder", !td.VerificationFlagChecked);
 			}
 
 			// remove all messages

@@ -158,7 +158,7 @@ namespace MailClient.UI.Controls
 		{
 			// The setting is in seconds, and the default of 5 gives 5000 ms. A setting of 0 yields
 			// an Interval of 0, which Timer rejects.
-			timerMarkRead.Interval = Settings.Instance.GetIntValue("MarkInterval", 5)*1000;
+			timerMarkRead.Interval = Settings.Settings.Instance.GetIntValue("MarkInterval", 5)*1000;
 		}
 
 		private void WarningClick(object sender, EventArgs e)
@@ -177,7 +177,7 @@ namespace MailClient.UI.Controls
 				if (currentMailItem != null) currentMailItem.Flags |= MailFlags.DisplayUnsafeContent;
 				displayUnsafeContent = true;
 
-				if (Settings.Instance.GetBoolValue("ReadInPlaintext", false))
+				if (Settings.Settings.Instance.GetBoolValue("ReadInPlaintext", false))
 					webBrowser.Navigate("msg://"+messageId+"/viewable-plain");
 				else
 					webBrowser.Navigate("msg://" + messageId + "/viewable");
@@ -230,7 +230,7 @@ namespace MailClient.UI.Controls
 							new InternetProtocol.MsgProtocol.AllowDownloadDelegate(internetProtocol_AllowDownload), 
 							new InternetProtocol.MsgProtocol.ExceptionDelegate(internetProtocol_Exception));
 						
-						if (Settings.Instance.GetBoolValue("ReadInPlaintext", false))
+						if (Settings.Settings.Instance.GetBoolValue("ReadInPlaintext", false))
 							webBrowser.Navigate("msg://"+(messageId)+"/viewable-plain");
 						else
 							webBrowser.Navigate("msg://"+(messageId)+"/viewable");
@@ -328,7 +328,7 @@ namespace MailClient.UI.Controls
 					// The stored DisplayUnsafeContent flag wins. Otherwise, if the setting is on,
 					// a single matching contact for the sender is enough to allow remote content.
 					displayUnsafeContent = (currentMailItem.Flags & MailFlags.DisplayUnsafeContent) != 0;
-					if (!displayUnsafeContent && Settings.Instance.GetBoolValue("DisplayUnsafeContentForContacts",false))
+					if (!displayUnsafeContent && Settings.Settings.Instance.GetBoolValue("DisplayUnsafeContentForContacts",false))
 						foreach(ContactItem contact in ContactItem.FindContactByEmail(currentMailItem.Envelope.From.Address))
 						{
 							displayUnsafeContent = true;
@@ -384,7 +384,7 @@ namespace MailClient.UI.Controls
 					// ReturningRequestMode 1 always sends a receipt, 2 (the default) asks the
 					// user, and any other value never sends one. DispositionNotified is set in all
 					// three cases.
-					int requestMode = Settings.Instance.GetIntValue("ReturningRequestMode", 2);
+					int requestMode = Settings.Settings.Instance.GetIntValue("ReturningRequestMode", 2);
 					bool sendReceipt = false;
 					
 					// bind to a mail account
@@ -406,7 +406,7 @@ namespace MailClient.UI.Controls
 						MailItem receiptItem = new MailItem(receiptMail, acc, MailClient.Storage.MailType.Receipt, DateTime.UtcNow, null, null, null);
 						acc.GetSpecialFolder(SpecialFolderType.Outbox).MailItems.Add(receiptItem);
 
-						if (Settings.Instance.GetBoolValue("SendImmediately", true)) acc.SendAsync();
+						if (Settings.Settings.Instance.GetBoolValue("SendImmediately", true)) acc.SendAsync();
 					}
                     email.Flags |= MailFlags.DispositionNotified;
                 }
@@ -768,7 +768,7 @@ namespace MailClient.UI.Controls
                     MailClient.UI.Schedule.Imip.ImipUserInterface.ProcessUserInterfaceAction(itipMessage, address.ToString(), this.currentMail, this.iMipMessageAccount);
 
                     // refresh this message
-                    if (Settings.Instance.GetBoolValue("ReadInPlaintext", false))
+                    if (Settings.Settings.Instance.GetBoolValue("ReadInPlaintext", false))
                         this.webBrowser.Navigate("msg://" + this.messageId + "/viewable-plain");
                     else
                         this.webBrowser.Navigate("msg://" + this.messageId + "/viewable");

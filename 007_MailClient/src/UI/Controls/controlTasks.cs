@@ -26,7 +26,6 @@ using MailClient;
 using MailClient.UI.Forms.PrintingForms;
 using Message = MailClient.Storage.Application.Message;
 using System.IO;
-using MailExceptions = MailClient.Net.Shared.MailExceptions;
 using MailClient.Collections;
 using CheckBoxState = System.Windows.Forms.VisualStyles.CheckBoxState;
 
@@ -599,7 +598,7 @@ namespace MailClient.UI.Controls
 			if (!UIUtils.DesignMode)
 			{
 				DataGrid.BindingFontColorSelectionProperty = "Categories.PrimaryCategoryColor";
-				DataGrid.UseBindingFontColorSelection = Settings.Instance.GetBoolValue("UseCategoryColorsForLists",true);
+				DataGrid.UseBindingFontColorSelection = Settings.Settings.Instance.GetBoolValue("UseCategoryColorsForLists",true);
 			}
 			menuItem_Context_Categorize.SetCategoryGroup(this, CategoryParentTypes.Task,true);
 		}

@@ -203,7 +203,7 @@ namespace MailClient.UI.Forms
                 {
                     // do not localize this string
                     Process.Start(String.Format("http://www.accuweather.com/world-forecast-hourly.asp?partner={0}&zipcode={1}",
-                        "YOUR_ACCUWEATHER_PARTNER_CODE", Settings.Instance.GetValue("AccuWeatherLocationCode", String.Empty)));
+                        "YOUR_ACCUWEATHER_PARTNER_CODE", Settings.Settings.Instance.GetValue("AccuWeatherLocationCode", String.Empty)));
                 }
                 catch (Exception) { }
             }

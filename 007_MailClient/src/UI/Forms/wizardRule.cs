@@ -33,7 +33,6 @@ using MailClient.Storage.Rule;
 using MailClient.UI.Categories;
 using MailClient.UI.Mail;
 using MailClient.UI.Wizard;
-using MailClient.Utils.Text;
 using Microsoft.Exchange.WebServices.Data;
 using Xilium.CefGlue.WindowsForms;
 using Folder = MailClient.Storage.Application.Folder;
@@ -2691,7 +2690,7 @@ namespace MailClient.UI.Forms
 				{
 					CompletionEventArgs args = this.account.SetRule(serverRule, cancellationToken);
 
-					if (args.CompletionStatus == CompletionStatus.Success)
+					if (args.CompletionStatus == CompletionStatus.RanToCompletion)
 					{
 						uiContext?.Post(a =>
 						{
@@ -2703,7 +2702,7 @@ namespace MailClient.UI.Forms
 					{
 						MessageBox.Show(this,
 							args.Exception?.Message ??
-								(args.CompletionStatus == CompletionStatus.Cancelled ? Resources.UI.Forms.Cancelled : Resources.UI.Forms.UnknownError),
+								(args.CompletionStatus == CompletionStatus.Aborted ? Resources.UI.Forms.Cancelled : Resources.UI.Forms.UnknownError),
 							Resources.UI.Forms.CannotSaveRule,
 							MessageBoxButtons.OK,
 							MessageBoxIcon.Warning);

@@ -18,14 +18,14 @@ namespace Mono.Security.Cryptography {
 		public override byte[] DecryptKeyExchange (byte[] rgbData) 
 		{
 			if (rsa == null) {
-				string msg = Locale.GetText ("No RSA key specified");
+				string msg = "No RSA key specified";
 				throw new CryptographicUnexpectedOperationException (msg);
 			}
 			HashAlgorithm hash = SHA1.Create ();
 			byte[] result = PKCS1.Decrypt_OAEP (rsa, hash, rgbData);
 			if (result != null)
 				return result;
-			throw new CryptographicException (Locale.GetText ("OAEP decoding error."));
+			throw new CryptographicException ("OAEP decoding error.");
 		}
 		public override void SetKey (AsymmetricAlgorithm key) 
 		{

@@ -49,7 +49,7 @@ namespace Mono.Security.Cryptography {
 				random = RandomNumberGenerator.Create ();
 
 			if (rsa == null) {
-				string msg = Locale.GetText ("No RSA key specified");
+				string msg = "No RSA key specified";
 				throw new CryptographicUnexpectedOperationException (msg);
 			}
 

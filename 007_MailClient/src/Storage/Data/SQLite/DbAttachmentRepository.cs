@@ -53,7 +53,7 @@ namespace MailClient.Storage.Data.SQLite
                 this,
                 (ulong)(long)reader["attachmentsItemId"],
                 (AttachmentsItemType)(int)(long)reader["type"],
-                (reader["attachmentType"] is DBNull) ? AttachmentType.File : (AttachmentType)(int)(long)reader["attachmentType"],
+                (reader["attachmentType"] is DBNull) ? AttachmentType.Local : (AttachmentType)(int)(long)reader["attachmentType"],
                 (string)reader["filename"],
                 (long)reader["size"],
                 (string)reader["description"],

@@ -263,7 +263,7 @@ namespace MailClient.Storage.Data.SQLite
             // The location is joined straight to each database name and ".dat", so it must end
             // with a path separator: "data/" and "mail" give "data/mail.dat". It is escaped
             // because it goes inside a quoted SQL literal.
-            string dbFilename = Database.Instance.EscapeString(Settings.Instance.GetValue("DBLocation", null));
+            string dbFilename = Database.Instance.EscapeString(Settings.Settings.Instance.GetValue("DBLocation", null));
 			
             this.compactor = compactor;
             this.readWriteDatabaseNames = readWriteDatabaseNames;

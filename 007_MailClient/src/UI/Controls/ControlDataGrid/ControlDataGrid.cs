@@ -2235,13 +2235,13 @@ namespace MailClient.UI.Controls.ControlDataGrid
 
                     unregisterDataSource = delegate
                     {
-                        ((MailClient.Collections.INotifyCollectionChanged<TItem>)source).CollectionChanged -= itemCollectionView_CollectionChanged<TItem>;
+                        ((MailClient.Storage.INotifyCollectionChanged<TItem>)source).CollectionChanged -= itemCollectionView_CollectionChanged<TItem>;
                     };
 
                     // Adds one more Disposed subscription for each non-null source that is set.
                     Disposed += ControlDataGrid_Disposed;
 
-                    ((MailClient.Collections.INotifyCollectionChanged<TItem>)source).CollectionChanged += itemCollectionView_CollectionChanged<TItem>;
+                    ((MailClient.Storage.INotifyCollectionChanged<TItem>)source).CollectionChanged += itemCollectionView_CollectionChanged<TItem>;
                 }
                 else
                 {
@@ -2304,7 +2304,7 @@ namespace MailClient.UI.Controls.ControlDataGrid
         /// Keeps focus, selection, row count and scroll position in step with the source. It runs
         /// on whatever thread raises the collection event.
         /// </summary>
-        private void itemCollectionView_CollectionChanged<TItem>(object sender, MailClient.Collections.NotifyCollectionChangedEventArgs<TItem> e)
+        private void itemCollectionView_CollectionChanged<TItem>(object sender, MailClient.Storage.NotifyCollectionChangedEventArgs<TItem> e)
         {
             Int32 rowIndexCameToBottom = -1;
 
@@ -2314,7 +2314,7 @@ namespace MailClient.UI.Controls.ControlDataGrid
 
             switch (e.Action)
             {
-                case MailClient.Collections.NotifyCollectionChangedAction.Move:
+                case MailClient.Storage.NotifyCollectionChangedAction.Move:
                     // Batches the repaints of a move; the EndUpdate below repaints once.
                     BeginUpdate();
                     
@@ -2386,7 +2386,7 @@ namespace MailClient.UI.Controls.ControlDataGrid
 
                 // A replace keeps every index, so only the open edit is closed and the grid is
                 // repainted. The CollectionChanged event below is not raised.
-                case MailClient.Collections.NotifyCollectionChangedAction.Replace:
+                case MailClient.Storage.NotifyCollectionChangedAction.Replace:
                     if (currentOperation == DataGridOperation.CellEditing)
                     {
                         saveCurrentlyEditedValue();
@@ -2396,7 +2396,7 @@ namespace MailClient.UI.Controls.ControlDataGrid
                     return;
 
                 // A reset is handled like a new data source, except that the subscription stays.
-                case MailClient.Collections.NotifyCollectionChangedAction.Reset:
+                case MailClient.Storage.NotifyCollectionChangedAction.Reset:
                     if (currentOperation == DataGridOperation.CellEditing)
                     {
                         saveCurrentlyEditedValue();
@@ -2425,9 +2425,9 @@ namespace MailClient.UI.Controls.ControlDataGrid
                     Invalidate();
                     return;
 
-                case MailClient.Collections.NotifyCollectionChangedAction.Remove:
-                case MailClient.Collections.NotifyCollectionChangedAction.Add:
-                    if (e.Action == MailClient.Collections.NotifyCollectionChangedAction.Add)
+                case MailClient.Storage.NotifyCollectionChangedAction.Remove:
+                case MailClient.Storage.NotifyCollectionChangedAction.Add:
+                    if (e.Action == MailClient.Storage.NotifyCollectionChangedAction.Add)
                     {
                         // Works out which row should be scrolled into view after the add.
                         // Appending just past the bottom row in ascending order follows the new
@@ -2502,7 +2502,7 @@ namespace MailClient.UI.Controls.ControlDataGrid
                         {
                             if (focusedIndex >= e.OldStartingIndex && focusedIndex < e.OldStartingIndex + e.OldItems.Count)
                             {
-                                if (e.Action == MailClient.Collections.NotifyCollectionChangedAction.Remove && currentOperation == DataGridOperation.CellEditing)
+                                if (e.Action == MailClient.Storage.NotifyCollectionChangedAction.Remove && currentOperation == DataGridOperation.CellEditing)
                                 {
                                     // Removing the row being edited hides the editor without
                                     // saving, because its target row is gone.
@@ -2555,7 +2555,7 @@ namespace MailClient.UI.Controls.ControlDataGrid
                         selectedIndices.Add(index);
                     }
 
-                    if (e.Action == MailClient.Collections.NotifyCollectionChangedAction.Add)
+                    if (e.Action == MailClient.Storage.NotifyCollectionChangedAction.Add)
                     {
                         for (Int32 i = e.NewStartingIndex; i < e.NewStartingIndex + e.NewItems.Count; i++)
                         {
@@ -2580,7 +2580,7 @@ namespace MailClient.UI.Controls.ControlDataGrid
 
                     refreshScrollbars();
 
-                    if (e.Action == MailClient.Collections.NotifyCollectionChangedAction.Add)
+                    if (e.Action == MailClient.Storage.NotifyCollectionChangedAction.Add)
                     {
                         if (scrollDownWithNewItems)
                         {
@@ -2609,7 +2609,7 @@ namespace MailClient.UI.Controls.ControlDataGrid
             }
             // A remove raises FocusedIndexChanged even when the index stayed the same, because a
             // different item now sits under it.
-            if (focusedIndex != oldFocusedIndex || (focusedIndex != -1 && e.Action == MailClient.Collections.NotifyCollectionChangedAction.Remove))
+            if (focusedIndex != oldFocusedIndex || (focusedIndex != -1 && e.Action == MailClient.Storage.NotifyCollectionChangedAction.Remove))
             {
                 if (focusedIndexChanged != null)
                 {

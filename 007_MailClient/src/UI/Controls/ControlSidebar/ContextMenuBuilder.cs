@@ -71,7 +71,7 @@ namespace MailClient.UI.Controls.ControlSidebar
             {
                 if (im.IMType == IMType.Skype)
                 {
-                    if (Settings.Instance.GetBoolValue("UseSkypeInterop", true) &&
+                    if (Settings.Settings.Instance.GetBoolValue("UseSkypeInterop", true) &&
                         SkypeListener.Instance.SkypeInstalled)
                     {
                         itemsAreSkype = true;

@@ -41,9 +41,9 @@ namespace MailClient.UI.Controls.ControlSidebar
 
 			// show / hide BUTTONS
 			toolStripLookButtonShowIncoming
-				.IsChecked = Settings.Instance.GetBoolValue("SidebarAttachmentHistoryShowIncoming", true);
+				.IsChecked = Settings.Settings.Instance.GetBoolValue("SidebarAttachmentHistoryShowIncoming", true);
 			toolStripLookButtonShowOutgoing
-				.IsChecked = Settings.Instance.GetBoolValue("SidebarAttachmentHistoryShowOutgoing", true);
+				.IsChecked = Settings.Settings.Instance.GetBoolValue("SidebarAttachmentHistoryShowOutgoing", true);
 			filterIcon = new SidebarBoxHeaderIconInfo(
 				Resources.UI.Controls.ControlSidebar_base.Filter,
 				global::MailClient.Properties.Resources.zoom_icon,
@@ -446,14 +446,14 @@ namespace MailClient.UI.Controls.ControlSidebar
 		// ------------------------ TOOLBAR EVENTS ------------------------
 		private void toolStripLookButtonShowIncoming_ButtonClicked(object sender, EventArgs e)
 		{
-			Settings.Instance.SetBoolValue("SidebarAttachmentHistoryShowIncoming"
+			Settings.Settings.Instance.SetBoolValue("SidebarAttachmentHistoryShowIncoming"
 				, toolStripLookButtonShowIncoming.IsChecked);
 			filter();
 		}
 
 		private void toolStripLookButtonShowOutgoing_ButtonClicked(object sender, EventArgs e)
 		{
-			Settings.Instance.SetBoolValue("SidebarAttachmentHistoryShowOutgoing"
+			Settings.Settings.Instance.SetBoolValue("SidebarAttachmentHistoryShowOutgoing"
 				, toolStripLookButtonShowOutgoing.IsChecked);
 			filter();
 		}

@@ -73,11 +73,11 @@ namespace MailClient.UI.Controls.ControlSidebar
             InitializeComponent();
 
             // loads buttons states from settings
-            toolStripLookButtonShowIncoming.IsChecked = Settings.Instance.GetBoolValue("SidebarCommunicationHistoryShowIncoming", true);
-            toolStripLookButtonShowOutgoing.IsChecked = Settings.Instance.GetBoolValue("SidebarCommunicationHistoryShowOutgoing", true);
-            toolStripLookButtonShowIM.IsChecked = Settings.Instance.GetBoolValue("SidebarCommunicationHistoryShowIM", true);
-            toolStripLookButtonShowSkype.IsChecked = Settings.Instance.GetBoolValue("SidebarCommunicationHistoryShowSkype", true);
-            toolStripLookButtonShowMails.IsChecked = Settings.Instance.GetBoolValue("SidebarCommunicationHistoryShowMails", true);
+            toolStripLookButtonShowIncoming.IsChecked = Settings.Settings.Instance.GetBoolValue("SidebarCommunicationHistoryShowIncoming", true);
+            toolStripLookButtonShowOutgoing.IsChecked = Settings.Settings.Instance.GetBoolValue("SidebarCommunicationHistoryShowOutgoing", true);
+            toolStripLookButtonShowIM.IsChecked = Settings.Settings.Instance.GetBoolValue("SidebarCommunicationHistoryShowIM", true);
+            toolStripLookButtonShowSkype.IsChecked = Settings.Settings.Instance.GetBoolValue("SidebarCommunicationHistoryShowSkype", true);
+            toolStripLookButtonShowMails.IsChecked = Settings.Settings.Instance.GetBoolValue("SidebarCommunicationHistoryShowMails", true);
 
             listLocker = new Object();
 
@@ -946,7 +946,7 @@ namespace MailClient.UI.Controls.ControlSidebar
         private void toolStripLookButtonShowIncoming_ButtonClicked(object sender, EventArgs e)
         {
             // save value to settings
-            Settings.Instance.SetBoolValue("SidebarCommunicationHistoryShowIncoming", toolStripLookButtonShowIncoming.IsChecked);
+            Settings.Settings.Instance.SetBoolValue("SidebarCommunicationHistoryShowIncoming", toolStripLookButtonShowIncoming.IsChecked);
 
             filter();
         }
@@ -954,7 +954,7 @@ namespace MailClient.UI.Controls.ControlSidebar
         private void toolStripLookButtonShowOutgoing_ButtonClicked(object sender, EventArgs e)
         {
             // save value to settings
-            Settings.Instance.SetBoolValue("SidebarCommunicationHistoryShowOutgoing", toolStripLookButtonShowOutgoing.IsChecked);
+            Settings.Settings.Instance.SetBoolValue("SidebarCommunicationHistoryShowOutgoing", toolStripLookButtonShowOutgoing.IsChecked);
 
             filter();
         }
@@ -962,7 +962,7 @@ namespace MailClient.UI.Controls.ControlSidebar
         private void toolStripLookButtonShowIM_ButtonClicked(object sender, EventArgs e)
         {
             // save value to settings
-            Settings.Instance.SetBoolValue("SidebarCommunicationHistoryShowIM", toolStripLookButtonShowIM.IsChecked);
+            Settings.Settings.Instance.SetBoolValue("SidebarCommunicationHistoryShowIM", toolStripLookButtonShowIM.IsChecked);
 
             filter();
         }
@@ -970,7 +970,7 @@ namespace MailClient.UI.Controls.ControlSidebar
         private void toolStripLookButtonShowSkype_ButtonClicked(object sender, EventArgs e)
         {
             // save value to settings
-            Settings.Instance.SetBoolValue("SidebarCommunicationHistoryShowSkype", toolStripLookButtonShowSkype.IsChecked);
+            Settings.Settings.Instance.SetBoolValue("SidebarCommunicationHistoryShowSkype", toolStripLookButtonShowSkype.IsChecked);
 
             filter();
         }
@@ -978,7 +978,7 @@ namespace MailClient.UI.Controls.ControlSidebar
         private void toolStripLookButtonShowMails_ButtonClicked(object sender, EventArgs e)
         {
             // save value to settings
-            Settings.Instance.SetBoolValue("SidebarCommunicationHistoryShowMails", toolStripLookButtonShowMails.IsChecked);
+            Settings.Settings.Instance.SetBoolValue("SidebarCommunicationHistoryShowMails", toolStripLookButtonShowMails.IsChecked);
 
             filter();
         }

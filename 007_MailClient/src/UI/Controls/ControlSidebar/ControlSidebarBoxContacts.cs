@@ -33,10 +33,10 @@ namespace MailClient.UI.Controls.ControlSidebar {
 			if (!UIUtils.DesignMode) {
 				// The sorting button shows checked only when the stored style is exactly
 				// "ByOnlineStatus"; any other value means alphabetical.
-				toolStripLookButtonSorting.IsChecked = Settings.Instance.GetValue("ContactListSortStyle", "Alphabetically") == "ByOnlineStatus";
-				toolStripLookButtonShowOffline.IsChecked = Settings.Instance.GetBoolValue("ContactListShowOnlyOnline", false);
+				toolStripLookButtonSorting.IsChecked = Settings.Settings.Instance.GetValue("ContactListSortStyle", "Alphabetically") == "ByOnlineStatus";
+				toolStripLookButtonShowOffline.IsChecked = Settings.Settings.Instance.GetBoolValue("ContactListShowOnlyOnline", false);
 
-				string folder = Settings.Instance.GetValue("ContactRosterFolder", string.Empty);
+				string folder = Settings.Settings.Instance.GetValue("ContactRosterFolder", string.Empty);
 
 				// An empty stored path means the AllItems folder. When GetFolder returns null,
 				// only activeFolder falls back to the default contacts folder; the combo box and
@@ -154,7 +154,7 @@ namespace MailClient.UI.Controls.ControlSidebar {
 				activeFolder = comboSelectFolder.SelectedFolder;
 				controlContactRoster.ActiveFolder = comboSelectFolder.SelectedFolder;
 
-				Settings.Instance.SetValue("ContactRosterFolder", activeFolder.Path);
+				Settings.Settings.Instance.SetValue("ContactRosterFolder", activeFolder.Path);
                 Invalidate();
             }
         }

@@ -44,7 +44,7 @@ namespace MailClient.UI.Controls.ControlSidebar
 
             // The "_visible" key holds the minimized state, despite its name; it defaults to
             // false, so a box never saved starts expanded.
-            bool isMinimized = Settings.Instance.GetBoolValue(boxType.Name + "_visible", false);
+            bool isMinimized = Settings.Settings.Instance.GetBoolValue(boxType.Name + "_visible", false);
 
             return new SidebarBoxInfo(boxType, name, boxImage, isMinimized);
         }
@@ -53,7 +53,7 @@ namespace MailClient.UI.Controls.ControlSidebar
         {
             // Must use the same "_visible" key that GetInfoForSidebarBox reads, or the saved state
             // is never found.
-            Settings.Instance.SetBoolValue(boxType.Name + "_visible", isMinimized);
+            Settings.Settings.Instance.SetBoolValue(boxType.Name + "_visible", isMinimized);
         }
 
         public static void SaveInfoForBox(ControlSidebarBox box)
@@ -62,8 +62,8 @@ namespace MailClient.UI.Controls.ControlSidebar
             // would share settings.
             string typeName = box.GetType().Name;
 
-            Settings.Instance.SetBoolValue(typeName + "_fixedHeight", box.FixedHeight);
-            Settings.Instance.SetIntValue(typeName + "_preferredHeight", box.PreferredHeight);
+            Settings.Settings.Instance.SetBoolValue(typeName + "_fixedHeight", box.FixedHeight);
+            Settings.Settings.Instance.SetIntValue(typeName + "_preferredHeight", box.PreferredHeight);
         }
 
         public static void ApplySettingsToBox(ControlSidebarBox box)
@@ -71,8 +71,8 @@ namespace MailClient.UI.Controls.ControlSidebar
             string typeName = box.GetType().Name;
             // The box's current values serve as defaults, so a box with nothing saved keeps its
             // own values.
-            box.FixedHeight = Settings.Instance.GetBoolValue(typeName + "_fixedHeight", box.FixedHeight);
-            box.PreferredHeight = Settings.Instance.GetIntValue(typeName + "_preferredHeight", box.PreferredHeight);
+            box.FixedHeight = Settings.Settings.Instance.GetBoolValue(typeName + "_fixedHeight", box.FixedHeight);
+            box.PreferredHeight = Settings.Settings.Instance.GetIntValue(typeName + "_preferredHeight", box.PreferredHeight);
         }
     }
 }

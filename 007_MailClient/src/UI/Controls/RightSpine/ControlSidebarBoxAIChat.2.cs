@@ -15,7 +15,6 @@ using MailClient.Common.UI.Themes;
 using MailClient.HtmlOperations;
 using MailClient.Http;
 using MailClient.Utils;
-using MailClient.Utils.Text;
 using MailClient.Accounts;
 using MailClient.Accounts.Mail;
 using MailClient.Contact;

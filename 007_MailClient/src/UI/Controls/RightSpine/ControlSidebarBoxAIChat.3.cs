@@ -30,7 +30,6 @@ using MailClient.Utils;
 using MailClient.Utils.Collections;
 using MailClient.Utils.Net.Http;
 using MailClient.Utils.Storage;
-using MailClient.Utils.Text;
 using MailClient.Utils.WebBrowser;
 
 #pragma warning disable CA1707

@@ -23,7 +23,7 @@ namespace MailClient.UI.Forms.SidebarForms
             InitializeComponent();
             // The zoom buttons write the same setting, so the last zoom is kept; 70 applies when
             // none has been stored.
-            controlMessageDetail.Zoom = Settings.Instance.GetIntValue("EmailPreviewZoomFactor", 70);
+            controlMessageDetail.Zoom = Settings.Settings.Instance.GetIntValue("EmailPreviewZoomFactor", 70);
         }
 
         protected override void OnShown(EventArgs e)
@@ -214,13 +214,13 @@ namespace MailClient.UI.Forms.SidebarForms
         private void toolStripLookButtonZoomIn_ButtonClicked(object sender, EventArgs e)
         {
             controlMessageDetail.Zoom = controlMessageDetail.Zoom + 5;
-            Settings.Instance.SetIntValue("EmailPreviewZoomFactor", controlMessageDetail.Zoom);
+            Settings.Settings.Instance.SetIntValue("EmailPreviewZoomFactor", controlMessageDetail.Zoom);
         }
 
         private void toolStripLookButtonZoomOut_ButtonClicked(object sender, EventArgs e)
         {
             controlMessageDetail.Zoom = controlMessageDetail.Zoom - 5;
-            Settings.Instance.SetIntValue("EmailPreviewZoomFactor", controlMessageDetail.Zoom);
+            Settings.Settings.Instance.SetIntValue("EmailPreviewZoomFactor", controlMessageDetail.Zoom);
         }
     }
 }

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
-using System.Threading.Collections;
+using MailClient.Collections.Concurrent;
 using System.Timers;
 using System.Windows.Forms;
 using System.Drawing;
@@ -195,7 +195,7 @@ namespace MailClient.UI.History.Provider
 				}
 
 				// If the queue is empty, Result stays null and this run counts toward nothing.
-				if (!this.workQueue.TryDequeue(ref provider))
+				if (!this.workQueue.TryDequeue(out provider))
 					return;
 
 				e.Result = provider.Load((BackgroundWorker)sender, e);

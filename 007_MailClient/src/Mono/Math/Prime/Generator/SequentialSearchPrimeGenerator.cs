@@ -1,9 +1,14 @@
 using System;
+using System.Reflection;
 
 namespace Mono.Math.Prime.Generator
 {
 	public class SequentialSearchPrimeGeneratorBase : PrimeGeneratorBase
 	{
+		// BigInteger keeps these two to itself, so the generator holds its own.
+		private const uint smallPrimeProduct = 3u * 5 * 7 * 11 * 13 * 17 * 19 * 23 * 29;
+		private static readonly uint[] smallPrimes = (uint[])typeof(BigInteger).GetField("smallPrimes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
 		#region Methods
 
 		protected virtual BigInteger GenerateSearchBase (int bits, object context)
@@ -25,9 +30,9 @@ namespace Mono.Math.Prime.Generator
 
 			// rem tracks bi modulo smallPrimeProduct, so the checks against 3 to 29 use a uint
 			// instead of BigInteger. This holds only while rem and bi advance together.
-			uint rem = bi % BigInteger.smallPrimeProduct;
+			uint rem = bi % smallPrimeProduct;
 			int trialLimit = TrialDivisionBounds;
-			uint[] primes = BigInteger.smallPrimes;
+			uint[] primes = smallPrimes;
 
 			// Loops until a candidate passes, with no attempt limit.
 			while (true) 
@@ -62,8 +67,8 @@ namespace Mono.Math.Prime.Generator
 					// generate the next number in the range
 					rem += 2;
 					// Wrapping keeps rem equal to bi modulo the product.
-					if (rem >= BigInteger.smallPrimeProduct) 
-						rem -= BigInteger.smallPrimeProduct;
+					if (rem >= smallPrimeProduct) 
+						rem -= smallPrimeProduct;
 					bi.Incr2();
 			}
         }

@@ -1,3 +1,4 @@
+extern alias MonoSecurity;
 using System;
 using System.Security.Cryptography;
 
@@ -16,7 +17,7 @@ namespace Mono.Security.Protocol.Ntlm
 			_nonce = new byte[8];
 			RandomNumberGenerator rng = RandomNumberGenerator.Create();
 			rng.GetBytes(_nonce);
-			Flags = NtlmFlags.NegotiateUnicode | NtlmFlags.NegotiateNtlm | NtlmFlags.NegotiateAlwaysSign;
+			Flags = (MonoSecurity::Mono.Security.Protocol.Ntlm.NtlmFlags)(NtlmFlags.NegotiateUnicode | NtlmFlags.NegotiateNtlm | NtlmFlags.NegotiateAlwaysSign);
 		}
 
 		public Type2Message(byte[] message)
@@ -53,7 +54,8 @@ namespace Mono.Security.Protocol.Ntlm
 		{
 			base.Decode(message);
 			// Flags sit at bytes 20–23 and the nonce at 24–31.
-			Flags = (NtlmFlags)BitConverter.ToUInt32(message, 20);
+			// MessageBase comes from Mono.Security, whose NtlmFlags is another type than this copy.
+			Flags = (MonoSecurity::Mono.Security.Protocol.Ntlm.NtlmFlags)BitConverter.ToUInt32(message, 20);
 			Buffer.BlockCopy(message, 24, _nonce, 0, 8);
 		}
 

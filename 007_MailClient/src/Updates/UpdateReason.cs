@@ -1,0 +1,8 @@
+namespace MailClient.Updates;
+
+/// <summary>
+/// Why an update check was started.
+/// </summary>
+public enum UpdateReason
+{
+}
