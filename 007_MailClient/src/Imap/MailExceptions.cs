@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using MailClient;
 using MailClient.Security;
-using MailClient.Resources.Errors;
 using MailClient.Resources.Protocols;
 using MailExceptions;
 using MailClient.Data.SpamFilters;

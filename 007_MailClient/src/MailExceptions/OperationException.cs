@@ -1,7 +1,6 @@
 using System;
 using MailClient;
 using MailClient.Security;
-using MailClient.Resources.Errors;
 using MailClient.Resources.Protocols;
 using MailClient.Accounts;
 using System.Runtime.Serialization;

@@ -29,7 +29,6 @@ using MailClient.Jabber;
 using MailClient.UI.Contacts;
 using MailClient.UI.Controls.ToolStripControls;
 
-using CommonResources = MailClient.Resources.UI.Common;
 using ResourcesControls = MailClient.Resources.UI.Controls_base;
 using MailClient.Attachments;
 using ControlPanel;

@@ -10,7 +10,6 @@ using MailClient.Storage.Application;
 using MailClient.Storage.Application.Event;
 using MailClient.UI.Controls.Calendar;
 using MailClient.UI.BalloonDetail;
-using MailClient.Resources.UI.Base;
 using MailClient.Schedule;
 using MailClient.Schedule.Recurrence;
 using MailClient.Actions;

@@ -12,7 +12,6 @@ using MailClient.Common.UI;
 using MailClient.UI;
 using MailClient.UI.Notifications;
 using Marshalling = MailClient.Common.UI.Marshalling;
-using M = MailClient.Resources.Messages;
 
 namespace MailClient.UI.Notifications
 {

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 
-using MailClient.Resources.Operations;
 
 namespace MailClient.UI.Controls.OperationsControls
 {
