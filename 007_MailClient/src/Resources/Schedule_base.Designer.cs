@@ -56,5 +56,32 @@ namespace MailClient.Resources {
                 return ResourceManager.GetString("RecurringComponentMustHave", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error.
+        /// </summary>
+        internal static string Error {
+            get {
+                return ResourceManager.GetString("Error", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error when saving item: {0} {1}.
+        /// </summary>
+        internal static string ErrorWhenSavingItem {
+            get {
+                return ResourceManager.GetString("ErrorWhenSavingItem", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Status needs action.
+        /// </summary>
+        internal static string StatusNeedsAction {
+            get {
+                return ResourceManager.GetString("StatusNeedsAction", resourceCulture);
+            }
+        }
     }
 }

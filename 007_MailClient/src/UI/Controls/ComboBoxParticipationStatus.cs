@@ -82,7 +82,7 @@ public class ComboBoxParticipationStatus : ComboBoxWithDataGrid
 		// it stays in the list until Status is set again.
 		if (status == StandardAttendeePartStatus.NeedsAction)
 		{
-			base.Items.Add(MailClient.Resources.UI.Schedule_base.StatusNeedsAction);
+			base.Items.Add(MailClient.Resources.Schedule_base.StatusNeedsAction);
 		}
 	}
 

@@ -80,7 +80,7 @@ namespace MailClient.UI.DragDropData
                     // Each failure shows a message box for that file and then continues with the
                     // next contact.
                     MessageBox.Show(string.Format(Resources.UI.Contact.ErrorWhenSavingContact, filename, ex.Message),
-                                    Resources.UI.Schedule_base.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    Resources.Schedule_base.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
             bg.ReportProgress(100);

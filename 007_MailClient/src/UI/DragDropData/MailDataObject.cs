@@ -65,7 +65,7 @@ namespace MailClient.UI.DragDropData
 				} catch (SystemException ex) {
 					MessageBox.Show(
 						string.Format(MailClient.Resources.UI.Mail.ErrorWhenSavingMessage, file, ex.Message),
-						MailClient.Resources.UI.Schedule_base.Error,
+						MailClient.Resources.Schedule_base.Error,
 						MessageBoxButtons.OK,
 						MessageBoxIcon.Error);
 				}
