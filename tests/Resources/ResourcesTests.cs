@@ -63,6 +63,34 @@ namespace MailClient.Tests.Resources
         }
 
         [Fact]
+        public void EveryEmbeddedResourceReadsBack()
+        {
+            // Also covers the forms that do not compile yet: their sizes, images and image list streams
+            // must deserialize under Mono.
+            var failures = new List<string>();
+            foreach (string name in App.GetManifestResourceNames().Where(n => n.EndsWith(".resources")))
+            {
+                var manager = new ResourceManager(name.Substring(0, name.Length - ".resources".Length), App);
+                try
+                {
+                    foreach (System.Collections.DictionaryEntry entry in manager.GetResourceSet(System.Globalization.CultureInfo.InvariantCulture, true, true))
+                    {
+                        if (entry.Value is ImageListStreamer stream)
+                        {
+                            var list = new ImageList { ImageStream = stream };
+                            Assert.True(list.Images.Count > 0, $"{name} {entry.Key}: empty image list");
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    failures.Add($"{name}: {e.GetType().Name} {e.Message}");
+                }
+            }
+            Assert.Empty(failures);
+        }
+
+        [Fact]
         public void EveryFormAndControlWithResourcesOpens()
         {
             var failures = new List<string>();
