@@ -61,7 +61,7 @@ namespace MailClient.Mail
 		/// <summary>
 		/// Builds the MimeKit entity of a part: its content is read decoded and encoded again as
 		/// the part's transfer encoding says (or as suits the content when that is 7bit, unknown
-		/// or other).
+		/// or other). An embedded message that does not parse is kept as plain content.
 		/// </summary>
 		internal static MimeEntity ToEntity(IMimePart part)
 		{
@@ -83,29 +83,41 @@ namespace MailClient.Mail
 					multipart.Add(ToEntity(subpart));
 				result = multipart;
 			}
-			else if (type.MediaType == "message/rfc822")
-			{
-				MessagePart messagePart = new MessagePart(type.Subtype);
-				using (Stream content = part.ContentStream)
-					messagePart.Message = MimeMessage.Load(content);
-				result = messagePart;
-			}
 			else
 			{
-				MimeKit.MimePart leaf = new MimeKit.MimePart(type.Type, type.Subtype);
 				MemoryStream content = new MemoryStream();
 				using (Stream stream = part.ContentStream)
 					stream.CopyTo(content);
 				content.Position = 0;
-				leaf.Content = new MimeContent(content);
-				switch (part.ContentTransferEncoding)
+
+				MimeMessage embedded = null;
+				if (type.MediaType == "message/rfc822" && content.Length > 0)
 				{
-					case ContentTransferEncoding.Base64:			leaf.ContentTransferEncoding = ContentEncoding.Base64;			break;
-					case ContentTransferEncoding.QuotedPrintable:	leaf.ContentTransferEncoding = ContentEncoding.QuotedPrintable;	break;
-					case ContentTransferEncoding.EightBit:			leaf.ContentTransferEncoding = ContentEncoding.EightBit;		break;
-					default:										leaf.ContentTransferEncoding = leaf.GetBestEncoding(EncodingConstraint.SevenBit);	break;
+					try
+					{
+						embedded = MimeMessage.Load(content);
+					}
+					catch (FormatException)
+					{
+						content.Position = 0;
+					}
 				}
-				result = leaf;
+
+				if (embedded != null)
+					result = new MessagePart(type.Subtype) { Message = embedded };
+				else
+				{
+					MimeKit.MimePart leaf = new MimeKit.MimePart(type.Type, type.Subtype);
+					leaf.Content = new MimeContent(content);
+					switch (part.ContentTransferEncoding)
+					{
+						case ContentTransferEncoding.Base64:			leaf.ContentTransferEncoding = ContentEncoding.Base64;			break;
+						case ContentTransferEncoding.QuotedPrintable:	leaf.ContentTransferEncoding = ContentEncoding.QuotedPrintable;	break;
+						case ContentTransferEncoding.EightBit:			leaf.ContentTransferEncoding = ContentEncoding.EightBit;		break;
+						default:										leaf.ContentTransferEncoding = leaf.GetBestEncoding(EncodingConstraint.SevenBit);	break;
+					}
+					result = leaf;
+				}
 			}
 
 			foreach (KeyValuePair<string, string> parameter in type.Parameters)
