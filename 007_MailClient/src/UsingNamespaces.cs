@@ -12,6 +12,7 @@ namespace MailClient.Alias { }
 namespace MailClient.AppLinks { }
 namespace MailClient.CalDav.Db { }
 namespace MailClient.Cloud { }
+namespace MailClient.Collections.Generic { }
 namespace MailClient.Communication.Servers { }
 namespace MailClient.ComponentModel { }
 namespace MailClient.Containers { }
@@ -104,6 +105,7 @@ namespace MailClient.Storage.Data.Collections { }
 namespace MailClient.Storage.Data.Kernel { }
 namespace MailClient.Storage.Data.Providers.SQLite { }
 namespace MailClient.Storage.Data.Sorting { }
+namespace MailClient.Storage.Data.SQLite.Category { }
 namespace MailClient.Storage.EntityApi { }
 namespace MailClient.Storage.Finder { }
 namespace MailClient.Storage.IndexedAttachment.Data { }
@@ -134,6 +136,7 @@ namespace MailClient.Tools { }
 namespace MailClient.UI.Actions { }
 namespace MailClient.UI.Categories { }
 namespace MailClient.UI.Chat { }
+namespace MailClient.UI.Collections { }
 namespace MailClient.UI.CommandPalette.Commands { }
 namespace MailClient.UI.Contacts { }
 namespace MailClient.UI.Controls.Calendar.DateTimePicker { }
@@ -155,6 +158,7 @@ namespace MailClient.UI.Controls.WizardControls { }
 namespace MailClient.UI.Dialog { }
 namespace MailClient.UI.Forms.MoveCopyFolderForms { }
 namespace MailClient.UI.Forms.PrintingForms { }
+namespace MailClient.UI.IM { }
 namespace MailClient.UI.MessageListControlItems { }
 namespace MailClient.UI.Navigation { }
 namespace MailClient.UI.Schedule { }
@@ -172,6 +176,11 @@ namespace MailClient.Utils.Threading { }
 namespace MailClient.Utils.UI { }
 namespace MailClient.Utils.WebBrowser { }
 namespace MailClient.WindowManagement { }
+namespace MailClient.Windows { }
+namespace MailClient.Windows.Import { }
+namespace MailClient.Windows.Main { }
+namespace MailClient.Windows.Messager { }
+namespace MailClient.Windows.Messager.Options { }
 namespace MailClient.Xml.Schema { }
 namespace MailClient.Xml.Xpath { }
 namespace System.Drawing.Extended { }

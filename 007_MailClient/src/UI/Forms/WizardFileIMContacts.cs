@@ -528,7 +528,7 @@ namespace MailClient.UI.Forms {
                     // full bare JID is still passed alongside.
                     if (wizardguicontact.JabberContact.JID.Bare.Contains("@"))
                     {
-                        IMType si = IM.Common.GuessIMType(wizardguicontact.JabberContact.JID.Bare);
+                        IMType si = MailClient.IM.Common.GuessIMType(wizardguicontact.JabberContact.JID.Bare);
                         if (si == IMType.Unknown || si == IMType.Jabber)
                         {
                             imid = wizardguicontact.JabberContact.JID.Bare;
@@ -550,13 +550,13 @@ namespace MailClient.UI.Forms {
 						// The display names fall back to the JID user part when the roster item
 						// has no nickname, the same as the grid text.
 						IContact contact = new ContactComposer(ContactType.Contact, new ContactName(Gender.Unknown, DateTime.MinValue, "", "", "", "", "", caption, caption, ""), caption, "", "", "", null, null, null, null, null, "", "", "", "", null, null);
-						contact.InstantMessengers.Add(new MailClient.Contact.ContactIM("", IM.Common.GuessIMType(wizardguicontact.JabberContact.JID.Bare), imid, "", wizardguicontact.JabberContact.JID.Bare, wizardguicontact.JabberAccount, MailClient.IM.OnlineStatus.Unknown, "", "", null));
+						contact.InstantMessengers.Add(new MailClient.Contact.ContactIM("", MailClient.IM.Common.GuessIMType(wizardguicontact.JabberContact.JID.Bare), imid, "", wizardguicontact.JabberContact.JID.Bare, wizardguicontact.JabberAccount, MailClient.IM.OnlineStatus.Unknown, "", "", null));
 						ContactItem citem = new ContactItem(contact);
 						AccountManager.Instance.FallbackMailAccount.AccountFolder.ContactFolder.Items.Add(citem);
 					}
 					else if (wizardguicontact.IsPairWith && wizardguicontact.CBPairWith != null) {
 						ContactItem pairedcontact = wizardguicontact.CBPairWith;
-						pairedcontact.InstantMessengers.Add(new MailClient.Contact.ContactIM("", IM.Common.GuessIMType(wizardguicontact.JabberContact.JID.Bare), imid, "", wizardguicontact.JabberContact.JID.Bare, wizardguicontact.JabberAccount, MailClient.IM.OnlineStatus.Unknown, "", "", null));
+						pairedcontact.InstantMessengers.Add(new MailClient.Contact.ContactIM("", MailClient.IM.Common.GuessIMType(wizardguicontact.JabberContact.JID.Bare), imid, "", wizardguicontact.JabberContact.JID.Bare, wizardguicontact.JabberAccount, MailClient.IM.OnlineStatus.Unknown, "", "", null));
 					}
                 }
             }

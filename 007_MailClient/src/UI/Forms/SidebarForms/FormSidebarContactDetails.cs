@@ -109,7 +109,7 @@ namespace MailClient.UI.Forms.SidebarForms
                         if ((contact.InstantMessengers.Count > 0) &&
                             ((contact.Folder.Type | FolderType.Root) != 0) &&
                             (contact.Folder.Account is MailClient.Jabber.JabberAccount))
-                            IM.IMManager.Instance.RefreshProfileData(
+                            MailClient.IM.IMManager.Instance.RefreshProfileData(
                                 new List<IContactIM>(contact.InstantMessengers)[0]
                                 );
 
