@@ -22,7 +22,7 @@ namespace MailClient.Attachments
 
 			// The source is a file path for file attachments. For every other type it is a
 			// reference URI.
-			if (attachmentType == AttachmentType.File) {
+			if (attachmentType == AttachmentType.Local) {
 				this.sourceFilename = source;
 			}
 			else {
@@ -94,7 +94,7 @@ namespace MailClient.Attachments
 					return size;
 				}
 				try {
-					if (this.AttachmentType == AttachmentType.File) {
+					if (this.AttachmentType == AttachmentType.Local) {
 						return new FileInfo(sourceFilename).Length;
 					}
 					return 0;
@@ -133,7 +133,7 @@ namespace MailClient.Attachments
 					return new MemoryStream(bytes);
 				}
 				try {
-					if (this.AttachmentType == AttachmentType.File) {
+					if (this.AttachmentType == AttachmentType.Local) {
 						return new FileStream(sourceFilename, FileMode.Open, FileAccess.Read, FileShare.Read);
 					}
 					// Non-file attachments without in-memory content yield an empty stream.

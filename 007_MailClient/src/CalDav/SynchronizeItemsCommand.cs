@@ -13,7 +13,7 @@ using MailClient.CalDav.ProtocolCommands;
 using MailClient.Commands;
 using MailClient.Data;
 using MailClient.Data.QueryObjects;
-using MailClient.Event;
+using MailClient.Schedule.Event;
 using MailClient.iCalendar;
 using MailClient.Storage.Application.Event;
 using MailClient.Storage.Application.Task;

@@ -1,5 +1,4 @@
 using System;
-using MailClient.Storage.Application.Categories;
 
 namespace MailClient.Categories
 {

@@ -130,7 +130,7 @@ namespace MailClient.Schedule
 			scheduleObject.OrganizerDisplayName = updatingComponent.OrganizerDisplayName;
 
 			// Get the recurrence.
-			if (scheduleObject.Type == RecurringItemType.Normal || scheduleObject.Type == RecurringItemType.Recurring) {
+			if (scheduleObject.Type == RecurringItemType.Single || scheduleObject.Type == RecurringItemType.Recurring) {
 				UpdateRecurrence(scheduleObject, calendar, updatingComponent);
 			}
 			// Rule boundaries are recalculated even when the recurrence was not touched, so they
@@ -240,7 +240,7 @@ namespace MailClient.Schedule
 				foreach (IAttachment attach in attachments) {
 					// Must have the same type.
 					if (attach.AttachmentType == attachment.AttachmentType) {
-						if (attach.AttachmentType == AttachmentType.Uri) {
+						if (attach.AttachmentType == AttachmentType.Reference) {
 							// URI attachment is equal in case it has the same URI value.
 							if (attach.ReferenceUri == attachment.ReferenceUri) {
 								a = attach;
@@ -586,7 +586,7 @@ namespace MailClient.Schedule
 
 			// The item became recurring: the pattern is seeded from the current start and end
 			// before those fields lose their meaning.
-			if (type == RecurringItemType.Normal && updatingComponent.Recurrence != null) {
+			if (type == RecurringItemType.Single && updatingComponent.Recurrence != null) {
 				scheduleObject.Recurrence.RecurrenceStart = scheduleObject.Start;
 				scheduleObject.Recurrence.RecurrenceDuration = scheduleObject.EndTimeZone.ConvertTimeToTimeZone(
 					scheduleObject.End, scheduleObject.StartTimeZone) - scheduleObject.Recurrence.RecurrenceStart;
@@ -855,7 +855,7 @@ namespace MailClient.Schedule
 
 			if (updatingObject.Type == RecurringItemType.Recurring) {
 				// Take only the first generated recurrence.
-				foreach (DateTime dt in updatingObject.Recurrence.GenerateOccurrences(new TimeInterval(DateTime.MinValue, DateTime.MaxValue), 1)) {
+				foreach (DateTime dt in updatingObject.Recurrence.GenerateOccurrences(new[] { new TimeInterval(DateTime.MinValue, DateTime.MaxValue) }, 1)) {
 					dt_start = dt;
 					dt_end = updatingObject.StartTimeZone.ConvertTimeToTimeZone(dt + updatingObject.Recurrence.RecurrenceDuration, updatingObject.EndTimeZone);
 					break;
@@ -941,7 +941,7 @@ namespace MailClient.Schedule
 
 			if (updatingObject.Type == RecurringItemType.Recurring) {
 				// Take only the first generated recurrence.
-				foreach (DateTime dt in updatingObject.Recurrence.GenerateOccurrences(new TimeInterval(DateTime.MinValue, DateTime.MaxValue), 1)) {
+				foreach (DateTime dt in updatingObject.Recurrence.GenerateOccurrences(new[] { new TimeInterval(DateTime.MinValue, DateTime.MaxValue) }, 1)) {
 					dt_start = dt;
 					dt_due = updatingObject.StartTimeZone.ConvertTimeToTimeZone(dt + updatingObject.Recurrence.RecurrenceDuration, updatingObject.EndTimeZone);
 					break;

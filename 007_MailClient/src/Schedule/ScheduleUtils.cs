@@ -4,7 +4,6 @@ using MailClient.Resources.Protocols.CalDav;
 using MailClient.iCalendar;
 using MailClient.Resources;
 using MailClient.Schedule.Attendee;
-using MailClient.Schedule.Availability;
 using MailClient.Schedule.Recurrence;
 using MailClient.TimeZone;
 using TimeZoneInfo = MailClient.TimeZone.TimeZoneInfo;

@@ -41,12 +41,12 @@ namespace MailClient.TimeZone
 			/// </summary>
 			public TimeSpan GetSpanAfterOnset(DateTime time)
 			{
-				if (recurrenceRule != null && recurrenceRule.Frequency != RecurrenceFrequency.Once)
+				if (recurrenceRule != null && recurrenceRule.Frequency != RecurrenceFrequency.NoRecurrence)
 				{
-					List<DateTime> occurrences = recurrenceRule.GenerateOccurrences(new TimeInterval(time.AddYears(-1), time), int.MaxValue);
+					List<DateTime> occurrences = recurrenceRule.GenerateOccurrences(new[] { new TimeInterval(time.AddYears(-1), time) }, int.MaxValue);
 
 					if (occurrences.Count == 0)
-						occurrences = recurrenceRule.GenerateOccurrences(new TimeInterval(DateTime.MinValue, time), int.MaxValue);
+						occurrences = recurrenceRule.GenerateOccurrences(new[] { new TimeInterval(DateTime.MinValue, time) }, int.MaxValue);
 
 					if (occurrences.Count > 0)
 						return time - occurrences[occurrences.Count - 1];
@@ -208,29 +208,75 @@ namespace MailClient.TimeZone
 			#endregion
 		}
 
-		#region Hacks
+		#region Local zone
 		/// <summary>
-		/// Reads the current system zone through non-public members of System.CurrentSystemTimeZone
-		/// by reflection. This works only where the runtime has that type.
+		/// The latest daylight rule of System.TimeZoneInfo.Local, laid out as the constructor reads
+		/// it: [1..6] month, weekday, week (5 is the last), hour, minute and second of the change to
+		/// daylight time, [9..14] the same for the change back to standard time, [16] the daylight
+		/// bias in minutes. Null when the zone has had no daylight time for a year.
 		/// </summary>
 		internal static short[] nativeGetDaylightChanges()
 		{
-			return (short[])Type.GetType("System.CurrentSystemTimeZone").InvokeMember("nativeGetDaylightChanges", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.InvokeMethod | BindingFlags.IgnoreCase, null, null, new object[] {});
+			DateTime now = DateTime.Now;
+			System.TimeZoneInfo.AdjustmentRule latest = null;
+
+			// Mono lists one rule per daylight period and per standard period between them; the
+			// standard ones have no delta.
+			foreach (System.TimeZoneInfo.AdjustmentRule rule in System.TimeZoneInfo.Local.GetAdjustmentRules())
+			{
+				if (rule.DaylightDelta != TimeSpan.Zero && (latest == null || rule.DateStart <= now))
+					latest = rule;
+			}
+
+			if (latest == null || latest.DateEnd < now.AddYears(-1))
+				return null;
+
+			short[] changes = new short[17];
+			SetTransition(changes, 0, latest.DaylightTransitionStart, latest.DateEnd.Year);
+			SetTransition(changes, 8, latest.DaylightTransitionEnd, latest.DateEnd.Year);
+			changes[16] = (short)latest.DaylightDelta.TotalMinutes;
+			return changes;
+		}
+
+		/// <summary>
+		/// Mono gives each year's changes as fixed dates; such a date becomes the n-th weekday of
+		/// its month, and one in the month's last seven days the last such weekday. Mono also puts
+		/// the change back a second before the hour, so times are taken to the nearest minute.
+		/// </summary>
+		private static void SetTransition(short[] changes, int index, System.TimeZoneInfo.TransitionTime transition, int year)
+		{
+			int week = transition.Week;
+			DayOfWeek day = transition.DayOfWeek;
+
+			if (transition.IsFixedDateRule)
+			{
+				DateTime date = new DateTime(year, transition.Month, Math.Min(transition.Day, DateTime.DaysInMonth(year, transition.Month)));
+				week = date.Day + 7 > DateTime.DaysInMonth(year, date.Month) ? 5 : (date.Day - 1) / 7 + 1;
+				day = date.DayOfWeek;
+			}
+
+			changes[index + 1] = (short)transition.Month;
+			changes[index + 2] = (short)day;
+			changes[index + 3] = (short)week;
+			TimeSpan time = TimeSpan.FromMinutes(Math.Round(transition.TimeOfDay.TimeOfDay.TotalMinutes));
+			changes[index + 4] = (short)(time.Hours);
+			changes[index + 5] = (short)time.Minutes;
+			changes[index + 6] = (short)time.Seconds;
 		}
 
 		internal static string nativeGetDaylightName()
 		{
-			return (string)Type.GetType("System.CurrentSystemTimeZone").InvokeMember("nativeGetDaylightName", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.InvokeMethod | BindingFlags.IgnoreCase, null, null, new object[] {});
+			return System.TimeZoneInfo.Local.DaylightName;
 		}
 
 		internal static string nativeGetStandardName()
 		{
-			return (string)Type.GetType("System.CurrentSystemTimeZone").InvokeMember("nativeGetStandardName", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.InvokeMethod | BindingFlags.IgnoreCase, null, null, new object[] {});
+			return System.TimeZoneInfo.Local.StandardName;
 		}
 
 		internal static int nativeGetTimeZoneMinuteOffset()
 		{
-			return (int)Type.GetType("System.CurrentSystemTimeZone").InvokeMember("nativeGetTimeZoneMinuteOffset", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.InvokeMethod | BindingFlags.IgnoreCase, null, null, new object[] {});
+			return (int)System.TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes;
 		}
 		#endregion
 
@@ -400,8 +446,8 @@ namespace MailClient.TimeZone
 				// gives 2 h.
 				TimeSpan daylightSavingOffsetFrom = timeZoneOffset + new TimeSpan(daylightChanges[16] * tickQuotient);
 				((RecurrenceRuleComposer)daylightSavingRule).RecurrenceStart = daylightSavingStart;
-				observances.Add(new Observance(ObservanceType.Standard, daylightSavingRule, standardStart, daylightSavingOffsetFrom, timeZoneOffset, daylightSavingName));
-				observances.Add(new Observance(ObservanceType.DaylightSaving, standardRule, daylightSavingStart, timeZoneOffset, daylightSavingOffsetFrom, standardName));
+				observances.Add(new Observance(ObservanceType.Standard, daylightSavingRule, standardStart, daylightSavingOffsetFrom, timeZoneOffset, standardName));
+				observances.Add(new Observance(ObservanceType.DaylightSaving, standardRule, daylightSavingStart, timeZoneOffset, daylightSavingOffsetFrom, daylightSavingName));
 			}
 			else
 			{
@@ -508,7 +554,9 @@ namespace MailClient.TimeZone
 			if (targetTimeZone.TimeZoneId == floatingTimeZoneId)
 				return DateTime.SpecifyKind(time, DateTimeKind.Unspecified);
 
-			if (targetTimeZone.TimeZoneId == timeZoneId)
+			// Zones not stored yet share id 0 with the local zone, so only a stored id or the
+			// same object tells that no conversion is needed.
+			if (targetTimeZone == this || (timeZoneId > 0 && targetTimeZone.TimeZoneId == timeZoneId))
 				return time;
 
 			if (timeZoneId == utcTimeZoneId)

@@ -484,10 +484,9 @@ namespace MailClient.iCalendar
 																			bool flag22 = this.name == "FREEBUSY";
 																			if (flag22)
 																			{
-																				list = new MailClient.iCalendar.Value[]
-																				{
-																					new MailClient.iCalendar.PeriodValue(data)
-																				};
+																				// FREEBUSY may list several comma-separated periods,
+																				// each of which becomes its own value.
+																				list = Array.ConvertAll(data.Split(','), period => (MailClient.iCalendar.IValue)new MailClient.iCalendar.PeriodValue(period));
 																			}
 																			else
 																			{

@@ -199,7 +199,7 @@ namespace MailClient.Schedule.Event
             {
                 // Order matters: any frequency wins over a recurrence id, so a recurring master
                 // that also carries an id still reports Recurring.
-                if (recurrence.Frequency != RecurrenceFrequency.None)
+                if (recurrence.Frequency != RecurrenceFrequency.NoRecurrence)
                     return RecurringItemType.Recurring;
                 else if (RecurrenceId != DateTime.MinValue)
                     return RecurringItemType.Overriden;

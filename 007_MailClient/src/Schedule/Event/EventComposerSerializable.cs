@@ -71,14 +71,15 @@ namespace MailClient.Schedule.Event
 				this.recurrenceIdTzId = ev.StartTimeZone.TimeZoneId;
 			}
 
-			// Category 0 means no category.
-			if (ev.Category == null)
+			// Category 0 means no category; only the first of the event's categories is kept.
+			MailClient.Categories.ICategory category = System.Linq.Enumerable.FirstOrDefault(ev.Categories);
+			if (category == null)
 			{
 				categoryNr = 0;
 			}
 			else
 			{
-				categoryNr = ev.Category.ID;
+				categoryNr = category.ID;
 			}
 		}
 

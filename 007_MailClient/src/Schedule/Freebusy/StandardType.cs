@@ -1,6 +1,3 @@
-using MailClient.Storage.Application;
-using MailClient.Storage.Application.Event;
-
 namespace MailClient.Schedule.Freebusy
 {
     /// <summary>

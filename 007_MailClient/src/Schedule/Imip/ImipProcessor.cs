@@ -32,7 +32,7 @@ namespace MailClient.Schedule.Imip
             var firstComponent = calendar.GetFirstScheduleComponent();
             // The first schedule component picks the target store, so a calendar mixing events and
             // tasks files them all in the store chosen for the first one.
-            if (firstComponent is Event)
+            if (firstComponent is MailClient.iCalendar.Event)
             {
                 // An event can only be filed in a folder whose type includes Event; otherwise a
                 // default calendar is found or the user is asked to pick one.
@@ -71,7 +71,7 @@ namespace MailClient.Schedule.Imip
                 if (itipStore == null)
                     itipStore = AccountManager.Instance.FallbackMailAccount.GetSpecialFolder(SpecialFolderType.DefaultCalendar).EventItems;
             }
-            else if (firstComponent is Task)
+            else if (firstComponent is MailClient.iCalendar.Task)
             {
                 IAccountWithFolder folderAccount;
                 if (MailClient.Utils.Accounts.IsCalendaringAccount(mailAccount, out folderAccount))

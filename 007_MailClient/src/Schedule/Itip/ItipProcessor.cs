@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MailClient.Schedule.Itip.Actions;
+using Actions = MailClient.Schedule.Itip;
 using MailClient.Schedule.Recurrence;
 using MailClient.iCalendar;
 using MailClient.Schedule.Attendee;
@@ -472,7 +472,7 @@ namespace MailClient.Schedule.Itip
         // returns null when no reply outbound message is needed
         public static Calendar PerformAction(ItipMessage result, ItipAction action)
         {
-            if (action.Type == Actions.ItipActionType.None || action.Type == Actions.ItipActionType.RequestAttendee) 
+            if (action.Type == Actions.ItipActionType.Request || action.Type == Actions.ItipActionType.RequestAttendee) 
             {
                 Calendar requestMessage = null;
                 if (result.MasterItem != null)
@@ -837,7 +837,7 @@ namespace MailClient.Schedule.Itip
 
         public static Calendar PerformAction(IScheduleObject scheduleObject, ItipAction action, ItipContext context)
         {
-            if (action.Type == Actions.ItipActionType.None || action.Type == Actions.ItipActionType.RequestAttendee) 
+            if (action.Type == Actions.ItipActionType.Request || action.Type == Actions.ItipActionType.RequestAttendee) 
             {
                 Calendar requestMessage = scheduleObject.Calendar;
                 if (scheduleObject.Type == RecurringItemType.Recurring)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using MailClient.Schedule.Recurrence;
 using MailClient.Schedule.Attendee;
 using MailClient.TimeZone;
+using TimeZoneInfo = MailClient.TimeZone.TimeZoneInfo;
 using MailClient.iCalendar;
 using MailClient.Categories;
 using MailClient.Attachments;
@@ -223,7 +224,7 @@ namespace MailClient.Schedule.Task
 		{
 			get
 			{
-				if (this.recurrence.Frequency != RecurrenceFrequency.None)
+				if (this.recurrence.Frequency != RecurrenceFrequency.NoRecurrence)
 				{
 					return RecurringItemType.Recurring;
 				}

@@ -1,6 +1,6 @@
 using System;
 
-namespace MailClient.Recurrence
+namespace MailClient.Schedule.Recurrence
 {
     /// <summary>
     /// Holds a calendar item's repeat rule as plain fields, with the item it belongs to.
@@ -44,6 +44,11 @@ namespace MailClient.Recurrence
 
         protected IRecurringItem item;
 
+        /// <summary>
+        /// The occurrence whose reminder is due next; kept by the item's reminder logic.
+        /// </summary>
+        protected DateTime nextRemindedOccurrence;
+
         /* overridden IRecurrenceRule Methods */
 
         public override DateTime RecurrenceStart
@@ -79,8 +84,8 @@ namespace MailClient.Recurrence
             set
             {
                 // do calculation
-                RecurringItemType oldRecurrenceType = (value == RecurrenceFrequency.NoRecurrence? RecurringItemType.Simple : RecurringItemType.Recurring);
-                // Simple for NoRecurrence, Recurring for any other frequency.
+                RecurringItemType oldRecurrenceType = (value == RecurrenceFrequency.NoRecurrence? RecurringItemType.Single : RecurringItemType.Recurring);
+                // Single for NoRecurrence, Recurring for any other frequency.
                 RecurringItemType newRecurrenceType = oldRecurrenceType;
                 // Stored before the item is touched, so it holds the new value on both branches
                 // below.
@@ -89,7 +94,7 @@ namespace MailClient.Recurrence
                 // Only acts when the item's type differs from the type the new frequency implies.
                 if (item.Type != newRecurrenceType)
                 {
-                    if (newRecurrenceType == RecurringItemType.Simple)
+                    if (newRecurrenceType == RecurringItemType.Single)
                     {
                         // For example, a start of 9:00 and a duration of one hour give the item an
                         // end of 10:00.
@@ -250,9 +255,9 @@ namespace MailClient.Recurrence
             }
         }
         /// <summary>
-        /// Not part of the overridden rule members. The copy constructor always starts it empty.
+        /// The copy constructor always starts it empty.
         /// </summary>
-        public DateTime[] OverriddenRecurrenceIds
+        public override DateTime[] OverriddenRecurrenceIds
         {
             get
             {
@@ -273,6 +278,18 @@ namespace MailClient.Recurrence
             set
             {
                 weekStart = value;
+            }
+        }
+
+        public DateTime NextRemindedOccurrence
+        {
+            get
+            {
+                return nextRemindedOccurrence;
+            }
+            set
+            {
+                nextRemindedOccurrence = value;
             }
         }
 
@@ -332,11 +349,11 @@ namespace MailClient.Recurrence
             int[] bySecond, int[] byMinute, int[] byHour, WeekDayNum[] byDay, int[] byMonthDay,
             int[] byYearDay, int[] byWeekNo, int[] byMonth, int[] bySetpos,
 			DateTime[] exceptionRecurrenceIds, DateTime[] overriddenRecurrenceIds,
-			DayOfWeek weekStart) :
+			DateTime nextRemindedOccurrence, DayOfWeek weekStart) :
             this(freq, until, count, interval,
                 bySecond, byMinute, byHour, byDay, byMonthDay, 
                 byYearDay, byWeekNo, byMonth, bySetpos, 
-				exceptionRecurrenceIds, overriddenRecurrenceIds, weekStart)
+				exceptionRecurrenceIds, overriddenRecurrenceIds, nextRemindedOccurrence, weekStart)
         {
             this.item = item;
         }
@@ -349,7 +366,7 @@ namespace MailClient.Recurrence
             int[] bySecond, int[] byMinute, int[] byHour, WeekDayNum[] byDay, int[] byMonthDay,
             int[] byYearDay, int[] byWeekNo, int[] byMonth, int[] bySetpos,
 			DateTime[] exceptionRecurrenceIds, DateTime[] overriddenRecurrenceIds,
-			DayOfWeek weekStart)
+			DateTime nextRemindedOccurrence, DayOfWeek weekStart)
         {
             this.frequency = freq;
             this.until = until;
@@ -367,6 +384,7 @@ namespace MailClient.Recurrence
             this.weekStart = weekStart;
             this.exceptionRecurrenceIds = exceptionRecurrenceIds;
             this.overriddenRecurrenceIds = overriddenRecurrenceIds;
+            this.nextRemindedOccurrence = nextRemindedOccurrence;
         }
 
     }

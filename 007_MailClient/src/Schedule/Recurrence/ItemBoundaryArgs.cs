@@ -1,6 +1,6 @@
 using System;
 
-namespace MailClient.Recurrence {
+namespace MailClient.Schedule.Recurrence {
 	/// <summary>
 	/// Allows overriden events to get notified upon boundary changes.
 	/// </summary>
