@@ -70,24 +70,23 @@ namespace MailClient.Schedule.Recurrence
         /// <summary>
         /// Works out where the series starts (its first occurrence) and ends (the end of its last
         /// occurrence, DateTime.MaxValue when neither COUNT nor UNTIL ends it) and raises
-        /// BoundariesChanged with them. Both are wall times in the start zone.
+        /// BoundariesChanged with them. Both are wall times in the start zone. A rule without
+        /// recurrence has no boundaries: the item keeps its own start and end.
         /// </summary>
         public virtual void CalculateRuleBoundaries()
         {
+            if (Frequency == RecurrenceFrequency.NoRecurrence)
+                return;
+
+            bool unbounded = Count == 0 && Until == DateTime.MinValue;
+            List<DateTime> occurrences = Expand(new TimeInterval[0], null, int.MaxValue, false, unbounded);
             DateTime start = RecurrenceStart;
-            DateTime end = RecurrenceStart + RecurrenceDuration;
+            DateTime end = AddSafe(RecurrenceStart, RecurrenceDuration);
 
-            if (Frequency != RecurrenceFrequency.NoRecurrence)
+            if (occurrences.Count > 0)
             {
-                List<DateTime> occurrences = Expand(new TimeInterval[0], null, int.MaxValue, false, Count == 0 && Until == DateTime.MinValue);
-
-                if (occurrences.Count > 0)
-                {
-                    start = occurrences[0];
-                    end = (Count == 0 && Until == DateTime.MinValue)
-                        ? DateTime.MaxValue
-                        : occurrences[occurrences.Count - 1] + RecurrenceDuration;
-                }
+                start = occurrences[0];
+                end = unbounded ? DateTime.MaxValue : AddSafe(occurrences[occurrences.Count - 1], RecurrenceDuration);
             }
 
             OnBoundariesChanged(new ItemBoundaryArgs(start, end));
