@@ -6,8 +6,8 @@ using MailClient.Commands;
 using MailClient.Exceptions;
 using MailClient.Imap.Base;
 using MailClient.Resources.Protocols;
-using MailClient.Sasl;
-using MailClient.Sasl.Mechanisms;
+using Sasl;
+using Sasl.Mechanisms;
 using MailClient.Storage.Application;
 using MailClient.UI;
 

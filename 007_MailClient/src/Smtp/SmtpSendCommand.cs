@@ -16,7 +16,6 @@ using MailClient.Storage.Application.Mail;
 using MailClient.UI.Forms;
 using MailClient.Utils;
 using Environment = System.Environment;
-using MailExceptions = MailClient.Exceptions;
 
 
 namespace MailClient.Smtp

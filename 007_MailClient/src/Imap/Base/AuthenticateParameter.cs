@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 
-using MailClient.Sasl;
+using Sasl;
 
 namespace MailClient.Imap.Base
 {

@@ -6,12 +6,9 @@ using MailClient.Db;
 
 using MailClient.Accounts;
 using MailClient.Mail;
-using MailClient.Common.Proxy;
 using MailClient.Storage.Query.Db;
 using MailClient.Storage.Query;
 using MailClient.Storage.Data;
-using MailClient.Storage.Data.Db;
-using MailClient.Storage.Data.Db.Serialization;
 
 
 namespace MailClient.Pop3.Db
