@@ -22,14 +22,11 @@ namespace MailClient.UI.BalloonDetail
         private MailClient.UI.Forms.FormBalloonDetail popup;
         private Form owner;
 
-        [DllImport("user32", CharSet=CharSet.Auto)]
-        private static extern int SendMessage(IntPtr handle,int msg, int wParam, IntPtr lParam);
+        private static int SendMessage(IntPtr handle,int msg, int wParam, IntPtr lParam) => (int)WinApi.Win32.SendMessage(handle, msg, wParam, lParam);
 
-        [DllImport("user32", CharSet=CharSet.Auto)]
-        private static extern int PostMessage(IntPtr handle,int msg, int wParam, IntPtr lParam);
+        private static int PostMessage(IntPtr handle,int msg, int wParam, IntPtr lParam) => WinApi.Win32.PostMessage(handle, msg, wParam, lParam) ? 1 : 0;
 
-        [DllImport("user32")]
-        private static extern void keybd_event(byte bVk, byte bScan, int dwFlags, int dwExtraInfo);
+        private static void keybd_event(byte bVk, byte bScan, int dwFlags, int dwExtraInfo) => WinApi.Win32.keybd_event(bVk, bScan, dwFlags, dwExtraInfo);
 
         private const int KEYEVENTF_KEYUP = 2;
 

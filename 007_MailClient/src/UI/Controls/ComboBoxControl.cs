@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using MailClient.UI.Controls.ToolStripControls;
 
 namespace MailClient.UI.Controls
 {

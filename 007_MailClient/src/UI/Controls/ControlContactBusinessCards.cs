@@ -34,8 +34,7 @@ namespace MailClient.UI.Controls
 		private const int CARDS_HEADER_HEIGHT = 20;
 		private const int WM_MOUSEWHEEL = 0x20A;
 
-		[DllImport("User32.dll")]
-		static extern int SendMessage(int hWnd, int Msg, IntPtr wParam, IntPtr lParam); 
+		static int SendMessage(int hWnd, int Msg, IntPtr wParam, IntPtr lParam) => (int)WinApi.Win32.SendMessage(new IntPtr(hWnd), Msg, wParam, lParam);
 		/// <summary>
 		/// The base handler runs first; the wheel message is then forwarded to the vertical scroll
 		/// bar, so the wheel scrolls the cards wherever the pointer sits over the control.

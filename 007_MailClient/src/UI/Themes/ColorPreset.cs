@@ -74,6 +74,26 @@ namespace MailClient.UI.Themes
             popupText = popupBackgroundLeft.GetBrightness() > 0.4 ? Color.Black : Color.White;
         }
 
+        /// <summary>
+        /// A preset stored in the ColorPresets table: the stored colours are used as they are and
+        /// the popup colours are derived as above. The header colour is the base colour.
+        /// </summary>
+        public ColorPreset(int id, string name, Brush header, Color backgroundLeft, Color backgroundRight, Color activeBackgroundLeft, Color activeBackgroundRight, Color headerText, Color contentText, Pen activeBorder, Pen border)
+            : this(((SolidBrush)header).Color)
+        {
+            this.backgroundLeft = backgroundLeft;
+            this.backgroundRight = backgroundRight;
+            this.activeBackgroundLeft = activeBackgroundLeft;
+            this.activeBackgroundRight = activeBackgroundRight;
+            this.headerText = headerText;
+            this.contentText = contentText;
+            this.activeEventBorder = activeBorder.Color;
+            this.nonactiveEventBorder = border.Color;
+            popupBackgroundLeft = ChangeGamma(activeBackgroundRight, 3.5f);
+            popupBackgroundRight = ChangeGamma(activeBackgroundLeft, 3.5f);
+            popupText = popupBackgroundLeft.GetBrightness() > 0.4 ? Color.Black : Color.White;
+        }
+
         public static ColorPreset Default
         {
             get { return new ColorPreset(DefaultColors[0]); }

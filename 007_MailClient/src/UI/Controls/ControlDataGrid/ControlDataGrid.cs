@@ -13,7 +13,8 @@ using System.Windows.Forms;
 
 using MailClient;
 using MailClient.Collections;
-using MailClient.UI.Controls.ComboBoxControl;
+using static MailClient.UI.Controls.ComboBoxControl;
+using WinApi;
 using MailClient.Services.Application;
 using MailClient.Resources.UI;
 
@@ -7501,7 +7502,7 @@ namespace MailClient.UI.Controls.ControlDataGrid
             this.components = new System.ComponentModel.Container();
             this.hScrollBar = new System.Windows.Forms.HScrollBar();
             this.contextMenuStripMultilineSortColumns = new System.Windows.Forms.ContextMenuStrip(this.components);
-            this.vScrollBar = new MailClient.UI.Controls.ControlDataGrid.UnselectableScrollbar();
+            this.vScrollBar = new MailClient.UI.Controls.UnselectableScrollbar();
             this.SuspendLayout();
             // 
             // hScrollBar

@@ -554,7 +554,7 @@ namespace MailClient.UI.Controls.ControlSidebar
                 }
 
                 // check permissions
-                if (!Utils.UIUtils.AllowDeleteMails(mails))
+                if (!UIUtils.AllowDeleteMails(mails))
                     return;
 
                 // move to trash / permamently delete                

@@ -3,6 +3,7 @@ using MailClient.UI.Controls.ControlDataGrid;
 using System.Windows.Forms;
 using System.Drawing;
 using MailClient.UI.Forms.SidebarForms;
+using WinApi;
 
 namespace MailClient.UI.Controls.ControlSidebar {
 	/// <summary>

@@ -13,12 +13,10 @@ namespace MailClient.UI.Controls.ControlSidebar
         /// </summary>
         private const int WM_CONTEXTMENU = 0x7B;
 
-        [DllImport("user32.dll")]
-        private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
+        private static bool ShowWindow(IntPtr hWnd, int nCmdShow) => WinApi.Win32.ShowWindow(hWnd, nCmdShow);
         private const int SW_SHOWNOACTIVATE = 4;
 
-        [DllImport("user32.dll")]
-        private static extern bool SetWindowPos(int hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, uint uFlags);
+        private static bool SetWindowPos(int hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, uint uFlags) => WinApi.Win32.SetWindowPos(new IntPtr(hWnd), hWndInsertAfter, X, Y, cx, cy, uFlags);
         private const int HWND_TOPMOST = -1;
         /// <summary>
         /// SWP_NOACTIVATE keeps focus on the owner while the popup is positioned.

@@ -41,17 +41,13 @@ namespace MailClient.UI.Forms.SidebarForms
 		#endregion
 
 		// Win32 API functions
-		[DllImport("user32.dll")]
-		private static extern IntPtr WindowFromPoint(POINT Point);
+		private static IntPtr WindowFromPoint(POINT Point) => WinApi.Win32.WindowFromPoint(Point);
 
-		[DllImport("user32.dll", SetLastError=true)]
-		private static extern IntPtr GetWindow(IntPtr hWnd, uint uCmd);
+		private static IntPtr GetWindow(IntPtr hWnd, uint uCmd) => WinApi.Win32.GetWindow(hWnd, uCmd);
 
-		[DllImport("user32.dll")]
-		private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
+		private static bool ShowWindow(IntPtr hWnd, int nCmdShow) => WinApi.Win32.ShowWindow(hWnd, nCmdShow);
 
-		[DllImport("user32.dll")]
-		private static extern bool SetWindowPos(int hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, uint uFlags);
+		private static bool SetWindowPos(int hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, uint uFlags) => WinApi.Win32.SetWindowPos(new IntPtr(hWnd), hWndInsertAfter, X, Y, cx, cy, uFlags);
 
 		private const int SW_SHOWNOACTIVATE = 4;
 		private const uint SWP_NOACTIVATE = 0x0010;
