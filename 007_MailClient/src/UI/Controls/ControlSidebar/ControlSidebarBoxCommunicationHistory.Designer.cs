@@ -32,7 +32,7 @@ namespace MailClient.UI.Controls.ControlSidebar
         {
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ControlSidebarBoxCommunicationHistory));
-            this.controlWaiting = new MailClient.UI.Controls.ControlSidebar.ControlWaiting();
+            this.controlWaiting = new MailClient.UI.Controls.ControlWaiting();
             this.controlDataGrid = new MailClient.UI.Controls.ControlDataGrid.ControlDataGrid();
             this.menuStripContext = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.menuItem_Context_Open = new System.Windows.Forms.ToolStripMenuItem();
@@ -67,7 +67,7 @@ namespace MailClient.UI.Controls.ControlSidebar
             // 
             this.controlWaiting.BackColor = System.Drawing.Color.Transparent;
             resources.ApplyResources(this.controlWaiting, "controlWaiting");
-            this.controlWaiting.ImageAlignment = MailClient.UI.Controls.ControlSidebar.ControlWaiting.ImageAlignmentType.Center;
+            this.controlWaiting.ImageAlignment = MailClient.UI.Controls.ControlWaiting.ImageAlignmentType.Center;
             this.controlWaiting.Name = "controlWaiting";
             // 
             // controlDataGrid
@@ -381,7 +381,7 @@ namespace MailClient.UI.Controls.ControlSidebar
         #endregion
 
         private ControlToolbar controlToolbar;
-        private MailClient.UI.Controls.ControlSidebar.ControlWaiting controlWaiting;
+        private MailClient.UI.Controls.ControlWaiting controlWaiting;
         private MailClient.UI.Controls.ControlDataGrid.ControlDataGrid controlDataGrid;
         private ControlFilter controlFilter;
         private System.Windows.Forms.ContextMenuStrip menuStripContext;

@@ -17,7 +17,7 @@ namespace MailClient.UI.Controls.ControlSidebar
         {
 			this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ControlSidebarBoxContacts));
-            this.controlToolbar = new MailClient.UI.Controls.ControlToolbar();
+            this.controlToolbar = new MailClient.UI.Controls.ControlSidebar.ControlToolbar();
             this.toolStripLookButtonAddContact = new MailClient.UI.Controls.ToolStripLookButton();
             this.toolStripLookButtonSorting = new MailClient.UI.Controls.ToolStripLookButton();
             this.toolStripLookButtonShowOffline = new MailClient.UI.Controls.ToolStripLookButton();
@@ -25,7 +25,7 @@ namespace MailClient.UI.Controls.ControlSidebar
 			this.imageList = new System.Windows.Forms.ImageList(this.components);
 			this.timerContactDetails = new System.Windows.Forms.Timer(this.components);
 			this.controlContactRoster = new MailClient.UI.Controls.ControlContactRoster();
-			this.controlFilter = new MailClient.UI.Controls.ControlFilter();
+			this.controlFilter = new MailClient.UI.Controls.ControlSidebar.ControlFilter();
             this.controlToolbar.SuspendLayout();
             this.SuspendLayout();
             // 
