@@ -8,7 +8,6 @@ using AppMail = MailClient.Storage.Application.Mail;
 using AppContact = MailClient.Storage.Application.Contact;
 using AppTask = MailClient.Storage.Application.Task;
 using AppEvent = MailClient.Storage.Application.Event;
-using MailClient.Contacts;
 using MailClient.Categories;
 using System.Windows.Forms;
 using MailClient.UI.Controls;

@@ -17,7 +17,6 @@ using System.Drawing.Imaging;
 
 using System.IO;
 using MailClient.iCalendar;
-using MailClient.Languages;
 using MailClient.Mail;
 using MailClient.Schedule;
 using MailClient.Db;
