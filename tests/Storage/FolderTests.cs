@@ -1,0 +1,47 @@
+using System.Linq;
+using MailClient.Storage.Application;
+using Xunit;
+
+namespace MailClient.Tests.Storage
+{
+    public class FolderTests
+    {
+        [Fact]
+        public void FoldersAreCreatedRenamedMovedAndDeletedAndSurviveReopening()
+        {
+            string profile = ProfileDomain.NewProfile();
+            ProfileDomain.Run(profile, ChangeTree);
+            ProfileDomain.Run(profile, CheckTree);
+        }
+
+        private static void ChangeTree()
+        {
+            Assert.Equal("", Folder.TopFolder.Path);
+            Folder root = Local.Root;
+
+            Folder work = root.CreateFolder(new Folder(FolderType.Mail, "Work"));
+            Folder old = root.CreateFolder(new Folder(FolderType.Mail, "Old"));
+            Folder projects = work.CreateFolder(new Folder(FolderType.Mail, "Projects"));
+            Assert.Equal(root.Path + "/Work/Projects", projects.Path);
+            Assert.Same(projects, Local.Get("Work/Projects"));
+
+            work.Name = "Job";
+            Assert.Equal(root.Path + "/Job/Projects", projects.Path);
+
+            projects.Move(old);
+            Assert.Equal(root.Path + "/Old/Projects", projects.Path);
+
+            Local.Get("Job").Delete();
+            Assert.Null(Local.Get("Job"));
+        }
+
+        private static void CheckTree()
+        {
+            Assert.Equal(new[] { "Old" }, Local.Root.Subfolders.Select(f => f.Name).ToArray());
+            Folder projects = Local.Get("Old/Projects");
+            Assert.NotNull(projects);
+            Assert.Equal(FolderType.Mail, projects.Type);
+            Assert.Null(Local.Get("Job"));
+        }
+    }
+}
