@@ -10,6 +10,10 @@ namespace Examples
     {
         private static readonly Dictionary<string, Action> examples = new Dictionary<string, Action>(StringComparer.OrdinalIgnoreCase)
         {
+            { "kiota", KiotaExample.Run },
+            { "sync-crypto", SyncCryptoExample.Run },
+            { "licensing", LicensingExample.Run },
+            { "prompting", PromptingExample.Run },
         };
 
         private static int Main(string[] args)
