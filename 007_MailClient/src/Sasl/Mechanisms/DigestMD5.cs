@@ -106,9 +106,9 @@ namespace Sasl.Mechanisms
                         // The client response uses the "AUTHENTICATE" A2 prefix.
                         resValues.Add("response", GenerateResponse(realm, nonce, 1, cnonce_value, digest_uri_req, true));
 
-                        // The server's rspauth is computed with an empty A2 method and an empty
-                        // uri.
-                        expectedRsaAuth = GenerateResponse(realm, nonce, 1, cnonce_value, "", false);
+                        // The server's rspauth is computed with an empty A2 method and the same
+                        // uri (RFC 2831 2.1.3).
+                        expectedRsaAuth = GenerateResponse(realm, nonce, 1, cnonce_value, digest_uri_req, false);
 
                         step = 2;
 

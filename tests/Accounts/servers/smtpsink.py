@@ -1,0 +1,54 @@
+#!/usr/bin/env python3
+"""Test SMTP server for tests/Accounts: listens on 127.0.0.1, offers AUTH LOGIN and CRAM-MD5
+without TLS, and writes each message it accepts, exactly as received after the dots are
+unstuffed, to <state>/smtp/<n>.eml (with the envelope in <n>.env)."""
+import asyncio, hmac, os, secrets, sys, time
+from aiosmtpd.controller import Controller
+from aiosmtpd.smtp import AuthResult, LoginPassword
+
+state, port = sys.argv[1], int(sys.argv[2])
+outdir = os.path.join(state, 'smtp')
+os.makedirs(outdir, exist_ok=True)
+
+def passwords():
+    """user -> password, from the passwd file that start.sh writes for dovecot."""
+    result = {}
+    with open(os.path.join(state, 'passwd'), 'rb') as f:
+        for line in f:
+            user, password = line.rstrip(b'\n').split(b':')[:2]
+            result[user] = password.replace(b'{PLAIN}', b'')
+    return result
+
+def authenticator(server, session, envelope, mechanism, auth_data):
+    ok = isinstance(auth_data, LoginPassword) and passwords().get(auth_data.login) == auth_data.password
+    return AuthResult(success=ok)
+
+class Handler:
+    async def auth_CRAM__MD5(self, server, args):
+        challenge = ('<%s.%d@127.0.0.1>' % (secrets.token_hex(8), int(time.time()))).encode()
+        response = await server.challenge_auth(challenge)
+        if not isinstance(response, bytes) or b' ' not in response:
+            return AuthResult(success=False)
+        user, digest = response.split(b' ', 1)
+        password = passwords().get(user)
+        ok = password is not None and hmac.compare_digest(digest, hmac.new(password, challenge, 'md5').hexdigest().encode())
+        return AuthResult(success=ok, auth_data=user)
+
+    async def handle_DATA(self, server, session, envelope):
+        n = len([f for f in os.listdir(outdir) if f.endswith('.eml')]) + 1
+        with open(os.path.join(outdir, '%d.env' % n), 'w') as f:
+            f.write('%s\n%s\n%s\n' % (session.login_data, envelope.mail_from, ' '.join(envelope.rcpt_tos)))
+        with open(os.path.join(outdir, '%d.eml' % n), 'wb') as f:
+            f.write(envelope.original_content)
+        return '250 OK'
+
+controller = Controller(Handler(), hostname='127.0.0.1', port=port, authenticator=authenticator,
+                        auth_require_tls=False, auth_exclude_mechanism=['PLAIN'], decode_data=False)
+controller.start()
+with open(os.path.join(state, 'smtpsink.pid'), 'w') as f:
+    f.write(str(os.getpid()))
+try:
+    while True:
+        time.sleep(3600)
+finally:
+    controller.stop()
