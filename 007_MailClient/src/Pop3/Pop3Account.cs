@@ -94,7 +94,7 @@ namespace MailClient.Pop3
 
 					this.receiveCommand = new Pop3ReceiveCommand(
 							this,
-							credentials ?? new Credentials(this.Configuration));
+							credentials ?? new Credentials(this.POP3Configuration.AccountCredentialsModel == CredentialsModelTypes.UseBindingAccount && this.BindingAccount != null ? this.BindingAccount.Configuration : this.Configuration));
 					this.receiveCommand.ReceivedMails += receivedItem;
 
 					this.receiveCommand.Completed += receiveCommand_Completed;

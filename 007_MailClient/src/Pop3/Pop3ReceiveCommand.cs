@@ -204,7 +204,7 @@ namespace MailClient.Pop3
 				}
 				this.encoding = new Trivial8BitEncoding();
 				this.rdStream = new UnbufferedTextReader(this.netStream);
-				this.wrStream = new StreamWriter(this.netStream);
+				this.wrStream = new StreamWriter(this.netStream) { NewLine = "\r\n" };
 				string text = this.ReadLine();
 				if (text.Length == 0 || text[0] != '+') {
 					throw new MailExceptions.Exception(Pop3_base.InvalidFirstReply + text);
@@ -217,7 +217,7 @@ namespace MailClient.Pop3
 						SslStream sslStream2 = new SslStream(this.netStream, false, new RemoteCertificateValidationCallback(Pop3ReceiveCommand.CertificateValidationCallback));
 						sslStream2.AuthenticateAsClient(this.account.POP3Configuration.Host, null, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12, false);
 						this.netStream = sslStream2;
-						this.wrStream = new StreamWriter(this.netStream);
+						this.wrStream = new StreamWriter(this.netStream) { NewLine = "\r\n" };
 					} else if (this.account.POP3Configuration.SSL == TlsType.UseTlsAlways) {
 						throw new MailExceptions.Exception(Pop3_base.CanTOpenTLSSSLSession);
 					}

@@ -57,7 +57,7 @@ namespace MailClient.Smtp
 				SynchronizationQueue tmpQueue = Interlocked.CompareExchange(ref synchronizationQueue, null, null);
 				if (tmpQueue!=null)
 				{
-					SmtpSendCommand command = new SmtpSendCommand(this, credentials ?? new Credentials(Configuration), items);
+					SmtpSendCommand command = new SmtpSendCommand(this, credentials ?? new Credentials(config.AccountCredentialsModel == CredentialsModelTypes.UseBindingAccount && BindingAccount != null ? BindingAccount.Configuration : Configuration), items);
 					command.SentMails += sentItem;
 					command.Completed += sendCommand_Completed;
 					// At most one command is pending at a time. While one is set, a new command is

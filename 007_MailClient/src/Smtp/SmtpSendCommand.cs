@@ -154,7 +154,7 @@ namespace MailClient.Smtp
                 // The unbuffered reader is used for the greeting and EHLO so no bytes past a reply
                 // are read ahead. Those bytes would be lost when the stream is wrapped in TLS.
                 rdStream = new UnbufferedTextReader(netStream);
-                wrStream = new StreamWriter(netStream);
+                wrStream = new StreamWriter(netStream) { NewLine = "\r\n" };
 
                 string greetingReply;
                 try
@@ -324,7 +324,7 @@ namespace MailClient.Smtp
                 netStream = sslNet;
                 // The reader and writer must be rebuilt over the TLS stream, otherwise traffic
                 // would keep going over the raw socket.
-                wrStream = new StreamWriter(netStream);
+                wrStream = new StreamWriter(netStream) { NewLine = "\r\n" };
                 rdStream = new StreamReader(netStream);
             }
             else
@@ -515,8 +515,7 @@ namespace MailClient.Smtp
                 }
             }
 
-            // Only the CRLF is written here; the "." line sent next completes CRLF . CRLF.
-            SendCommand(""); // The End-of-Data sequence is CRLF . CRLF
+            // Every line above ended with CRLF, so the "." line completes CRLF . CRLF.
             if (!SendCommand(".", out reply, 250))
                 throw new MailExceptions.MailSendException(string.Format(Resources.Protocols.Smtp_base.EmailBodyNotAcceptedWith6, reply));
         }

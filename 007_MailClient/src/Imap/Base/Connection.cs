@@ -160,7 +160,7 @@ namespace MailClient.Imap.Base
                 // the sender.
                 netReadStream = new BufferedStream(stream, 4096);
                 // No byte order mark, so the first command starts with its tag.
-                streamWriter = new StreamWriter(netStream, new UTF8Encoding(false));
+                streamWriter = new StreamWriter(netStream, new UTF8Encoding(false)) { NewLine = "\r\n" };
                 streamReader = new UnbufferedTextReader(netReadStream);
                 connectionState = ConnectionState.ConnectionEstablished;
 
@@ -311,7 +311,7 @@ namespace MailClient.Imap.Base
                 netStream = tlsStream;
 
                 netReadStream = new BufferedStream(netStream, 4096);
-                streamWriter = new StreamWriter(netStream, new UTF8Encoding(false));
+                streamWriter = new StreamWriter(netStream, new UTF8Encoding(false)) { NewLine = "\r\n" };
                 streamReader = new UnbufferedTextReader(netReadStream);
 
                 receiveThread = new Thread(ReceiveWorker);
