@@ -64,7 +64,7 @@ namespace MailClient.Imap.Base
 				while (i < text.Length && (text[i] < 0x20 || text[i] > 0x7e))
 					i++;
 				byte[] utf16 = Encoding.BigEndianUnicode.GetBytes(text.Substring(start, i - start));
-				result.Append('&').Append(Convert.ToBase64String(utf16).TrimEnd('=').Replace('/', ',')).Append('-');
+				result.Append('&').Append(System.Convert.ToBase64String(utf16).TrimEnd('=').Replace('/', ',')).Append('-');
 			}
 			return result.ToString();
 		}
@@ -99,7 +99,7 @@ namespace MailClient.Imap.Base
 				{
 					string base64 = Encoding.ASCII.GetString(bytes, i + 1, close - i - 1).Replace(',', '/');
 					base64 = base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '=');
-					byte[] utf16 = Convert.FromBase64String(base64);
+					byte[] utf16 = System.Convert.FromBase64String(base64);
 					result.Append(Encoding.BigEndianUnicode.GetString(utf16, 0, utf16.Length & ~1));
 				}
 				i = close + 1;
