@@ -453,8 +453,8 @@ namespace MailClient.Pop3
 			if (!Int32.TryParse(text_Port.Text, out port))
 			{
 				MessageBox.Show(
-					UI.Forms.IncomingPortMustBeNumerical,
-					UI.Forms.ErrorTitle,
+					Resources.UI.Forms.IncomingPortMustBeNumerical,
+					Resources.UI.Forms.ErrorTitle,
 					MessageBoxButtons.OK,
 					MessageBoxIcon.Error
 				);

@@ -144,7 +144,8 @@ namespace MailClient.Smtp
 			SmtpSendCommand tmpCommand = Interlocked.Exchange(ref sendCommand, null);
 			if (tmpCommand != null)
 			{
-				tmpCommand.AbortAndWait();
+				tmpCommand.Abort();
+				tmpCommand.Wait();
 			}
 		}
 

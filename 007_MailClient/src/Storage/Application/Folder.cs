@@ -51,7 +51,7 @@ namespace MailClient.Storage.Application {
 
                 // The display name follows the binding mail account when there is one, and
                 // otherwise this account's own configuration.
-                var primaryAccount = MailClient.Utils.Accounts.GetBindingMailAccount(account);
+                IAccount primaryAccount = MailClient.Utils.Accounts.GetBindingMailAccount(account);
                 if (primaryAccount == null) {
                     primaryAccount = account;
                 }
@@ -96,7 +96,7 @@ namespace MailClient.Storage.Application {
 
             folderSynchronizer = (account as ISynchronizableAccount)?.GetFolderSynchronizer();
 
-            var primaryAccount = MailClient.Utils.Accounts.GetBindingMailAccount(account);
+            IAccount primaryAccount = MailClient.Utils.Accounts.GetBindingMailAccount(account);
             if (primaryAccount == null) {
                 primaryAccount = account;
             }
