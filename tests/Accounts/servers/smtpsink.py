@@ -1,7 +1,8 @@
 #!/usr/bin/env python3
 """Test SMTP server for tests/Accounts: listens on 127.0.0.1, offers AUTH LOGIN and CRAM-MD5
 without TLS, and writes each message it accepts, exactly as received after the dots are
-unstuffed, to <state>/smtp/<n>.eml (with the envelope in <n>.env)."""
+unstuffed, to <state>/smtp/<n>.eml (with the AUTH mechanism and user, MAIL FROM and RCPT TO
+in <n>.env)."""
 import asyncio, hmac, os, secrets, sys, time
 from aiosmtpd.controller import Controller
 from aiosmtpd.smtp import AuthResult, LoginPassword
@@ -21,6 +22,7 @@ def passwords():
 
 def authenticator(server, session, envelope, mechanism, auth_data):
     ok = isinstance(auth_data, LoginPassword) and passwords().get(auth_data.login) == auth_data.password
+    session.auth_used = '%s %s' % (mechanism, auth_data.login.decode())
     return AuthResult(success=ok)
 
 class Handler:
@@ -32,12 +34,13 @@ class Handler:
         user, digest = response.split(b' ', 1)
         password = passwords().get(user)
         ok = password is not None and hmac.compare_digest(digest, hmac.new(password, challenge, 'md5').hexdigest().encode())
-        return AuthResult(success=ok, auth_data=user)
+        server.session.auth_used = 'CRAM-MD5 %s' % user.decode()
+        return AuthResult(success=ok)
 
     async def handle_DATA(self, server, session, envelope):
         n = len([f for f in os.listdir(outdir) if f.endswith('.eml')]) + 1
         with open(os.path.join(outdir, '%d.env' % n), 'w') as f:
-            f.write('%s\n%s\n%s\n' % (session.login_data, envelope.mail_from, ' '.join(envelope.rcpt_tos)))
+            f.write('%s\n%s\n%s\n' % (getattr(session, 'auth_used', None), envelope.mail_from, ' '.join(envelope.rcpt_tos)))
         with open(os.path.join(outdir, '%d.eml' % n), 'wb') as f:
             f.write(envelope.original_content)
         return '250 OK'
