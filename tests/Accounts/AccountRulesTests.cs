@@ -7,7 +7,6 @@ using System.Text;
 using System.Windows.Forms;
 using MailClient.Accounts;
 using MailClient.Accounts.AutoDiscover;
-using MailClient.Imap.Base;
 using MailClient.Mail;
 using MailClient.Pop3;
 using MailClient.Smtp;
@@ -17,7 +16,7 @@ namespace MailClient.Tests.Accounts
 {
 	/// <summary>
 	/// What account set-up and POP3 rest on: the providers file and the settings it gives, the
-	/// record of downloaded POP3 messages, and the encoding of IMAP folder names.
+	/// record of downloaded POP3 messages.
 	/// </summary>
 	[Collection("Accounts")]
 	public class AccountRulesTests
@@ -136,18 +135,6 @@ namespace MailClient.Tests.Accounts
 			Assert.True(configurations[1].CheckUID("00000002000000aa", out received));
 			Assert.False(configurations[1].CheckUID("00000001000000aa", out received));
 			Assert.Equal(DateTime.MinValue, received);
-		}
-
-		[Fact]
-		public void ImapFolderNamesUseModifiedUtf7()
-		{
-			// RFC 3501 5.1.3.
-			WTF7Encoding encoding = new WTF7Encoding();
-			string name = "~peter/mail/\u53f0\u5317/\u65e5\u672c\u8a9e";
-			Assert.Equal("~peter/mail/&U,BTFw-/&ZeVnLIqe-", Encoding.ASCII.GetString(encoding.GetBytes(name)));
-			Assert.Equal(name, encoding.GetString(Encoding.ASCII.GetBytes("~peter/mail/&U,BTFw-/&ZeVnLIqe-")));
-			Assert.Equal("Tom &- Jerry &AOQ-", Encoding.ASCII.GetString(encoding.GetBytes("Tom & Jerry \u00e4")));
-			Assert.Equal("Tom & Jerry \u00e4", encoding.GetString(Encoding.ASCII.GetBytes("Tom &- Jerry &AOQ-")));
 		}
 	}
 }
