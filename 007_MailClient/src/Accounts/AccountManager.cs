@@ -116,19 +116,28 @@ namespace MailClient.Accounts
 		/// </summary>
 		public void Add(IAccount account)
 		{
+			List<IAccount> added = new List<IAccount>();
 			IBindingAccount binding = account as IBindingAccount;
 			if (binding != null)
 			{
 				foreach (IBindableAccount bound in binding.Accounts)
 				{
 					if (((AccountConfiguration)bound.Configuration).Id == 0)
-						localAccounts.Add(bound);
+						added.Add(bound);
 				}
 			}
-			localAccounts.Add(account);
+			added.Add(account);
 
-			if (online && account.Enabled)
-				account.GoOnline();
+			foreach (IAccount item in added)
+				localAccounts.Add(item);
+			if (online)
+			{
+				foreach (IAccount item in added)
+				{
+					if (item.Enabled && TryAllowAccount(Utils.Accounts.GetBindingMailAccount(item)))
+						item.GoOnline();
+				}
+			}
 		}
 
 		/// <summary>
