@@ -88,6 +88,14 @@ namespace MailClient.Accounts
 			get { return DefaultLocalAccount; }
 		}
 
+		/// <summary>
+		/// The instant-messaging accounts (those with an IM configuration).
+		/// </summary>
+		public IEnumerable<IAccount> LocalIMAccounts
+		{
+			get { return localAccounts.Where(account => account.Configuration is IIMAccountConfiguration); }
+		}
+
 		public IEnumerable<IStandaloneAccount> StandaloneAccounts
 		{
 			get { return localAccounts.OfType<IStandaloneAccount>(); }

@@ -223,7 +223,12 @@ namespace MailClient.Accounts
 		{
 			if (sendAccount == null || !sendAccount.Enabled)
 				return null;
-			List<MailItem> items = new List<MailItem>(GetSpecialFolder(SpecialFolderType.Outbox).MailItems);
+			List<MailItem> items = new List<MailItem>();
+			foreach (MailItem item in GetSpecialFolder(SpecialFolderType.Outbox).MailItems)
+			{
+				if ((item.Flags & MailFlags.DontSend) == 0)
+					items.Add(item);
+			}
 			return items.Count == 0 ? null : items;
 		}
 
@@ -237,11 +242,18 @@ namespace MailClient.Accounts
 		}
 
 		/// <summary>
-		/// A sent message moves from the Outbox to Sent.
+		/// A sent message moves from the Outbox to Sent, unless it is not to be kept there.
 		/// </summary>
 		private void SentItems(object sender, ItemEventArgs<MailItem> e)
 		{
-			GetSpecialFolder(SpecialFolderType.Outbox).MailItems.MoveRange(e.Items, GetSpecialFolder(SpecialFolderType.Sent));
+			MailItemCollection outbox = GetSpecialFolder(SpecialFolderType.Outbox).MailItems;
+			foreach (MailItem item in e.Items)
+			{
+				if ((item.Flags & MailFlags.DontMoveToSent) != 0)
+					outbox.Remove(item);
+				else
+					outbox.Move(item, GetSpecialFolder(SpecialFolderType.Sent));
+			}
 		}
 
 		public override string ToString()

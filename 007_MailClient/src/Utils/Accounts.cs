@@ -13,7 +13,7 @@ namespace MailClient.Utils
 		/// Returns the mail account that the account belongs to: the account itself when it is a
 		/// mail account, else its binding account when that is one, else null.
 		/// </summary>
-		public static MailAccount GetBindingMailAccount(IAccount account)
+		public static MailAccount GetBindingMailAccount(this IAccount account)
 		{
 			MailAccount mailAccount = account as MailAccount;
 			if (mailAccount != null)
