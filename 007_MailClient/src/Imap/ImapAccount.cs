@@ -10,6 +10,7 @@ using MailClient.Storage.Application;
 using MailClient.Storage.Application.Mail;
 using MailClient.Utils;
 using MailClient.Storage;
+using Folder = MailClient.Storage.Application.Folder;
 
 namespace MailClient.Imap
 {
@@ -64,7 +65,7 @@ namespace MailClient.Imap
                 MailAccount binding = Utils.Accounts.GetBindingMailAccount(this);
                 // Credentials come from this account's own configuration only when its credentials
                 // model says so; otherwise they come from the bound mail account's configuration.
-                this.credentials = (this.IMAPConfiguration.AccountCredentialsModel == AccountCredentialsModel.AccountCredentials) ? new Credentials(this.Configuration) : new Credentials(binding.Configuration);
+                this.credentials = (this.IMAPConfiguration.AccountCredentialsModel == CredentialsModelTypes.UseAccountDefaults) ? new Credentials(this.Configuration) : new Credentials(binding.Configuration);
 				inboxFolder.MailItems.Activate();
 			}
 		}
