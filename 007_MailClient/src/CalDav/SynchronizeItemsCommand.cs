@@ -13,7 +13,7 @@ using MailClient.CalDav.ProtocolCommands;
 using MailClient.Commands;
 using MailClient.Data;
 using MailClient.Data.QueryObjects;
-using MailClient.Event;
+using MailClient.Schedule.Event;
 using MailClient.iCalendar;
 using MailClient.Storage.Application.Event;
 using MailClient.Storage.Application.Task;
@@ -220,7 +220,7 @@ namespace MailClient.CalDav
 					}
 				}
 			}
-			catch (Exception e)
+			catch (System.Exception e)
 			{
 				// Any failure ends the sync and is rethrown with the full exception text. In that
 				// case the summary caption below is not set.

@@ -1,4 +1,5 @@
 using MailClient.Storage.Query;
+using MailClient.Contact;
 using MailClient.Storage.Application.Folders;
 
 namespace MailClient.Storage.Application.Contact
@@ -127,7 +128,7 @@ namespace MailClient.Storage.Application.Contact
         public static readonly SortField MSN = new SortField("uin", "(COALESCE((SELECT lower(\"uin\") FROM \"ContactIM\" WHERE \"parentId\"=\"ContactItems\".\"id\" AND \"imType\"=" + (int)IMType.MSN + "),''))", SortField.SortOrder.Ascending);
         public static readonly SortField Skype = new SortField("uin", "(COALESCE((SELECT lower(\"uin\") FROM \"ContactIM\" WHERE \"parentId\"=\"ContactItems\".\"id\" AND \"imType\"=" + (int)IMType.Skype + "),''))", SortField.SortOrder.Ascending);
         public static readonly SortField Yahoo = new SortField("uin", "(COALESCE((SELECT lower(\"uin\") FROM \"ContactIM\" WHERE \"parentId\"=\"ContactItems\".\"id\" AND \"imType\"=" + (int)IMType.Yahoo + "),''))", SortField.SortOrder.Ascending);
-        public static readonly SortField OtherIM = new SortField("uin", "(COALESCE((SELECT lower(\"uin\") FROM \"ContactIM\" WHERE \"parentId\"=\"ContactItems\".\"id\" AND \"imType\"=" + (int)IMType.Other + "),''))", SortField.SortOrder.Ascending);
+        public static readonly SortField OtherIM = new SortField("uin", "(COALESCE((SELECT lower(\"uin\") FROM \"ContactIM\" WHERE \"parentId\"=\"ContactItems\".\"id\" AND \"imType\"=" + (int)IMType.Unknown + "),''))", SortField.SortOrder.Ascending);
 
         /// <summary>
         /// Web addresses are stored in ContactHomepages and told apart by purpose slot, including
@@ -167,6 +168,6 @@ namespace MailClient.Storage.Application.Contact
         /// is a joined id string, it orders by id text, not by category name.
         /// CategorySort.LocalizeCategories is handed to SortField alongside the expression.
         /// </summary>
-        public static readonly SortField Category = new SortField("category", "(COALESCE((SELECT group_concat(categoryId, \",\") FROM (SELECT category_index.CategoryRelations.categoryId AS categoryId FROM category_index.CategoryRelations JOIN category_index.Categories ON category_index.CategoryRelations.categoryId = category_index.Categories.id WHERE category_index.CategoryRelations.parentId = contact_index.ContactItems.id AND category_index.CategoryRelations.parentType = " + (int)EmailEventObjectType.ContactItem + " ORDER BY category_index.Categories.priority DESC, category_index.Categories.id ASC)),''))", SortField.SortOrder.Ascending, MailClient.Storage.Application.Categories.CategorySort.LocalizeCategories);
+        public static readonly SortField Category = new SortField("category", "(COALESCE((SELECT group_concat(categoryId, \",\") FROM (SELECT category_index.CategoryRelations.categoryId AS categoryId FROM category_index.CategoryRelations JOIN category_index.Categories ON category_index.CategoryRelations.categoryId = category_index.Categories.id WHERE category_index.CategoryRelations.parentId = contact_index.ContactItems.id AND category_index.CategoryRelations.parentType = " + (int)MailClient.Categories.CategoryParentTypes.Contact + " ORDER BY category_index.Categories.priority DESC, category_index.Categories.id ASC)),''))", SortField.SortOrder.Ascending, MailClient.Storage.Application.Categories.CategorySort.LocalizeCategories);
 	}
 }
