@@ -823,8 +823,10 @@ namespace MailClient.Imap
 			Dictionary<ulong, List<IMailRepositoryItem>> perFolder = new Dictionary<ulong, List<IMailRepositoryItem>>();
 			foreach (IMailRepositoryItem item in pending)
 			{
-				// Nothing to do for a message waiting to be found on the server.
+				// Nothing to do for a message waiting to be found on the server, nor yet for one
+				// whose move is still being stored.
 				if ((item.SynchronizationFlags & ~NewItems) == 0) continue;
+				if ((item.SynchronizationFlags & CopyItems) != 0 && item.OldFolderId == item.FolderId) continue;
 
 				List<IMailRepositoryItem> list;
 				if (!perFolder.TryGetValue(item.FolderId, out list)) perFolder.Add(item.FolderId, list = new List<IMailRepositoryItem>());
