@@ -1237,10 +1237,18 @@ namespace MailClient.Imap
 				RepositoryFactory.FolderRepository.ModifyItem(folder.dataObject, "versionId");
 			}
 
+			// The EXISTS count the folder was selected with may be old, so the list is always asked
+			// for; a server that refuses "1:*" on an empty folder has said so with EXISTS 0.
 			Dictionary<uint, MailFlags> serverFlags = new Dictionary<uint, MailFlags>();
-			if (state.Exists != 0)
+			BasicResponse response;
+			List<Notification> flagList = this.RunCommand(context, new Command("UID FETCH", "1:*", "(UID FLAGS)"), out response);
+			if (response.Status != "OK" && state.Exists != 0)
 			{
-				foreach (Notification notification in this.Run(context, new Command("UID FETCH", "1:*", "(UID FLAGS)")))
+				throw new ImapException(this.account, Imap_base.FailedWhenRunningCommand, response.Message);
+			}
+			if (response.Status == "OK")
+			{
+				foreach (Notification notification in flagList)
 				{
 					FetchNotification fetch = notification as FetchNotification;
 					uint? uid = fetch == null ? null : GetFetchUid(fetch);
@@ -1528,7 +1536,6 @@ namespace MailClient.Imap
 			if (!this.IsServerFolder(folder) || !this.Enqueue(command))
 			{
 				// Offline only what is here already counts.
-				command.AddCompletion(null);
 				bool complete = list.TrueForAll(item => GetMissingParts(item.Structure, true, true, new List<IStoredMimePart>()).Count == 0);
 				completed(complete
 					? new CompletionEventArgs(CompletionStatus.RanToCompletion)
