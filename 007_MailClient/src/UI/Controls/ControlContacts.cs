@@ -29,7 +29,6 @@ using MailClient.Jabber;
 using MailClient.UI.Contacts;
 using MailClient.UI.Controls.ToolStripControls;
 
-using CommonResources = MailClient.Resources.UI.Common;
 using ResourcesControls = MailClient.Resources.UI.Controls_base;
 using MailClient.Attachments;
 using ControlPanel;
@@ -1307,7 +1306,7 @@ namespace MailClient.UI.Controls
             if (!UIUtils.DesignMode)
             {
                 DataGrid.BindingFontColorSelectionProperty = "Categories.PrimaryCategoryColor";
-                DataGrid.UseBindingFontColorSelection = Settings.Instance.GetBoolValue("UseCategoryColorsForLists", true);
+                DataGrid.UseBindingFontColorSelection = Settings.Settings.Instance.GetBoolValue("UseCategoryColorsForLists", true);
             }
             // The Categorize menu acts on this control, which supplies the items through
             // ICategoryGroupEditable.

@@ -7,7 +7,7 @@
 // </auto-generated>
 //------------------------------------------------------------------------------
 
-namespace MailClient.Resources.UI {
+namespace MailClient.Resources.Protocols.Imap.Base {
     using System;
     
     
@@ -21,14 +21,14 @@ namespace MailClient.Resources.UI {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Schedule_base {
+    internal class Parameters {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal Schedule_base() {
+        internal Parameters() {
         }
         
         /// <summary>
@@ -38,7 +38,7 @@ namespace MailClient.Resources.UI {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("MailClient.Resources.UI.Schedule_base", typeof(Schedule_base).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("MailClient.Resources.Protocols.Imap.Base.Parameters", typeof(Parameters).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -60,29 +60,20 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error.
+        ///   Looks up a localized string similar to Invalid parameter in list.
         /// </summary>
-        internal static string Error {
+        internal static string InvalidParameterInList {
             get {
-                return ResourceManager.GetString("Error", resourceCulture);
+                return ResourceManager.GetString("InvalidParameterInList", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error when saving item: {0} {1}.
+        ///   Looks up a localized string similar to Parse error here: .
         /// </summary>
-        internal static string ErrorWhenSavingItem {
+        internal static string ParseErrorHere {
             get {
-                return ResourceManager.GetString("ErrorWhenSavingItem", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Status needs action.
-        /// </summary>
-        internal static string StatusNeedsAction {
-            get {
-                return ResourceManager.GetString("StatusNeedsAction", resourceCulture);
+                return ResourceManager.GetString("ParseErrorHere", resourceCulture);
             }
         }
     }
