@@ -1,5 +1,3 @@
 // Namespaces that files of the interface import but that hold nothing here.
-namespace MailClient.UI.Actions { }
-namespace MailClient.Services.Application { }
 namespace Microsoft.DotNetRulz.UI.Localization { }
 namespace Microsoft.DotNetRulz.UI.Controls.DataGrid { }

@@ -5,23 +5,10 @@ using System.Windows.Forms;
 namespace MailClient.Common.UI
 {
     /// <summary>
-    /// Sizes laid out for 96 dots per inch, scaled to the resolution a window is shown at.
+    /// The resolution of a window or screen as a factor of 96 dots per inch.
     /// </summary>
-    public static class ScaleUtils
+    public static class ScaleFactorExtensions
     {
-        public static Size Scale(SizeF factor, Size size)
-        {
-            return new Size((int)Math.Round(size.Width * factor.Width), (int)Math.Round(size.Height * factor.Height));
-        }
-
-        /// <summary>
-        /// Scales by the control's resolution, or the screen's when control is null.
-        /// </summary>
-        public static Size Scale(Control control, Size size)
-        {
-            return Scale(control == null ? Screen.PrimaryScreen.GetScaleFactor() : control.GetScaleFactor(), size);
-        }
-
         /// <summary>
         /// The control's resolution over 96 dots per inch.
         /// </summary>
