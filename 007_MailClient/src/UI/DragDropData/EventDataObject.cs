@@ -53,7 +53,7 @@ namespace MailClient.UI.DragDropData
 		/// </summary>
 		/// <param name="sender">Ignored object.</param>
 		/// <param name="e">Event arguments.</param>
-		protected override void doWork(object sender, DoWorkEventArgs e)
+		protected override void DoWork(object sender, DoWorkEventArgs e)
 		{
 			for (int i = 0; i < events.Count; ++i)
 			{

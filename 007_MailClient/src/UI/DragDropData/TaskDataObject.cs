@@ -55,7 +55,7 @@ namespace MailClient.UI.DragDropData
 		/// </summary>
 		/// <param name="sender">Ignored object.</param>
 		/// <param name="e">Event arguments.</param>
-		protected override void doWork(object sender, DoWorkEventArgs e)
+		protected override void DoWork(object sender, DoWorkEventArgs e)
 		{
 			// One file is written per task; a failure on one task shows an error and the loop goes
 			// on with the next task.

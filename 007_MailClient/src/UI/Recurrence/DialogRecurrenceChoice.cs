@@ -1,8 +1,7 @@
 using MailClient.Storage;
 using MailClient.Storage.Application;
-using MailClient.Storage.Application.Event;
 
-namespace MailClient.UI.Recurrence
+namespace MailClient.UI.Schedule.Recurrence
 {
     /// <summary>
     /// Cancel is 2, so default(DialogRecurrenceChoice) is Ocurrence.

@@ -9,6 +9,9 @@ namespace MailClient.UI.Themes
     /// </summary>
     public interface IColorTheme
     {
+        Color SidebarHeaderStart { get; }
+        Color SidebarHeaderEnd { get; }
+        Color SidebarHeaderFontColorDark { get; }
         Color SidebarBorder { get; }
         Color SidebarPopupFormBackgroundStart { get; }
         Color SidebarPopupFormBackgroundEnd { get; }
