@@ -2,23 +2,36 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using MailClient.Resources;
+using MailClient.Storage.Application;
 
 namespace MailClient.UI
 {
     /// <summary>
-    /// The columns an item list starts with, in their order, and the column it is sorted by.
+    /// The columns of an item list for one kind of item, in their order, and the column it is
+    /// sorted by. The defaults below are what a folder's lists start with (ColumnConfig keeps
+    /// each folder's own).
     /// </summary>
     public class ColumnDefaultConfig
     {
+        private readonly FolderType kind;
         private readonly ReadOnlyCollection<ColumnItem> columns;
         private readonly string sortColumn;
         private readonly ColumnSort sort;
 
-        public ColumnDefaultConfig(IList<ColumnItem> columns, string sortColumn, ColumnSort sort)
+        public ColumnDefaultConfig(FolderType kind, IList<ColumnItem> columns, string sortColumn, ColumnSort sort)
         {
+            this.kind = kind;
             this.columns = new ReadOnlyCollection<ColumnItem>(columns);
             this.sortColumn = sortColumn;
             this.sort = sort;
+        }
+
+        /// <summary>
+        /// The kind of item the columns show.
+        /// </summary>
+        public FolderType Kind
+        {
+            get { return kind; }
         }
 
         public IList<ColumnItem> Columns
@@ -40,13 +53,29 @@ namespace MailClient.UI
         }
 
         /// <summary>
+        /// The default columns of a kind of item; null for kinds without an item list here.
+        /// </summary>
+        public static ColumnDefaultConfig GetDefault(FolderType kind)
+        {
+            switch (kind)
+            {
+                case FolderType.Task:
+                    return TasksDefault;
+                case FolderType.Contact:
+                    return ContactsPhoneList;
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
         /// The task list: state, summary, dates and progress, sorted by due date.
         /// </summary>
         public static ColumnDefaultConfig TasksDefault
         {
             get
             {
-                return new ColumnDefaultConfig(new ColumnItem[]
+                return new ColumnDefaultConfig(FolderType.Task, new ColumnItem[]
                 {
                     new ColumnItem("Icon", UI_base.Icon, 24),
                     new ColumnItem("Status", UI_base.Status, 24),
@@ -68,7 +97,7 @@ namespace MailClient.UI
         {
             get
             {
-                return new ColumnDefaultConfig(new ColumnItem[]
+                return new ColumnDefaultConfig(FolderType.Contact, new ColumnItem[]
                 {
                     new ColumnItem("Contact Icon", UI_base.ContactIcon, 24),
                     new ColumnItem("Full Name", UI_base.FullName, 160),

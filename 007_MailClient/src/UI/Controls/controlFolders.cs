@@ -1004,7 +1004,7 @@ namespace MailClient.UI.Controls
 					td.VerificationFlagChecked = false;
 					td.VerificationText = Resources.UI.Controls_base.DontAskMeAgain;
 
-					if (td.Show() != DialogResult.Yes)
+					if ((DialogResult)td.Show() != DialogResult.Yes)
 					{
 						return;
 					}
@@ -2508,7 +2508,7 @@ namespace MailClient.UI.Controls
 
 				td.MainIcon = MessageBoxIcon.Question;
 
-        if (td.Show() != DialogResult.Yes)
+        if ((DialogResult)td.Show() != DialogResult.Yes)
 					return;
                 
 				// save new value

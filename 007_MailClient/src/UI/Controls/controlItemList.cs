@@ -15,7 +15,8 @@ namespace MailClient.UI.Controls
     /// <summary>
     /// A grid of the items of one kind (tasks, contacts) in a folder. The grid shows a sorted
     /// view of the folder's items that follows every change; a header click sorts by that
-    /// column. What the columns are, what unbound cells show, what each column sorts by and what
+    /// column. The columns are the folder's own (ColumnConfig), else the list's defaults; their
+    /// widths, order and sorting are kept for the folder when the user changes them. What the columns are, what unbound cells show, what each column sorts by and what
     /// open, select, keys and drag do is the derived list's ItemBehaviour.
     /// </summary>
     public class controlItemList<TItem, TCollection> : UserControl, IUIDispatcher where TItem : class
@@ -94,6 +95,8 @@ namespace MailClient.UI.Controls
         private IItemCollectionView<TItem> view;
         private SortField sortField;
         private FontStyle highLightedFontStyle = FontStyle.Bold;
+        private ColumnDefaultConfig shownConfig;
+        private bool buildingColumns;
 
         public controlItemList()
         {
@@ -108,6 +111,8 @@ namespace MailClient.UI.Controls
             dataGrid.KeyDown += dataGrid_KeyDown;
             dataGrid.NeedMasterDetailDataSource += delegate(object sender, DataGridNeedMasterDetailDataSourceEventArgs e) { if (behaviourHandler != null) behaviourHandler.OnNeedMasterDetailDataSource(this, e); };
             dataGrid.SetPropertyError += delegate(object sender, DataGridSetPropertyErrorHandlerEventArgs e) { if (behaviourHandler != null) behaviourHandler.OnSetPropertyError(this, e); };
+            dataGrid.ColumnResized += delegate { saveColumns(); };
+            dataGrid.ColumnReordered += delegate { saveColumns(); };
             dataGrid.ItemDrag += delegate(object sender, DataGridItemDragEventArgs e) { if (behaviourHandler != null) behaviourHandler.BeginDrag(this, e); };
             // Drops land on the grid; the list's own drag handlers get them.
             dataGrid.DragEnter += delegate(object sender, DragEventArgs e) { OnDragEnter(e); };
@@ -135,6 +140,14 @@ namespace MailClient.UI.Controls
             set
             {
                 folder = value;
+                if (folder != null && columnDefaultConfig != null)
+                {
+                    ColumnDefaultConfig folderConfig = ColumnConfig.Load(folder.ColumnConfigId, columnDefaultConfig.Kind);
+                    if (folderConfig != null)
+                    {
+                        buildColumns(folderConfig);
+                    }
+                }
                 ensureColumns();
                 refreshView();
             }
@@ -260,14 +273,27 @@ namespace MailClient.UI.Controls
         }
 
         /// <summary>
-        /// Builds the grid's columns from the configuration once, and sorts by its sort column.
+        /// Builds the default columns when the list has none yet.
         /// </summary>
         private void ensureColumns()
         {
-            if (dataGrid.Columns.Count > 0 || columnDefaultConfig == null || behaviourHandler == null)
+            if (dataGrid.Columns.Count == 0 && columnDefaultConfig != null)
+            {
+                buildColumns(columnDefaultConfig);
+            }
+        }
+
+        /// <summary>
+        /// Replaces the grid's columns by the configuration's and sorts by its sort column.
+        /// </summary>
+        private void buildColumns(ColumnDefaultConfig config)
+        {
+            if (behaviourHandler == null || config == shownConfig)
             {
                 return;
             }
+            shownConfig = config;
+            buildingColumns = true;
 
             string fontProperty = behaviourHandler.GetFontSelectionBindingProperty();
             if (fontProperty != null)
@@ -279,11 +305,13 @@ namespace MailClient.UI.Controls
 
             DataGridColumn sortColumn = null;
             dataGrid.BeginUpdate();
-            foreach (ColumnItem columnItem in columnDefaultConfig.Columns)
+            dataGrid.SortColumn = null;
+            dataGrid.Columns.Clear();
+            foreach (ColumnItem columnItem in config.Columns)
             {
                 DataGridColumn column = behaviourHandler.CreateDataGridColumn(columnItem);
                 dataGrid.Columns.Add(column);
-                if (columnItem.Name == columnDefaultConfig.SortColumn)
+                if (columnItem.Name == config.SortColumn)
                 {
                     sortColumn = column;
                 }
@@ -294,11 +322,36 @@ namespace MailClient.UI.Controls
             {
                 // Setting the sort column raises SortChanged, which sets the sort field.
                 dataGrid.SortColumn = sortColumn;
-                if (columnDefaultConfig.Sort == ColumnSort.SortDescending)
+                if (config.Sort == ColumnSort.SortDescending)
                 {
                     dataGrid.SortOrder = SortOrder.Descending;
                 }
             }
+            buildingColumns = false;
+        }
+
+        /// <summary>
+        /// Keeps the shown columns, their widths and the sorting as the folder's configuration.
+        /// </summary>
+        private void saveColumns()
+        {
+            if (buildingColumns || folder == null || columnDefaultConfig == null || folder.ColumnConfigId == 0)
+            {
+                return;
+            }
+
+            DataGridColumn[] ordered = new DataGridColumn[dataGrid.Columns.Count];
+            dataGrid.Columns.CopyTo(ordered, 0);
+            Array.Sort(ordered, delegate(DataGridColumn x, DataGridColumn y) { return x.DisplayIndex.CompareTo(y.DisplayIndex); });
+            List<ColumnItem> columns = new List<ColumnItem>();
+            foreach (DataGridColumn column in ordered)
+            {
+                columns.Add(new ColumnItem(column.Name, column.Text, column.Width));
+            }
+            DataGridColumn sortColumn = dataGrid.SortColumn;
+            shownConfig = new ColumnDefaultConfig(columnDefaultConfig.Kind, columns, sortColumn == null ? null : sortColumn.Name,
+                dataGrid.SortOrder == SortOrder.Descending ? ColumnSort.SortDescending : ColumnSort.SortAscending);
+            ColumnConfig.Save(folder.ColumnConfigId, columnDefaultConfig.Kind, shownConfig);
         }
 
         private void dataGrid_SortChanged(object sender, DataGridSortChangedEventArgs e)
@@ -315,6 +368,7 @@ namespace MailClient.UI.Controls
             }
             sortField = field;
             refreshView();
+            saveColumns();
         }
 
         /// <summary>
