@@ -27,6 +27,15 @@ namespace MailClient.UI.Controls
         }
 
         /// <summary>
+        /// The background of the drop-down calendar.
+        /// </summary>
+        public System.Drawing.Color CalendarBackColor
+        {
+            get { return this.CalendarMonthBackground; }
+            set { this.CalendarMonthBackground = value; }
+        }
+
+        /// <summary>
         /// The chosen date, or null when the box is unchecked.
         /// </summary>
         public new DateTime? Value

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using MailClient.Mail;
 using MailClient.Storage.Application.Contact;
-using MailClient.UI.Forms.SidebarForms;
 
 namespace MailClient.UI.Controls.ControlSidebar
 {
@@ -17,14 +16,13 @@ namespace MailClient.UI.Controls.ControlSidebar
     /// which mail address without a contact) is shown. A box asking to be detached moves into a
     /// window of its own and comes back when it asks to be attached or its window is closed.
     /// </summary>
-    public class ControlSidebar : UserControl
+    public partial class ControlSidebar : UserControl
     {
         private const int SPLITTER_HEIGHT = 4;
 
         private readonly List<ControlSidebarBox> boxes = new List<ControlSidebarBox>();
         private readonly List<ControlSidebarSplitter> splitters = new List<ControlSidebarSplitter>();
         private readonly Dictionary<ControlSidebarBox, bool> minimized = new Dictionary<ControlSidebarBox, bool>();
-        private readonly Dictionary<ControlSidebarBox, FormSidebarDetachedBox> detachedForms = new Dictionary<ControlSidebarBox, FormSidebarDetachedBox>();
         private ContactItem contact;
         private MailAddress mailAddress;
 
@@ -85,8 +83,7 @@ namespace MailClient.UI.Controls.ControlSidebar
             minimized[box] = info.IsMinimized;
             SidebarManager.ApplySettingsToBox(box);
 
-            box.DetachNeeded += box_DetachNeeded;
-            box.AttachNeeded += box_AttachNeeded;
+            handleDetaching(box);
             boxes.Add(box);
             attach(box);
         }
@@ -100,6 +97,13 @@ namespace MailClient.UI.Controls.ControlSidebar
             }
         }
 
+        /// <summary>
+        /// Lets the box move into a window of its own and back (ControlSidebar.Detach.cs).
+        /// </summary>
+        partial void handleDetaching(ControlSidebarBox box);
+
+        partial void closeDetachedWindows();
+
         private void attach(ControlSidebarBox box)
         {
             box.Dock = DockStyle.None;
@@ -107,52 +111,6 @@ namespace MailClient.UI.Controls.ControlSidebar
             box.Sidebar = this;
             this.Controls.Add(box);
             rebuildSplitters();
-        }
-
-        private void box_DetachNeeded(object sender, EventArgs e)
-        {
-            ControlSidebarBox box = (ControlSidebarBox)sender;
-            if (detachedForms.ContainsKey(box))
-            {
-                return;
-            }
-
-            this.Controls.Remove(box);
-            box.Sidebar = null;
-            box.IsDetached = true;
-            rebuildSplitters();
-
-            FormSidebarDetachedBox form = new FormSidebarDetachedBox(box);
-            form.Text = box.Text;
-            form.StartPosition = FormStartPosition.Manual;
-            form.Location = Cursor.Position;
-            form.FormClosed += delegate { reattach(box); };
-            detachedForms[box] = form;
-            form.Show(this.FindForm());
-        }
-
-        private void box_AttachNeeded(object sender, EventArgs e)
-        {
-            reattach((ControlSidebarBox)sender);
-        }
-
-        /// <summary>
-        /// Brings a detached box back to its place and closes its window.
-        /// </summary>
-        private void reattach(ControlSidebarBox box)
-        {
-            FormSidebarDetachedBox form;
-            if (!detachedForms.TryGetValue(box, out form))
-            {
-                return;
-            }
-            detachedForms.Remove(box);
-
-            attach(box);
-            if (!form.IsDisposed)
-            {
-                form.Close();
-            }
         }
 
         private List<ControlSidebarBox> attachedBoxes()
@@ -289,11 +247,7 @@ namespace MailClient.UI.Controls.ControlSidebar
         {
             if (disposing)
             {
-                foreach (FormSidebarDetachedBox form in new List<FormSidebarDetachedBox>(detachedForms.Values))
-                {
-                    form.Dispose();
-                }
-                detachedForms.Clear();
+                closeDetachedWindows();
             }
             base.Dispose(disposing);
         }
