@@ -349,14 +349,14 @@ namespace MailClient.UI.Mail
 					{
 						// Each signer certificate gets a pairing, but its priority depends on
 						// whether its address matched.
-						cert.MergeEmailPairs(new M.ICertificateEmailPair[] { new CertificateEmailPair(this.Envelope.From.Address, vinfo.Time, vinfo.MatchesEmail ? M.CertificateEmailPairPriorities.UsedMatchesSender : M.CertificateEmailPairPriorities.Used) });
+						cert.MergeEmailPairs(new M.ICertificateEmailPair[] { new MailClient.Storage.Data.CertificateEmailPair(this.Envelope.From.Address, vinfo.Time, vinfo.MatchesEmail ? M.CertificateEmailPairPriorities.UsedMatchesSender : M.CertificateEmailPairPriorities.Used) });
 					}
 					// The preferred encryption certificate is paired as well. Its priority also
 					// follows the signer's address match.
 					cert = vinfo.PreferedEncryption;
 					if (cert != null)
 					{
-						cert.MergeEmailPairs(new M.ICertificateEmailPair[] { new CertificateEmailPair(this.Envelope.From.Address, vinfo.Time, vinfo.MatchesEmail ? M.CertificateEmailPairPriorities.PrefferedMatchesSender : M.CertificateEmailPairPriorities.Preffered) });
+						cert.MergeEmailPairs(new M.ICertificateEmailPair[] { new MailClient.Storage.Data.CertificateEmailPair(this.Envelope.From.Address, vinfo.Time, vinfo.MatchesEmail ? M.CertificateEmailPairPriorities.PrefferedMatchesSender : M.CertificateEmailPairPriorities.Preffered) });
 					}
 				}
 			}
