@@ -9,7 +9,7 @@ using MailClient.UI.MessageListControlItems;
 using MailClient.UI.Controls.ControlDataGrid;
 using MailClient.Storage;
 using MailClient.Storage.Application;
-using MailClient.Storage.Application.Folder;
+using static MailClient.Storage.Application.Folder;
 using MailClient.Storage.Application.Mail;
 using MailClient.Storage.Application.Contact;
 using MailClient.UI.History;
