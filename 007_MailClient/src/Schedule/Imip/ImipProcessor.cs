@@ -32,7 +32,7 @@ namespace MailClient.Schedule.Imip
             var firstComponent = calendar.GetFirstScheduleComponent();
             // The first schedule component picks the target store, so a calendar mixing events and
             // tasks files them all in the store chosen for the first one.
-            if (firstComponent is Event)
+            if (firstComponent is MailClient.iCalendar.Event)
             {
                 // An event can only be filed in a folder whose type includes Event; otherwise a
                 // default calendar is found or the user is asked to pick one.
@@ -71,7 +71,7 @@ namespace MailClient.Schedule.Imip
                 if (itipStore == null)
                     itipStore = AccountManager.Instance.FallbackMailAccount.GetSpecialFolder(SpecialFolderType.DefaultCalendar).EventItems;
             }
-            else if (firstComponent is Task)
+            else if (firstComponent is MailClient.iCalendar.Task)
             {
                 IAccountWithFolder folderAccount;
                 if (MailClient.Utils.Accounts.IsCalendaringAccount(mailAccount, out folderAccount))
@@ -179,7 +179,7 @@ namespace MailClient.Schedule.Imip
                 mailAccount.GetSpecialFolder(SpecialFolderType.Outbox).MailItems.Add(mail);
                 // The mail is already in the outbox; when immediate sending is off it just waits
                 // there.
-                if (Settings.Instance.GetBoolValue("SendImmediately", true))
+                if (Settings.Settings.Instance.GetBoolValue("SendImmediately", true))
                 {
                     // A deleted account throws after its mail was queued, so the message stays in
                     // the outbox unsent.
@@ -193,7 +193,7 @@ namespace MailClient.Schedule.Imip
             {
                 var mail = CreateOrganizerMail(calendar, action.CalendarUser, mailAccount);
                 mailAccount.GetSpecialFolder(SpecialFolderType.Outbox).MailItems.Add(mail);
-                if (Settings.Instance.GetBoolValue("SendImmediately", true))
+                if (Settings.Settings.Instance.GetBoolValue("SendImmediately", true))
                 {
                     if (!(mailAccount.Configuration as AccountConfiguration).Deleted)
                         mailAccount.SendAsync();
@@ -207,7 +207,7 @@ namespace MailClient.Schedule.Imip
             {
                 var mail = CreateAttendeeMail(calendar, mailAccount);
                 mailAccount.GetSpecialFolder(SpecialFolderType.Outbox).MailItems.Add(mail);
-                if (Settings.Instance.GetBoolValue("SendImmediately", true))
+                if (Settings.Settings.Instance.GetBoolValue("SendImmediately", true))
                 {
                     if (!(mailAccount.Configuration as AccountConfiguration).Deleted)
                         mailAccount.SendAsync();
