@@ -24,6 +24,27 @@ namespace MailClient.UI.Themes
         Color LeftSpineInactiveHeaderFontColor { get; }
         Color LeftSpineHeaderFontLight { get; }
 
+        Color CalendarHeaderStart { get; }
+        Color CalendarHeaderEnd { get; }
+        Color CalendarHeaderFontDark { get; }
+        Color CalendarBackground { get; }
+        Color CalendarNonWorkingHoursBackground { get; }
+        Color CalendarHoursBackground { get; }
+        Color CalendarHoursFontColor { get; }
+        Color CalendarActiveDayBackground { get; }
+        Color CalendarGridStrongLine { get; }
+        Color CalendarGridLightLine { get; }
+        Color CalendarGridDarkLine { get; }
+        Color CalendarMonthViewDayHeaderFontColor { get; }
+        Color CalendarMonthViewDayHeaderStart { get; }
+        Color CalendarMonthViewDayHeaderEnd { get; }
+        Color CalendarMonthViewTodayHeaderStart { get; }
+        Color CalendarMonthViewTodayHeaderEnd { get; }
+        Color CalendarMonthViewTodayBackground { get; }
+        Color CalendarSubheaderBackground { get; }
+        Color CalendarHeaderBorder { get; }
+        Color CalendarCurrentTimeLine { get; }
+        Color CalendarEvenMonthBackground { get; }
         Color CalendarNavigationBackground { get; }
         Color CalendarNavigationForeground { get; }
 
