@@ -236,10 +236,6 @@ namespace MailClient.UI.Controls
                 InvalidateLayout();
         }
 
-        protected bool Updating
-        {
-            get { return updateCount > 0; }
-        }
 
         protected void InvalidateLayout()
         {

@@ -21,7 +21,6 @@ namespace MailClient.UI.Controls
 
         DateTime monthStart;
         int weeks = 5;
-        int lastScrollValue = ScrollCenter;
 
         // Layout, computed by Layout.
         int headerHeight;
@@ -206,7 +205,6 @@ namespace MailClient.UI.Controls
             scrollBar.SmallChange = 1;
             scrollBar.LargeChange = 4;
             scrollBar.Value = ScrollCenter;
-            lastScrollValue = ScrollCenter;
         }
 
         #endregion
@@ -273,13 +271,10 @@ namespace MailClient.UI.Controls
             {
                 // Back to the middle, so the bar can always scroll both ways.
                 e.NewValue = ScrollCenter;
-                lastScrollValue = ScrollCenter;
                 return;
             }
 
-            int delta = e.NewValue - lastScrollValue;
-            lastScrollValue = e.NewValue;
-            ScrollWeeks(delta);
+            ScrollWeeks(e.NewValue - e.OldValue);
         }
 
         public override void MouseWheel(object sender, MouseEventArgs e)
@@ -293,9 +288,6 @@ namespace MailClient.UI.Controls
 
         public override void Paint(object sender, PaintEventArgs e)
         {
-            if (Updating)
-                return;
-
             EnsureLayout();
 
             Graphics g = e.Graphics;

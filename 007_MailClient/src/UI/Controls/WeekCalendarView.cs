@@ -505,9 +505,6 @@ namespace MailClient.UI.Controls
 
         public override void Paint(object sender, PaintEventArgs e)
         {
-            if (Updating)
-                return;
-
             EnsureLayout();
 
             Graphics g = e.Graphics;
