@@ -3,6 +3,7 @@
 
 namespace ControlPanel { }
 namespace MailClient.Abstractions { }
+namespace MailClient.Actions { }
 namespace MailClient.Accounts.Rules { }
 namespace MailClient.AddressFormats { }
 namespace MailClient.AddressFormats.String { }
@@ -15,6 +16,7 @@ namespace MailClient.Cloud { }
 namespace MailClient.Collections.Generic { }
 namespace MailClient.Communication.Servers { }
 namespace MailClient.ComponentModel { }
+namespace MailClient.Configuration { }
 namespace MailClient.Containers { }
 namespace MailClient.Data.Collections { }
 namespace MailClient.Data.Database { }
