@@ -9,6 +9,7 @@ using MailClient.Storage.Application;
 using MailClient.Storage.Application.Event;
 using MailClient.UI.Controls.Calendar;
 using MailClient.UI.Forms;
+using MailClient.UI.Schedule;
 using MailClient.UI.Themes;
 
 namespace MailClient.UI.Controls
