@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Actions = MailClient.Schedule.Itip;
 using MailClient.Schedule.Recurrence;
 using MailClient.iCalendar;
 using MailClient.Schedule.Attendee;
@@ -472,7 +471,7 @@ namespace MailClient.Schedule.Itip
         // returns null when no reply outbound message is needed
         public static Calendar PerformAction(ItipMessage result, ItipAction action)
         {
-            if (action.Type == Actions.ItipActionType.Request || action.Type == Actions.ItipActionType.RequestAttendee) 
+            if (action.Type == ItipActionType.Request || action.Type == ItipActionType.RequestAttendee) 
             {
                 Calendar requestMessage = null;
                 if (result.MasterItem != null)
@@ -505,8 +504,8 @@ namespace MailClient.Schedule.Itip
                 return CreateRequestMessage(requestMessage, action, result.Context);
                 
             }
-            else if (action.Type == Actions.ItipActionType.ReplyAccept || action.Type == Actions.ItipActionType.ReplyTentative ||
-                    action.Type == Actions.ItipActionType.ReplyDecline)
+            else if (action.Type == ItipActionType.ReplyAccept || action.Type == ItipActionType.ReplyTentative ||
+                    action.Type == ItipActionType.ReplyDecline)
             {
                 foreach (ScheduleComponent component in result.Calendar.ScheduleComponents)
                 {
@@ -519,13 +518,13 @@ namespace MailClient.Schedule.Itip
                             string partStatus = "";
                             switch (action.Type)
                             {
-                                case Actions.ItipActionType.ReplyAccept:
+                                case ItipActionType.ReplyAccept:
                                     partStatus = "ACCEPTED";
                                     break;
-                                case Actions.ItipActionType.ReplyTentative:
+                                case ItipActionType.ReplyTentative:
                                     partStatus = "TENTATIVE";
                                     break;
-                                case Actions.ItipActionType.ReplyDecline:
+                                case ItipActionType.ReplyDecline:
                                     partStatus = "DECLINED";
                                     break;
                             }
@@ -545,19 +544,19 @@ namespace MailClient.Schedule.Itip
                     }
                 }
 
-                if (!noMatchForDecline || (action.Type != Actions.ItipActionType.ReplyDecline))
+                if (!noMatchForDecline || (action.Type != ItipActionType.ReplyDecline))
                 {
                     StoreComponents(result, action);
                 }
 
                 return CreateReplyMessage(result.Calendar, action, result.Context);
             }
-            else if (action.Type == Actions.ItipActionType.ReplyDelegate)
+            else if (action.Type == ItipActionType.ReplyDelegate)
             {
                 // not supported
                 throw new MailExceptions.Exception(string.Format("Scheduling action '{0}' not supported.", action.Type.ToString()));
             }
-            else if (action.Type == Actions.ItipActionType.Cancel || action.Type == Actions.ItipActionType.CancelAttendee)
+            else if (action.Type == ItipActionType.Cancel || action.Type == ItipActionType.CancelAttendee)
             {
                 Calendar calendar = new Calendar(); 
                 if (result.MasterItem != null)
@@ -587,9 +586,9 @@ namespace MailClient.Schedule.Itip
                     }
                 }
 
-                return CreateCancelMessage(calendar, action, result.Context, (action.Type == Actions.ItipActionType.CancelAttendee ? true : false));
+                return CreateCancelMessage(calendar, action, result.Context, (action.Type == ItipActionType.CancelAttendee ? true : false));
             }
-            else if (action.Type == Actions.ItipActionType.Refresh)
+            else if (action.Type == ItipActionType.Refresh)
             {
                 Calendar calendar = new Calendar(); 
                 if (result.MasterItem != null)
@@ -623,7 +622,7 @@ namespace MailClient.Schedule.Itip
 
                 return CreateRefreshMessage(calendar, action, result.Context);
             }
-            else if (action.Type == Actions.ItipActionType.Counter)
+            else if (action.Type == ItipActionType.Counter)
             {
                 Calendar requestMessage = null;
                 if (result.MasterItem != null)
@@ -652,7 +651,7 @@ namespace MailClient.Schedule.Itip
 
                 return CreateCounterMessage(requestMessage, action, result.Context);
             }
-            else if (action.Type == Actions.ItipActionType.DeclineCounter)
+            else if (action.Type == ItipActionType.DeclineCounter)
             {
                 Calendar calendar = new Calendar();
                 if (result.MasterItem != null)
@@ -686,7 +685,7 @@ namespace MailClient.Schedule.Itip
 
                 return CreateDeclineCounterMessage(calendar, action, result.Context);
             }
-            else if (action.Type == Actions.ItipActionType.Remove)
+            else if (action.Type == ItipActionType.Remove)
             {
                 // update schedule object
                 foreach (ItipMessageItem item in result.Items)
@@ -699,7 +698,7 @@ namespace MailClient.Schedule.Itip
 
                 return null;
             }
-            else if (action.Type == Actions.ItipActionType.AcceptCounter)
+            else if (action.Type == ItipActionType.AcceptCounter)
             {
                 if ((result.Flags & ItipMessageFlags.OutlookOriginated) != 0)
                 {
@@ -837,7 +836,7 @@ namespace MailClient.Schedule.Itip
 
         public static Calendar PerformAction(IScheduleObject scheduleObject, ItipAction action, ItipContext context)
         {
-            if (action.Type == Actions.ItipActionType.Request || action.Type == Actions.ItipActionType.RequestAttendee) 
+            if (action.Type == ItipActionType.Request || action.Type == ItipActionType.RequestAttendee) 
             {
                 Calendar requestMessage = scheduleObject.Calendar;
                 if (scheduleObject.Type == RecurringItemType.Recurring)
@@ -853,8 +852,8 @@ namespace MailClient.Schedule.Itip
                 }
                 return CreateRequestMessage(requestMessage, action, context);
             }
-            else if (action.Type == Actions.ItipActionType.ReplyAccept || action.Type == Actions.ItipActionType.ReplyTentative ||
-                    action.Type == Actions.ItipActionType.ReplyDecline)
+            else if (action.Type == ItipActionType.ReplyAccept || action.Type == ItipActionType.ReplyTentative ||
+                    action.Type == ItipActionType.ReplyDecline)
             {
                 List<IScheduleObject> schedObjects = new List<IScheduleObject>();
 
@@ -880,13 +879,13 @@ namespace MailClient.Schedule.Itip
                         {
                             switch(action.Type)
                             {
-                                case Actions.ItipActionType.ReplyAccept:
+                                case ItipActionType.ReplyAccept:
                                     attendee.PartStatus = new AttendeePartStatus(StandardAttendeePartStatus.Accepted);
                                     break;
-                                case Actions.ItipActionType.ReplyDecline:
+                                case ItipActionType.ReplyDecline:
                                     attendee.PartStatus = new AttendeePartStatus(StandardAttendeePartStatus.Declined);
                                     break;
-                                case Actions.ItipActionType.ReplyTentative:
+                                case ItipActionType.ReplyTentative:
                                     attendee.PartStatus = new AttendeePartStatus(StandardAttendeePartStatus.Tentative);
                                     break;
                             }
@@ -907,24 +906,24 @@ namespace MailClient.Schedule.Itip
 
                 return CreateReplyMessage(replyMessage, action, context);
             }
-            else if (action.Type == Actions.ItipActionType.ReplyDelegate)
+            else if (action.Type == ItipActionType.ReplyDelegate)
             {
                 // not supported
                 throw new NotSupportedException();
             }
-            else if (action.Type == Actions.ItipActionType.Counter)
+            else if (action.Type == ItipActionType.Counter)
             {
                 return CreateCounterMessage(scheduleObject.Calendar, action, context);
             }
-            else if (action.Type == Actions.ItipActionType.Cancel)
+            else if (action.Type == ItipActionType.Cancel)
             {
                 return CreateCancelMessage(scheduleObject.Calendar, action, context, false);
             }
-            else if (action.Type == Actions.ItipActionType.CancelAttendee)
+            else if (action.Type == ItipActionType.CancelAttendee)
             {
                 return CreateCancelMessage(scheduleObject.Calendar, action, context, true);
             }
-            else if (action.Type == Actions.ItipActionType.Refresh)
+            else if (action.Type == ItipActionType.Refresh)
             {
                 return CreateRefreshMessage(scheduleObject.Calendar, action, context);
             }
