@@ -11,14 +11,13 @@ using System.Threading;
 using MailClient.Accounts;
 using MailClient.Commands;
 using MailClient.Imap;
-using MailClient.Storage.Data;
 using MailClient.Tests.Accounts;
 using Folder = MailClient.Storage.Application.Folder;
 
 namespace MailClient.Tests.Imap
 {
 	/// <summary>
-	/// A profile in a temporary folder and IMAP accounts in it, made as the program makes them: a
+	/// The test profile (tests/Accounts) and IMAP accounts in it, made as the program makes them: a
 	/// mail account with an IMAP account bound to it, added to the account manager and loaded.
 	/// Each test takes its own server user (i1, i2, ...), so the tests share the dovecot of
 	/// tests/Accounts/servers without seeing each other's mail.
@@ -26,17 +25,11 @@ namespace MailClient.Tests.Imap
 	public sealed class ImapProfile : IDisposable
 	{
 		private readonly List<ImapAccount> accounts = new List<ImapAccount>();
-		private string profile;
 
 		public ImapProfile()
 		{
 			this.Password = TestServers.Start();
-			if (MailClient.Settings.Settings.Instance == null)
-			{
-				this.profile = Path.Combine(Path.GetTempPath(), "mc-imap-" + Guid.NewGuid().ToString("N"));
-				Directory.CreateDirectory(this.profile);
-				MailClient.Settings.Settings.Instance = new MailClient.Settings.Settings(new DataStore(Path.Combine(this.profile, "settings.dat")));
-			}
+			TestProfile.Open();
 		}
 
 		public string Password { get; private set; }

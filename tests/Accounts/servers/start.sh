@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts the test mail servers of tests/Accounts on 127.0.0.1 unless they already run:
-# dovecot (POP3 11110, IMAP 11143) and an aiosmtpd sink (SMTP 11025). Users u1..u6 share one
+# dovecot (POP3 11110, IMAP 11143) and an aiosmtpd sink (SMTP 11025). Users u1..u6 (and i1..i10
+# for tests/Imap) share one
 # password, made at the first start and kept in <state>/password. Run as root (dovecot).
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
@@ -12,19 +13,24 @@ if [ ! -s "$state/password" ]; then
 fi
 password=$(cat "$state/password")
 : > "$state/passwd"
-for u in u1 u2 u3 u4 u5 u6; do echo "$u:{PLAIN}$password" >> "$state/passwd"; done
+users="u1 u2 u3 u4 u5 u6 i1 i2 i3 i4 i5 i6 i7 i8 i9 i10"
+for u in $users; do echo "$u:{PLAIN}$password" >> "$state/passwd"; done
 
 # Dovecot refuses to run mail processes as root: the mail then belongs to "nobody".
 if [ "$(id -u)" = 0 ]; then muid=$(id -u nobody); mgid=$(id -g nobody); else muid=$(id -u); mgid=$(id -g); fi
-for u in u1 u2 u3 u4 u5 u6; do mkdir -p "$state/mail/$u/new" "$state/mail/$u/cur" "$state/mail/$u/tmp" "$state/home/$u"; done
+for u in $users; do mkdir -p "$state/mail/$u/new" "$state/mail/$u/cur" "$state/mail/$u/tmp" "$state/home/$u"; done
 chown -R "$muid:$mgid" "$state/mail" "$state/home"
 
 listening() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 
+conf=$(sed -e "s#@STATE@#$state#g" -e "s#@UID@#$muid#g" -e "s#@GID@#$mgid#g" "$here/dovecot.conf")
 if ! listening 11110; then
-  sed -e "s#@STATE@#$state#g" -e "s#@UID@#$muid#g" -e "s#@GID@#$mgid#g" \
-    "$here/dovecot.conf" > "$state/dovecot.conf"
+  printf '%s\n' "$conf" > "$state/dovecot.conf"
   dovecot -c "$state/dovecot.conf"
+elif [ "$conf" != "$(cat "$state/dovecot.conf")" ]; then
+  # A running dovecot takes a changed configuration without a restart.
+  printf '%s\n' "$conf" > "$state/dovecot.conf"
+  dovecot -c "$state/dovecot.conf" reload
 fi
 if ! listening 11025; then
   nohup /usr/bin/python3 "$here/smtpsink.py" "$state" 11025 > "$state/smtpsink.log" 2>&1 &
