@@ -7,28 +7,20 @@ using Folder = MailClient.Storage.Application.Folder;
 namespace MailClient.Storage.Synchronization
 {
 	/// <summary>
-	/// A mail synchronizer that also hands out the parts of a message that are kept on the server,
-	/// downloading a part the first time it is read. The part name is the stored one: "TEXT" for
-	/// the message itself, "1", "1.2" for its subparts.
+	/// An item synchronizer for messages that can also fetch a part's header or content from the
+	/// server when it is not stored yet, and name the message or part on the server.
 	/// </summary>
 	internal interface IMailItemSynchronizer : IItemSynchronizer<IMailRepositoryItem>
 	{
-		/// <summary>
-		/// Returns the header of the part, with the empty line that ends it.
-		/// </summary>
 		Stream GetItemHeader(Folder folder, IMailRepositoryItem item, IStoredMimePart part, string partName);
 
 		/// <summary>
-		/// Returns the body of the part, as it is transferred when encoded is true and decoded
-		/// otherwise.
+		/// With encoded set, the content comes as it is transferred, not decoded.
 		/// </summary>
 		Stream GetItemContent(Folder folder, IMailRepositoryItem item, IStoredMimePart part, string partName, bool encoded);
 
-		/// <summary>
-		/// Returns a URL under which the server hands the message out, or null when it has none.
-		/// </summary>
-		Uri GetItemUri(Folder folder, IMailRepositoryItem item);
-
 		Uri GetItemUri(Folder folder, IMailRepositoryItem item, IMimePart part, string partName);
+
+		Uri GetItemUri(Folder folder, IMailRepositoryItem item);
 	}
 }
