@@ -50,7 +50,8 @@ namespace MailClient
 				{
 					IpcChannel clientChannel = new IpcChannel();
 
-					ChannelServices.RegisterChannel(clientChannel, true);
+					// Mono's IPC channel is not securable and refuses ensureSecurity.
+					ChannelServices.RegisterChannel(clientChannel, false);
 	
 					proxy = (zaltaVik) Activator.GetObject(typeof(zaltaVik), "ipc://"+Utils.Utils.InstanceString+"/RemoteObject.rem");
 				}

@@ -59,12 +59,35 @@ namespace MailClient.UI
         {
             switch (kind)
             {
+                case FolderType.Mail:
+                    return MailsDefault;
                 case FolderType.Task:
                     return TasksDefault;
                 case FolderType.Contact:
                     return ContactsPhoneList;
                 default:
                     return null;
+            }
+        }
+
+        /// <summary>
+        /// The message list: read state, attachment, flag, sender, subject, received date and
+        /// size, newest first.
+        /// </summary>
+        public static ColumnDefaultConfig MailsDefault
+        {
+            get
+            {
+                return new ColumnDefaultConfig(FolderType.Mail, new ColumnItem[]
+                {
+                    new ColumnItem("Icon", UI_base.Icon, 24),
+                    new ColumnItem("Attachment", UI_base.Attachment, 22),
+                    new ColumnItem("Flag", UI_base.Flag, 22),
+                    new ColumnItem("From", UI_base.From, 180),
+                    new ColumnItem("Subject", UI_base.Subject, 300),
+                    new ColumnItem("Received", UI_base.Received, 120),
+                    new ColumnItem("Size", UI_base.Size, 70),
+                }, "Received", ColumnSort.SortDescending);
             }
         }
 

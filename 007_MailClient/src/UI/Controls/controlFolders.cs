@@ -2422,7 +2422,7 @@ namespace MailClient.UI.Controls
 				IEnumerable<MailItem> mailItems = contextMenuFolder.CreateFilteredFolder (
 					  new QueryDefinition(
 						  new NotQuery(
-							new FieldQuery("flags", ((uint)(MailFlags.Read)).ToString(CultureInfo.InvariantCulture), FieldQuery.QueryMatchType.BitAnd)
+							new FieldQuery("flags", ((uint)(MailFlags.HasBeenRead)).ToString(CultureInfo.InvariantCulture), FieldQuery.QueryMatchType.BitAnd)
 						  )
 					  )
 				  ).MailItems;

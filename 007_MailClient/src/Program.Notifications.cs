@@ -1,0 +1,19 @@
+using MailClient.UI;
+using MailClient.UI.Notifications;
+
+namespace MailClient
+{
+	public static partial class Program
+	{
+		static partial void InitializeNotifications()
+		{
+			Notifier.Initialize();
+			Notifier.Instance.InitNotificationHandlers(GUITrayIcon.Instance);
+		}
+
+		static partial void UninitializeNotifications()
+		{
+			Notifier.Uninitialize();
+		}
+	}
+}

@@ -1,0 +1,40 @@
+using System.Globalization;
+using System.Windows.Forms;
+using MailClient.Storage;
+using MailClient.Storage.Application;
+using MailClient.Storage.Query;
+using MailClient.UI.Controls;
+
+namespace MailClient.UI.Forms
+{
+	/// <summary>
+	/// The status bar of the main window: the unread and total counts of the mail folder shown,
+	/// the progress of the accounts' work and the chat status.
+	/// </summary>
+	public partial class formMain
+	{
+		private controlStatus status;
+
+		partial void InitializeStatus()
+		{
+			status = new controlStatus();
+			status.Name = "status";
+			status.Dock = DockStyle.Bottom;
+			Controls.Add(status);
+			// The status bar goes below the panes, which fill what it leaves.
+			splitMain.BringToFront();
+		}
+
+		partial void ShowFolderLabels(Folder folder)
+		{
+			if (folder == null || (folder.Type & FolderType.Mail) == 0)
+			{
+				status.ClearFolderLabels();
+				return;
+			}
+			int unread = folder.CreateFilteredFolder(new QueryDefinition(new NotQuery(
+				new FieldQuery("flags", ((uint)MailFlags.HasBeenRead).ToString(CultureInfo.InvariantCulture), FieldQuery.QueryMatchType.BitAnd)))).MailItems.Count;
+			status.SetFolderLabels(unread, folder.MailItems.Count);
+		}
+	}
+}

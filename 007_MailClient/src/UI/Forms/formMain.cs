@@ -1,0 +1,395 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using MailClient.Accounts;
+using MailClient.Mail;
+using MailClient.Storage.Application;
+using MailClient.Storage.Application.Mail;
+using MailClient.UI.Controls;
+
+namespace MailClient.UI.Forms
+{
+	/// <summary>
+	/// The main window: the folder tree of the accounts on the left and, beside it, what the
+	/// selected folder holds: for a mail folder its message list above the selected message. The
+	/// panes of the other kinds of folder (calendar, tasks, contacts), the sidebar and the status
+	/// bar are joined in formMain.*.cs. The menu and the tool strip carry the commands of the
+	/// panes and forms.
+	/// </summary>
+	public partial class formMain : Form
+	{
+		/// <summary>
+		/// The kinds of item the window shows a section for.
+		/// </summary>
+		public enum DisplayItemType
+		{
+			Mail,
+			Event,
+			Task,
+			Contact,
+			IndexedAttachment,
+			Note,
+			Chat,
+			Widget
+		}
+
+		private MenuStrip menuStrip;
+		private ToolStripMenuItem menuItem_File;
+		internal ToolStripMenuItem menuItem_DataAccounts;
+		private ToolStrip toolStrip;
+		private SplitContainer splitMain;
+		private SplitContainer splitMail;
+		private Panel panelCenter;
+		private controlFolders folders;
+		private controlMails mails;
+		private controlMessageDetail messageDetail;
+		private readonly List<ToolStripItem> mailCommands = new List<ToolStripItem>();
+
+		public formMain()
+		{
+			InitializeComponent();
+
+			InitializeCalendarPane();
+			InitializeTasksPane();
+			InitializeContactsPane();
+			InitializeSidebar();
+			InitializeStatus();
+			InitializeSearch();
+			InitializeAccounts();
+			InitializeNewItems();
+
+			messageDetail.UpdateMarkInterval();
+			showPane(splitMail);
+			// Marshaling needs the handle of the window that calls are marshaled to.
+			CreateHandle();
+		}
+
+		private void InitializeComponent()
+		{
+			this.menuStrip = new MenuStrip();
+			this.toolStrip = new ToolStrip();
+			this.splitMain = new SplitContainer();
+			this.splitMail = new SplitContainer();
+			this.panelCenter = new Panel();
+			this.folders = new controlFolders();
+			this.mails = new controlMails();
+			this.messageDetail = new controlMessageDetail();
+
+			this.SuspendLayout();
+
+			// menu and tool strip
+			this.menuItem_File = new ToolStripMenuItem("&File");
+			this.menuItem_File.Name = "menuItem_File";
+			this.menuItem_File.DropDownItems.Add(new ToolStripMenuItem("&New message", Properties.Resources.createemail2, delegate { ShowNewMessage(null); }, Keys.Control | Keys.N));
+			this.menuItem_File.DropDownItems.Add(new ToolStripMenuItem("&Open message file...", Properties.Resources.open, delegate { openMessageFile(); }));
+			this.menuItem_File.DropDownItems.Add(new ToolStripSeparator());
+			this.menuItem_File.DropDownItems.Add(new ToolStripMenuItem("E&xit", null, delegate { Close(); }));
+
+			ToolStripMenuItem menuItem_Message = new ToolStripMenuItem("&Message");
+			menuItem_Message.Name = "menuItem_Message";
+			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Reply", null, delegate { reply(false); }, Keys.Control | Keys.R)));
+			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("Reply &all", null, delegate { reply(true); }, Keys.Control | Keys.Shift | Keys.R)));
+			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Forward", null, delegate { forward(); }, Keys.Control | Keys.F)));
+			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Open", Properties.Resources.open, delegate { openMessage(); })));
+			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem(Resources.UI.Controls_base.Delete, Properties.Resources.cross, delegate { mails.DeleteSelected(); })));
+
+			ToolStripMenuItem menuItem_Tools = new ToolStripMenuItem("&Tools");
+			menuItem_Tools.Name = "menuItem_Tools";
+			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Send and receive", null, delegate { SendAndReceive(); }, Keys.F9));
+			this.menuItem_DataAccounts = new ToolStripMenuItem("&Accounts");
+			this.menuItem_DataAccounts.Name = "menuItem_DataAccounts";
+			menuItem_Tools.DropDownItems.Add(this.menuItem_DataAccounts);
+
+			ToolStripMenuItem menuItem_Go = new ToolStripMenuItem("&Go");
+			menuItem_Go.Name = "menuItem_Go";
+			menuItem_Go.DropDownItems.Add(new ToolStripMenuItem("&Mail", Properties.Resources.email, delegate { ActivateFolders(DisplayItemType.Mail, false); }, Keys.Control | Keys.D1));
+			menuItem_Go.DropDownItems.Add(new ToolStripMenuItem("&Calendar", null, delegate { ActivateFolders(DisplayItemType.Event, false); }, Keys.Control | Keys.D2));
+			menuItem_Go.DropDownItems.Add(new ToolStripMenuItem("&Tasks", Properties.Resources.task, delegate { ActivateFolders(DisplayItemType.Task, false); }, Keys.Control | Keys.D3));
+			menuItem_Go.DropDownItems.Add(new ToolStripMenuItem("C&ontacts", Properties.Resources.user, delegate { ActivateFolders(DisplayItemType.Contact, false); }, Keys.Control | Keys.D4));
+
+			this.menuStrip.Name = "menuStrip";
+			this.menuStrip.Items.AddRange(new ToolStripItem[] { menuItem_File, menuItem_Message, menuItem_Go, menuItem_Tools });
+
+			this.toolStrip.Name = "toolStrip";
+			this.toolStrip.Items.Add(new ToolStripButton("New message", Properties.Resources.createemail2, delegate { ShowNewMessage(null); }));
+			this.toolStrip.Items.Add(new ToolStripSeparator());
+			this.toolStrip.Items.Add(mailCommand(new ToolStripButton("Reply", null, delegate { reply(false); })));
+			this.toolStrip.Items.Add(mailCommand(new ToolStripButton("Reply all", null, delegate { reply(true); })));
+			this.toolStrip.Items.Add(mailCommand(new ToolStripButton("Forward", null, delegate { forward(); })));
+			this.toolStrip.Items.Add(mailCommand(new ToolStripButton(Resources.UI.Controls_base.Delete, Properties.Resources.cross, delegate { mails.DeleteSelected(); })));
+			this.toolStrip.Items.Add(new ToolStripSeparator());
+			this.toolStrip.Items.Add(new ToolStripButton("Send and receive", null, delegate { SendAndReceive(); }));
+
+			// folder tree | centre pane
+			this.folders.Name = "folders";
+			this.folders.Dock = DockStyle.Fill;
+			this.folders.ShowContextMenu = true;
+			this.folders.AllowDragDrop = true;
+			this.folders.SettingsKey = "LeftSpineFolders";
+			this.folders.FolderSelect += folders_FolderSelect;
+
+			this.mails.Name = "mails";
+			this.mails.Dock = DockStyle.Fill;
+			this.mails.SelectedMailChanged += mails_SelectedMailChanged;
+
+			this.messageDetail.Name = "messageDetail";
+			this.messageDetail.Dock = DockStyle.Fill;
+
+			this.splitMail.Name = "splitMail";
+			this.splitMail.Dock = DockStyle.Fill;
+			this.splitMail.Orientation = Orientation.Horizontal;
+			this.splitMail.Panel1.Controls.Add(this.mails);
+			this.splitMail.Panel2.Controls.Add(this.messageDetail);
+
+			this.panelCenter.Name = "panelCenter";
+			this.panelCenter.Dock = DockStyle.Fill;
+
+			this.splitMain.Name = "splitMain";
+			this.splitMain.Dock = DockStyle.Fill;
+			this.splitMain.Panel1.Controls.Add(this.folders);
+			this.splitMain.Panel2.Controls.Add(this.panelCenter);
+
+			this.Controls.Add(this.splitMain);
+			this.Controls.Add(this.toolStrip);
+			this.Controls.Add(this.menuStrip);
+			this.MainMenuStrip = this.menuStrip;
+			this.Name = "formMain";
+			this.Text = BrandingUtils.BrandName;
+			this.Icon = BrandingUtils.ApplicationIcon;
+			this.ClientSize = new Size(1100, 720);
+			this.StartPosition = FormStartPosition.CenterScreen;
+			this.ResumeLayout(false);
+			this.PerformLayout();
+
+			this.splitMain.SplitterDistance = 220;
+			this.splitMail.SplitterDistance = 260;
+		}
+
+		/// <summary>
+		/// Marks a command as one that works on the message list, enabled while it shows.
+		/// </summary>
+		private ToolStripItem mailCommand(ToolStripItem item)
+		{
+			mailCommands.Add(item);
+			return item;
+		}
+
+		#region Panes
+
+		/// <summary>
+		/// The folder the window shows.
+		/// </summary>
+		public Folder SelectedFolder
+		{
+			get { return folders.SelectedFolder; }
+			set { folders.SelectedFolder = value; }
+		}
+
+		/// <summary>
+		/// The message selected in the message list, or null.
+		/// </summary>
+		public MailItem CurrentMessage
+		{
+			get { return mails.Visible ? mails.CurrentItem : null; }
+		}
+
+		/// <summary>
+		/// Shows the pane in the centre of the window, in place of the one before.
+		/// </summary>
+		private void showPane(Control pane)
+		{
+			if (pane != null && !panelCenter.Controls.Contains(pane))
+			{
+				pane.Dock = DockStyle.Fill;
+				panelCenter.Controls.Add(pane);
+			}
+			foreach (Control control in panelCenter.Controls)
+				control.Visible = control == pane;
+			foreach (ToolStripItem item in mailCommands)
+				item.Enabled = pane == splitMail;
+		}
+
+		/// <summary>
+		/// A folder was selected in the tree: the centre shows the pane of its kind.
+		/// </summary>
+		private void folders_FolderSelect(object sender, FolderChangeEventArgs e)
+		{
+			Folder folder = e.Folder;
+			Control pane = null;
+			if (folder != null)
+			{
+				if ((folder.Type & FolderType.Mail) != 0)
+				{
+					mails.Folder = folder;
+					messageDetail.Refresh(null);
+					pane = splitMail;
+				}
+				else if ((folder.Type & FolderType.Event) != 0)
+					ShowEventFolder(folder, ref pane);
+				else if ((folder.Type & FolderType.Task) != 0)
+					ShowTaskFolder(folder, ref pane);
+				else if ((folder.Type & FolderType.Contact) != 0)
+					ShowContactFolder(folder, ref pane);
+			}
+			if (pane != null)
+				showPane(pane);
+			ShowFolderLabels(folder);
+		}
+
+		private void mails_SelectedMailChanged(object sender, EventArgs e)
+		{
+			MailItem mail = mails.CurrentItem;
+			messageDetail.Refresh(mail);
+			ShowSidebarContact(mail);
+		}
+
+		/// <summary>
+		/// Shows the section of the kind of item: the default folder of that kind of the local
+		/// account is selected, unless keepSelection is set and a folder of that kind already is.
+		/// </summary>
+		public void ActivateFolders(DisplayItemType type, bool keepSelection)
+		{
+			SpecialFolderType special;
+			FolderType folderType;
+			switch (type)
+			{
+				case DisplayItemType.Event:
+					special = SpecialFolderType.DefaultCalendar;
+					folderType = FolderType.Event;
+					break;
+				case DisplayItemType.Task:
+					special = SpecialFolderType.DefaultTasks;
+					folderType = FolderType.Task;
+					break;
+				case DisplayItemType.Contact:
+					special = SpecialFolderType.DefaultContacts;
+					folderType = FolderType.Contact;
+					break;
+				default:
+					special = SpecialFolderType.Inbox;
+					folderType = FolderType.Mail;
+					break;
+			}
+			Folder selected = folders.SelectedFolder;
+			if (keepSelection && selected != null && (selected.Type & folderType) != 0)
+				return;
+			Folder folder = Program.AccountManager.DefaultLocalAccount.GetSpecialFolder(special);
+			if (folder != null)
+				folders.SelectedFolder = folder;
+		}
+
+		#endregion
+
+		#region Commands
+
+		/// <summary>
+		/// Opens the compose window for a new message; mailto is a "mailto:" URL or addresses, or
+		/// null. The message goes from the account of the selected folder.
+		/// </summary>
+		public void ShowNewMessage(string mailto)
+		{
+			Folder folder = folders.SelectedFolder;
+			MailAccount account = folder == null || folder.Account == null ? null : Utils.Accounts.GetBindingMailAccount(folder.Account);
+			formSendMail form = formSendMail.CreateNew(mailto ?? String.Empty, account);
+			form.Show();
+			form.Activate();
+		}
+
+		/// <summary>
+		/// Opens a message file (.eml) in a window of its own.
+		/// </summary>
+		public void OpenMessage(string file)
+		{
+			IMail mail;
+			using (FileStream stream = File.OpenRead(file))
+				mail = new MailParser(stream);
+			formMail.ShowMailForm(mail).Activate();
+		}
+
+		private void openMessageFile()
+		{
+			using (OpenFileDialog dialog = new OpenFileDialog())
+			{
+				dialog.Filter = "E-mail (*.eml)|*.eml|*.*|*.*";
+				if (dialog.ShowDialog(this) == DialogResult.OK)
+					OpenMessage(dialog.FileName);
+			}
+		}
+
+		private void openMessage()
+		{
+			MailItem mail = CurrentMessage;
+			if (mail != null)
+				controlMails.OpenMail(mail);
+		}
+
+		private void reply(bool replyAll)
+		{
+			MailItem mail = CurrentMessage;
+			if (mail != null)
+				formSendMail.CreateReply(mail, replyAll).Show();
+		}
+
+		private void forward()
+		{
+			if (CurrentMessage == null)
+				return;
+			List<MailItem> selected = new List<MailItem>(mails.SelectedItems);
+			if (selected.Count > 1 && mails.IsFocusedItemSelected)
+				formSendMail.CreateForwardMultiple(selected).Show();
+			else
+				formSendMail.CreateForward(CurrentMessage).Show();
+		}
+
+		/// <summary>
+		/// Sends what waits in the Outboxes and receives new mail, for each account that takes
+		/// part in operations on all accounts.
+		/// </summary>
+		public void SendAndReceive()
+		{
+			foreach (IStandaloneAccount account in Program.AccountManager.StandaloneAccounts)
+			{
+				MailAccount mailAccount = account as MailAccount;
+				if (!account.Enabled || (mailAccount != null && !mailAccount.MailConfiguration.IncludeInGlobalOperations))
+					continue;
+				if (account.CanSend)
+					account.SendAsync();
+				if (account.CanReceive)
+					account.ReceiveAsync();
+			}
+		}
+
+		#endregion
+
+		// The panes and commands below are each in a file of their own (formMain.Calendar.cs,
+		// ...), built as soon as all that pane needs is; until then the window goes without them.
+
+		partial void InitializeCalendarPane();
+
+		partial void ShowEventFolder(Folder folder, ref Control pane);
+
+		partial void InitializeTasksPane();
+
+		partial void ShowTaskFolder(Folder folder, ref Control pane);
+
+		partial void InitializeContactsPane();
+
+		partial void ShowContactFolder(Folder folder, ref Control pane);
+
+		partial void InitializeSidebar();
+
+		partial void ShowSidebarContact(MailItem mail);
+
+		partial void InitializeStatus();
+
+		partial void ShowFolderLabels(Folder folder);
+
+		partial void InitializeSearch();
+
+		partial void InitializeAccounts();
+
+		partial void InitializeNewItems();
+	}
+}
