@@ -9,7 +9,6 @@ using MailClient.Storage.Application;
 using MailClient.Storage.Application.Mail;
 using MailClient.Storage.Query;
 using MailClient.UI.Controls.ControlDataGrid;
-using MailClient.UI.Forms;
 
 namespace MailClient.UI.Controls
 {
@@ -17,10 +16,10 @@ namespace MailClient.UI.Controls
 	/// <remarks>
 	/// The columns are those MailSort sorts by. Unread messages are drawn bold. Selecting a
 	/// message raises <see cref="SelectedMailChanged"/>; opening it (double click, Enter) shows it
-	/// in its own window, or a draft in the compose window; Delete moves the selected messages to
-	/// the trash.
+	/// in its own window, or a draft in the compose window (controlMails.Open.cs); Delete moves the
+	/// selected messages to the trash.
 	/// </remarks>
-	public class controlMails : controlMailsNonGenericParent
+	public partial class controlMails : controlMailsNonGenericParent
 	{
 		/// <summary>
 		/// The focused message changed.
@@ -56,15 +55,19 @@ namespace MailClient.UI.Controls
 		}
 
 		/// <summary>
+		/// Opens the focused message.
+		/// </summary>
+		public void OpenCurrentMail()
+		{
+			MailItem mail = CurrentItem;
+			if (mail != null)
+				openMail(mail);
+		}
+
+		/// <summary>
 		/// Shows a message in its own window; a draft opens in the compose window.
 		/// </summary>
-		public static void OpenMail(MailItem mail)
-		{
-			if (mail.Type == MailType.Draft)
-				formSendMail.CreateDraft(mail).Show();
-			else
-				formMail.ShowMailForm(mail);
-		}
+		partial void openMail(MailItem mail);
 
 		/// <summary>
 		/// Represents a mail item behaviour object for the control.
@@ -196,9 +199,7 @@ namespace MailClient.UI.Controls
 
 			public override void OnOpen(object sender, EventArgs e)
 			{
-				MailItem mail = parentControl.CurrentItem;
-				if (mail != null)
-					OpenMail(mail);
+				parentControl.OpenCurrentMail();
 			}
 
 			public override void OnSelect(object sender, EventArgs e)

@@ -28,7 +28,7 @@ namespace MailClient.UI.Forms
 		/// </summary>
 		public void ShowNewContact()
 		{
-			Folder folder = folders.SelectedFolder;
+			Folder folder = SelectedFolder;
 			if (folder == null || (folder.Type & FolderType.Contact) == 0)
 				folder = Program.AccountManager.DefaultLocalAccount.GetSpecialFolder(SpecialFolderType.DefaultContacts);
 			formContact.ShowContactForm(folder);

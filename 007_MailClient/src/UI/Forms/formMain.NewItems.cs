@@ -22,7 +22,7 @@ namespace MailClient.UI.Forms
 
 		private Folder selectedOrDefault(FolderType type, SpecialFolderType special)
 		{
-			Folder folder = folders.SelectedFolder;
+			Folder folder = SelectedFolder;
 			if (folder == null || (folder.Type & type) == 0)
 				folder = Program.AccountManager.DefaultLocalAccount.GetSpecialFolder(special);
 			return folder;
@@ -30,7 +30,7 @@ namespace MailClient.UI.Forms
 
 		private void showNewFolder()
 		{
-			Folder folder = folders.SelectedFolder ?? Program.AccountManager.DefaultLocalAccount.AccountFolder;
+			Folder folder = SelectedFolder ?? Program.AccountManager.DefaultLocalAccount.AccountFolder;
 			formNewFolder.Show(this, folder);
 		}
 

@@ -30,7 +30,7 @@ namespace MailClient.UI.Forms
 					return;
 
 				QueryDefinition query;
-				Folder folder = folders.SelectedFolder;
+				Folder folder = SelectedFolder;
 				if (form.SearchType == formSearch.SearchTypeEnum.Simple)
 				{
 					query = new QueryDefinition(new BooleanQuery(false, new QueryCondition[]
@@ -52,7 +52,7 @@ namespace MailClient.UI.Forms
 					return;
 
 				mails.Folder = folder.CreateFilteredFolder(query);
-				messageDetail.Refresh(null);
+				ShowMessage(null);
 				showPane(splitMail);
 			}
 		}

@@ -29,7 +29,7 @@ namespace MailClient.UI.Forms
 		/// </summary>
 		public void ShowNewTask()
 		{
-			Folder folder = folders.SelectedFolder;
+			Folder folder = SelectedFolder;
 			if (folder == null || (folder.Type & FolderType.Task) == 0)
 				folder = Program.AccountManager.DefaultLocalAccount.GetSpecialFolder(SpecialFolderType.DefaultTasks);
 			formTask.ShowTaskForm(folder, DateTime.Now);

@@ -14,9 +14,9 @@ namespace MailClient.UI.Forms
 	/// <summary>
 	/// The main window: the folder tree of the accounts on the left and, beside it, what the
 	/// selected folder holds: for a mail folder its message list above the selected message. The
-	/// panes of the other kinds of folder (calendar, tasks, contacts), the sidebar and the status
-	/// bar are joined in formMain.*.cs. The menu and the tool strip carry the commands of the
-	/// panes and forms.
+	/// tree, the message pane, the panes of the other kinds of folder (calendar, tasks, contacts),
+	/// the sidebar and the status bar are joined in formMain.*.cs. The menu and the tool strip
+	/// carry the commands of the panes and forms.
 	/// </summary>
 	public partial class formMain : Form
 	{
@@ -42,15 +42,16 @@ namespace MailClient.UI.Forms
 		private SplitContainer splitMain;
 		private SplitContainer splitMail;
 		private Panel panelCenter;
-		private controlFolders folders;
 		private controlMails mails;
-		private controlMessageDetail messageDetail;
+		private Folder selectedFolder;
 		private readonly List<ToolStripItem> mailCommands = new List<ToolStripItem>();
 
 		public formMain()
 		{
 			InitializeComponent();
 
+			InitializeFolders();
+			InitializeMessagePane();
 			InitializeCalendarPane();
 			InitializeTasksPane();
 			InitializeContactsPane();
@@ -60,8 +61,8 @@ namespace MailClient.UI.Forms
 			InitializeAccounts();
 			InitializeNewItems();
 
-			messageDetail.UpdateMarkInterval();
 			showPane(splitMail);
+			ActivateFolders(DisplayItemType.Mail, false);
 			// Marshaling needs the handle of the window that calls are marshaled to.
 			CreateHandle();
 		}
@@ -73,9 +74,7 @@ namespace MailClient.UI.Forms
 			this.splitMain = new SplitContainer();
 			this.splitMail = new SplitContainer();
 			this.panelCenter = new Panel();
-			this.folders = new controlFolders();
 			this.mails = new controlMails();
-			this.messageDetail = new controlMessageDetail();
 
 			this.SuspendLayout();
 
@@ -92,7 +91,7 @@ namespace MailClient.UI.Forms
 			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Reply", null, delegate { reply(false); }, Keys.Control | Keys.R)));
 			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("Reply &all", null, delegate { reply(true); }, Keys.Control | Keys.Shift | Keys.R)));
 			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Forward", null, delegate { forward(); }, Keys.Control | Keys.F)));
-			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Open", Properties.Resources.open, delegate { openMessage(); })));
+			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Open", Properties.Resources.open, delegate { mails.OpenCurrentMail(); })));
 			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem(Resources.UI.Controls_base.Delete, Properties.Resources.cross, delegate { mails.DeleteSelected(); })));
 
 			ToolStripMenuItem menuItem_Tools = new ToolStripMenuItem("&Tools");
@@ -122,33 +121,23 @@ namespace MailClient.UI.Forms
 			this.toolStrip.Items.Add(new ToolStripSeparator());
 			this.toolStrip.Items.Add(new ToolStripButton("Send and receive", null, delegate { SendAndReceive(); }));
 
-			// folder tree | centre pane
-			this.folders.Name = "folders";
-			this.folders.Dock = DockStyle.Fill;
-			this.folders.ShowContextMenu = true;
-			this.folders.AllowDragDrop = true;
-			this.folders.SettingsKey = "LeftSpineFolders";
-			this.folders.FolderSelect += folders_FolderSelect;
-
+			// folder tree | centre pane; the tree and the message pane join in their own files
 			this.mails.Name = "mails";
 			this.mails.Dock = DockStyle.Fill;
 			this.mails.SelectedMailChanged += mails_SelectedMailChanged;
-
-			this.messageDetail.Name = "messageDetail";
-			this.messageDetail.Dock = DockStyle.Fill;
 
 			this.splitMail.Name = "splitMail";
 			this.splitMail.Dock = DockStyle.Fill;
 			this.splitMail.Orientation = Orientation.Horizontal;
 			this.splitMail.Panel1.Controls.Add(this.mails);
-			this.splitMail.Panel2.Controls.Add(this.messageDetail);
+			this.splitMail.Panel2Collapsed = true;
 
 			this.panelCenter.Name = "panelCenter";
 			this.panelCenter.Dock = DockStyle.Fill;
 
 			this.splitMain.Name = "splitMain";
 			this.splitMain.Dock = DockStyle.Fill;
-			this.splitMain.Panel1.Controls.Add(this.folders);
+			this.splitMain.Panel1Collapsed = true;
 			this.splitMain.Panel2.Controls.Add(this.panelCenter);
 
 			this.Controls.Add(this.splitMain);
@@ -179,12 +168,18 @@ namespace MailClient.UI.Forms
 		#region Panes
 
 		/// <summary>
-		/// The folder the window shows.
+		/// The folder the window shows; setting it selects the folder in the tree.
 		/// </summary>
 		public Folder SelectedFolder
 		{
-			get { return folders.SelectedFolder; }
-			set { folders.SelectedFolder = value; }
+			get { return selectedFolder; }
+			set
+			{
+				bool selected = false;
+				SelectInTree(value, ref selected);
+				if (!selected)
+					showFolder(value);
+			}
 		}
 
 		/// <summary>
@@ -212,18 +207,18 @@ namespace MailClient.UI.Forms
 		}
 
 		/// <summary>
-		/// A folder was selected in the tree: the centre shows the pane of its kind.
+		/// Shows the folder: the centre shows the pane of its kind.
 		/// </summary>
-		private void folders_FolderSelect(object sender, FolderChangeEventArgs e)
+		private void showFolder(Folder folder)
 		{
-			Folder folder = e.Folder;
+			selectedFolder = folder;
 			Control pane = null;
 			if (folder != null)
 			{
 				if ((folder.Type & FolderType.Mail) != 0)
 				{
 					mails.Folder = folder;
-					messageDetail.Refresh(null);
+					ShowMessage(null);
 					pane = splitMail;
 				}
 				else if ((folder.Type & FolderType.Event) != 0)
@@ -241,7 +236,7 @@ namespace MailClient.UI.Forms
 		private void mails_SelectedMailChanged(object sender, EventArgs e)
 		{
 			MailItem mail = mails.CurrentItem;
-			messageDetail.Refresh(mail);
+			ShowMessage(mail);
 			ShowSidebarContact(mail);
 		}
 
@@ -272,12 +267,11 @@ namespace MailClient.UI.Forms
 					folderType = FolderType.Mail;
 					break;
 			}
-			Folder selected = folders.SelectedFolder;
-			if (keepSelection && selected != null && (selected.Type & folderType) != 0)
+			if (keepSelection && selectedFolder != null && (selectedFolder.Type & folderType) != 0)
 				return;
 			Folder folder = Program.AccountManager.DefaultLocalAccount.GetSpecialFolder(special);
 			if (folder != null)
-				folders.SelectedFolder = folder;
+				SelectedFolder = folder;
 		}
 
 		#endregion
@@ -290,7 +284,7 @@ namespace MailClient.UI.Forms
 		/// </summary>
 		public void ShowNewMessage(string mailto)
 		{
-			Folder folder = folders.SelectedFolder;
+			Folder folder = selectedFolder;
 			MailAccount account = folder == null || folder.Account == null ? null : Utils.Accounts.GetBindingMailAccount(folder.Account);
 			formSendMail form = formSendMail.CreateNew(mailto ?? String.Empty, account);
 			form.Show();
@@ -305,7 +299,7 @@ namespace MailClient.UI.Forms
 			IMail mail;
 			using (FileStream stream = File.OpenRead(file))
 				mail = new MailParser(stream);
-			formMail.ShowMailForm(mail).Activate();
+			ShowMailWindow(mail);
 		}
 
 		private void openMessageFile()
@@ -318,12 +312,6 @@ namespace MailClient.UI.Forms
 			}
 		}
 
-		private void openMessage()
-		{
-			MailItem mail = CurrentMessage;
-			if (mail != null)
-				controlMails.OpenMail(mail);
-		}
 
 		private void reply(bool replyAll)
 		{
@@ -365,6 +353,16 @@ namespace MailClient.UI.Forms
 
 		// The panes and commands below are each in a file of their own (formMain.Calendar.cs,
 		// ...), built as soon as all that pane needs is; until then the window goes without them.
+
+		partial void InitializeFolders();
+
+		partial void SelectInTree(Folder folder, ref bool selected);
+
+		partial void InitializeMessagePane();
+
+		partial void ShowMessage(MailItem mail);
+
+		partial void ShowMailWindow(IMail mail);
 
 		partial void InitializeCalendarPane();
 
