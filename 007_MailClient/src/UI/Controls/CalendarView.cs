@@ -423,7 +423,7 @@ namespace MailClient.UI.Controls
 
         public virtual void MouseMove(object sender, MouseEventArgs e)
         {
-            if (dragItem != null && (Control.MouseButtons & MouseButtons.Left) != 0)
+            if (dragItem != null && (e.Button & MouseButtons.Left) != 0)
             {
                 if (!dragging)
                 {
@@ -449,7 +449,7 @@ namespace MailClient.UI.Controls
                 return;
             }
 
-            if (selectingRange && (Control.MouseButtons & MouseButtons.Left) != 0)
+            if (selectingRange && (e.Button & MouseButtons.Left) != 0)
             {
                 DateTime start, end;
                 bool allDay;
