@@ -506,6 +506,12 @@ namespace MailClient.Imap
 							}
 						}
 						if (response != null && response.Status == "OK") break;
+						// A connection that dropped (or was closed) is no reason to ask for the password.
+						if (response != null && response.Status == "BYE")
+						{
+							throw new MailExceptions.ConnectionException(account,
+								Imap_base.ConnectionCouldNotBeCreated, response.Message);
+						}
 
                         // Asking for credentials again needs the WorkerStatus bound to this
                         // thread. Without it the loop cannot prompt and throws.

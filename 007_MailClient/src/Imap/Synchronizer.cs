@@ -101,6 +101,10 @@ namespace MailClient.Imap
 		private readonly Dictionary<Base.Connection, List<Notification>> collectors = new Dictionary<Base.Connection, List<Notification>>();
 		private readonly Dictionary<Folder, SelectState> selectStates = new Dictionary<Folder, SelectState>();
 		private readonly HashSet<string> noSelectMailboxes = new HashSet<string>();
+		/// <summary>
+		/// The flags the server had for each message ("folder oid/UID") at the last look.
+		/// </summary>
+		private readonly Dictionary<string, MailFlags> lastServerFlags = new Dictionary<string, MailFlags>();
 		private char serverDelimiter;
 
 		public Synchronizer(ImapAccount account)
@@ -540,39 +544,41 @@ namespace MailClient.Imap
 			}
 			mailboxes.Sort((a, b) => String.CompareOrdinal(a.Name, b.Name));
 
+			// Local folders are made outside folderLock: CreateFolder locks its parent, and a folder
+			// created by the user holds its parent's lock while it asks for folderLock.
+			HashSet<string> serverNames = new HashSet<string>();
+			lock (this.noSelectMailboxes)
+			{
+				this.noSelectMailboxes.Clear();
+			}
+
+			foreach (ListNotification mailbox in mailboxes)
+			{
+				if ((mailbox.Flags & ListResponseFlags.NonExistant) != 0) continue;
+
+				string[] names = this.GetLocalNames(mailbox.Name, mailbox.Delimiter);
+				if (names == null) continue;
+
+				serverNames.Add(mailbox.Name);
+				if ((mailbox.Flags & ListResponseFlags.NoSelect) != 0)
+				{
+					lock (this.noSelectMailboxes)
+					{
+						this.noSelectMailboxes.Add(mailbox.Name);
+					}
+				}
+
+				this.GetLocalFolder(root, names, mailbox.Name, mailbox.Delimiter);
+
+				string relativePath = String.Join(root.Delimiter.ToString(), names);
+				if ((mailbox.Flags & ListResponseFlags.Sent) != 0) this.account.ChangeSpecialFolder(SpecialFolderType.Sent, relativePath);
+				if ((mailbox.Flags & ListResponseFlags.Drafts) != 0) this.account.ChangeSpecialFolder(SpecialFolderType.Draft, relativePath);
+				if ((mailbox.Flags & ListResponseFlags.Trash) != 0) this.account.ChangeSpecialFolder(SpecialFolderType.Trash, relativePath);
+				if ((mailbox.Flags & ListResponseFlags.Spam) != 0) this.account.ChangeSpecialFolder(SpecialFolderType.Spam, relativePath);
+			}
+
 			lock (this.folderLock)
 			{
-				HashSet<string> serverNames = new HashSet<string>();
-				lock (this.noSelectMailboxes)
-				{
-					this.noSelectMailboxes.Clear();
-				}
-
-				foreach (ListNotification mailbox in mailboxes)
-				{
-					if ((mailbox.Flags & ListResponseFlags.NonExistant) != 0) continue;
-
-					string[] names = this.GetLocalNames(mailbox.Name, mailbox.Delimiter);
-					if (names == null) continue;
-
-					serverNames.Add(mailbox.Name);
-					if ((mailbox.Flags & ListResponseFlags.NoSelect) != 0)
-					{
-						lock (this.noSelectMailboxes)
-						{
-							this.noSelectMailboxes.Add(mailbox.Name);
-						}
-					}
-
-					this.GetLocalFolder(root, names, mailbox.Name, mailbox.Delimiter);
-
-					string relativePath = String.Join(root.Delimiter.ToString(), names);
-					if ((mailbox.Flags & ListResponseFlags.Sent) != 0) this.account.ChangeSpecialFolder(SpecialFolderType.Sent, relativePath);
-					if ((mailbox.Flags & ListResponseFlags.Drafts) != 0) this.account.ChangeSpecialFolder(SpecialFolderType.Draft, relativePath);
-					if ((mailbox.Flags & ListResponseFlags.Trash) != 0) this.account.ChangeSpecialFolder(SpecialFolderType.Trash, relativePath);
-					if ((mailbox.Flags & ListResponseFlags.Spam) != 0) this.account.ChangeSpecialFolder(SpecialFolderType.Spam, relativePath);
-				}
-
 				// A folder the server listed before and lists no more was deleted there.
 				HashSet<ulong> removed = new HashSet<ulong>();
 				foreach (Folder local in GetFolderTree(root))
@@ -669,7 +675,19 @@ namespace MailClient.Imap
 					this.RunCommand(context, new Command("CREATE", new FolderNameParameter(name)), out response);
 					if (response.Status != "OK")
 					{
-						throw new ImapException(this.account, SynchronizerResources.CreateFolder, response.Message);
+						// A folder the server has already (a special folder asked for before the
+						// folder list came) is taken as it is.
+						BasicResponse listResponse;
+						bool exists = false;
+						foreach (Notification notification in this.RunCommand(context, new Command("LIST", "\"\"", new FolderNameParameter(name)), out listResponse))
+						{
+							ListNotification mailbox = notification as ListNotification;
+							if (mailbox != null && mailbox.Name == name) exists = true;
+						}
+						if (!exists)
+						{
+							throw new ImapException(this.account, SynchronizerResources.CreateFolder, response.Message);
+						}
 					}
 				}
 
@@ -854,6 +872,7 @@ namespace MailClient.Imap
 			Dictionary<ulong, List<IMailRepositoryItem>> copies = new Dictionary<ulong, List<IMailRepositoryItem>>();
 			List<IMailRepositoryItem> flagged = new List<IMailRepositoryItem>();
 			List<IMailRepositoryItem> settled = new List<IMailRepositoryItem>();
+			Dictionary<IMailRepositoryItem, MailFlags> pushed = new Dictionary<IMailRepositoryItem, MailFlags>();
 
 			foreach (IMailRepositoryItem item in items)
 			{
@@ -898,10 +917,16 @@ namespace MailClient.Imap
 				bool expunge = false;
 				foreach (IMailRepositoryItem item in flagged)
 				{
+					pushed[item] = item.Flags & ServerFlags;
 					string flags = ImapFlags.FromMailFlags(item.Flags & ServerFlags, item.Type);
 					List<uint> uids;
 					if (!perFlags.TryGetValue(flags, out uids)) perFlags.Add(flags, uids = new List<uint>());
 					uids.Add(ToUid(item.UniqueId).Value);
+					lock (this.lastServerFlags)
+					{
+						this.lastServerFlags[folder.dataObject.Oid.ToString(CultureInfo.InvariantCulture) + "/" +
+							ToUid(item.UniqueId).Value.ToString(CultureInfo.InvariantCulture)] = item.Flags & ServerFlags;
+					}
 
 					if ((item.Flags & MailFlags.Deleted) != 0)
 					{
@@ -928,6 +953,8 @@ namespace MailClient.Imap
 				}
 			}
 
+			// Flags changed again while they were stored wait for the next push.
+			settled.RemoveAll(item => pushed.ContainsKey(item) && pushed[item] != (item.Flags & ServerFlags));
 			foreach (IMailRepositoryItem item in settled)
 			{
 				item.SynchronizationFlags &= ~SynchronizeFlags;
@@ -1263,6 +1290,7 @@ namespace MailClient.Imap
 			List<IMailRepositoryItem> unmatched = new List<IMailRepositoryItem>();
 			List<IMailRepositoryItem> removed = new List<IMailRepositoryItem>();
 			List<IMailRepositoryItem> modified = new List<IMailRepositoryItem>();
+			List<IMailRepositoryItem> changedHere = new List<IMailRepositoryItem>();
 			foreach (IMailRepositoryItem item in localItems)
 			{
 				// Messages still to be appended or copied here are not on the server yet.
@@ -1283,20 +1311,52 @@ namespace MailClient.Imap
 				}
 				known[uid.Value] = item;
 
-				// Flags changed here and not stored on the server yet win.
+				// Flags changed here and not stored on the server yet win. A change made here a
+				// moment ago may not be marked yet: when the server still has the flags it had last
+				// time, the difference is taken as such a change.
+				string key = folderOid + "/" + uid.Value.ToString(CultureInfo.InvariantCulture);
+				MailFlags lastFlags;
+				bool seenBefore;
+				lock (this.lastServerFlags)
+				{
+					seenBefore = this.lastServerFlags.TryGetValue(key, out lastFlags);
+					this.lastServerFlags[key] = flags;
+				}
 				if ((item.SynchronizationFlags & SynchronizeFlags) == 0 && (item.Flags & ServerFlags) != flags)
 				{
-					item.Flags = (item.Flags & ~ServerFlags) | flags;
-					modified.Add(item);
+					if (seenBefore && lastFlags == flags)
+					{
+						item.SynchronizationFlags |= SynchronizeFlags;
+						changedHere.Add(item);
+					}
+					else
+					{
+						item.Flags = (item.Flags & ~ServerFlags) | flags;
+						modified.Add(item);
+					}
 				}
 			}
 			if (removed.Count > 0) RepositoryFactory.MailRepository.Remove(removed);
 			if (modified.Count > 0) RepositoryFactory.MailRepository.Modify(modified, "flags");
+			if (changedHere.Count > 0)
+			{
+				RepositoryFactory.MailRepository.Modify(changedHere, "syncFlags");
+				this.ScheduleSynchronize(folder, null);
+			}
+
+			// A message moved or copied away from here, which the server still has here until the
+			// move is carried out, is not new either.
+			HashSet<uint> claimed = new HashSet<uint>();
+			foreach (IMailRepositoryItem item in FindItems(new FieldQuery("syncFolder", folderOid)))
+			{
+				uint? uid = ToUid(item.UniqueId);
+				if ((item.SynchronizationFlags & CopyItems) != 0 && uid != null) claimed.Add(uid.Value);
+			}
 
 			List<uint> newUids = new List<uint>();
 			foreach (uint uid in serverFlags.Keys)
 			{
-				if (!known.ContainsKey(uid)) newUids.Add(uid);
+				if (!known.ContainsKey(uid) && !claimed.Contains(uid)) newUids.Add(uid);
 			}
 			newUids.Sort();
 			if (newUids.Count == 0) return;
@@ -1320,6 +1380,10 @@ namespace MailClient.Imap
 					if (uid == null || !batch.Contains(uid.Value) || !fetch.Parts.ContainsKey("ENVELOPE")) continue;
 
 					IMailRepositoryItem item = this.CreateItem(folder, fetch, uid.Value, state.UidValidity);
+					lock (this.lastServerFlags)
+					{
+						this.lastServerFlags[folderOid + "/" + uid.Value.ToString(CultureInfo.InvariantCulture)] = item.Flags & ServerFlags;
+					}
 
 					// A message appended or copied here by this client without UIDPLUS is the local
 					// one with the same Message-ID.
