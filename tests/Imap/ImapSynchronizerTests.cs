@@ -346,5 +346,22 @@ namespace MailClient.Tests.Imap
 				account.GoOffline();
 			}
 		}
+
+		[Fact]
+		public void TheSettingsPageShowsTheServerAndKeepsAChangedSpecialFolder()
+		{
+			ImapAccount account = this.profile.CreateAccount("i1");
+			using (MailClient.Accounts.OptionsControl page = account.CreateOptionsControl())
+			{
+				Assert.Equal("127.0.0.1", page.Controls.Find("text_Host", true).Single().Text);
+				Assert.Equal(TestServers.ImapPort.ToString(), page.Controls.Find("text_Port", true).Single().Text);
+
+				page.Controls.Find("text_SentPath", true).Single().Text = "Sent Items";
+				Assert.True(page.ValidateInput());
+				page.Close(System.Windows.Forms.DialogResult.OK);
+			}
+			Assert.Equal("Sent Items", account.IMAPConfiguration.SentPath);
+			Assert.Equal(account.AccountFolder.Path + "/Sent Items", account.GetSpecialFolderPath(SpecialFolderType.Sent));
+		}
 	}
 }
