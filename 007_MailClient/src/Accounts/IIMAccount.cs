@@ -1,4 +1,5 @@
 using System;
+using MailClient.Contact;
 using MailClient.IM;
 
 namespace MailClient.Accounts
@@ -15,6 +16,31 @@ namespace MailClient.Accounts
         /// </summary>
         ExtendedOnlineStatus Status { get; set; }
         event EventHandler<PresenceStatusEventArgs> PresenceChanged;
+        event EventHandler<ContactPropertiesChangeEventArgs> IMContactPropertiesChanged;
         IPrivacyList CurrentPrivacyList { get; }
+        /// <summary>
+        /// Whether the account is online and logged in to its server.
+        /// </summary>
+        bool IsConnected();
+        /// <summary>
+        /// The last presence a contact announced to this account.
+        /// </summary>
+        ExtendedOnlineStatus GetUinOnlineStatus(string uin);
+        void AddContact(IContactIM contactim);
+        void RemoveContact(IContactIM contactim);
+        void RenameContact(IContactIM contactim, string newName);
+        void SendMessage(IIMMessage msg);
+        void GrantAuthorization(IContactIM user);
+        void RequestAuthorization(IContactIM user);
+        void RemoveAuthorization(IContactIM user);
+        void SendFile(IContactIM user, string fileName, string description);
+        /// <summary>
+        /// The address under which a contact of another network is reached through this account.
+        /// </summary>
+        string GetSpecificUIN(string uin, IMType type);
+        /// <summary>
+        /// Asks the server for the contact's profile and stores it in the contact.
+        /// </summary>
+        void RefreshCachedProfileData(IContactIM user);
     }
 }

@@ -221,7 +221,7 @@ namespace MailClient.Jabber
 				// Online. Any other saved status, such as Invisible, is restored as it is.
 				OnlineStatus stat = ((this.config.UserStatus == OnlineStatus.Offline) ? OnlineStatus.Online : this.config.UserStatus);
 
-				this.jabberManager.ChangeIMOnlineStatus(new ExtendedOnlineStatus(stat, Common.GetDefaultOnlineStatusText(stat)));
+				this.jabberManager.ChangeIMOnlineStatus(new ExtendedOnlineStatus(stat, MailClient.IM.Common.GetDefaultOnlineStatusText(stat)));
 				// online is set only after the status change call returns. If ChangeIMOnlineStatus
 				// throws, the account stays offline.
 				this.online = true;

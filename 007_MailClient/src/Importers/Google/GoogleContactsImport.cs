@@ -247,7 +247,7 @@ namespace MailClient.Importers.Google
 						else { protocol = IMType.Unknown; }
 
 						var cim = new ContactIM(im.Address, protocol, im.Address, string.Empty, im.Address, null, OnlineStatus.Unknown, string.Empty, string.Empty, null);
-						cim.BoundAccount = Common.GetSuitableIMAccount(cim);
+						cim.BoundAccount = MailClient.IM.Common.GetSuitableIMAccount(cim);
 						composer.InstantMessengers.Add(cim);
 					}
 

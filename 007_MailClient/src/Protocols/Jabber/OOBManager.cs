@@ -220,7 +220,7 @@ namespace MailClient.Protocols.Jabber {
 					}
 
 					if (requestor == null)
-						requestor = new MailClient.Contact.ContactIM(Common.GetDisplayName(iq.From), Common.GuessIMType(iq.From), iq.From.Bare, string.Empty, iq.From.Bare, Common.GetSuitableIMAccount(jabberClient), OnlineStatus.Online, string.Empty, string.Empty, null);
+						requestor = new MailClient.Contact.ContactIM(MailClient.IM.Common.GetDisplayName(iq.From), MailClient.IM.Common.GuessIMType(iq.From), iq.From.Bare, string.Empty, iq.From.Bare, MailClient.IM.Common.GetSuitableIMAccount(jabberClient), OnlineStatus.Online, string.Empty, string.Empty, null);
 
 					IMManager.Instance.FileTransferManager.OnIncomingTransferRequested(new FileTransferRequestEventArgs(requestor, FileTransferType.OutOfBand, filename, oob.Desc, iq));
 				}

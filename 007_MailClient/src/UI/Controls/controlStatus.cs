@@ -514,7 +514,7 @@ namespace MailClient.UI.Controls
 			foreach(IIMAccount acc in AccountManager.Instance.LocalIMAccounts)
 			{
                 OnlineStatus accountStatus = acc.Status.Status;
-                    if (Common.GetOnlineStatusPriority(accountStatus) > Common.GetOnlineStatusPriority(overallStatus))
+                    if (MailClient.IM.Common.GetOnlineStatusPriority(accountStatus) > MailClient.IM.Common.GetOnlineStatusPriority(overallStatus))
 					overallStatus = accountStatus;
 			}
 
@@ -568,13 +568,13 @@ namespace MailClient.UI.Controls
 				foreach(IIMAccount acc in AccountManager.Instance.LocalIMAccounts)
 				{
 					acc.IMConfiguration.UserStatus = status;
-					acc.Status = new ExtendedOnlineStatus(status, Common.GetDefaultOnlineStatusText(status));
+					acc.Status = new ExtendedOnlineStatus(status, MailClient.IM.Common.GetDefaultOnlineStatusText(status));
 				}
 			}
 			else
 			{
                 account.IMConfiguration.UserStatus = status;
-                account.Status = new ExtendedOnlineStatus(status, Common.GetDefaultOnlineStatusText(status));
+                account.Status = new ExtendedOnlineStatus(status, MailClient.IM.Common.GetDefaultOnlineStatusText(status));
 				
 			}
 
@@ -613,7 +613,7 @@ namespace MailClient.UI.Controls
 		/// <summary>
 		/// The menu is rebuilt every time it opens, so it reflects the current accounts,
 		/// connections and services. With more than one account, Services is grouped by account;
-		/// otherwise it lists Common.GetAllServices directly.
+		/// otherwise it lists MailClient.IM.Common.GetAllServices directly.
 		/// </summary>
 		private void toolStripDropDownIM_DropDownOpening(object sender, EventArgs e)
 		{
@@ -639,7 +639,7 @@ namespace MailClient.UI.Controls
                     {
                         foreach(JabberService service in acc.JabberManager.SubscribedServices)
                         {
-                            ToolStripMenuItem item = new ToolStripMenuItem(Common.GetDisplayName(service.JID));
+                            ToolStripMenuItem item = new ToolStripMenuItem(MailClient.IM.Common.GetDisplayName(service.JID));
                             item.Tag = service.JID;
                             item.Image = OnlineStatusManager.GetOnlineStatusBitmapForService(service.JID);
                             item.Click += new EventHandler(menuService_Click);
@@ -672,9 +672,9 @@ namespace MailClient.UI.Controls
             else
             {
                 bool atLeastOne = false;
-                foreach (JabberService service in Common.GetAllServices())
+                foreach (JabberService service in MailClient.IM.Common.GetAllServices())
                 {
-                    ToolStripMenuItem item = new ToolStripMenuItem(Common.GetDisplayName(service.JID));
+                    ToolStripMenuItem item = new ToolStripMenuItem(MailClient.IM.Common.GetDisplayName(service.JID));
                     item.Tag = service.JID;
                     item.Image = OnlineStatusManager.GetOnlineStatusBitmapForService(service.JID);
                     item.Click += new EventHandler(menuService_Click);
@@ -766,7 +766,7 @@ namespace MailClient.UI.Controls
         {
             // The Tag holds the service JID set when the menu was built.
             jabber.JID jid = (jabber.JID)(((ToolStripItem)sender).Tag);
-            Common.ToggleServiceOnlineStatus(jid);
+            MailClient.IM.Common.ToggleServiceOnlineStatus(jid);
         }
 
         void menuProfile_Click(object sender, EventArgs e)

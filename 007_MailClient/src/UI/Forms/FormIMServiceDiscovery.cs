@@ -735,7 +735,7 @@ namespace MailClient.UI.Forms
 			{
 				selectedNode = (ServiceTreeNode)treeViewServices.SelectedNode;
 				ContactIM contact = new ContactIM(selectedNode.Service.Name,
-				             		Common.GuessIMType(selectedNode.Service.JID.ToString()),
+				             		MailClient.IM.Common.GuessIMType(selectedNode.Service.JID.ToString()),
 				             		selectedNode.Service.JID.ToString(),
 				             		string.Empty,
 				             		selectedNode.Service.JID.ToString(),

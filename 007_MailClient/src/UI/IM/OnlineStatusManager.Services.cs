@@ -19,7 +19,7 @@ namespace MailClient.UI.IM
         /// </summary>
         public static Bitmap GetOnlineStatusBitmapForService(jabber.JID jid, out string imageKey)
         {
-            imageKey = Common.GuessIMType(jid.ToString()).ToString();
+            imageKey = MailClient.IM.Common.GuessIMType(jid.ToString()).ToString();
             return GetOnlineStatusBitmap(OnlineStatus.Online);
         }
     }

@@ -1944,7 +1944,7 @@ namespace MailClient.Storage.Application.Contact
 
                 foreach (IContactIM im in InstantMessengers)
                 {
-                    currentPriority = Common.GetOnlineStatusPriority(im.Status);
+                    currentPriority = MailClient.IM.Common.GetOnlineStatusPriority(im.Status);
                     if (currentPriority > highestOnlinePriority)
                     {
                         highestOnlinePriority = currentPriority;

@@ -101,7 +101,7 @@ namespace MailClient.UI.Controls.ControlSidebar
                 foreach (IContactIM im in ims)
                 {
                     #region Send IM chat message
-                    ToolStripMenuItem menuItem = new ToolStripMenuItem(string.Format(MailClient.Resources.UI.Controls_base.SendChatMessage, Common.IMTypeToString(im.IMType)));
+                    ToolStripMenuItem menuItem = new ToolStripMenuItem(string.Format(MailClient.Resources.UI.Controls_base.SendChatMessage, MailClient.IM.Common.IMTypeToString(im.IMType)));
                     menuItem.Tag = im;
                     menuItem.Image = OnlineStatusManager.GetOnlineStatusBitmap(im);
                     menuItem.Click += new EventHandler(menuItem_SendIMChatMessage_Click);
@@ -164,7 +164,7 @@ namespace MailClient.UI.Controls.ControlSidebar
                 // submenus even when interop is off.
                 foreach (IContactIM im in ims)
                 {
-                    ToolStripMenuItem parentMenuItem = new ToolStripMenuItem(string.Format("{0} ({1})", Common.IMTypeToString(im.IMType), im.DisplayName));
+                    ToolStripMenuItem parentMenuItem = new ToolStripMenuItem(string.Format("{0} ({1})", MailClient.IM.Common.IMTypeToString(im.IMType), im.DisplayName));
                     // The submenu is empty, so its own insert position starts at 0.
                     int parentPosition = 0;
                     parentMenuItem.Tag = im;
@@ -181,7 +181,7 @@ namespace MailClient.UI.Controls.ControlSidebar
                     else
                     {
                         #region Send IM chat message
-                        ToolStripMenuItem menuItem = new ToolStripMenuItem(string.Format(MailClient.Resources.UI.Controls_base.SendChatMessage, Common.IMTypeToString(im.IMType)));
+                        ToolStripMenuItem menuItem = new ToolStripMenuItem(string.Format(MailClient.Resources.UI.Controls_base.SendChatMessage, MailClient.IM.Common.IMTypeToString(im.IMType)));
                         menuItem.Tag = im;
                         menuItem.Click += new EventHandler(menuItem_SendIMChatMessage_Click);
                         parentMenuItem.DropDownItems.Add(menuItem);
@@ -530,7 +530,7 @@ namespace MailClient.UI.Controls.ControlSidebar
         {
             IContactIM im = (IContactIM)((ToolStripMenuItem)sender).Tag;
             // Both the messenger and a suitable account must be present, or nothing happens.
-            IIMAccount imAccount = Common.GetSuitableIMAccount(im);
+            IIMAccount imAccount = MailClient.IM.Common.GetSuitableIMAccount(im);
 
             if (im != null && imAccount != null)
             {
@@ -542,7 +542,7 @@ namespace MailClient.UI.Controls.ControlSidebar
         {
             IContactIM im = (IContactIM)((ToolStripMenuItem)sender).Tag;
 
-            IIMAccount imAccount = Common.GetSuitableIMAccount(im);
+            IIMAccount imAccount = MailClient.IM.Common.GetSuitableIMAccount(im);
 
             if (im != null && imAccount != null)
             {
@@ -568,7 +568,7 @@ namespace MailClient.UI.Controls.ControlSidebar
         {
             IContactIM im = (IContactIM)((ToolStripMenuItem)sender).Tag;
 
-            IIMAccount imAccount = Common.GetSuitableIMAccount(im);
+            IIMAccount imAccount = MailClient.IM.Common.GetSuitableIMAccount(im);
 
             if (im != null && imAccount != null)
             {
