@@ -11,6 +11,9 @@ using MailClient.UI;
 
 namespace MailClient.Jabber
 {
+	using Folder = MailClient.Storage.Application.Folder;
+	using PrivacyList = MailClient.Storage.Application.PrivacyList;
+
 	/// <summary>
 	/// Implementace jabber uctu
 	/// </summary>
@@ -276,7 +279,7 @@ namespace MailClient.Jabber
 		/// Vraci ovladaci prvek pro spravu nastaveni uctu
 		/// </summary>
 		/// <returns>The <see cref="OptionsControl"/>.</returns>
-		public OptionsControl CreateOptionsControl()
+		public MailClient.Accounts.OptionsControl CreateOptionsControl()
 		{
 			return new OptionsControl(this);
 		}
@@ -791,7 +794,7 @@ namespace MailClient.Jabber
 		/// <summary>
 		/// Gets primary privacy list; setting it is not supported
 		/// </summary>
-		public IPrivacyList PrimaryPrivacyList
+		public PrivacyList.PrivacyList PrimaryPrivacyList
 		{
 			get
 			{
@@ -806,7 +809,7 @@ namespace MailClient.Jabber
 		/// <summary>
 		/// Gets invisibility privacy list; setting it is not supported
 		/// </summary>
-		public IPrivacyList InvisibilityPrivacyList
+		public PrivacyList.PrivacyList InvisibilityPrivacyList
 		{
 			get
 			{

@@ -22,6 +22,7 @@ using MailClient.Storage.Application.Contact;
 using MailClient.Protocols.Jabber;
 using jabber;
 using ContactIM = MailClient.Storage.Application.Contact.ContactIM;
+using ContactName = MailClient.Contact.ContactName;
 using PrivacyList = MailClient.Storage.Application.PrivacyList.PrivacyList;
 using PrivacyItem = MailClient.Storage.Application.PrivacyList.PrivacyItem;
 
@@ -797,7 +798,7 @@ namespace MailClient.Jabber
                     List<ContactIM> imItems = new List<ContactIM>(ContactItem.FindContactIMBySpecificUin(specificUin));
                     foreach (ContactIM im in imItems)
                     {
-                        if ( im.IMType == IMNetwork.Unknown ) continue;
+                        if ( im.IMType == IMType.Unknown ) continue;
                         im.Status = MailClient.IM.OnlineStatus.Offline;                                                
                         if (ContactPropertiesChanged != null )
                         {
@@ -885,7 +886,7 @@ namespace MailClient.Jabber
             List<ContactIM> imItems = new List<ContactIM>(ContactItem.FindContactIMBySpecificUin(pres.From.Bare));
             foreach (ContactIM im in imItems)
             {
-                if (im.IMType == IMNetwork.Unknown) continue;
+                if (im.IMType == IMType.Unknown) continue;
                 im.Status = MailClient.IM.OnlineStatus.NotAuthorized;              
             }
         }
@@ -992,7 +993,7 @@ namespace MailClient.Jabber
             List<ContactIM> imItems = new List<ContactIM>(ContactItem.FindContactIMBySpecificUin(pres.From.Bare));
             foreach (ContactIM im in imItems)
             {
-                if (im.IMType == IMNetwork.Unknown) continue;
+                if (im.IMType == IMType.Unknown) continue;
                 im.Status = status;
                 if (im.BoundAccount != null && im.BoundAccount == account)
                 {

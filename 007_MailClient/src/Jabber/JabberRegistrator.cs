@@ -11,6 +11,8 @@ using MailClient.UI.Controls;
 
 namespace MailClient.Jabber
 {
+    using Data = jabber.protocol.x.Data;
+
     /// <summary>
     /// Testuje pripojenie a registraciu na XMPP server.
     /// </summary>
@@ -111,6 +113,7 @@ namespace MailClient.Jabber
             jabberClient.OnLoginRequired += new bedrock.ObjectHandler(jabberClient_OnLoginRequired);
             //Nalinkovanie serveru kam sa ma pripojit...
             jabberClient.Server = server;
+            jabberClient.SSL = useSSL;
 
             // Captured once here so every TestCompleted raised from jabber-net callbacks is
             // marshalled onto the main form's thread; the handlers that use it assume a main form

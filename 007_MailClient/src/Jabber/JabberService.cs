@@ -12,6 +12,8 @@ using System.Windows.Forms;
 
 namespace MailClient.Jabber
 {
+    using Data = jabber.protocol.x.Data;
+
     /// <summary>
     /// A chat service found through service discovery, or one addressed directly by JID. It tracks
     /// whether this account is registered with the service and loads its child services.

@@ -57,7 +57,7 @@ namespace MailClient.IM.Emoticons
             MailAddress dummy = new MailAddress("dummy@example.org");
             /* Add the MIME as a virtual message so the emoticon images can be accessed using msg://<< emoticonsMailId>>/cid:... */
             emoticonsMail = new MailComposer(new MailEnvelope(DateTime.MinValue, "", dummy, dummy, dummy, new MailAddressCollection(), new MailAddressCollection(), new MailAddressCollection(), null, ""), mailtoplevelpart);
-            emoticonsMailId = MsgProtocol.AddMessage(emoticonsMail, delegate(string url){ return true; }, null);
+            emoticonsMailId = MsgProtocol.AddMessage(emoticonsMail, new MailView(emoticonsMail), delegate(string url){ return true; }, null);
         }
         #endregion
 

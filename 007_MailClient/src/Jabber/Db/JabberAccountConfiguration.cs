@@ -108,7 +108,7 @@ namespace MailClient.Jabber.Db
                 if (userStatus != value)
                 {
                     userStatus = value;
-                    OnPropertyChanged("userStatus");
+                    OnPropertyChanged("UserStatus");
                 }
             }
         }
@@ -156,7 +156,7 @@ namespace MailClient.Jabber.Db
             set
             {
                 ignoredContacts = value;
-                OnPropertyChanged("IgnoredContact");
+                OnPropertyChanged("IgnoredContacts");
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using jabber.client;
+using jabber.connection;
 using jabber.protocol.client;
 using jabber.protocol.iq;
 using MailClient.Protocols.Jabber.HTTPServer;
@@ -111,9 +112,12 @@ namespace MailClient.Protocols.Jabber {
 			if (Dns.GetHostEntry(Dns.GetHostName()).AddressList.Length > 0) {
 				int port = OOBManager.port;
 
-				// Try to find IPAddress
-				string ipAddress = string.Empty;
-				foreach (IPAddress ip in Dns.GetHostEntry(Dns.GetHostName()).AddressList) {
+				// Try to find IPAddress; the "OOBAddress" setting names the one address to listen
+				// on and to give out instead.
+				string ipAddress = Settings.Settings.Instance.GetValue("OOBAddress", string.Empty);
+				if (ipAddress != string.Empty)
+					server.LocalAddress = IPAddress.Parse(ipAddress);
+				foreach (IPAddress ip in ipAddress != string.Empty ? new IPAddress[0] : Dns.GetHostEntry(Dns.GetHostName()).AddressList) {
 					if (ip.AddressFamily == AddressFamily.InterNetwork) {
 						ipAddress = ip.ToString();
 						break;

@@ -28,12 +28,22 @@ namespace MailClient.Protocols.Jabber.HTTPServer
 
 		private Socket mainSocket;
         private int port;
+        private IPAddress localAddress = IPAddress.Any;
         /// <summary>
         /// Keys are stored lowercased, so every lookup must lowercase the name first.
         /// </summary>
         internal Dictionary<string, string> filesToPaths;
         private List<Connection> clientConnections;
         private bool listening;
+
+        /// <summary>
+        /// The address to listen on: every local IPv4 interface unless set.
+        /// </summary>
+        public IPAddress LocalAddress
+        {
+            get { return localAddress; }
+            set { localAddress = value; }
+        }
 
         public bool Listening
         {
@@ -61,8 +71,7 @@ namespace MailClient.Protocols.Jabber.HTTPServer
             {
                 this.mainSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream,
                     ProtocolType.Tcp);
-				// IPAddress.Any accepts connections on every local IPv4 interface.
-				IPEndPoint localEP = new IPEndPoint(IPAddress.Any, port);
+				IPEndPoint localEP = new IPEndPoint(this.localAddress, port);
 
 				this.mainSocket.Bind(localEP);
 				// Up to 4 pending connections wait for accept.
