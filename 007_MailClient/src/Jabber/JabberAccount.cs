@@ -89,6 +89,11 @@ namespace MailClient.Jabber
 		private object onlineLock = new object();
 
 		/// <summary>
+		/// GoOnline came before the main window; the account goes online when it opens.
+		/// </summary>
+		private bool waitingForMainForm;
+
+		/// <summary>
 		/// Vytvori novou instanci tridy <see cref="JabberAccount"/>
 		/// </summary>
 		internal JabberAccount(IJabberAccountConfiguration config)
@@ -192,11 +197,15 @@ namespace MailClient.Jabber
 				this.jabberManager = new JabberManager(this);
 				this.jabberManager.InvokeControl = UIUtils.FindMainForm();
 
-				// Without a main form to marshal calls onto, the method returns with online still
-				// false. The manager is kept, but its handlers are never attached, so a later call
-				// will skip this block and go online without them.
+				// Without a main form to marshal calls onto (the start takes the accounts online
+				// before it opens the main window), the manager is dropped and the account goes
+				// online once the main window is there.
 				if (this.jabberManager.InvokeControl == null)
+				{
+					this.jabberManager = null;
+					this.goOnlineWithMainForm();
 					return;
+				}
 
 				this.jabberManager.ContactPropertiesChanged += (sender, e) =>
 				{
@@ -231,6 +240,31 @@ namespace MailClient.Jabber
 			}
 		}
 
+		/// <summary>
+		/// Goes online when the interface thread is idle with a main form open, unless the account
+		/// was taken offline before.
+		/// </summary>
+		private void goOnlineWithMainForm()
+		{
+			if (this.waitingForMainForm)
+				return;
+			this.waitingForMainForm = true;
+
+			EventHandler idle = null;
+			idle = delegate
+			{
+				if (UIUtils.FindMainForm() == null)
+					return;
+				System.Windows.Forms.Application.Idle -= idle;
+				if (this.waitingForMainForm)
+				{
+					this.waitingForMainForm = false;
+					this.GoOnline();
+				}
+			};
+			System.Windows.Forms.Application.Idle += idle;
+		}
+
 		void invisibilityPrivacyList_PrivacyListModified(object sender, EventArgs e)
 		{
 			// Only the list matching the current mode is pushed to the server. An edit to the
@@ -252,6 +286,7 @@ namespace MailClient.Jabber
 		/// </summary>
 		public void GoOffline()
 		{
+			this.waitingForMainForm = false;
 			lock (this.onlineLock)
 			{
 				if (!this.online)
