@@ -1,5 +1,6 @@
 using MailClient.Storage.Application;
 using MailClient.Storage.Data;
+using Folder = MailClient.Storage.Application.Folder;
 
 namespace MailClient.CalDav
 {
@@ -49,8 +50,8 @@ namespace MailClient.CalDav
 		{
 			get 
 			{
-				// Null if the repository isn't a schedule repository.
-				return this.folder.dataObject.ItemRepository as IScheduleRepository;
+				// Tasks are kept apart from events; a folder that holds tasks uses the task store.
+				return ((this.folder.Type & FolderType.Task) != 0 ? this.folder.TaskItems.ItemRepository : this.folder.EventItems.ItemRepository) as IScheduleRepository;
 			}
 		}
 	}

@@ -126,10 +126,7 @@ namespace MailClient.CalDav
 						// Permission to go online is checked against the bound mail account when
 						// there is one, and against this account otherwise.
 						var binding = MailClient.Utils.Accounts.GetBindingMailAccount(account);
-						if (binding == null)
-							binding = account;
-
-						if (AccountManager.Instance.TryAllowAccount(binding))
+						if (binding == null ? account.Enabled : AccountManager.Instance.TryAllowAccount(binding))
 							account.GoOnline();
 					}
 				}

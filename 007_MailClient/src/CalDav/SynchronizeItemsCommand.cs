@@ -12,7 +12,7 @@ using MailClient.CalDav.QueryObjects;
 using MailClient.CalDav.ProtocolCommands;
 using MailClient.Commands;
 using MailClient.Data;
-using MailClient.Data.QueryObjects;
+using MailClient.Storage.Query;
 using MailClient.Schedule.Event;
 using MailClient.iCalendar;
 using MailClient.Storage.Application.Event;
@@ -47,9 +47,9 @@ namespace MailClient.CalDav
 			Interlocked.Exchange(ref folderInfo.synchronizeItemsCommand, null);
 
 			CalDavResourceType resourceType;
-			if (this.folderInfo.Folder is EventFolder)
+			if ((this.folderInfo.Folder.Type & Storage.Application.FolderType.Event) != 0)
 				resourceType = CalDavResourceType.Event;
-			else if (this.folderInfo.Folder is TaskFolder)
+			else if ((this.folderInfo.Folder.Type & Storage.Application.FolderType.Task) != 0)
 				resourceType = CalDavResourceType.Task;
 			else
 				throw new InvalidOperationException("Invalid folder type");
@@ -72,7 +72,7 @@ namespace MailClient.CalDav
 
 				// Selects items in this folder with bit 1 set in syncFlags. These are the local
 				// deletes still to be sent to the server.
-				IEnumerable<IScheduleRepositoryItem> deletedItems = itemRepository.Find(new Query(
+				IEnumerable<IScheduleRepositoryItem> deletedItems = itemRepository.Find(new QueryDefinition(
 					new BooleanQuery(true, new QueryCondition[]
 					{
 						new FieldQuery("folder", folderInfo.Folder.dataObject.Oid.ToString(CultureInfo.InvariantCulture)),
@@ -112,10 +112,10 @@ namespace MailClient.CalDav
 				deleted = localIdList.Count;
 				// Matching on "parent" as well as "id" removes each item's child items in the same
 				// call.
-				folderInfo.ItemRepository.Remove(new List<IScheduleRepositoryItem>(folderInfo.ItemRepository.Find(new Query(new BooleanQuery(false, new QueryCondition[]
+				folderInfo.ItemRepository.Remove(new List<IScheduleRepositoryItem>(folderInfo.ItemRepository.Find(new QueryDefinition(new BooleanQuery(false, new QueryCondition[]
 				{
-					new MailClient.Data.QueryObjects.ListQuery("id", localIdList),
-					new MailClient.Data.QueryObjects.ListQuery("parent", localIdList),
+					new ListQuery("id", localIdList),
+					new ListQuery("parent", localIdList),
 				})))));
 
 				{
@@ -123,7 +123,7 @@ namespace MailClient.CalDav
 					switch (resourceType)
 					{
 						case CalDavResourceType.Task:
-							queryCondition = new CompQuery(null, "VTASK");
+							queryCondition = new CompQuery(null, "VTODO");
 							break;
 						case CalDavResourceType.Event:
 							queryCondition = new CompQuery(null, "VEVENT");
@@ -133,7 +133,7 @@ namespace MailClient.CalDav
 							break;
 					}
 					// Nests the component filter inside VCALENDAR, giving VCALENDAR > VEVENT or
-					// VCALENDAR > VTASK.
+					// VCALENDAR > VTODO.
 					queryCondition = new CompQuery(queryCondition, "VCALENDAR");
 
 					// Download folder content
@@ -153,12 +153,12 @@ namespace MailClient.CalDav
 						// id is no longer listed by the server or that have none. Only top-level
 						// items (parent 0) are picked, and their children are removed with them
 						// below.
-						foreach (IScheduleRepositoryItem itemData in itemRepository.Find(new Query(new BooleanQuery(true, new QueryCondition[]
+						foreach (IScheduleRepositoryItem itemData in itemRepository.Find(new QueryDefinition(new BooleanQuery(true, new QueryCondition[]
 						{
 							new FieldQuery("folder", this.folderInfo.Folder.dataObject.Oid.ToString()),
 							new BooleanQuery(false, new QueryCondition[]
 							{
-								new NotQuery(new MailClient.Data.QueryObjects.ListQuery("syncVid", multiStatusResponse.Items.Keys)),
+								new NotQuery(new ListQuery("syncVid", multiStatusResponse.Items.Keys)),
 								new FieldQuery("syncVid", null)
 							}),
 							new NotQuery(new FieldQuery("syncUid", null)),	// items created on server but still not downloaded, must keep these
@@ -169,18 +169,18 @@ namespace MailClient.CalDav
 						}
 
 						obsoleteItems = idList.Count;
-						folderInfo.ItemRepository.Remove(new List<IScheduleRepositoryItem>(folderInfo.ItemRepository.Find(new Query(new BooleanQuery(false, new QueryCondition[]
+						folderInfo.ItemRepository.Remove(new List<IScheduleRepositoryItem>(folderInfo.ItemRepository.Find(new QueryDefinition(new BooleanQuery(false, new QueryCondition[]
 						{
-							new MailClient.Data.QueryObjects.ListQuery("id", idList),
-							new MailClient.Data.QueryObjects.ListQuery("parent", idList),
+							new ListQuery("id", idList),
+							new ListQuery("parent", idList),
 						})))));
 
 						// Download items that doesn't exist in local cache
 
-						foreach (IScheduleRepositoryItem itemData in itemRepository.Find(new Query(new BooleanQuery(true, new QueryCondition[]
+						foreach (IScheduleRepositoryItem itemData in itemRepository.Find(new QueryDefinition(new BooleanQuery(true, new QueryCondition[]
 						{
 							new FieldQuery("folder", folderInfo.Folder.dataObject.Oid.ToString()),
-							new MailClient.Data.QueryObjects.ListQuery("syncVid", multiStatusResponse.Items.Keys),
+							new ListQuery("syncVid", multiStatusResponse.Items.Keys),
 						}))))
 						{
 							// Drops server entries whose version id is already cached, so only new
@@ -271,11 +271,11 @@ namespace MailClient.CalDav
 				{
 					singleMasterComponent = component;
 					masterEventItem = new EventItem(new CalDavEvent(response.Calendar, (iCalendar.Event)component, null), response.Uri, response.ETag);
-					masterEventItem.dataObject.FolderId = this.folderInfo.Folder.dataObject.Oid;
+					masterEventItem.DataObject.FolderId = this.folderInfo.Folder.dataObject.Oid;
 					// Keeps the object the repository returns, so the later events link to the
 					// stored copy.
-					foreach (IScheduleRepositoryItem newItem in folderInfo.ItemRepository.Add(new IScheduleRepositoryItem[] { masterEventItem.dataObject }))
-						masterEventItem.dataObject = newItem;
+					foreach (IScheduleRepositoryItem newItem in folderInfo.ItemRepository.Add(new IScheduleRepositoryItem[] { masterEventItem.DataObject }))
+						masterEventItem.DataObject = newItem;
 					break;
 				}
 			}
@@ -287,8 +287,8 @@ namespace MailClient.CalDav
 				if ((component is iCalendar.Event) && component != singleMasterComponent)
 				{
 					EventItem item = new EventItem(new CalDavEvent(response.Calendar, (iCalendar.Event)component, masterEventItem), response.Uri, response.ETag);
-					item.dataObject.FolderId = this.folderInfo.Folder.dataObject.Oid;
-					eventItemList.Add(item.dataObject);
+					item.DataObject.FolderId = this.folderInfo.Folder.dataObject.Oid;
+					eventItemList.Add(item.DataObject);
 				}
 			}
 			folderInfo.ItemRepository.Add(eventItemList);

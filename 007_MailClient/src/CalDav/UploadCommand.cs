@@ -2,7 +2,7 @@ namespace MailClient.CalDav
 {
     using MailClient.CalDav.ProtocolCommands;
     using MailClient.Commands;
-    using MailClient.Data.QueryObjects;
+    using MailClient.Storage.Query;
     using MailClient.Storage;
     using MailClient.Storage.Application.Event;
     using MailClient.Storage.Data;
@@ -22,12 +22,12 @@ namespace MailClient.CalDav
         {
             this.synchronizer = synchronizer;
             this.folderInfo = folderInfo;
-            // The inner condition group tests the Touch bit of syncFlags and a null syncUid, so
+            // The inner condition group tests the Modified bit of syncFlags and a null syncUid, so
             // this picks top-level entries (parent "0") of this folder with pending local changes
             // or without a server address yet.
-            this.itemsToUpload = folderInfo.ItemRepository.Find(new Query(new BooleanQuery(true, new QueryCondition[] { 
+            this.itemsToUpload = folderInfo.ItemRepository.Find(new QueryDefinition(new BooleanQuery(true, new QueryCondition[] { 
                 new FieldQuery("folder", folderInfo.Folder.dataObject.Oid.ToString(CultureInfo.InvariantCulture)), new FieldQuery("parent", "0"),
-                new BooleanQuery(false, new QueryCondition[] { new FieldQuery("syncFlags", ((ulong)StorageItemFlags.Touch).ToString(), FieldQuery.QueryMatchType.BitAnd), new FieldQuery("syncUid", (string)null) })
+                new BooleanQuery(false, new QueryCondition[] { new FieldQuery("syncFlags", ((ulong)SynchronizeFlags.Modified).ToString(), FieldQuery.QueryMatchType.BitAnd), new FieldQuery("syncUid", (string)null) })
             })));
         }
 
@@ -95,7 +95,8 @@ namespace MailClient.CalDav
                         }
                         case UploadItemState.CreateFolder:
                             includeCreate = true;
-                            uploadItem = UploadItemState.AskUser;
+                            this.synchronizer.CreateFolder(this.folderInfo.Folder);
+                            uploadItem = UploadItemState.UploadItem;
                             break;
                     }
                 }
@@ -145,17 +146,17 @@ namespace MailClient.CalDav
             // An entry with no stored address (null or DBNull) gets a new one: the folder path
             // followed by a fresh GUID. Otherwise its existing address is reused, so the PUT
             // replaces that entry.
-            PutCommand command = new PutCommand(((item.UniqueId is DBNull) || (item.UniqueId == null)) ? (selectPath + Guid.NewGuid()) : (item.UniqueId as string), new EventItem(this.folderInfo.Folder as EventFolder, item));
+            PutCommand command = new PutCommand(((item.UniqueId is DBNull) || (item.UniqueId == null)) ? (selectPath + Guid.NewGuid()) : (item.UniqueId as string), new EventItem(this.folderInfo.Folder, item));
             PutResponse response = this.synchronizer.Account.Connector.RunCommand(this.synchronizer, command) as PutResponse;
             if (response.Success)
             {
-                // With an ETag, the address and version are stored and Touch is cleared. Only
+                // With an ETag, the address and version are stored and Modified is cleared. Only
                 // these three fields are written back.
                 if (!string.IsNullOrEmpty(response.ETag))
                 {
                     item.UniqueId = response.Uri;
                     item.VersionId = response.ETag;
-                    item.SynchronizationFlags &= ~StorageItemFlags.Touch;
+                    item.SynchronizationFlags &= ~(ulong)SynchronizeFlags.Modified;
                     this.folderInfo.ItemRepository.ModifyItem<IScheduleRepositoryItem>(item, new string[] { "syncUid", "syncVid", "syncFlags" });
                 }
                 else

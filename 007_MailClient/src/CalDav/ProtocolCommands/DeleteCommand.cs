@@ -16,6 +16,10 @@ namespace MailClient.CalDav.ProtocolCommands
 			this.uri = uri;
 			this.etag = etag;
 		}
+
+		public DeleteCommand(MailClient.Storage.Data.IScheduleRepositoryItem item)
+			: this(new Uri((string)item.UniqueId), item.VersionId as string) {
+		}
 		#endregion
 
 		#region ICommand Members

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using MailClient.Calendar;
 
 namespace MailClient.CalDav.ProtocolCommands
 {

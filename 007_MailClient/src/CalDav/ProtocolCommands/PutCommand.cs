@@ -20,6 +20,13 @@ namespace MailClient.CalDav.ProtocolCommands
 			: this(path, versionId, content, contentType, false) {
 		}
 
+		/// <summary>
+		/// Writes the event's calendar to the address; its stored ETag, if any, is the precondition.
+		/// </summary>
+		public PutCommand(string path, MailClient.Storage.Application.Event.EventItem item)
+			: this(new Uri(path), item.DataObject.VersionId as string, item.Calendar.Compose(), "text/calendar; charset=utf-8") {
+		}
+
 		public PutCommand(Uri path, string versionId, string content, string contentType, bool overwrite) {
 			this.uri = path;
 			this.versionId = versionId;

@@ -1,6 +1,5 @@
 using System;
 using MailClient.Storage.Query;
-using MailClient.Globalization;
 using MailClient.iCalendar;
 
 namespace MailClient.CalDav.QueryObjects
