@@ -10,6 +10,7 @@ using MailClient.Accounts.AutoDiscover;
 using MailClient.Mail;
 using MailClient.Pop3;
 using MailClient.Smtp;
+using MailClient.Tests.Storage;
 using Xunit;
 
 namespace MailClient.Tests.Accounts
@@ -18,7 +19,6 @@ namespace MailClient.Tests.Accounts
 	/// What account set-up and POP3 rest on: the providers file and the settings it gives, the
 	/// record of downloaded POP3 messages.
 	/// </summary>
-	[Collection("Accounts")]
 	public class AccountRulesTests
 	{
 		private const string Providers =
@@ -111,7 +111,11 @@ namespace MailClient.Tests.Accounts
 		[Fact]
 		public void Pop3RemembersTheUidsItDownloadedForEachAccountApart()
 		{
-			TestProfile.Open();
+			ProfileDomain.Run(ProfileDomain.NewProfile(), RecordUids);
+		}
+
+		private static void RecordUids()
+		{
 			XmlProvider.ProtocolXml[] protocols = { new XmlProvider.ProtocolXml { Type = "POP3", Server = "127.0.0.1", SSL = "off" } };
 			IPop3AccountConfiguration[] configurations = new IPop3AccountConfiguration[2];
 			for (int i = 0; i < 2; i++)

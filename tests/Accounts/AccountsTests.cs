@@ -16,6 +16,7 @@ using MailClient.Smtp;
 using MailClient.Storage;
 using MailClient.Storage.Application;
 using MailClient.Storage.Application.Mail;
+using MailClient.Tests.Storage;
 using MailClient.UI.Forms;
 using Xunit;
 
@@ -23,25 +24,16 @@ namespace MailClient.Tests.Accounts
 {
 	/// <summary>
 	/// The jobs of the mail accounts, through the account classes as the program creates them,
-	/// against dovecot (POP3) and an SMTP sink on 127.0.0.1.
+	/// against dovecot (POP3) and an SMTP sink on 127.0.0.1. Each job runs in a fresh profile in
+	/// its own application domain (tests/Storage), as a fresh start of the program.
 	/// </summary>
-	[Collection("Accounts")]
 	public class AccountsTests
 	{
-		private readonly string password;
-
-		public AccountsTests()
-		{
-			password = TestServers.Start();
-			TestProfile.Open();
-			AccountManager.Instance.GoOnline();
-		}
-
 		/// <summary>
-		/// A mail account of the user on the test servers, made from autodiscover settings and
-		/// added to the profile.
+		/// A mail account of the user on the test servers, made from autodiscover settings, added
+		/// to the profile, with its POP3 and SMTP accounts online.
 		/// </summary>
-		private MailAccount CreateAccount(string user, string accountPassword)
+		private static MailAccount CreateAccount(string user, string accountPassword)
 		{
 			XmlProvider.ProtocolXml pop3 = new XmlProvider.ProtocolXml { Type = "POP3", Server = "127.0.0.1", Port = TestServers.Pop3Port.ToString(), SSL = "off" };
 			XmlProvider.ProtocolXml smtp = new XmlProvider.ProtocolXml { Type = "SMTP", Server = "127.0.0.1", Port = TestServers.SmtpPort.ToString(), SSL = "off" };
@@ -49,6 +41,8 @@ namespace MailClient.Tests.Accounts
 			Assert.Equal(AutoDiscoverStatus.OK, XmlProvider.TryCreateAccount("Test " + user, new[] { pop3, smtp },
 				new MailAddress(user + "@mail.test"), new NetworkCredential(user, accountPassword), out identity));
 			AccountManager.Instance.Add(identity);
+			foreach (IBindableAccount bound in identity.Accounts)
+				bound.GoOnline();
 			return (MailAccount)identity;
 		}
 
@@ -72,31 +66,45 @@ namespace MailClient.Tests.Accounts
 		[Fact]
 		public void AMailAccountIsStoredAndFoundAgainAfterARestart()
 		{
-			MailAccount account = CreateAccount("u1", password);
-			string id = account.Configuration.ConfigurationUID;
+			string profile = ProfileDomain.NewProfile();
+			ProfileDomain.Run(profile, StoreAccount);
+			ProfileDomain.Run(profile, FindAccount);
+		}
 
+		private static void StoreAccount()
+		{
+			CreateAccount("u1", TestServers.Start());
 			AccountManager.Instance.Dispose();
+		}
 
-			MailAccount found = (MailAccount)AccountManager.Instance.LocalAccounts.GetAccountById(int.Parse(id));
-			Assert.NotSame(account, found);
-			Assert.Equal("u1@mail.test", found.MailConfiguration.EmailAddress.Address);
+		private static void FindAccount()
+		{
+			MailAccount found = Assert.Single(AccountManager.Instance.LocalAccounts.OfType<MailAccount>(),
+				account => account.MailConfiguration.Address == "u1@mail.test");
 			Assert.Equal("Test u1", found.MailConfiguration.PersonName);
-			Assert.Equal(password, found.Configuration.Password);
+			Assert.Equal("u1", found.Configuration.Username);
+			Assert.Equal(TestServers.Start(), found.Configuration.Password);
 			Pop3Account pop3 = Pop3Of(found);
 			Assert.Same(found, pop3.BindingAccount);
 			Assert.Equal("127.0.0.1", pop3.POP3Configuration.Host);
 			Assert.Equal(TestServers.Pop3Port, pop3.POP3Configuration.Port);
 			SmtpAccount smtp = (SmtpAccount)found.MailConfiguration.PrimarySendAccount;
+			Assert.Same(found, smtp.BindingAccount);
 			Assert.Equal(TestServers.SmtpPort, smtp.SMTPConfiguration.Port);
-			Assert.Contains(found, AccountManager.Instance.LocalAccounts);
 			Assert.Contains(pop3, AccountManager.Instance.LocalAccounts);
+			Assert.Equal("Local", AccountManager.Instance.DefaultLocalAccount.Configuration.AccountName);
 		}
 
 		[Fact]
 		public void Pop3ReceivesIntoTheInboxLeavesTheMessagesAndDoesNotFetchThemTwice()
 		{
+			ProfileDomain.Run(ProfileDomain.NewProfile(), ReceiveAndLeave);
+		}
+
+		private static void ReceiveAndLeave()
+		{
 			DeliverTwo("u2");
-			MailAccount account = CreateAccount("u2", password);
+			MailAccount account = CreateAccount("u2", TestServers.Start());
 			Assert.True(Pop3Of(account).POP3Configuration.LeaveMessagesOnServer);
 
 			account.Receive();
@@ -111,8 +119,13 @@ namespace MailClient.Tests.Accounts
 		[Fact]
 		public void Pop3DeletesTheMessagesFromTheServerWhenToldNotToLeaveThem()
 		{
+			ProfileDomain.Run(ProfileDomain.NewProfile(), ReceiveAndDelete);
+		}
+
+		private static void ReceiveAndDelete()
+		{
 			DeliverTwo("u3");
-			MailAccount account = CreateAccount("u3", password);
+			MailAccount account = CreateAccount("u3", TestServers.Start());
 			Pop3Of(account).POP3Configuration.LeaveMessagesOnServer = false;
 
 			account.Receive();
@@ -123,6 +136,12 @@ namespace MailClient.Tests.Accounts
 		[Fact]
 		public void AWrongPop3PasswordAsksForTheLoginAndKeepsTheOneGiven()
 		{
+			ProfileDomain.Run(ProfileDomain.NewProfile(), ReceiveWithWrongPassword);
+		}
+
+		private static void ReceiveWithWrongPassword()
+		{
+			string password = TestServers.Start();
 			DeliverTwo("u4");
 			MailAccount account = CreateAccount("u4", "wrong");
 
@@ -154,7 +173,12 @@ namespace MailClient.Tests.Accounts
 		[Fact]
 		public void SmtpSendsAMessageWithAnAttachmentByteForByte()
 		{
-			MailAccount account = CreateAccount("u5", password);
+			ProfileDomain.Run(ProfileDomain.NewProfile(), SendWithAttachment);
+		}
+
+		private static void SendWithAttachment()
+		{
+			MailAccount account = CreateAccount("u5", TestServers.Start());
 			string sinkFolder = Path.Combine(TestServers.State, "smtp");
 			int before = Directory.GetFiles(sinkFolder, "*.eml").Length;
 

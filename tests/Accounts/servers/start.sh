@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
 # Starts the test mail servers of tests/Accounts on 127.0.0.1 unless they already run:
 # dovecot (POP3 11110, IMAP 11143) and an aiosmtpd sink (SMTP 11025). Users u1..u6 (and i1..i10
-# for tests/Imap) share one
-# password, made at the first start and kept in <state>/password. Run as root (dovecot).
+# for tests/Imap) share one password, made at the first start and kept in <state>/password.
+# Run as root (dovecot).
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
 state=${MAILCLIENT_TEST_SERVERS:-/tmp/mailclient-test-servers}
