@@ -11,7 +11,7 @@ namespace MailClient.Accounts
 	/// together, and keeps the local folders of the identity under its account folder: received
 	/// POP3 mail goes to its Inbox, mail to send waits in its Outbox and is moved to Sent.
 	/// </summary>
-	public class MailAccount : IBindingAccount, IAccountWithFolder, IStandaloneAccount, IAccount
+	public partial class MailAccount : IBindingAccount, IAccountWithFolder, IStandaloneAccount, IAccount
 	{
 		private readonly MailAccountConfiguration config;
 		private readonly object folderLock = new object();
