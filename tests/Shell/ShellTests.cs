@@ -1,0 +1,71 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using MailClient.Tests.Accounts;
+using Xunit;
+
+namespace MailClient.Tests.Shell
+{
+	/// <summary>
+	/// The jobs of the main window, with the program started through Program.Main on a temporary
+	/// profile (ProgramHost), once for the class.
+	/// </summary>
+	[Collection("Shell")]
+	public class ShellTests : IClassFixture<ProgramHost>
+	{
+		private readonly ProgramHost host;
+
+		public ShellTests(ProgramHost host)
+		{
+			this.host = host;
+		}
+
+		[Fact]
+		public void TheMainWindowShowsTheFolderTreeOfTheLocalAccount()
+		{
+			string localAccount, localInbox;
+			string[] nodes = host.Program.FolderTree(out localAccount, out localInbox);
+
+			Assert.Contains(localAccount, nodes);
+			Assert.Contains(localInbox, nodes);
+		}
+
+		[Fact]
+		public void AStoredMessageShowsInTheListAndSelectedInTheMessagePane()
+		{
+			host.Program.PutInInbox("From: Anna <anna@example.org>\r\nTo: me@example.net\r\nSubject: Minutes of Monday\r\n" +
+				"Date: Tue, 1 Apr 2025 10:00:00 +0200\r\nMessage-ID: <minutes@example.org>\r\n\r\nThe budget was approved.\r\n");
+
+			Assert.Contains("Minutes of Monday", host.Program.ShowInbox());
+			Assert.Contains("The budget was approved.", host.Program.SelectFirstMessage());
+		}
+
+		[Fact]
+		public void AComposedMessageIsSentThroughSmtpAndKeptInSent()
+		{
+			string password = TestServers.Start();
+			string sink = Path.Combine(TestServers.State, "smtp");
+			host.Program.AddAccount("u6", password, TestServers.Pop3Port, TestServers.SmtpPort);
+
+			string subject = "Compose " + Guid.NewGuid().ToString("N");
+
+			host.Program.ComposeAndSend("u6@mail.test", "u1@mail.test", subject, "Written in the compose window.");
+
+			Assert.Contains(subject, host.Program.SentSubjects("u6@mail.test"));
+			Assert.Contains(Directory.GetFiles(sink, "*.eml"), file => File.ReadAllText(file).Contains(subject));
+		}
+
+		[Fact]
+		public void ASecondStartWithAMailtoOpensTheComposeWindowOfTheFirst()
+		{
+			string exe = typeof(MailClient.Program).Assembly.Location;
+			using (Process second = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" \"mailto:bob@example.org?subject=From%20the%20second%20start\"") { UseShellExecute = false }))
+			{
+				Assert.True(second.WaitForExit(60000));
+				Assert.Equal(0, second.ExitCode);
+			}
+
+			Assert.Contains("bob@example.org|From the second start", host.Program.ComposeWindows());
+		}
+	}
+}
