@@ -26,8 +26,9 @@ namespace MailClient.Tests.Shell
 			string localAccount, localInbox;
 			string[] nodes = host.Program.FolderTree(out localAccount, out localInbox);
 
-			Assert.Contains(localAccount, nodes);
-			Assert.Contains(localInbox, nodes);
+			// A node may carry more than the name (the unread count of a folder, for one).
+			Assert.Contains(nodes, node => node.StartsWith(localAccount));
+			Assert.Contains(nodes, node => node.StartsWith(localInbox));
 		}
 
 		[Fact]

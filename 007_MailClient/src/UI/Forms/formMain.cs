@@ -63,8 +63,6 @@ namespace MailClient.UI.Forms
 
 			showPane(splitMail);
 			ActivateFolders(DisplayItemType.Mail, false);
-			// Marshaling needs the handle of the window that calls are marshaled to.
-			CreateHandle();
 		}
 
 		private void InitializeComponent()
