@@ -218,7 +218,7 @@ namespace jabber.client
         /// <summary>
         /// Registers the account with the server (XEP-0077): asks for the fields, lets
         /// OnRegisterInfo fill them in or give up, and reports the answer through OnRegistered.
-        /// Fields that the handler left empty get the user name and password of the client.
+        /// Fields (and form fields) that the handler left empty get the user name and password of the client.
         /// </summary>
         public void Register(JID to)
         {
@@ -238,15 +238,18 @@ namespace jabber.client
                 if (this.OnRegisterInfo != null && !this.OnRegisterInfo(this, register))
                     return;
 
-                if (register.Form == null)
+                if (register.IsUsernameRequested && string.IsNullOrEmpty(register.Username))
+                    register.Username = to.User;
+                if (register.IsPasswordRequested && string.IsNullOrEmpty(register.Password))
+                    register.Password = this.Password;
+                if (register.Form != null)
                 {
-                    if (register.IsUsernameRequested && string.IsNullOrEmpty(register.Username))
-                        register.Username = to.User;
-                    if (register.IsPasswordRequested && string.IsNullOrEmpty(register.Password))
-                        register.Password = this.Password;
-                }
-                else
-                {
+                    jabber.protocol.x.Field field = register.Form.GetField("username");
+                    if (field != null && string.IsNullOrEmpty(field.Val))
+                        field.Val = to.User;
+                    field = register.Form.GetField("password");
+                    if (field != null && string.IsNullOrEmpty(field.Val))
+                        field.Val = this.Password;
                     register.Form.Type = jabber.protocol.x.XDataType.submit;
                 }
 
