@@ -283,8 +283,9 @@ namespace MailClient.Protocols.Jabber.HTTPServer
 
         private void sendError(string errCode, string message)
         {
-            // Example: ("404", "Not Found") gives "HTTP/1.1 404 Not Found\r\n\r\n".
-            string text = string.Format("HTTP/1.1 {0} {1}\r\n\r\n", errCode, message);
+            // Example: ("404", "Not Found") gives "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n";
+            // without a length a client that keeps the connection open waits for a body.
+            string text = string.Format("HTTP/1.1 {0} {1}\r\nContent-Length: 0\r\n\r\n", errCode, message);
 
             byte[] byReply = Encoding.UTF8.GetBytes(text);
             long lengthToSend = byReply.Length;

@@ -129,10 +129,11 @@ namespace MailClient.Protocols.Jabber.HTTPServer
         	lock(connectionsLocker)
 			{
                 List<Connection> toClose = new List<Connection>();
+                // Closing a connection drops it from clientConnections, so they are closed from a
+                // copy of the list.
                 foreach (Connection c in this.clientConnections)
                 {
                     toClose.Add(c);
-                    c.Close();
                 }
                 foreach (Connection c in toClose)
                     c.Close();
