@@ -10,14 +10,16 @@ using MailClient.Jabber;
 using MailClient.Storage.Application.Contact;
 using MailClient.UI;
 using MailClient.UI.Forms;
+using MailClient.Tests.Storage;
 using Xunit;
 
 namespace MailClient.Tests.Jabber
 {
 	/// <summary>
-	/// The program with one Jabber account of a test user, started as Program.Main starts it:
-	/// accounts online, then the main window and its message loop; the account is added through
-	/// the account classes and connects once the main window is open.
+	/// The program started through Program.Main on the profile of the test's domain, with one
+	/// Jabber account of a test user added through the account classes once the main window is
+	/// open. The program is one instance per user, so the tests that start it do not run beside
+	/// others.
 	/// </summary>
 	internal sealed class ChatProgram : IDisposable
 	{
@@ -29,35 +31,24 @@ namespace MailClient.Tests.Jabber
 		{
 			string password = JabberServer.Start();
 			ChatProgram program = new ChatProgram();
-			Exception error = null;
-			using (ManualResetEvent ready = new ManualResetEvent(false))
+			program.ui = new Thread(() => MailClient.Program.Main(new[] { "--profile", ProfileDomain.Current }));
+			program.ui.SetApartmentState(ApartmentState.STA);
+			program.ui.IsBackground = true;
+			program.ui.Start();
+			Assert.True(JabberServer.WaitFor(() =>
 			{
-				program.ui = new Thread(delegate()
-				{
-					try
-					{
-						Marshaling.Initialize();
-						AccountManager.Instance.GoOnline();
-						program.Account = CreateAccount(user, password);
-						AccountManager.Instance.Add(program.Account);
-						program.window = new formMain();
-						program.window.Show();
-					}
-					catch (Exception e)
-					{
-						error = e;
-					}
-					ready.Set();
-					if (error == null)
-						Application.Run(program.window);
-				});
-				program.ui.SetApartmentState(ApartmentState.STA);
-				program.ui.IsBackground = true;
-				program.ui.Start();
-				ready.WaitOne();
-			}
-			if (error != null)
-				throw new Exception("The program did not start", error);
+				formMain main = MailClient.Program.Initialized ? UIUtils.FindMainForm() : null;
+				if (main == null || !main.IsHandleCreated || !(bool)main.Invoke(new Func<bool>(() => main.Visible)))
+					return false;
+				program.window = main;
+				return true;
+			}, 60), "the program did not start");
+
+			program.window.Invoke(new MethodInvoker(delegate
+			{
+				program.Account = CreateAccount(user, password);
+				AccountManager.Instance.Add(program.Account);
+			}));
 			Assert.True(JabberServer.WaitFor(() => program.Account.IsConnected()), user + "'s account did not go online");
 			return program;
 		}
@@ -94,8 +85,7 @@ namespace MailClient.Tests.Jabber
 		{
 			if (window != null)
 				window.BeginInvoke(new MethodInvoker(window.Close));
-			ui.Join(10000);
-			Account.GoOffline();
+			ui.Join(30000);
 		}
 	}
 }

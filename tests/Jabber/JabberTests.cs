@@ -16,10 +16,18 @@ using Xunit;
 namespace MailClient.Tests.Jabber
 {
 	/// <summary>
+	/// Tests that run the program itself (one instance per user): none runs beside another test.
+	/// </summary>
+	[CollectionDefinition("Program", DisableParallelization = true)]
+	public class ProgramCollection
+	{
+	}
+
+	/// <summary>
 	/// The jobs of a Jabber account, through the account classes as the program runs them, with
 	/// alice in the program and bob on a plain client, against prosody on 127.0.0.1.
 	/// </summary>
-	[Collection("Jabber")]
+	[Collection("Program")]
 	public class JabberTests
 	{
 		private const string Alice = "alice@" + JabberServer.Domain;

@@ -315,7 +315,17 @@ namespace jabber.client
                 XmlElement element;
                 while ((element = current.ReadElement()) != null)
                 {
-                    dispatch(current, element);
+                    try
+                    {
+                        dispatch(current, element);
+                    }
+                    catch (Exception ex) when (!(ex is StreamFailure || ex is System.IO.IOException || ex is SocketException || ex is ObjectDisposedException || ex is System.Security.Authentication.AuthenticationException))
+                    {
+                        // A handler of the program failed on this stanza: it is reported and the
+                        // connection goes on.
+                        if (this.OnError != null)
+                            this.OnError(this, ex);
+                    }
                     wasAuthenticated |= this.authenticated;
                     if (this.restart)
                     {
@@ -381,7 +391,7 @@ namespace jabber.client
                     if (element.LocalName == "features")
                         onFeatures(current, element);
                     else if (element.LocalName == "error")
-                        throw new BadProtocolException(element, "Stream error: " + describe(element));
+                        throw new StreamFailure("Stream error: " + describe(element));
                     return;
                 case TlsNamespace:
                     if (element.LocalName == "proceed")
@@ -391,7 +401,7 @@ namespace jabber.client
                     }
                     else
                     {
-                        throw new BadProtocolException(element, "The server refused to start TLS");
+                        throw new StreamFailure("The server refused to start TLS");
                     }
                     return;
                 case SaslNamespace:
@@ -513,7 +523,7 @@ namespace jabber.client
             }
             else
             {
-                throw new NotSupportedException("The server offers no login this client can use");
+                throw new StreamFailure("The server offers no login this client can use");
             }
         }
 
@@ -523,12 +533,12 @@ namespace jabber.client
             {
                 case "challenge":
                     if (this.scram == null)
-                        throw new BadProtocolException(element, "Unexpected SASL challenge");
+                        throw new StreamFailure("Unexpected SASL challenge");
                     current.WriteRaw("<response xmlns='" + SaslNamespace + "'>" + this.scram.Final(element.InnerText) + "</response>");
                     break;
                 case "success":
                     if (this.scram != null && !this.scram.Verify(element.InnerText))
-                        throw new BadProtocolException(element, "The server did not prove it knows the password");
+                        throw new StreamFailure("The server did not prove it knows the password");
                     this.saslDone = true;
                     this.restart = true;
                     break;
@@ -615,6 +625,14 @@ namespace jabber.client
                 Presence(PresenceType.available, null, null, 0, null);
         }
 
+        /// <summary>The stream cannot go on: the connection ends.</summary>
+        private class StreamFailure : Exception
+        {
+            public StreamFailure(string message) : base(message)
+            {
+            }
+        }
+
         /// <summary>SCRAM-SHA-1 (RFC 5802) without channel binding.</summary>
         private class Scram
         {
@@ -655,7 +673,7 @@ namespace jabber.client
                         iterations = int.Parse(part.Substring(2));
                 }
                 if (nonce == null || salt == null || iterations <= 0 || !nonce.StartsWith(this.clientNonce))
-                    throw new BadProtocolException(null, "Bad SCRAM challenge");
+                    throw new StreamFailure("Bad SCRAM challenge");
 
                 byte[] salted;
                 using (Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(Encoding.UTF8.GetBytes(this.password), Convert.FromBase64String(salt), iterations))
