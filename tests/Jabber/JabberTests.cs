@@ -113,7 +113,7 @@ namespace MailClient.Tests.Jabber
 					// bob writes to alice: the message is stored in alice's chat history.
 					Message hello = new Message(bob.Document);
 					hello.To = Alice;
-					hello.Type = MessageType.chat;
+					hello.Type = jabber.protocol.client.MessageType.chat;
 					hello.Body = "Hello Alice";
 					bob.Write(hello);
 					Assert.True(JabberServer.WaitFor(() => history(Bob).Any(m => m.Message == "Hello Alice" && (m.Flags & IMFlags.Incoming) != 0)), "the message is not in alice's history");
