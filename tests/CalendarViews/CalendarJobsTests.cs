@@ -253,7 +253,7 @@ namespace MailClient.Tests.CalendarViews
                 if (form == null)
                     return;
                 timer.Stop();
-                ((DateTimePicker)form.Controls["dateTimePicker"]).Value = new DateTime(2024, 4, 17);
+                ((System.Windows.Forms.DateTimePicker)form.Controls["dateTimePicker"]).Value = new DateTime(2024, 4, 17);
                 ((ComboBox)form.Controls["comboBoxShowIn"]).SelectedIndex = (int)formGoToDate.CalendarViewType.MonthView;
                 ((Button)form.Controls["buttonOk"]).PerformClick();
             };

@@ -791,7 +791,9 @@ namespace MailClient.UI.Controls
                     TextFormatFlags.Left | TextFormatFlags.Top | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix);
             }
 
-            Color border = !active ? preset.NonActiveFolderEventBorder : selected ? preset.ActiveEventBorder : preset.NonactiveEventBorder;
+            // A selected event is framed in the colour of its header text, which stands out against
+            // the header.
+            Color border = selected ? preset.HeaderText : !active ? preset.NonActiveFolderEventBorder : preset.NonactiveEventBorder;
             using (Pen pen = new Pen(border, selected ? 2 : 1))
             {
                 pen.Alignment = PenAlignment.Inset;

@@ -351,9 +351,12 @@ namespace MailClient.UI.Controls
             Rectangle cell = CellBounds(day);
             bool today = day == DateTime.Today;
 
-            // Months alternate their background, so where one ends is plain to see.
+            // Months alternate their background, so where one ends is plain to see; the month in
+            // the middle of the view gets the brighter one.
+            DateTime middle = monthStart.AddDays(weeks * 7 / 2);
+            int months = (day.Year - middle.Year) * 12 + day.Month - middle.Month;
             Color background = today ? theme.CalendarMonthViewTodayBackground
-                : day.Month % 2 == 0 ? theme.CalendarEvenMonthBackground : theme.CalendarBackground;
+                : months % 2 == 0 ? theme.CalendarEvenMonthBackground : theme.CalendarBackground;
 
             using (Brush brush = new SolidBrush(background))
                 g.FillRectangle(brush, cell);
