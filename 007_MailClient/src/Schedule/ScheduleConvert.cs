@@ -186,10 +186,13 @@ namespace MailClient.Schedule
 				}
 				else {
 					scheduleObject.ReminderAdvance = new TimeSpan(-1);
+					scheduleObject.NextReminder = DateTime.MaxValue;
 				}
 			}
 			else {
+				// Without an alarm both markers say "no reminder", so HasReminder reads false.
 				scheduleObject.ReminderAdvance = new TimeSpan(-1);
+				scheduleObject.NextReminder = DateTime.MaxValue;
 			}
 
 			// Retrieve recurrence id.

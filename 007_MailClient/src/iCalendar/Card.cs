@@ -468,7 +468,7 @@ namespace MailClient.iCalendar
                     if (!string.IsNullOrEmpty(telephone.Description))
                     {
                         // description in this case overrides composed property
-                        Property p1 = new Property(telephone.Description);
+                        Property p1 = new Property(telephone.Description, (CalendarStreamReader)null);
                         // A description is parsed as a whole property line, and its parameters are
                         // copied in place of the default parameters for the purpose group.
                         foreach (IParameter par1 in p1.Parameters)
@@ -519,12 +519,14 @@ namespace MailClient.iCalendar
                         {
                             if (par.Name.Equals("TYPE", StringComparison.InvariantCultureIgnoreCase))
                             {
+                                // vCard 4.0 may also quote the list as one value,
+                                // TYPE="work,voice", so each value is split again.
                                 foreach (ParameterValue val in par.Values)
+                                foreach (string type in val.ParameterData.ToUpper().Split(','))
                                 {
                                     // Each TYPE value becomes a bare parameter, e.g.
                                     // TYPE=work,voice gives WORK and VOICE, so that
                                     // GetPhoneGroupFromParams can match them by name.
-                                    string type = val.ParameterData.ToUpper();
                                     if (type.Equals("PREF", StringComparison.InvariantCultureIgnoreCase))
                                     {
                                         pref = true;
