@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using jabber.client;
+using jabber.connection;
 using jabber.protocol.client;
 using jabber.protocol.iq;
 using MailClient.Protocols.Jabber.HTTPServer;
@@ -111,9 +112,12 @@ namespace MailClient.Protocols.Jabber {
 			if (Dns.GetHostEntry(Dns.GetHostName()).AddressList.Length > 0) {
 				int port = OOBManager.port;
 
-				// Try to find IPAddress
-				string ipAddress = string.Empty;
-				foreach (IPAddress ip in Dns.GetHostEntry(Dns.GetHostName()).AddressList) {
+				// Try to find IPAddress; the "OOBAddress" setting names the one address to listen
+				// on and to give out instead.
+				string ipAddress = Settings.Settings.Instance.GetValue("OOBAddress", string.Empty);
+				if (ipAddress != string.Empty)
+					server.LocalAddress = IPAddress.Parse(ipAddress);
+				foreach (IPAddress ip in ipAddress != string.Empty ? new IPAddress[0] : Dns.GetHostEntry(Dns.GetHostName()).AddressList) {
 					if (ip.AddressFamily == AddressFamily.InterNetwork) {
 						ipAddress = ip.ToString();
 						break;
@@ -220,7 +224,7 @@ namespace MailClient.Protocols.Jabber {
 					}
 
 					if (requestor == null)
-						requestor = new MailClient.Contact.ContactIM(Common.GetDisplayName(iq.From), Common.GuessIMType(iq.From), iq.From.Bare, string.Empty, iq.From.Bare, Common.GetSuitableIMAccount(jabberClient), OnlineStatus.Online, string.Empty, string.Empty, null);
+						requestor = new MailClient.Contact.ContactIM(MailClient.IM.Common.GetDisplayName(iq.From), MailClient.IM.Common.GuessIMType(iq.From), iq.From.Bare, string.Empty, iq.From.Bare, MailClient.IM.Common.GetSuitableIMAccount(jabberClient), OnlineStatus.Online, string.Empty, string.Empty, null);
 
 					IMManager.Instance.FileTransferManager.OnIncomingTransferRequested(new FileTransferRequestEventArgs(requestor, FileTransferType.OutOfBand, filename, oob.Desc, iq));
 				}
