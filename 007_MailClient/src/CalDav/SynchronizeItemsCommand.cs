@@ -158,10 +158,10 @@ namespace MailClient.CalDav
 							new FieldQuery("folder", this.folderInfo.Folder.dataObject.Oid.ToString()),
 							new BooleanQuery(false, new QueryCondition[]
 							{
-								new NotQuery(new ListQuery("syncVid", multiStatusResponse.Items.Keys)),
-								new FieldQuery("syncVid", null)
+								new NotQuery(new ListQuery("versionId", multiStatusResponse.Items.Keys)),
+								new FieldQuery("versionId", null)
 							}),
-							new NotQuery(new FieldQuery("syncUid", null)),	// items created on server but still not downloaded, must keep these
+							new NotQuery(new FieldQuery("uniqueId", null)),	// items created on server but still not downloaded, must keep these
 							new FieldQuery("parent", "0"),
 						}))))
 						{
@@ -180,7 +180,7 @@ namespace MailClient.CalDav
 						foreach (IScheduleRepositoryItem itemData in itemRepository.Find(new QueryDefinition(new BooleanQuery(true, new QueryCondition[]
 						{
 							new FieldQuery("folder", folderInfo.Folder.dataObject.Oid.ToString()),
-							new ListQuery("syncVid", multiStatusResponse.Items.Keys),
+							new ListQuery("versionId", multiStatusResponse.Items.Keys),
 						}))))
 						{
 							// Drops server entries whose version id is already cached, so only new

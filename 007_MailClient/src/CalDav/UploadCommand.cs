@@ -22,12 +22,12 @@ namespace MailClient.CalDav
         {
             this.synchronizer = synchronizer;
             this.folderInfo = folderInfo;
-            // The inner condition group tests the Modified bit of syncFlags and a null syncUid, so
+            // The inner condition group tests the Modified bit of syncFlags and a null uniqueId, so
             // this picks top-level entries (parent "0") of this folder with pending local changes
             // or without a server address yet.
             this.itemsToUpload = folderInfo.ItemRepository.Find(new QueryDefinition(new BooleanQuery(true, new QueryCondition[] { 
                 new FieldQuery("folder", folderInfo.Folder.dataObject.Oid.ToString(CultureInfo.InvariantCulture)), new FieldQuery("parent", "0"),
-                new BooleanQuery(false, new QueryCondition[] { new FieldQuery("syncFlags", ((ulong)SynchronizeFlags.Modified).ToString(), FieldQuery.QueryMatchType.BitAnd), new FieldQuery("syncUid", (string)null) })
+                new BooleanQuery(false, new QueryCondition[] { new FieldQuery("syncFlags", ((ulong)SynchronizeFlags.Modified).ToString(), FieldQuery.QueryMatchType.BitAnd), new FieldQuery("uniqueId", (string)null) })
             })));
         }
 
@@ -157,7 +157,7 @@ namespace MailClient.CalDav
                     item.UniqueId = response.Uri;
                     item.VersionId = response.ETag;
                     item.SynchronizationFlags &= ~(ulong)SynchronizeFlags.Modified;
-                    this.folderInfo.ItemRepository.ModifyItem<IScheduleRepositoryItem>(item, new string[] { "syncUid", "syncVid", "syncFlags" });
+                    this.folderInfo.ItemRepository.ModifyItem<IScheduleRepositoryItem>(item, new string[] { "uniqueId", "versionId", "syncFlags" });
                 }
                 else
                 {
