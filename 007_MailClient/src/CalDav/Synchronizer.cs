@@ -487,7 +487,14 @@ namespace MailClient.CalDav
 					command.Completed += (sender, e) => completed(e);
 			}
 			if (!queued && !this.Enqueue(command))
-				command.Abort();
+			{
+				// The account went offline meanwhile: the command never runs.
+				lock (info.commandsLock)
+				{
+					if (info.synchronizeItemsCommand == command) info.synchronizeItemsCommand = null;
+				}
+				if (completed != null) completed(new CompletionEventArgs(CompletionStatus.Aborted));
+			}
 		}
 
 		private void ScheduleUpload(Folder folder)
