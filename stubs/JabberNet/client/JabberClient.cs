@@ -339,7 +339,7 @@ namespace jabber.client
             {
                 bool expected;
                 lock (this.stateLock)
-                    expected = this.closing;
+                    expected = this.closing || (current != null && current.Closing);
                 if (!expected && this.OnError != null)
                     this.OnError(this, ex);
             }
@@ -348,7 +348,7 @@ namespace jabber.client
                 bool reconnect;
                 lock (this.stateLock)
                 {
-                    reconnect = !this.closing && wasAuthenticated && this.AutoReconnect > 0;
+                    reconnect = !this.closing && !(current != null && current.Closing) && wasAuthenticated && this.AutoReconnect > 0;
                     if (this.stream == current)
                     {
                         this.stream = null;

@@ -52,6 +52,9 @@ namespace jabber.connection
             get { return streamId; }
         }
 
+        /// <summary>Set when the client ended this connection itself.</summary>
+        internal volatile bool Closing;
+
         internal event bedrock.TextHandler OnReadText;
         internal event bedrock.TextHandler OnWriteText;
 
@@ -192,6 +195,7 @@ namespace jabber.connection
         /// <summary>Ends the stream and closes the socket.</summary>
         internal void Close(bool sendEnd)
         {
+            this.Closing = true;
             try
             {
                 if (sendEnd)
