@@ -1,5 +1,7 @@
 using System.Globalization;
+using System.Threading;
 using System.Windows.Forms;
+using MailClient.Commands;
 using MailClient.Storage;
 using MailClient.Storage.Application;
 using MailClient.Storage.Query;
@@ -23,6 +25,21 @@ namespace MailClient.UI.Forms
 			Controls.Add(status);
 			// The status bar goes below the panes, which fill what it leaves.
 			splitMain.BringToFront();
+			// The accounts' workers and other background work report on their own threads.
+			WorkerStatus.StatusChanged += (sender, e) =>
+			{
+				WorkerStatus worker = (WorkerStatus)sender;
+				ShowStatus(() => status.SetActionProgress(worker.Caption, worker.Detail, worker.Progress, worker.ProgressMaximum));
+			};
+			WorkerStatus.ExceptionReported += (sender, e) => ShowStatus(() => status.ReportException(e.Exception));
+			GUIStatus.Instance.ActionAdded += (caption, text) => ShowStatus(() => status.SetActionProgress(caption, text, 0, 0));
+			GUIStatus.Instance.ExceptionReported += (sender, e) => ShowStatus(() => status.ReportException(e.Exception));
+		}
+
+		private void ShowStatus(MethodInvoker show)
+		{
+			if (IsHandleCreated && !IsDisposed)
+				BeginInvoke(show);
 		}
 
 		partial void ShowFolderLabels(Folder folder)
