@@ -11,6 +11,9 @@ using MailClient.UI;
 
 namespace MailClient.Jabber
 {
+	using Folder = MailClient.Storage.Application.Folder;
+	using PrivacyList = MailClient.Storage.Application.PrivacyList;
+
 	/// <summary>
 	/// Implementace jabber uctu
 	/// </summary>
@@ -84,6 +87,11 @@ namespace MailClient.Jabber
 		/// jabberManager.
 		/// </summary>
 		private object onlineLock = new object();
+
+		/// <summary>
+		/// GoOnline came before the main window; the account goes online when it opens.
+		/// </summary>
+		private bool waitingForMainForm;
 
 		/// <summary>
 		/// Vytvori novou instanci tridy <see cref="JabberAccount"/>
@@ -189,11 +197,15 @@ namespace MailClient.Jabber
 				this.jabberManager = new JabberManager(this);
 				this.jabberManager.InvokeControl = UIUtils.FindMainForm();
 
-				// Without a main form to marshal calls onto, the method returns with online still
-				// false. The manager is kept, but its handlers are never attached, so a later call
-				// will skip this block and go online without them.
+				// Without a main form to marshal calls onto (the start takes the accounts online
+				// before it opens the main window), the manager is dropped and the account goes
+				// online once the main window is there.
 				if (this.jabberManager.InvokeControl == null)
+				{
+					this.jabberManager = null;
+					this.goOnlineWithMainForm();
 					return;
+				}
 
 				this.jabberManager.ContactPropertiesChanged += (sender, e) =>
 				{
@@ -221,11 +233,36 @@ namespace MailClient.Jabber
 				// Online. Any other saved status, such as Invisible, is restored as it is.
 				OnlineStatus stat = ((this.config.UserStatus == OnlineStatus.Offline) ? OnlineStatus.Online : this.config.UserStatus);
 
-				this.jabberManager.ChangeIMOnlineStatus(new ExtendedOnlineStatus(stat, Common.GetDefaultOnlineStatusText(stat)));
+				this.jabberManager.ChangeIMOnlineStatus(new ExtendedOnlineStatus(stat, MailClient.IM.Common.GetDefaultOnlineStatusText(stat)));
 				// online is set only after the status change call returns. If ChangeIMOnlineStatus
 				// throws, the account stays offline.
 				this.online = true;
 			}
+		}
+
+		/// <summary>
+		/// Goes online when the interface thread is idle with a main form open, unless the account
+		/// was taken offline before.
+		/// </summary>
+		private void goOnlineWithMainForm()
+		{
+			if (this.waitingForMainForm)
+				return;
+			this.waitingForMainForm = true;
+
+			EventHandler idle = null;
+			idle = delegate
+			{
+				if (UIUtils.FindMainForm() == null)
+					return;
+				System.Windows.Forms.Application.Idle -= idle;
+				if (this.waitingForMainForm)
+				{
+					this.waitingForMainForm = false;
+					this.GoOnline();
+				}
+			};
+			System.Windows.Forms.Application.Idle += idle;
 		}
 
 		void invisibilityPrivacyList_PrivacyListModified(object sender, EventArgs e)
@@ -249,6 +286,7 @@ namespace MailClient.Jabber
 		/// </summary>
 		public void GoOffline()
 		{
+			this.waitingForMainForm = false;
 			lock (this.onlineLock)
 			{
 				if (!this.online)
@@ -276,7 +314,7 @@ namespace MailClient.Jabber
 		/// Vraci ovladaci prvek pro spravu nastaveni uctu
 		/// </summary>
 		/// <returns>The <see cref="OptionsControl"/>.</returns>
-		public OptionsControl CreateOptionsControl()
+		public MailClient.Accounts.OptionsControl CreateOptionsControl()
 		{
 			return new OptionsControl(this);
 		}
@@ -791,7 +829,7 @@ namespace MailClient.Jabber
 		/// <summary>
 		/// Gets primary privacy list; setting it is not supported
 		/// </summary>
-		public IPrivacyList PrimaryPrivacyList
+		public PrivacyList.PrivacyList PrimaryPrivacyList
 		{
 			get
 			{
@@ -806,7 +844,7 @@ namespace MailClient.Jabber
 		/// <summary>
 		/// Gets invisibility privacy list; setting it is not supported
 		/// </summary>
-		public IPrivacyList InvisibilityPrivacyList
+		public PrivacyList.PrivacyList InvisibilityPrivacyList
 		{
 			get
 			{
