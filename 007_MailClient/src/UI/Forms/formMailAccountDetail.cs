@@ -187,8 +187,8 @@ namespace MailClient.UI.Forms
         void refreshVisualComponents()
 		{
 			this.text_General_AccountName.Text = account.Configuration.AccountName;
-			this.text_General_UserName.Text = account.Configuration.PersonName;
-            this.text_General_Organization.Text = account.Configuration.Organization;
+			this.text_General_UserName.Text = account.MailConfiguration.PersonName;
+            this.text_General_Organization.Text = account.MailConfiguration.Organization;
             this.text_General_Email.Text = account.MailConfiguration.EmailAddress.Address;
             // Filling the e-mail box above raised TextChanged. Without this reset, the first Leave
             // would offer provider settings the user never typed.
@@ -242,12 +242,13 @@ namespace MailClient.UI.Forms
                 this.text_Servers_OutgoingServer.Text = sendSMTPAccount.SMTPConfiguration.Host;
                 this.combo_Advanced_OutgoingSecurity.SelectedIndex = TlsTypeToIndex(sendSMTPAccount.SMTPConfiguration.SSL, false);
                 this.text_Advanced_OutgoingPort.Text = sendSMTPAccount.SMTPConfiguration.Port.ToString();
-                this.check_Servers_ServerAuthentication.Checked = sendSMTPAccount.SMTPConfiguration.Authenticate;
+                this.check_Servers_ServerAuthentication.Checked = sendSMTPAccount.SMTPConfiguration.AccountCredentialsModel != CredentialsModelTypes.Anonymous;
                 this.outgoingSavePassword = sendSMTPAccount.SMTPConfiguration.PasswordIsSet;
                 this.outgoingUserName = sendSMTPAccount.SMTPConfiguration.Username;
                 this.outgoingPassword = sendSMTPAccount.SMTPConfiguration.Password;
             }
-            this.credentialsModel = account.MailConfiguration.AccountCredentialsModel;
+            // The SMTP account says how it logs on; no logon (Anonymous) shows as unchecked.
+            this.credentialsModel = sendSMTPAccount == null || sendSMTPAccount.SMTPConfiguration.AccountCredentialsModel == CredentialsModelTypes.Anonymous ? CredentialsModelTypes.UseBindingAccount : sendSMTPAccount.SMTPConfiguration.AccountCredentialsModel;
         }
 
 		/// <summary>
@@ -257,13 +258,12 @@ namespace MailClient.UI.Forms
 		void saveData()
 		{
 			account.Configuration.AccountName = this.text_General_AccountName.Text;
-			account.Configuration.PersonName = this.text_General_UserName.Text;
-            account.Configuration.Organization = this.text_General_Organization.Text;
+			account.MailConfiguration.PersonName = this.text_General_UserName.Text;
+            account.MailConfiguration.Organization = this.text_General_Organization.Text;
 			account.MailConfiguration.EmailAddress = (MailClient.Mail.MailAddress)this.text_General_Email.Text;
 	    	account.Configuration.Username = this.text_Servers_Login.Text;
             account.Configuration.Password = this.text_Servers_Password.Text;			
 			account.Configuration.PasswordIsSet = this.check_Servers_ReceivePasswordIsSet.Checked;
-			account.MailConfiguration.AccountCredentialsModel = this.credentialsModel;
 			account.MailConfiguration.IncludeInGlobalOperations = this.check_General_IncludeWhenReceiving.Checked;
 
             if (receivePOP3Account != null)
@@ -304,7 +304,7 @@ namespace MailClient.UI.Forms
                 sendSMTPAccount.SMTPConfiguration.Port = Convert.ToInt32(this.text_Advanced_OutgoingPort.Text);
                 sendSMTPAccount.SMTPConfiguration.AccountName = account.Configuration.AccountName;
                 sendSMTPAccount.SMTPConfiguration.Host = this.text_Servers_OutgoingServer.Text;
-                sendSMTPAccount.SMTPConfiguration.Authenticate = this.check_Servers_ServerAuthentication.Checked;
+                sendSMTPAccount.SMTPConfiguration.AccountCredentialsModel = this.check_Servers_ServerAuthentication.Checked ? this.credentialsModel : CredentialsModelTypes.Anonymous;
                 // With any other credentials model the stored SMTP username, password and save
                 // flag are left as they were.
                 if (this.check_Servers_ServerAuthentication.Checked && this.credentialsModel == default(CredentialsModelTypes))

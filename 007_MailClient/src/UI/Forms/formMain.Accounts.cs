@@ -6,7 +6,7 @@ namespace MailClient.UI.Forms
 {
 	/// <summary>
 	/// The accounts menu of the main window: one item for each mail account, which opens its
-	/// settings.
+	/// settings, and the accounts window.
 	/// </summary>
 	public partial class formMain
 	{
@@ -30,6 +30,8 @@ namespace MailClient.UI.Forms
 						form.ShowDialog(this);
 				}));
 			}
+			menuItem_DataAccounts.DropDownItems.Add(new ToolStripSeparator());
+			menuItem_DataAccounts.DropDownItems.Add(new ToolStripMenuItem("&Manage accounts...", null, delegate { formAccounts.ShowAccountProperties(null); }));
 			menuItem_DataAccounts.Enabled = true;
 		}
 	}
