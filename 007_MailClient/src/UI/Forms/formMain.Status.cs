@@ -23,6 +23,25 @@ namespace MailClient.UI.Forms
 			Controls.Add(status);
 			// The status bar goes below the panes, which fill what it leaves.
 			splitMain.BringToFront();
+			// What the accounts report from their threads shows in the status line.
+			GUIStatus.Instance.ActionAdded += guiStatus_ActionAdded;
+			GUIStatus.Instance.ExceptionReported += guiStatus_ExceptionReported;
+			Disposed += delegate
+			{
+				GUIStatus.Instance.ActionAdded -= guiStatus_ActionAdded;
+				GUIStatus.Instance.ExceptionReported -= guiStatus_ExceptionReported;
+			};
+		}
+
+		private void guiStatus_ActionAdded(string name, string detail)
+		{
+			// Shown the way an error is, so it stays until the next action replaces it.
+			guiStatus_ExceptionReported(new System.Exception(name + ": " + detail));
+		}
+
+		private void guiStatus_ExceptionReported(System.Exception exception)
+		{
+			status.SafeBeginInvoke(new MethodInvoker(delegate { status.ReportException(exception); }));
 		}
 
 		partial void ShowFolderLabels(Folder folder)

@@ -2,19 +2,25 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
+using MailClient.Storage;
 using MailClient.Storage.Application;
-using MailClient.UI.Controls;
 
 namespace MailClient.UI.Forms
 {
 	/// <summary>
 	/// Picks a folder of one kind of items from the folder tree: one folder (SelectedFolder), or
 	/// with check boxes any number of them (CheckedFolders), checking a folder checking its
-	/// subfolders when asked. The dialog may be shown again; the tree keeps its state.
+	/// subfolders when asked. The tree holds the folders of that kind and the folders above them;
+	/// only folders of that kind can be chosen. The dialog may be shown again; it keeps its
+	/// choice.
 	/// </summary>
 	public class formSelectFolder : Form
 	{
-		private controlFolders folders;
+		private readonly FolderType folderType;
+		private readonly bool checkSubfolders;
+		private bool checking;
+
+		private TreeView treeView;
 		private Button buttonNewFolder;
 		private Button buttonOk;
 		private Button buttonCancel;
@@ -28,56 +34,170 @@ namespace MailClient.UI.Forms
 		{
 			InitializeComponent();
 
-			folders.DefaultFolderType = folderType;
-			folders.FilterFolderType = true;
-			folders.ShowCheckboxes = showCheckBoxes;
-			folders.CheckSubfolders = checkSubfolders;
-			folders.ShowContextMenu = false;
-			folders.AllowDragDrop = false;
-			folders.HideSelection = false;
-			if (selectedFolder != null)
-				folders.SelectedFolder = selectedFolder;
+			this.folderType = folderType;
+			this.checkSubfolders = checkSubfolders;
+			treeView.CheckBoxes = showCheckBoxes;
 			buttonNewFolder.Visible = !showCheckBoxes;
+
+			treeView.BeginUpdate();
+			foreach (Folder folder in Folder.TopFolder.Subfolders)
+				addNode(treeView.Nodes, folder);
+			treeView.EndUpdate();
+
+			if (selectedFolder != null)
+				select(selectedFolder);
 		}
 
 		/// <summary>
-		/// The folder selected in the tree, or null.
+		/// The folder selected in the tree, if it holds the kind of items asked for; else null.
 		/// </summary>
 		public Folder SelectedFolder
 		{
-			get { return folders.SelectedFolder; }
+			get
+			{
+				if (treeView.SelectedNode == null)
+					return null;
+				Folder folder = (Folder)treeView.SelectedNode.Tag;
+				return isChoosable(folder) ? folder : null;
+			}
 		}
 
 		/// <summary>
-		/// The folders checked in the tree.
+		/// The checked folders of the kind asked for.
 		/// </summary>
 		public IEnumerable<Folder> CheckedFolders
 		{
-			get { return folders.CheckedFolders; }
+			get
+			{
+				List<Folder> folders = new List<Folder>();
+				collectChecked(treeView.Nodes, folders);
+				return folders;
+			}
+		}
+
+		private bool isChoosable(Folder folder)
+		{
+			return (folder.Type & folderType) != 0;
+		}
+
+		/// <summary>
+		/// Adds the node of the folder, and of its subfolders, if the folder or one below it holds
+		/// the kind of items asked for.
+		/// </summary>
+		private TreeNode addNode(TreeNodeCollection nodes, Folder folder)
+		{
+			// Folders the program keeps for itself are not shown, as in the folder tree.
+			if ((folder.dataObject.Flags & FolderFlags.Internal) != 0)
+				return null;
+
+			TreeNode node = new TreeNode(folder.DisplayName);
+			node.Tag = folder;
+			foreach (Folder subfolder in folder.Subfolders)
+				addNode(node.Nodes, subfolder);
+
+			if (!isChoosable(folder) && node.Nodes.Count == 0)
+				return null;
+			if (!isChoosable(folder))
+				node.ForeColor = SystemColors.GrayText;
+			nodes.Add(node);
+			return node;
+		}
+
+		private TreeNode findNode(TreeNodeCollection nodes, Folder folder)
+		{
+			foreach (TreeNode node in nodes)
+			{
+				if (folder.Equals(node.Tag))
+					return node;
+				TreeNode found = findNode(node.Nodes, folder);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		private void select(Folder folder)
+		{
+			TreeNode node = findNode(treeView.Nodes, folder);
+			if (node != null)
+			{
+				treeView.SelectedNode = node;
+				node.EnsureVisible();
+			}
+		}
+
+		private void collectChecked(TreeNodeCollection nodes, List<Folder> folders)
+		{
+			foreach (TreeNode node in nodes)
+			{
+				if (node.Checked && isChoosable((Folder)node.Tag))
+					folders.Add((Folder)node.Tag);
+				collectChecked(node.Nodes, folders);
+			}
+		}
+
+		private void treeView_AfterCheck(object sender, TreeViewEventArgs e)
+		{
+			if (!checkSubfolders || checking)
+				return;
+			checking = true;
+			try
+			{
+				checkAll(e.Node.Nodes, e.Node.Checked);
+			}
+			finally
+			{
+				checking = false;
+			}
+		}
+
+		private static void checkAll(TreeNodeCollection nodes, bool check)
+		{
+			foreach (TreeNode node in nodes)
+			{
+				node.Checked = check;
+				checkAll(node.Nodes, check);
+			}
 		}
 
 		private void buttonNewFolder_Click(object sender, EventArgs e)
 		{
-			Folder parent = folders.SelectedFolder;
-			if (parent == null)
+			TreeNode parentNode = treeView.SelectedNode;
+			if (parentNode == null)
 				return;
-			Folder created = formNewFolder.Show(this, parent, folders.DefaultFolderType);
+			Folder created = formNewFolder.Show(this, (Folder)parentNode.Tag, folderType);
 			if (created != null)
-				folders.SelectedFolder = created;
+			{
+				TreeNode node = addNode(parentNode.Nodes, created);
+				if (node != null)
+					treeView.SelectedNode = node;
+			}
+		}
+
+		private void treeView_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)
+		{
+			if (!treeView.CheckBoxes && SelectedFolder != null)
+			{
+				this.DialogResult = DialogResult.OK;
+				Close();
+			}
 		}
 
 		private void InitializeComponent()
 		{
-			this.folders = new controlFolders();
+			this.treeView = new TreeView();
 			this.buttonNewFolder = new Button();
 			this.buttonOk = new Button();
 			this.buttonCancel = new Button();
 			this.SuspendLayout();
 
-			this.folders.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right | AnchorStyles.Bottom;
-			this.folders.Location = new Point(12, 12);
-			this.folders.Size = new Size(316, 330);
-			this.folders.Name = "folders";
+			this.treeView.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right | AnchorStyles.Bottom;
+			this.treeView.HideSelection = false;
+			this.treeView.Location = new Point(12, 12);
+			this.treeView.Size = new Size(316, 330);
+			this.treeView.Name = "treeView";
+			this.treeView.AfterCheck += treeView_AfterCheck;
+			this.treeView.NodeMouseDoubleClick += treeView_NodeMouseDoubleClick;
 
 			this.buttonNewFolder.Anchor = AnchorStyles.Left | AnchorStyles.Bottom;
 			this.buttonNewFolder.Location = new Point(12, 354);
@@ -103,7 +223,7 @@ namespace MailClient.UI.Forms
 			this.AcceptButton = this.buttonOk;
 			this.CancelButton = this.buttonCancel;
 			this.ClientSize = new Size(340, 389);
-			this.Controls.Add(this.folders);
+			this.Controls.Add(this.treeView);
 			this.Controls.Add(this.buttonNewFolder);
 			this.Controls.Add(this.buttonOk);
 			this.Controls.Add(this.buttonCancel);
