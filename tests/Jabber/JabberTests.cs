@@ -16,10 +16,18 @@ using Xunit;
 namespace MailClient.Tests.Jabber
 {
 	/// <summary>
+	/// Tests that run the program itself (one instance per user): none runs beside another test.
+	/// </summary>
+	[CollectionDefinition("Program", DisableParallelization = true)]
+	public class ProgramCollection
+	{
+	}
+
+	/// <summary>
 	/// The jobs of a Jabber account, through the account classes as the program runs them, with
 	/// alice in the program and bob on a plain client, against prosody on 127.0.0.1.
 	/// </summary>
-	[Collection("Jabber")]
+	[Collection("Program")]
 	public class JabberTests
 	{
 		private const string Alice = "alice@" + JabberServer.Domain;
@@ -105,7 +113,7 @@ namespace MailClient.Tests.Jabber
 					// bob writes to alice: the message is stored in alice's chat history.
 					Message hello = new Message(bob.Document);
 					hello.To = Alice;
-					hello.Type = MessageType.chat;
+					hello.Type = jabber.protocol.client.MessageType.chat;
 					hello.Body = "Hello Alice";
 					bob.Write(hello);
 					Assert.True(JabberServer.WaitFor(() => history(Bob).Any(m => m.Message == "Hello Alice" && (m.Flags & IMFlags.Incoming) != 0)), "the message is not in alice's history");

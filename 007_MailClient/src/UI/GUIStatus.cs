@@ -1,20 +1,16 @@
 using System;
+using System.Threading;
 
 namespace MailClient.UI
 {
     /// <summary>
-    /// Where the parts of the program that work without a window of their own (the accounts'
-    /// connections, the sounds) report what the user should see: an action with its detail (a
-    /// server's alert, a sound that cannot be played) or an exception. The main window's status
-    /// bar listens; the events may be raised on any thread.
+    /// What background work reports to the user besides a command's own progress: an action (a
+    /// caption and its text, such as a server alert) and an exception. The main window's status
+    /// bar shows both.
     /// </summary>
-    public sealed class GUIStatus
+    public class GUIStatus
     {
         private static readonly GUIStatus instance = new GUIStatus();
-
-        private GUIStatus()
-        {
-        }
 
         public static GUIStatus Instance
         {
@@ -22,27 +18,31 @@ namespace MailClient.UI
         }
 
         /// <summary>
-        /// An action was reported: its name and its detail.
+        /// Raised on the reporting thread with the caption and the text.
         /// </summary>
         public event Action<string, string> ActionAdded;
 
         /// <summary>
-        /// An exception was reported.
+        /// Raised on the reporting thread.
         /// </summary>
-        public event Action<Exception> ExceptionReported;
+        public event ThreadExceptionEventHandler ExceptionReported;
 
-        public void AddAction(string name, string detail)
+        private GUIStatus()
+        {
+        }
+
+        public void AddAction(string caption, string text)
         {
             Action<string, string> handler = ActionAdded;
             if (handler != null)
-                handler(name, detail);
+                handler(caption, text);
         }
 
         public void ReportException(Exception exception)
         {
-            Action<Exception> handler = ExceptionReported;
+            ThreadExceptionEventHandler handler = ExceptionReported;
             if (handler != null)
-                handler(exception);
+                handler(this, new ThreadExceptionEventArgs(exception));
         }
     }
 }

@@ -1,5 +1,7 @@
 using System.Globalization;
+using System.Threading;
 using System.Windows.Forms;
+using MailClient.Commands;
 using MailClient.Storage;
 using MailClient.Storage.Application;
 using MailClient.Storage.Query;
@@ -23,25 +25,21 @@ namespace MailClient.UI.Forms
 			Controls.Add(status);
 			// The status bar goes below the panes, which fill what it leaves.
 			splitMain.BringToFront();
-			// What the accounts report from their threads shows in the status line.
-			GUIStatus.Instance.ActionAdded += guiStatus_ActionAdded;
-			GUIStatus.Instance.ExceptionReported += guiStatus_ExceptionReported;
-			Disposed += delegate
+			// The accounts' workers and other background work report on their own threads.
+			WorkerStatus.StatusChanged += (sender, e) =>
 			{
-				GUIStatus.Instance.ActionAdded -= guiStatus_ActionAdded;
-				GUIStatus.Instance.ExceptionReported -= guiStatus_ExceptionReported;
+				WorkerStatus worker = (WorkerStatus)sender;
+				ShowStatus(() => status.SetActionProgress(worker.Caption, worker.Detail, worker.Progress, worker.ProgressMaximum));
 			};
+			WorkerStatus.ExceptionReported += (sender, e) => ShowStatus(() => status.ReportException(e.Exception));
+			GUIStatus.Instance.ActionAdded += (caption, text) => ShowStatus(() => status.SetActionProgress(caption, text, 0, 0));
+			GUIStatus.Instance.ExceptionReported += (sender, e) => ShowStatus(() => status.ReportException(e.Exception));
 		}
 
-		private void guiStatus_ActionAdded(string name, string detail)
+		private void ShowStatus(MethodInvoker show)
 		{
-			// Shown the way an error is, so it stays until the next action replaces it.
-			guiStatus_ExceptionReported(new System.Exception(name + ": " + detail));
-		}
-
-		private void guiStatus_ExceptionReported(System.Exception exception)
-		{
-			status.SafeBeginInvoke(new MethodInvoker(delegate { status.ReportException(exception); }));
+			if (IsHandleCreated && !IsDisposed)
+				BeginInvoke(show);
 		}
 
 		partial void ShowFolderLabels(Folder folder)

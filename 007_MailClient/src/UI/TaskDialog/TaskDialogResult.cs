@@ -3,8 +3,7 @@ using System.Windows.Forms;
 namespace MailClient.UI.TaskDialog
 {
     /// <summary>
-    /// The results that TaskDialog.Show returns for its common buttons (the DialogResult values
-    /// it closes with, as an int).
+    /// The values TaskDialog.Show returns for the standard buttons.
     /// </summary>
     public static class TaskDialogResult
     {
