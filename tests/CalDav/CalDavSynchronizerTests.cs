@@ -71,7 +71,7 @@ namespace MailClient.Tests.CalDav
 			RawDav raw;
 			Folder work;
 			this.Online("c3", out raw, out work);
-			Calendar calendar = new Calendar(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(CalDavProfile.Ics("local-1@example.org", "Written here"))));
+			MailClient.iCalendar.Calendar calendar = new MailClient.iCalendar.Calendar(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(CalDavProfile.Ics("local-1@example.org", "Written here"))));
 			work.EventItems.Add(new EventItem(new MailClient.Schedule.Event.EventComposer(calendar, (MailClient.iCalendar.Event)calendar.GetFirstScheduleComponent(), null), null, null));
 
 			CalDavProfile.Synchronize(work);

@@ -30,7 +30,7 @@ namespace MailClient.Tests.Storage
         private static void Store()
         {
             Folder folder = Local.Root.CreateFolder(new Folder(FolderType.Event, "Calendar"));
-            Calendar calendar = new Calendar(new MemoryStream(Encoding.UTF8.GetBytes(Ics)));
+            MailClient.iCalendar.Calendar calendar = new MailClient.iCalendar.Calendar(new MemoryStream(Encoding.UTF8.GetBytes(Ics)));
             folder.EventItems.Add(new EventItem(new MailClient.Schedule.Event.EventComposer(calendar, (MailClient.iCalendar.Event)calendar.GetFirstScheduleComponent(), null), null, null));
         }
 
