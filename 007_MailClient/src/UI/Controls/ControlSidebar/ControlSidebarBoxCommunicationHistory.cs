@@ -10,6 +10,7 @@ using MailClient.UI.Controls.ControlDataGrid;
 using MailClient.Storage;
 using MailClient.Storage.Application;
 using static MailClient.Storage.Application.Folder;
+using FolderItem = MailClient.Storage.Application.Folder;
 using MailClient.Storage.Application.Mail;
 using MailClient.Storage.Application.Contact;
 using MailClient.UI.History;

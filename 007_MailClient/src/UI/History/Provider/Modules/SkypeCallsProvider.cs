@@ -9,6 +9,15 @@ namespace MailClient.UI.History.Provider.Modules
 {
 	public class SkypeCallsProvider : BaseHistoryProvider<CommunicationHistoryItem>
 	{
+		/// <summary>
+		/// One provider for all Skype names of the owner; none when it has no Skype name.
+		/// </summary>
+		public static IEnumerable<BaseHistoryProvider> GetProviders(HistoryOwner owner)
+		{
+			if (owner.SkypeNames.Count > 0)
+				yield return new SkypeCallsProvider { Owner = owner };
+		}
+
         public override IEnumerable<CommunicationHistoryItem> Load(HistoryOwner owner, CancellationToken token)
 		{
 			Bitmap picture = null;

@@ -15,6 +15,15 @@ namespace MailClient.UI.History.Provider.Modules
 	public class SkypeChatProvider : BaseHistoryProvider<CommunicationHistoryItem>
 	{
 		/// <summary>
+		/// One provider for all Skype names of the owner; none when it has no Skype name.
+		/// </summary>
+		public static IEnumerable<BaseHistoryProvider> GetProviders(HistoryOwner owner)
+		{
+			if (owner.SkypeNames.Count > 0)
+				yield return new SkypeChatProvider { Owner = owner };
+		}
+
+		/// <summary>
 		/// Loads the history items.
 		/// </summary>
 		/// <returns></returns>

@@ -1,0 +1,11 @@
+namespace MailClient.UI.History
+{
+	/// <summary>
+	/// What an attachment history is sorted by.
+	/// </summary>
+	public enum AttachmentHistorySortType
+	{
+		Date,
+		Filename
+	}
+}
