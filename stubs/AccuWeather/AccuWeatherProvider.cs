@@ -21,6 +21,14 @@ namespace MailClient.Utils
         public class DayForecast
         {
             public DateTime Date { get; set; }
+            public TemperatureFormat Format { get; set; }
+            public int DayHigh { get; set; }
+            public int NightLow { get; set; }
+            public Bitmap DayIcon { get; set; }
+            public Bitmap NightIcon { get; set; }
+            public string ShortDayText { get; set; }
+            public DateTime SunRise { get; set; }
+            public DateTime SunSet { get; set; }
         }
 
         /// <summary>

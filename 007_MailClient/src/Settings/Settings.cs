@@ -111,6 +111,30 @@ namespace MailClient.Settings
             SetValue(key, value.ToString(CultureInfo.InvariantCulture));
         }
 
+        /// <summary>
+        /// No notifications while a full-screen program runs.
+        /// </summary>
+        public bool NotificationsDisableFullscreen
+        {
+            get { return GetBoolValue("NotificationsDisableFullscreen", true); }
+        }
+
+        /// <summary>
+        /// No notification sound while the main window is active.
+        /// </summary>
+        public bool NotificationsDisableWhileActiveSound
+        {
+            get { return GetBoolValue("NotificationsDisableWhileActiveSound", false); }
+        }
+
+        /// <summary>
+        /// No notification popup while the main window is active.
+        /// </summary>
+        public bool NotificationsDisableWhileActivePopup
+        {
+            get { return GetBoolValue("NotificationsDisableWhileActivePopup", false); }
+        }
+
         public int GetIntValue(string key, int defaultValue)
         {
             int value;

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Data;
 using System.Windows.Forms;
 using MailClient.Utils;
-using MailClient.Utils.AccuWeatherProvider;
+using static MailClient.Utils.AccuWeatherProvider;
 using MailClient.Resources;
 
 namespace MailClient.UI.Forms
@@ -101,8 +101,8 @@ namespace MailClient.UI.Forms
                 }
 
                 // Day and night temperature
-                String tempFormat = dfValue.Format == TemperatureFormat.Celsium ? "C" : "F";
-                // For example, "23 °C". Any format other than Celsium is labelled F.
+                String tempFormat = dfValue.Format == TemperatureFormat.Celsius ? "C" : "F";
+                // For example, "23 °C". Any format other than Celsius is labelled F.
                 dtValue.Add(Forms.WeatherDetailDay, String.Format("{0} °{1}", dfValue.DayHigh, tempFormat));
                 dtValue.Add(Forms.WeatherDetailNight, String.Format("{0} °{1}", dfValue.NightLow, tempFormat));
 

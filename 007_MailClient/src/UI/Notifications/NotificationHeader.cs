@@ -1,5 +1,3 @@
-using A = MailClient.Utils.AttributeUtils;
-
 namespace MailClient.UI.Notifications
 {
     /// <summary>

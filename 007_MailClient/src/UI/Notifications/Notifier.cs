@@ -354,7 +354,11 @@ namespace MailClient.UI.Notifications
 		{
 			INotificationPresenter notificationPresenter = GetPresenter();
 
+#if MACOS
 			bool useSystemPresenter = notificationPresenter is SystemNotificationPresenter;
+#else
+			bool useSystemPresenter = false;
+#endif
 
 			// The fullscreen rule applies only when the system presenter is not in use.
 			bool disableNotificationsFullscreen = !useSystemPresenter && Program.Settings.NotificationsDisableFullscreen && !UserNotificationState.ShouldNotifyUser();
@@ -373,10 +377,12 @@ namespace MailClient.UI.Notifications
 				{
 					// The Mac presenter can choose per notification whether to use the system
 					// center, which changes how the sound is routed.
+#if MACOS
 					if (notificationPresenter is MacNotificationPresenter macNotificationPresenter)
 					{
 						useSystemPresenter = macNotificationPresenter.WillUseSystemPresenter(handler, notification);
 					}
+#endif
 
 					String filename = null;
 
@@ -437,7 +443,12 @@ namespace MailClient.UI.Notifications
 			if (presenter != null)
 				return presenter;
 
+#if MACOS
 			presenter = new MacNotificationPresenter(this);
+#else
+			// The macOS notification centre is not here: notifications show in windows of their own.
+			presenter = new FormNotificationPresenter();
+#endif
 			return presenter;
 		}
 

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace MailClient.UI.Notifications
+{
+	/// <summary>
+	/// Shows notifications as small windows stacked up from the bottom right corner of the
+	/// screen, each with its caption, text and buttons. Clicking a window carries out its action;
+	/// a window closes by itself after a while unless its handler forces it to stay.
+	/// </summary>
+	public class FormNotificationPresenter : INotificationPresenter
+	{
+		/// <summary>
+		/// How long a window stays when nothing is done with it.
+		/// </summary>
+		private const int ShowMilliseconds = 10000;
+
+		private readonly List<FormNotification> windows = new List<FormNotification>();
+
+		public bool ShowNotification(INotificationHandler handler, Notification notification, string soundPath = null)
+		{
+			bool shown = false;
+			foreach (NotificationVisual visual in handler.GetVisual(notification))
+			{
+				FormNotification window = new FormNotification(handler, notification, visual);
+				window.FormClosed += window_FormClosed;
+				windows.Add(window);
+				placeWindows();
+				window.Show();
+
+				if (!handler.IsForcedPopup)
+					window.CloseAfter(ShowMilliseconds);
+
+				shown = true;
+			}
+
+			if (shown && soundPath != null)
+				SoundPlayer.Play(soundPath);
+
+			return shown;
+		}
+
+		public void RemoveNotification(INotificationHandler handler, Notification notification)
+		{
+			foreach (FormNotification window in windows.ToArray())
+			{
+				if (window.Handler == handler && window.Notification == notification)
+					window.Close();
+			}
+		}
+
+		/// <summary>
+		/// Closes every notification window.
+		/// </summary>
+		public void HideNotificationWindows()
+		{
+			foreach (FormNotification window in windows.ToArray())
+				window.Close();
+		}
+
+		public void Uninitialize()
+		{
+			HideNotificationWindows();
+		}
+
+		private void window_FormClosed(object sender, FormClosedEventArgs e)
+		{
+			windows.Remove((FormNotification)sender);
+			placeWindows();
+		}
+
+		/// <summary>
+		/// Stacks the windows from the bottom right corner upwards, the oldest lowest.
+		/// </summary>
+		private void placeWindows()
+		{
+			Rectangle area = Screen.PrimaryScreen.WorkingArea;
+			int bottom = area.Bottom;
+			foreach (FormNotification window in windows)
+			{
+				bottom -= window.Height + 8;
+				window.Location = new Point(area.Right - window.Width - 8, bottom);
+			}
+		}
+
+		/// <summary>
+		/// One notification on the screen.
+		/// </summary>
+		private class FormNotification : Form
+		{
+			private readonly INotificationHandler handler;
+			private readonly Notification notification;
+			private Timer closeTimer;
+
+			public FormNotification(INotificationHandler handler, Notification notification, NotificationVisual visual)
+			{
+				this.handler = handler;
+				this.notification = notification;
+
+				FormBorderStyle = FormBorderStyle.None;
+				ShowInTaskbar = false;
+				TopMost = true;
+				StartPosition = FormStartPosition.Manual;
+				BackColor = SystemColors.Info;
+				ForeColor = SystemColors.InfoText;
+				Padding = new Padding(8);
+				AutoSize = true;
+				AutoSizeMode = AutoSizeMode.GrowAndShrink;
+				MinimumSize = new Size(300, 0);
+				Text = visual.Caption;
+
+				FlowLayoutPanel panel = new FlowLayoutPanel();
+				panel.FlowDirection = FlowDirection.TopDown;
+				panel.AutoSize = true;
+				panel.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+				panel.Dock = DockStyle.Fill;
+				Controls.Add(panel);
+
+				addLabel(panel, visual.Caption, new Font(Font, FontStyle.Bold));
+				addLabel(panel, visual.Text, Font);
+				addLabel(panel, visual.AdditionalText, Font);
+
+				if (visual.Buttons.Count > 0)
+				{
+					FlowLayoutPanel buttons = new FlowLayoutPanel();
+					buttons.AutoSize = true;
+					foreach (NotificationButton notificationButton in visual.Buttons)
+					{
+						Button button = new Button();
+						button.Text = notificationButton.Text;
+						button.Image = notificationButton.Image;
+						button.ImageAlign = ContentAlignment.MiddleLeft;
+						button.TextImageRelation = TextImageRelation.ImageBeforeText;
+						button.AutoSize = true;
+						button.Tag = notificationButton;
+						button.Click += button_Click;
+						buttons.Controls.Add(button);
+					}
+					panel.Controls.Add(buttons);
+				}
+
+				Click += body_Click;
+				panel.Click += body_Click;
+			}
+
+			public INotificationHandler Handler
+			{
+				get { return handler; }
+			}
+
+			public Notification Notification
+			{
+				get { return notification; }
+			}
+
+			protected override bool ShowWithoutActivation
+			{
+				get { return true; }
+			}
+
+			/// <summary>
+			/// Closes the window after the time unless it was closed before.
+			/// </summary>
+			public void CloseAfter(int milliseconds)
+			{
+				closeTimer = new Timer();
+				closeTimer.Interval = milliseconds;
+				closeTimer.Tick += delegate { Close(); };
+				closeTimer.Start();
+			}
+
+			private void addLabel(Control panel, string text, Font font)
+			{
+				if (String.IsNullOrEmpty(text))
+					return;
+
+				Label label = new Label();
+				label.Text = text;
+				label.Font = font;
+				label.AutoSize = true;
+				label.MaximumSize = new Size(300, 0);
+				label.Click += body_Click;
+				panel.Controls.Add(label);
+			}
+
+			private void body_Click(object sender, EventArgs e)
+			{
+				handler.PerformAction(notification, String.Empty, null);
+				if (!IsDisposed)
+					Close();
+			}
+
+			private void button_Click(object sender, EventArgs e)
+			{
+				NotificationButton button = (NotificationButton)((Control)sender).Tag;
+				handler.PerformAction(notification, button.Action ?? String.Empty, button.Data);
+				if (!IsDisposed)
+					Close();
+			}
+
+			protected override void Dispose(bool disposing)
+			{
+				if (disposing && closeTimer != null)
+					closeTimer.Dispose();
+
+				base.Dispose(disposing);
+			}
+		}
+	}
+}

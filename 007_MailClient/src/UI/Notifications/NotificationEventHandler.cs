@@ -1,0 +1,4 @@
+namespace MailClient.UI.Notifications
+{
+	public delegate void NotificationEventHandler(object sender, NotificationEventArgs e);
+}

@@ -1,0 +1,11 @@
+namespace MailClient.UI.Notifications
+{
+	public enum NotificationPriorty
+	{
+		Lowest,
+		Low,
+		Normal,
+		High,
+		Highest
+	}
+}
