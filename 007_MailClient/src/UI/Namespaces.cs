@@ -1,4 +1,3 @@
 // Namespaces that files of the interface import but that hold nothing here.
 namespace Microsoft.DotNetRulz.UI.Localization { }
 namespace Microsoft.DotNetRulz.UI.Controls.DataGrid { }
-namespace MailClient.Application { }

@@ -76,7 +76,7 @@ namespace MailClient.UI.Forms.SidebarForms
 			this.detachedBox.MouseUp += mouseUp;
 
 			// Icon "Always on top"
-			this.TopMost = Settings.Instance.GetBoolValue("SidebarDetachedBoxOnTop", true);
+			this.TopMost = Settings.Settings.Instance.GetBoolValue("SidebarDetachedBoxOnTop", true);
 			this.onTopIcon = new Controls.ControlSidebar.SidebarBoxHeaderIconInfo(
 				MailClient.Resources.UI.Controls.ControlSidebar_base.AlwaysOnTop,
 				Properties.Resources.onTop_icon,
@@ -245,7 +245,7 @@ namespace MailClient.UI.Forms.SidebarForms
 		private void box_OnTopIconClick(MailClient.UI.Controls.ControlSidebar.SidebarBoxHeaderIconInfo info) {
 			// The icon's selection drives TopMost and is stored for the next detach.
 			this.TopMost = info.IsSelected;
-			Settings.Instance.SetBoolValue("SidebarDetachedBoxOnTop", this.TopMost);
+			Settings.Settings.Instance.SetBoolValue("SidebarDetachedBoxOnTop", this.TopMost);
 		}
 
 		/// <summary>

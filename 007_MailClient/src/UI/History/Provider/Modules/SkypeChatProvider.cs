@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MailClient.Storage;
-using MailClient.Application;
 using MailClient.Contact;
 using MailClient.Resources;
 using System.Drawing;
