@@ -1,13 +1,11 @@
 using System;
-using System.Windows.Forms;
-using MailClient.UI.Controls;
+using MailClient.Commands;
 
 namespace MailClient.UI
 {
 	/// <summary>
-	/// Tells the user about the background work (server alerts, errors) on the status bar of the
-	/// open window that has one. Any thread may call it; nothing is shown while no window has a
-	/// status bar.
+	/// Tells the user about the background work (server alerts, errors) through the worker status
+	/// of the calling thread, whose events the status bar shows. Any thread may call it.
 	/// </summary>
 	public class GUIStatus
 	{
@@ -23,36 +21,27 @@ namespace MailClient.UI
 		}
 
 		/// <summary>
-		/// Shows a message of the background work, such as a server's alert, as "action: detail".
-		/// It stays until the next progress of the work replaces it.
+		/// Shows what the background work does or met, such as a server's alert.
 		/// </summary>
 		public void AddAction(string action, string detail)
 		{
-			ReportException(new Exception(String.IsNullOrEmpty(detail) ? action : action + ": " + detail));
+			current().UpdateStatus(action, detail);
 		}
 
 		/// <summary>
-		/// Shows the error's message until the next progress of the work replaces it.
+		/// Reports an error of the background work.
 		/// </summary>
 		public void ReportException(Exception e)
 		{
-			controlStatus status = findStatusBar();
-			if (status != null)
-				Marshaling.SafeBeginInvoke(status, new MethodInvoker(delegate { status.ReportException(e); }));
+			current().ReportException(e);
 		}
 
-		private static controlStatus findStatusBar()
+		/// <summary>
+		/// The status of the command running on this thread, or one of no account.
+		/// </summary>
+		private static WorkerStatus current()
 		{
-			foreach (Form form in Application.OpenForms)
-			{
-				foreach (Control control in form.Controls)
-				{
-					if (control is controlStatus)
-						return (controlStatus)control;
-				}
-			}
-
-			return null;
+			return WorkerStatus.ThreadInstance ?? new WorkerStatus(null);
 		}
 	}
 }
