@@ -90,6 +90,12 @@ namespace MailClient.UI.Notifications
 		/// </summary>
 		private class FormNotification : Form
 		{
+			/// <summary>
+			/// The width of the window and the space around its rows.
+			/// </summary>
+			private const int WindowWidth = 300;
+			private const int Spacing = 8;
+
 			private readonly INotificationHandler handler;
 			private readonly Notification notification;
 			private Timer closeTimer;
@@ -105,44 +111,53 @@ namespace MailClient.UI.Notifications
 				StartPosition = FormStartPosition.Manual;
 				BackColor = SystemColors.Info;
 				ForeColor = SystemColors.InfoText;
-				Padding = new Padding(8);
-				AutoSize = true;
-				AutoSizeMode = AutoSizeMode.GrowAndShrink;
-				MinimumSize = new Size(300, 0);
 				Text = visual.Caption;
 
-				FlowLayoutPanel panel = new FlowLayoutPanel();
-				panel.FlowDirection = FlowDirection.TopDown;
-				panel.AutoSize = true;
-				panel.AutoSizeMode = AutoSizeMode.GrowAndShrink;
-				panel.Dock = DockStyle.Fill;
-				Controls.Add(panel);
+				// The rows are laid out one below the other, the buttons in a row at the bottom.
+				int top = Spacing;
+				top = addLabel(visual.Caption, new Font(Font, FontStyle.Bold), top);
+				top = addLabel(visual.Text, Font, top);
+				top = addLabel(visual.AdditionalText, Font, top);
 
-				addLabel(panel, visual.Caption, new Font(Font, FontStyle.Bold));
-				addLabel(panel, visual.Text, Font);
-				addLabel(panel, visual.AdditionalText, Font);
-
-				if (visual.Buttons.Count > 0)
+				int left = Spacing;
+				int buttonsHeight = 0;
+				foreach (NotificationButton notificationButton in visual.Buttons)
 				{
-					FlowLayoutPanel buttons = new FlowLayoutPanel();
-					buttons.AutoSize = true;
-					foreach (NotificationButton notificationButton in visual.Buttons)
-					{
-						Button button = new Button();
-						button.Text = notificationButton.Text;
-						button.Image = notificationButton.Image;
-						button.ImageAlign = ContentAlignment.MiddleLeft;
-						button.TextImageRelation = TextImageRelation.ImageBeforeText;
-						button.AutoSize = true;
-						button.Tag = notificationButton;
-						button.Click += button_Click;
-						buttons.Controls.Add(button);
-					}
-					panel.Controls.Add(buttons);
+					Button button = new Button();
+					button.Text = notificationButton.Text;
+					button.Image = notificationButton.Image;
+					button.ImageAlign = ContentAlignment.MiddleLeft;
+					button.TextImageRelation = TextImageRelation.ImageBeforeText;
+					button.Size = button.GetPreferredSize(Size.Empty);
+					button.Location = new Point(left, top + 4);
+					button.Tag = notificationButton;
+					button.Click += button_Click;
+					Controls.Add(button);
+					left = button.Right + 4;
+					buttonsHeight = Math.Max(buttonsHeight, button.Height + 4);
 				}
 
+				ClientSize = new Size(WindowWidth, top + buttonsHeight + Spacing);
 				Click += body_Click;
-				panel.Click += body_Click;
+			}
+
+			/// <summary>
+			/// Adds a label for the text at the top, wrapped to the window's width; returns the
+			/// top of the next row.
+			/// </summary>
+			private int addLabel(string text, Font font, int top)
+			{
+				if (String.IsNullOrEmpty(text))
+					return top;
+
+				Label label = new Label();
+				label.Text = text;
+				label.Font = font;
+				label.Location = new Point(Spacing, top);
+				label.Size = new Size(WindowWidth - 2 * Spacing, TextRenderer.MeasureText(text, font, new Size(WindowWidth - 2 * Spacing, 0), TextFormatFlags.WordBreak).Height);
+				label.Click += body_Click;
+				Controls.Add(label);
+				return label.Bottom + 2;
 			}
 
 			public INotificationHandler Handler
@@ -169,20 +184,6 @@ namespace MailClient.UI.Notifications
 				closeTimer.Interval = milliseconds;
 				closeTimer.Tick += delegate { Close(); };
 				closeTimer.Start();
-			}
-
-			private void addLabel(Control panel, string text, Font font)
-			{
-				if (String.IsNullOrEmpty(text))
-					return;
-
-				Label label = new Label();
-				label.Text = text;
-				label.Font = font;
-				label.AutoSize = true;
-				label.MaximumSize = new Size(300, 0);
-				label.Click += body_Click;
-				panel.Controls.Add(label);
 			}
 
 			private void body_Click(object sender, EventArgs e)
