@@ -1,47 +1,48 @@
 using System;
-using MailClient.Commands;
+using System.Threading;
 
 namespace MailClient.UI
 {
-	/// <summary>
-	/// Tells the user about the background work (server alerts, errors) through the worker status
-	/// of the calling thread, whose events the status bar shows. Any thread may call it.
-	/// </summary>
-	public class GUIStatus
-	{
-		private static readonly GUIStatus instance = new GUIStatus();
+    /// <summary>
+    /// What background work reports to the user besides a command's own progress: an action (a
+    /// caption and its text, such as a server alert) and an exception. The main window's status
+    /// bar shows both.
+    /// </summary>
+    public class GUIStatus
+    {
+        private static readonly GUIStatus instance = new GUIStatus();
 
-		public static GUIStatus Instance
-		{
-			get { return instance; }
-		}
+        public static GUIStatus Instance
+        {
+            get { return instance; }
+        }
 
-		private GUIStatus()
-		{
-		}
+        /// <summary>
+        /// Raised on the reporting thread with the caption and the text.
+        /// </summary>
+        public event Action<string, string> ActionAdded;
 
-		/// <summary>
-		/// Shows what the background work does or met, such as a server's alert.
-		/// </summary>
-		public void AddAction(string action, string detail)
-		{
-			current().UpdateStatus(action, detail);
-		}
+        /// <summary>
+        /// Raised on the reporting thread.
+        /// </summary>
+        public event ThreadExceptionEventHandler ExceptionReported;
 
-		/// <summary>
-		/// Reports an error of the background work.
-		/// </summary>
-		public void ReportException(Exception e)
-		{
-			current().ReportException(e);
-		}
+        private GUIStatus()
+        {
+        }
 
-		/// <summary>
-		/// The status of the command running on this thread, or one of no account.
-		/// </summary>
-		private static WorkerStatus current()
-		{
-			return WorkerStatus.ThreadInstance ?? new WorkerStatus(null);
-		}
-	}
+        public void AddAction(string caption, string text)
+        {
+            Action<string, string> handler = ActionAdded;
+            if (handler != null)
+                handler(caption, text);
+        }
+
+        public void ReportException(Exception exception)
+        {
+            ThreadExceptionEventHandler handler = ExceptionReported;
+            if (handler != null)
+                handler(this, new ThreadExceptionEventArgs(exception));
+        }
+    }
 }
