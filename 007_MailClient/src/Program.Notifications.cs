@@ -9,6 +9,7 @@ namespace MailClient
 		{
 			Notifier.Initialize();
 			Notifier.Instance.InitNotificationHandlers(GUITrayIcon.Instance);
+			Notifier.Instance.ShowNotifications();
 		}
 
 		static partial void UninitializeNotifications()
