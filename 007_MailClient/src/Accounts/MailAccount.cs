@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using MailClient.Filters;
 using MailClient.Storage;
 using MailClient.Storage.Application;
 using MailClient.Storage.Application.Mail;
@@ -233,12 +234,22 @@ namespace MailClient.Accounts
 		}
 
 		/// <summary>
-		/// Mail handed on by a receive account that keeps no folders of its own (POP3) is stored
-		/// in the Inbox.
+		/// Mail handed on by a receive account that keeps no folders of its own (POP3) goes
+		/// through the receive filters and is stored in the Inbox unless they moved or deleted it.
 		/// </summary>
 		private void ReceivedItems(object sender, ItemEventArgs<MailItem> e)
 		{
-			GetSpecialFolder(SpecialFolderType.Inbox).MailItems.AddRange(e.Items);
+			List<MailItem> kept = new List<MailItem>();
+			foreach (MailItem item in e.Items)
+			{
+				MailFilterEventArgs filterArgs = new MailFilterEventArgs(item);
+				MailFilterManager.Instance.OnReceivedMessage(filterArgs);
+				if (filterArgs.Action == MailFilterAction.Keep)
+					kept.Add(item);
+				else if (filterArgs.Action == MailFilterAction.Delete)
+					GetSpecialFolder(SpecialFolderType.Trash).MailItems.Add(item);
+			}
+			GetSpecialFolder(SpecialFolderType.Inbox).MailItems.AddRange(kept);
 		}
 
 		/// <summary>
@@ -250,9 +261,19 @@ namespace MailClient.Accounts
 			foreach (MailItem item in e.Items)
 			{
 				if ((item.Flags & MailFlags.DontMoveToSent) != 0)
+				{
 					outbox.Remove(item);
-				else
-					outbox.Move(item, GetSpecialFolder(SpecialFolderType.Sent));
+					continue;
+				}
+				outbox.Move(item, GetSpecialFolder(SpecialFolderType.Sent));
+
+				// The send filters see the message in Sent; they may move it on or delete it.
+				MailFilterEventArgs filterArgs = new MailFilterEventArgs(item);
+				MailFilterManager.Instance.OnSendMessage(filterArgs);
+				if (filterArgs.Action == MailFilterAction.Delete)
+					item.Folder.MailItems.MoveToTrash(item);
+				else if (filterArgs.Action == MailFilterAction.DeletePermanent)
+					item.Folder.MailItems.Remove(item);
 			}
 		}
 

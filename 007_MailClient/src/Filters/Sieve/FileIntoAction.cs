@@ -126,8 +126,8 @@ namespace MailClient.Filters.Sieve
 
 		public override string ToString()
 		{
-			// Reserved bits are ignored when deciding whether to list the flags.
-			bool flag = (this.flags & ~MailFlags.Reserved) != 0;
+			// Only the flags that have an IMAP name are listed.
+			bool flag = MailClient.Imap.ImapFlags.FromMailFlags(this.flags).Length != 0;
 			string result;
 			if (flag)
 			{

@@ -1,7 +1,6 @@
 using MailClient.Accounts;
 using MailClient.Accounts.Db;
 using MailClient.Db;
-using MailClient.Globalization;
 using MailClient.Storage.Application.Mail;
 using MailClient.Utils;
 using System;

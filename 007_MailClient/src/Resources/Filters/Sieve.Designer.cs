@@ -274,5 +274,50 @@ namespace MailClient.Resources.Filters {
                 return ResourceManager.GetString("UnterminatedMultiline", resourceCulture);
             }
         }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Unknown command: {0}.
+        /// </summary>
+        internal static string UnknownCommand {
+            get {
+                return ResourceManager.GetString("UnknownCommand", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unknown test: {0}.
+        /// </summary>
+        internal static string UnknownTest {
+            get {
+                return ResourceManager.GetString("UnknownTest", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unsupported extension: {0}.
+        /// </summary>
+        internal static string UnsupportedExtension {
+            get {
+                return ResourceManager.GetString("UnsupportedExtension", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unexpected tagged argument: {0}.
+        /// </summary>
+        internal static string UnexpectedTaggedArgument {
+            get {
+                return ResourceManager.GetString("UnexpectedTaggedArgument", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid relational operator: {0}.
+        /// </summary>
+        internal static string InvalidRelationalOperator {
+            get {
+                return ResourceManager.GetString("InvalidRelationalOperator", resourceCulture);
+            }
+        }
     }
 }
