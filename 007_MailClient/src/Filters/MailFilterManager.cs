@@ -45,6 +45,14 @@ namespace MailClient.Filters
 			get { return instance; }
 		}
 				
+		/// <summary>
+		/// The user's rules.
+		/// </summary>
+		public RuleManager UserRules
+		{
+			get { return RuleManager.Instance; }
+		}
+
 		public EventHandler<MailFilterEventArgs> ReceivedMessageFilter;
 		public EventHandler<MailFilterEventArgs> SendMessageFilter;
 		

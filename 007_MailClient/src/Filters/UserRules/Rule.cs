@@ -4,10 +4,11 @@ using MailClient.Mail;
 using MailClient.Storage.Application.Mail;
 using MailClient.Utils;
 using System.IO;
+using MailClient.Storage.Rule;
 
 namespace MailClient.Filters.UserRules
 {
-    public class Rule
+    public class Rule : IRule
     {
         #region Structures & Enums
         public class RuleResult
@@ -130,6 +131,34 @@ namespace MailClient.Filters.UserRules
                 composeRuleXml = value;
                 Db.Database.Instance.Update("Rules", new Db.DatabaseParameter("id", this.id), new Db.DatabaseParameter("composeRuleXml", value));
             }
+        }
+
+        /// <summary>
+        /// The newer name of ComposedRule: a rule made in the wizard is a FilterRule, one that is
+        /// only Sieve code a Sieve rule.
+        /// </summary>
+        public RuleType Type
+        {
+            get { return composedRule ? RuleType.FilterRule : RuleType.Sieve; }
+            set { ComposedRule = value != RuleType.Sieve; }
+        }
+
+        /// <summary>
+        /// The bound account by its configuration UID, as the wizard names accounts.
+        /// </summary>
+        public string AccountId
+        {
+            get { return account == null ? null : account.Configuration.ConfigurationUID; }
+            set { Account = value == null ? null : MailClient.Accounts.AccountManager.Instance.LocalAccounts.GetAccountById(int.Parse(value)) as MailClient.Accounts.MailAccount; }
+        }
+
+        /// <summary>
+        /// The version tells which UIRule generation wrote the code; the Rules table keeps only
+        /// the code (DatabaseUpgrade rebuilds it from the composer XML).
+        /// </summary>
+        public void SetSieveCode(string sieveCode, int sieveCodeVersion)
+        {
+            SieveCode = sieveCode;
         }
         #endregion
 

@@ -2,6 +2,8 @@ using MailClient.Accounts;
 using MailClient.Accounts.Db;
 using MailClient.Db;
 using MailClient.Storage.Application.Mail;
+using MailClient.Storage.Rule;
+using MailClient.Accounts.Rules;
 using MailClient.Utils;
 using System;
 using System.Collections.Generic;
@@ -27,6 +29,11 @@ namespace MailClient.Filters.UserRules
     /// their execution order.
     /// </summary>
     private readonly SortedList<int, Rule> ruleList = new SortedList<int, Rule>();
+
+    /// <summary>
+    /// Raised after rules were deleted, so that editors of them close.
+    /// </summary>
+    public event EventHandler<RuleEventArgs> RuleRemoved;
 
     /// <summary>
     /// Gets the shared instance.
@@ -231,6 +238,16 @@ namespace MailClient.Filters.UserRules
     }
 
     /// <summary>
+    /// Creates a rule as the rule wizard names its parts: the account by its configuration UID,
+    /// the composer kind as a RuleType. The code version is not stored.
+    /// </summary>
+    public Rule CreateRule(string name, bool active, Rule.RuleInvocation invocation, string sieveCode, Rule.RuleScope scope, string accountId, RuleType type, string composeRuleXml, int sieveCodeVersion)
+    {
+      MailAccount account = accountId == null ? null : AccountManager.Instance.LocalAccounts.GetAccountById(int.Parse(accountId)) as MailAccount;
+      return this.CreateRule(name, active, invocation, sieveCode, scope, account, type != RuleType.Sieve, composeRuleXml);
+    }
+
+    /// <summary>
     /// Deletes a rule form the database
     /// </summary>
     /// <param name="rule"></param>
@@ -241,6 +258,7 @@ namespace MailClient.Filters.UserRules
         Database.Instance.CommandNonQuery("delete from \"Rules\" where \"id\"=" + (object) rule.Id);
         this.ruleList.RemoveAt(this.ruleList.IndexOfValue(rule));
       }
+      this.RuleRemoved?.Invoke(this, new RuleEventArgs(new IRule[] { rule }));
     }
 
     /// <summary>

@@ -4,6 +4,9 @@ using System.Text;
 using MailClient.Filters.Sieve;
 using System.Xml.Serialization;
 using System.IO;
+using MailClient.ErrorReporter;
+using MailClient.Mail.Classification;
+using MailClient.Storage.Rule;
 
 namespace MailClient.Filters.UserRules
 {
@@ -26,9 +29,9 @@ namespace MailClient.Filters.UserRules
         public string[] fromPeopleData;
         public bool usingAccount;
         /// <summary>
-        /// -1 means no account has been chosen.
+        /// The configuration UID of the account; null means no account has been chosen.
         /// </summary>
-        public int usingAccountData = -1;
+        public string usingAccountData;
         public bool sentOnlyToMe;
         public bool meInTo;
         public bool meInCc;
@@ -43,6 +46,17 @@ namespace MailClient.Filters.UserRules
         public bool wordsInHeader;
         public string[] wordsInHeaderData;
         public bool hasAttachment;
+        public bool fromMemberOfGroup;
+        public string fromMemberOfGroupData;
+        public bool toMemberOfGroup;
+        public string toMemberOfGroupData;
+        public bool hasCategory;
+        public string[] hasCategoryData;
+        public bool hasClassification;
+        public MailClassification[] hasClassificationData;
+        public bool isInvitation;
+        public bool isImportant;
+        public bool isLowImportance;
         public bool withSize;
         /// <summary>
         /// Sizes are in kilobytes, and the bounds are exclusive: 10 and 100 give "size :over 10K,
@@ -61,6 +75,29 @@ namespace MailClient.Filters.UserRules
         public string[] forwardToPeopleData;
         public bool markAsRead;
         public bool terminateProcessing;
+        public bool forwardToPeopleAsAttachment;
+        public string[] forwardToPeopleAsAttachmentData;
+        public bool markAsFlagged;
+        public bool archive;
+        public bool moveToJunk;
+        public bool addCategories;
+        public string[] addCategoriesData;
+        public bool removeCategories;
+        public string[] removeCategoriesData;
+        public bool hideCategories;
+        public string[] hideCategoriesData;
+        public bool skipNotification;
+        public bool expandFolder;
+        public bool addNote;
+        public string addNoteData;
+        public bool reply;
+        public string replyData;
+        public bool playSound;
+        public string playSoundData;
+        public bool prefixSubject;
+        public string prefixSubjectData;
+        public bool postfixSubject;
+        public string postfixSubjectData;
 
         public bool unlessWordsInSubject;
         public string[] unlessWordsInSubjectData;
@@ -85,9 +122,46 @@ namespace MailClient.Filters.UserRules
         public bool unlessWithSize;
         public int unlessWithSizeMax = -1;
         public int unlessWithSizeMin = -1;
+
+        /// <summary>
+        /// False for a rule read from a server that the wizard cannot show.
+        /// </summary>
+        [XmlIgnore]
+        public bool CanBeEditedInUI = true;
         #endregion
 
+        /// <summary>
+        /// The generation of the Sieve code that ToSieve writes.
+        /// </summary>
+        public const int SieveCodeVersion = 1;
+
+        /// <summary>
+        /// The composer data of a local rule; XML that does not read back is reported and gives
+        /// an empty rule.
+        /// </summary>
+        public static UIRule CreateFromComposer(IRule rule, IErrorReporterFactory errorReporterFactory)
+        {
+            try
+            {
+                return Deserialize(((Rule)rule).ComposeRuleXml);
+            }
+            catch (InvalidOperationException ex)
+            {
+                errorReporterFactory.Create().ReportException(ex, ReporterMode.Silent);
+                return new UIRule();
+            }
+        }
+
         #region Sieve Builder
+        /// <summary>
+        /// The options choose between the Sieve dialects of servers; the rules run here take the
+        /// same code under every option.
+        /// </summary>
+        public string ToSieve(SieveConversionOptions options)
+        {
+            return ToSieve();
+        }
+
         /// <summary>
         /// Builds a single "if" block. Enabled conditions are joined by commas and must all match;
         /// any matching "unless" condition blocks the actions. The require line lists only the
@@ -208,6 +282,29 @@ namespace MailClient.Filters.UserRules
                 elements = true;
             }
 
+            // Importance as MailEnvelope reads it: Importance, else X-Priority, else Priority.
+            if (isImportant)
+            {
+                if (elements) filter += ",\r\n";
+                filter += "anyof(header :is \"importance\" \"high\", header :matches \"x-priority\" [\"1*\", \"2*\"], header :is \"priority\" \"urgent\")";
+                elements = true;
+            }
+
+            if (isLowImportance)
+            {
+                if (elements) filter += ",\r\n";
+                filter += "anyof(header :is \"importance\" \"low\", header :matches \"x-priority\" [\"4*\", \"5*\"], header :is \"priority\" \"non-urgent\")";
+                elements = true;
+            }
+
+            if (isInvitation)
+            {
+                cap |= SieveCapabilities.Mime;
+                if (elements) filter += ",\r\n";
+                filter += "header :mime :anychild :contenttype \"Content-Type\" \"text/calendar\"";
+                elements = true;
+            }
+
             // Resets the separator flag so the unless list begins without a leading comma.
             elements = false;
 
@@ -319,6 +416,12 @@ namespace MailClient.Filters.UserRules
                 actions += "addflag \"\\\\Seen\";\r\n";
             }
 
+            if (markAsFlagged)
+            {
+                cap |= SieveCapabilities.Imap4Flags;
+                actions += "addflag \"\\\\Flagged\";\r\n";
+            }
+
             if (moveToFolder)
             {
                 cap |= SieveCapabilities.FileInto;
@@ -336,6 +439,12 @@ namespace MailClient.Filters.UserRules
                 cap |= SieveCapabilities.FileInto;
                 // Deleting files the mail into a special trash folder instead of discarding it.
                 actions += "fileinto \"special://Trash\";\r\n";
+            }
+
+            if (moveToJunk)
+            {
+                cap |= SieveCapabilities.FileInto;
+                actions += "fileinto \"special://Spam\";\r\n";
             }
 
             if (permanentlyDeleteMail)
