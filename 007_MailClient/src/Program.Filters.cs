@@ -22,6 +22,16 @@ namespace MailClient
 			get { return mailClassificationFeature; }
 		}
 
+		private static readonly MailClient.UI.LongOperationService longOperationService = new MailClient.UI.LongOperationService();
+
+		/// <summary>
+		/// Runs the saving of a rule to a server off the window's thread.
+		/// </summary>
+		public static MailClient.UI.LongOperationService LongOperationService
+		{
+			get { return longOperationService; }
+		}
+
 		static partial void InitializeFilters()
 		{
 			MailFilterManager.Initialize();

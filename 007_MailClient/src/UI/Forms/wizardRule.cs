@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -15,10 +16,8 @@ using MailClient.Collections;
 using MailClient.Commands;
 using MailClient.Common.UI;
 using MailClient.Common.UI.Controls;
-using MailClient.Common.UI.Controls.ControlButtons;
-using MailClient.Common.UI.Controls.ControlDataGrid;
-using MailClient.Common.UI.Controls.ControlTextBox;
-using MailClient.Common.UI.Themes;
+using MailClient.Common.UI.Forms;
+using MailClient.UI.Controls.ControlDataGrid;
 using MailClient.Filters.UI;
 using MailClient.Filters.UserRules;
 using MailClient.Mail;
@@ -30,14 +29,18 @@ using MailClient.Protocols.RalroVan;
 using MailClient.RestoreState;
 using MailClient.Storage.Application;
 using MailClient.Storage.Rule;
-using MailClient.UI.Categories;
 using MailClient.UI.Mail;
 using MailClient.UI.Wizard;
 using Microsoft.Exchange.WebServices.Data;
 using Xilium.CefGlue.WindowsForms;
 using Folder = MailClient.Storage.Application.Folder;
 using IAccount = MailClient.Accounts.IAccount;
-using MessageBox = MailClient.Common.UI.MessageBox;
+using MessageBox = System.Windows.Forms.MessageBox;
+using ControlCheckBox = System.Windows.Forms.CheckBox;
+using ControlTextBox = System.Windows.Forms.TextBox;
+using LocalRule = MailClient.Filters.UserRules.Rule;
+using RuleInvocation = MailClient.Filters.UserRules.Rule.RuleInvocation;
+using RuleScope = MailClient.Filters.UserRules.Rule.RuleScope;
 using Rule = Microsoft.Exchange.WebServices.Data.Rule;
 using RalroVanMail = MailClient.Protocols.RalroVan.Mail.Objects;
 
@@ -115,7 +118,7 @@ namespace MailClient.UI.Forms
 			if (!UIUtils.DesignMode)
 			{
 				this.Icon = BrandingUtils.ApplicationIcon;
-				this.htmlEditorBrowser.WebBrowser.DefaultBackColor = ThemeManager.Instance.GetActiveTheme(this).MailBackground;
+				this.htmlEditorBrowser.WebBrowser.DefaultBackColor = SystemColors.Window;
 			}
 
 			// The preview is loaded once from about:blank. After that every navigation is
@@ -141,9 +144,6 @@ namespace MailClient.UI.Forms
 				// Once the first load ends, the BeforeBrowse handler above cancels every later
 				// navigation, including about:blank.
 				loaded = true;
-
-				MailCss.AppendCss(this.htmlEditorBrowser.WebBrowser, MailCssType.Linkify);
-				MailCss.AppendCss(this.htmlEditorBrowser.WebBrowser, MailCssType.Custom);
 
 				this.setHtmlBrowserFont();
 			};
@@ -199,14 +199,8 @@ namespace MailClient.UI.Forms
 
 			if (!UIUtils.DesignMode)
 			{
-				// Server rules close the wizard when their account is removed, and edited rules
-				// close it when the rule is deleted elsewhere. OnFormClosed undoes exactly these
-				// subscriptions under the same conditions.
-				if (account != null)
-				{
-					Program.AccountManager.Accounts.CollectionChanged += this.Accounts_CollectionChanged;
-				}
-
+				// Edited rules close the wizard when the rule is deleted elsewhere. OnFormClosed
+				// undoes exactly these subscriptions under the same conditions.
 				if (rule != null)
 				{
 					if (account != null)
@@ -243,7 +237,7 @@ namespace MailClient.UI.Forms
 		{
 			if (this.htmlEditorBrowser.Browser != null)
 			{
-				string fontStyle = string.Format("body {{ font-family: {0}; font-size: {1}pt }}", this.htmlEditorBrowser.Font.Name, (this.htmlEditorBrowser.Font.SizeInPoints / this.GetScaleFactorRelative().Width).ToString(CultureInfo.InvariantCulture));
+				string fontStyle = string.Format("body {{ font-family: {0}; font-size: {1}pt }}", this.htmlEditorBrowser.Font.Name, (this.htmlEditorBrowser.Font.SizeInPoints / this.GetScaleFactor().Width).ToString(CultureInfo.InvariantCulture));
 				this.htmlEditorBrowser.RemoveStyleWithTitle("fontStyle");
 				this.htmlEditorBrowser.AppendStyle(fontStyle, "fontStyle", this.htmlEditorBrowser.Browser.GetMainFrame());
 			}
@@ -285,9 +279,9 @@ namespace MailClient.UI.Forms
 			}
 		}
 
-		private void Accounts_CollectionChanged(object sender, NotifyCollectionChangedEventArgs<IAccount> e)
+		private void Accounts_CollectionChanged(object sender, EventArgs e)
 		{
-			if (this.account != null && Program.AccountManager.GetAccountById(this.account.Configuration.ConfigurationUID) == null)
+			if (this.account != null && GetAccountById(this.account.Configuration.ConfigurationUID) == null)
 			{
 				this.Close();
 			}
@@ -465,11 +459,6 @@ namespace MailClient.UI.Forms
 				}
 			}
 
-			if (this.account != null)
-			{
-				Program.AccountManager.Accounts.CollectionChanged -= this.Accounts_CollectionChanged;
-			}
-
 			Program.MailClassificationFeature.EnabledChanged -= this.MailClassificationFeature_EnabledChanged;
 
 			base.OnFormClosed(e);
@@ -555,64 +544,58 @@ namespace MailClient.UI.Forms
 
 			column = new DataGridColumn("", 24)
 			{
-				EditMode = EditModeType.AllCellsSynchronously,
+				EditMode = EditModeType.Editable,
 				EditStyle = EditStyleType.CheckBox,
 				HorizontalAlign = HorizontalAlignment.Center,
 				ContentHorizontalAlign = HorizontalAlignment.Center,
-				ContentVerticalAlign = VerticalAlignment.Middle
+				ContentVerticalAlign = VerticalAlignment.Center
 			};
-			column.SetBindingCheckBox("Selected");
+			column.Binding = "Selected";
 			column.UseFixedWidth = true;
-			column.AllowSelection = false;
 			this.dataGrid_Conditions_Conditions.Columns.Add(column);
 
 			column = new DataGridColumn("Identification", 450)
 			{
 				Binding = "DisplayName",
-				ShowSortArrow = false,
-				AllowSelection = false
+				ShowSortArrow = false
 			};
 			this.dataGrid_Conditions_Conditions.Columns.Add(column);
 
 			column = new DataGridColumn("", 24)
 			{
-				EditMode = EditModeType.AllCellsSynchronously,
+				EditMode = EditModeType.Editable,
 				EditStyle = EditStyleType.CheckBox,
 				HorizontalAlign = HorizontalAlignment.Center,
 				ContentHorizontalAlign = HorizontalAlignment.Center,
-				ContentVerticalAlign = VerticalAlignment.Middle
+				ContentVerticalAlign = VerticalAlignment.Center
 			};
-			column.SetBindingCheckBox("Selected");
+			column.Binding = "Selected";
 			column.UseFixedWidth = true;
-			column.AllowSelection = false;
 			this.dataGrid_Actions_Actions.Columns.Add(column);
 
 			column = new DataGridColumn("Identification", 450)
 			{
 				Binding = "DisplayName",
-				ShowSortArrow = false,
-				AllowSelection = false
+				ShowSortArrow = false
 			};
 			this.dataGrid_Actions_Actions.Columns.Add(column);
 
 			column = new DataGridColumn("", 24)
 			{
-				EditMode = EditModeType.AllCellsSynchronously,
+				EditMode = EditModeType.Editable,
 				EditStyle = EditStyleType.CheckBox,
 				HorizontalAlign = HorizontalAlignment.Center,
 				ContentHorizontalAlign = HorizontalAlignment.Center,
-				ContentVerticalAlign = VerticalAlignment.Middle
+				ContentVerticalAlign = VerticalAlignment.Center
 			};
-			column.SetBindingCheckBox("Selected");
+			column.Binding = "Selected";
 			column.UseFixedWidth = true;
-			column.AllowSelection = false;
 			this.dataGrid_Exceptions_Exceptions.Columns.Add(column);
 
 			column = new DataGridColumn("Identification", 450)
 			{
 				Binding = "DisplayName",
-				ShowSortArrow = false,
-				AllowSelection = false
+				ShowSortArrow = false
 			};
 			this.dataGrid_Exceptions_Exceptions.Columns.Add(column);
 
@@ -681,14 +664,14 @@ namespace MailClient.UI.Forms
 					data.Append(" " + Resources.UI.Forms.RuleTextAnd + " ");
 				}
 
-				data.Append(composedRule.invocation == RuleInvocation.Receive ? Resources.UI.Forms.RuleTextReceived : Resources.UI.Forms.RuleTextSent);
+				data.Append(composedRule.invocation == RuleInvocation.OnReceive ? Resources.UI.Forms.RuleTextReceived : Resources.UI.Forms.RuleTextSent);
 				data.Append(" " + Resources.UI.Forms.UsingAHrefWizardRuleUsingAccount2);
 
-				IAccount account = Program.AccountManager.GetAccountById(composedRule.usingAccountData);
+				IAccount account = GetAccountById(composedRule.usingAccountData);
 
 				if (account != null)
 				{
-					data.Append(HtmlConversion.HtmlConversion.HtmlEscape(account.Configuration.AccountName + " (" + account.Configuration.ProtocolName + ")"));
+					data.Append(WebUtility.HtmlEncode(account.Configuration.AccountName + " (" + account.ReadableAccountType + ")"));
 				}
 				else
 				{
@@ -870,7 +853,7 @@ namespace MailClient.UI.Forms
 			{
 				// Classification is shown only for receive rules. A send rule with the flag set
 				// contributes nothing to the preview.
-				if (composedRule.invocation == RuleInvocation.Receive)
+				if (composedRule.invocation == RuleInvocation.OnReceive)
 				{
 					if (doOperator)
 					{
@@ -958,7 +941,7 @@ namespace MailClient.UI.Forms
 
 			data.Replace("<br>", " ");
 
-			return HtmlConversion.HtmlConversion.MakePlainTextWithoutLinks(StringBuilderCache.GetStringAndRelease(data), appendLinks: false).Trim();
+			return Utils.Text.MakePlainText(StringBuilderCache.GetStringAndRelease(data)).Trim();
 		}
 
 		/// <summary>
@@ -970,11 +953,11 @@ namespace MailClient.UI.Forms
 		{
 			if (account != null)
 			{
-				data.AppendFormat(Resources.UI.Forms.AfterMessageHasBeen, composedRule.invocation == RuleInvocation.Receive ? Resources.UI.Forms.RuleTextReceived : Resources.UI.Forms.RuleTextSent);
+				data.AppendFormat(Resources.UI.Forms.AfterMessageHasBeen, composedRule.invocation == RuleInvocation.OnReceive ? Resources.UI.Forms.RuleTextReceived : Resources.UI.Forms.RuleTextSent);
 			}
 			else
 			{
-				data.AppendFormat(Resources.UI.Forms.AfterMessageHasBeenAHref3, composedRule.invocation == RuleInvocation.Receive ? Resources.UI.Forms.RuleTextReceived : Resources.UI.Forms.RuleTextSent);
+				data.AppendFormat(Resources.UI.Forms.AfterMessageHasBeenAHref3, composedRule.invocation == RuleInvocation.OnReceive ? Resources.UI.Forms.RuleTextReceived : Resources.UI.Forms.RuleTextSent);
 			}
 
 			wizardRule.BuildRuleConditions(composedRule, data, out bool doOperator);
@@ -992,11 +975,11 @@ namespace MailClient.UI.Forms
 
 				if (!string.IsNullOrEmpty(composedRule.moveToFolderData))
 				{
-					Folder folder = Program.AccountManager.GetFolder(composedRule.moveToFolderData);
+					Folder folder = Folder.GetFolder(composedRule.moveToFolderData);
 
 					if (folder != null)
 					{
-						data.Append(HtmlConversion.HtmlConversion.HtmlEscape(folder.DisplayName));
+						data.Append(WebUtility.HtmlEncode(folder.DisplayName));
 					}
 					else
 					{
@@ -1023,11 +1006,11 @@ namespace MailClient.UI.Forms
 
 				if (!string.IsNullOrEmpty(composedRule.moveCopyToFolderData))
 				{
-					Folder folder = Program.AccountManager.GetFolder(composedRule.moveCopyToFolderData);
+					Folder folder = Folder.GetFolder(composedRule.moveCopyToFolderData);
 
 					if (folder != null)
 					{
-						data.Append(HtmlConversion.HtmlConversion.HtmlEscape(folder.DisplayName));
+						data.Append(WebUtility.HtmlEncode(folder.DisplayName));
 					}
 					else
 					{
@@ -1149,7 +1132,7 @@ namespace MailClient.UI.Forms
 				{
 					foreach (string category in composedRule.addCategoriesData)
 					{
-						string localizedCategory = CommonOperations.LocalizeCategoryName(category);
+						string localizedCategory = LocalizeCategoryName(category);
 
 						if (localizedCategory != null)
 						{
@@ -1175,7 +1158,7 @@ namespace MailClient.UI.Forms
 				{
 					foreach (string category in composedRule.removeCategoriesData)
 					{
-						string localizedCategory = CommonOperations.LocalizeCategoryName(category);
+						string localizedCategory = LocalizeCategoryName(category);
 
 						if (localizedCategory != null)
 						{
@@ -1201,7 +1184,7 @@ namespace MailClient.UI.Forms
 				{
 					foreach (string category in composedRule.hideCategoriesData)
 					{
-						string localizedCategory = CommonOperations.LocalizeCategoryName(category);
+						string localizedCategory = LocalizeCategoryName(category);
 
 						if (localizedCategory != null)
 						{
@@ -1506,7 +1489,7 @@ namespace MailClient.UI.Forms
 				listOrKeyword = new StringBuilder(keyword);
 			}
 
-			return HtmlConversion.HtmlConversion.HtmlEscape(listOrKeyword.ToString());
+			return WebUtility.HtmlEncode(listOrKeyword.ToString());
 		}
 
 		private static string createListOrKeyword(MailClassification[] list, string keyword)
@@ -1522,7 +1505,7 @@ namespace MailClient.UI.Forms
 				listOrKeyword = keyword;
 			}
 
-			return HtmlConversion.HtmlConversion.HtmlEscape(listOrKeyword);
+			return WebUtility.HtmlEncode(listOrKeyword);
 		}
 
 		/// <summary>
@@ -1853,7 +1836,7 @@ namespace MailClient.UI.Forms
 		/// refuses, the previous row is reselected with changingDataGridIndex set, so this handler
 		/// does not run again.
 		/// </summary>
-		private void dataGrid_Templates_Templates_FocusedIndexChanged(object sender, DataGridFocusedIndexChangedEventArgs e)
+		private void dataGrid_Templates_Templates_FocusedIndexChanged(object sender, EventArgs e)
 		{
 			if (this.changingDataGridIndex)
 			{
@@ -1905,18 +1888,18 @@ namespace MailClient.UI.Forms
 							break;
 
 						case RuleTemplate.CustomReceive:
-							this.composedRule.invocation = RuleInvocation.Receive;
+							this.composedRule.invocation = RuleInvocation.OnReceive;
 							break;
 
 						case RuleTemplate.CustomSend:
-							this.composedRule.invocation = RuleInvocation.Send;
+							this.composedRule.invocation = RuleInvocation.OnSend;
 							// Send rules never carry classification, and the classification
 							// condition is removed from the list below.
 							this.composedRule.hasClassification = false;
 							break;
 					}
 
-					if (this.composedRule.invocation == RuleInvocation.Receive)
+					if (this.composedRule.invocation == RuleInvocation.OnReceive)
 					{
 						if (this.ClassificationEnabled)
 						{
@@ -2724,7 +2707,7 @@ namespace MailClient.UI.Forms
 					localRule.Name = this.composedRule.name;
 					localRule.Active = this.composedRule.active;
 					localRule.Invocation = this.composedRule.invocation;
-					localRule.Scope = this.composedRule.usingAccount ? RuleScope.Account : RuleScope.Specific;
+					localRule.Scope = this.composedRule.usingAccount ? RuleScope.SpecifiedAccount : RuleScope.AllAccounts;
 					localRule.AccountId = this.composedRule.usingAccount ? this.composedRule.usingAccountData : null;
 					localRule.Type = RuleType.FilterRule;
 					localRule.ComposeRuleXml = this.composedRule.Serialize();
@@ -2732,7 +2715,7 @@ namespace MailClient.UI.Forms
 				}
 				else
 				{
-					Program.MailFilterManager.UserRules.CreateRule(this.composedRule.name, this.composedRule.active, this.composedRule.invocation, this.composedRule.ToSieve(SieveConversionOptions.NoSpam), this.composedRule.usingAccount ? RuleScope.Account : RuleScope.Specific, this.composedRule.usingAccount ? this.composedRule.usingAccountData : null, RuleType.FilterRule, this.composedRule.Serialize(), UIRule.SieveCodeVersion);
+					Program.MailFilterManager.UserRules.CreateRule(this.composedRule.name, this.composedRule.active, this.composedRule.invocation, this.composedRule.ToSieve(SieveConversionOptions.NoSpam), this.composedRule.usingAccount ? RuleScope.SpecifiedAccount : RuleScope.AllAccounts, this.composedRule.usingAccount ? this.composedRule.usingAccountData : null, RuleType.FilterRule, this.composedRule.Serialize(), UIRule.SieveCodeVersion);
 				}
 			}
 		}
@@ -2879,7 +2862,7 @@ namespace MailClient.UI.Forms
 
 			if (composedRule.moveToFolder)
 			{
-				Folder folder = Program.AccountManager.GetFolder(composedRule.moveToFolderData);
+				Folder folder = Folder.GetFolder(composedRule.moveToFolderData);
 
 				// A folder that has no local entry or no server id cannot be targeted. The nameof
 				// value is what the caller's exception filter matches.
@@ -2893,7 +2876,7 @@ namespace MailClient.UI.Forms
 
 			if (composedRule.moveCopyToFolder)
 			{
-				Folder folder = Program.AccountManager.GetFolder(composedRule.moveCopyToFolderData);
+				Folder folder = Folder.GetFolder(composedRule.moveCopyToFolderData);
 
 				if (folder == null || folder.dataObject.UniqueId == null)
 				{
@@ -2993,24 +2976,24 @@ namespace MailClient.UI.Forms
 
 			if (composedRule.fromPeople)
 			{
-				criteria.From = string.Join('|', composedRule.fromPeopleData?.Select(a => a.StartsWith("@") ? a : MailAddress.CreateFromDisplay(new AddressWithMatchType(a).EscapedAddress).Address) ?? Array.Empty<string>());
+				criteria.From = string.Join("|", composedRule.fromPeopleData?.Select(a => a.StartsWith("@") ? a : MailAddress.CreateFromDisplay(new AddressWithMatchType(a).EscapedAddress).Address) ?? Array.Empty<string>());
 			}
 
 			if (composedRule.sentToPeople)
 			{
-				criteria.To = string.Join('|', composedRule.sentToPeopleData?.Select(a => a.StartsWith("@") ? a : MailAddress.CreateFromDisplay(new AddressWithMatchType(a).EscapedAddress).Address) ?? Array.Empty<string>());
+				criteria.To = string.Join("|", composedRule.sentToPeopleData?.Select(a => a.StartsWith("@") ? a : MailAddress.CreateFromDisplay(new AddressWithMatchType(a).EscapedAddress).Address) ?? Array.Empty<string>());
 			}
 
 			if (composedRule.wordsInSubject)
 			{
-				criteria.Subject = string.Join('|', composedRule.wordsInSubjectData ?? Array.Empty<string>());
+				criteria.Subject = string.Join("|", composedRule.wordsInSubjectData ?? Array.Empty<string>());
 			}
 
 			if (composedRule.wordsInSubjectOrBody)
 			{
 				// Subject-or-body words map to the free-text query, because the filter criteria
 				// have no separate subject-or-body field.
-				criteria.Query = string.Join('|', composedRule.wordsInSubjectOrBodyData ?? Array.Empty<string>());
+				criteria.Query = string.Join("|", composedRule.wordsInSubjectOrBodyData ?? Array.Empty<string>());
 			}
 
 			criteria.HasAttachment = composedRule.hasAttachment;
@@ -3023,7 +3006,7 @@ namespace MailClient.UI.Forms
 
 			if (composedRule.forwardToPeople)
 			{
-				action.Forward = string.Join('|', composedRule.forwardToPeopleData?.Select(a => MailAddress.CreateFromDisplay(a).Address) ?? Array.Empty<string>());
+				action.Forward = string.Join("|", composedRule.forwardToPeopleData?.Select(a => MailAddress.CreateFromDisplay(a).Address) ?? Array.Empty<string>());
 			}
 
 			if (composedRule.deleteMail)
@@ -3269,7 +3252,7 @@ namespace MailClient.UI.Forms
 
 		private void panel1_Paint(object sender, PaintEventArgs e)
 		{
-			e.Graphics.DrawControlRectangle(this.htmlEditorBrowser);
+			ControlPaint.DrawBorder(e.Graphics, Rectangle.Inflate(this.htmlEditorBrowser.Bounds, 1, 1), SystemColors.ControlDark, ButtonBorderStyle.Solid);
 		}
 
 		/// <summary>
@@ -3703,7 +3686,7 @@ namespace MailClient.UI.Forms
 			this.dataGrid_Templates_Templates.Name = "dataGrid_Templates_Templates";
 			this.dataGrid_Templates_Templates.ShowColumnHeader = false;
 			this.dataGrid_Templates_Templates.FullRowSelect = true;
-			this.dataGrid_Templates_Templates.FocusedIndexChanged += new EventHandler<DataGridFocusedIndexChangedEventArgs>(this.dataGrid_Templates_Templates_FocusedIndexChanged);
+			this.dataGrid_Templates_Templates.FocusedIndexChanged += new EventHandler<EventArgs>(this.dataGrid_Templates_Templates_FocusedIndexChanged);
 			this.dataGrid_Templates_Templates.CellDoubleClicked += new EventHandler<DataGridCellClickedEventArgs>(this.dataGrid_Templates_Templates_CellDoubleClicked);
 			//
 			// pageConditions
@@ -3730,7 +3713,7 @@ namespace MailClient.UI.Forms
 			this.dataGrid_Conditions_Conditions.AutomaticallyResizeColumnsToFit = true;
 			this.dataGrid_Conditions_Conditions.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			resources.ApplyResources(this.dataGrid_Conditions_Conditions, "dataGrid_Conditions_Conditions");
-			this.dataGrid_Conditions_Conditions.EditableMode = ControlDataGrid.EditableModeType.Always;
+			this.dataGrid_Conditions_Conditions.Editable = true;
 			this.dataGrid_Conditions_Conditions.Name = "dataGrid_Conditions_Conditions";
 			this.dataGrid_Conditions_Conditions.ShowColumnHeader = false;
 			this.dataGrid_Conditions_Conditions.FullRowSelect = true;
@@ -3760,7 +3743,7 @@ namespace MailClient.UI.Forms
 			resources.ApplyResources(this.dataGrid_Actions_Actions, "dataGrid_Actions_Actions");
 			this.dataGrid_Actions_Actions.AutomaticallyResizeColumnsToFit = true;
 			this.dataGrid_Actions_Actions.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-			this.dataGrid_Actions_Actions.EditableMode = ControlDataGrid.EditableModeType.Always;
+			this.dataGrid_Actions_Actions.Editable = true;
 			this.dataGrid_Actions_Actions.Name = "dataGrid_Actions_Actions";
 			this.dataGrid_Actions_Actions.ShowColumnHeader = false;
 			this.dataGrid_Actions_Actions.FullRowSelect = true;
@@ -3790,7 +3773,7 @@ namespace MailClient.UI.Forms
 			resources.ApplyResources(this.dataGrid_Exceptions_Exceptions, "dataGrid_Exceptions_Exceptions");
 			this.dataGrid_Exceptions_Exceptions.AutomaticallyResizeColumnsToFit = true;
 			this.dataGrid_Exceptions_Exceptions.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-			this.dataGrid_Exceptions_Exceptions.EditableMode = ControlDataGrid.EditableModeType.Always;
+			this.dataGrid_Exceptions_Exceptions.Editable = true;
 			this.dataGrid_Exceptions_Exceptions.Name = "dataGrid_Exceptions_Exceptions";
 			this.dataGrid_Exceptions_Exceptions.ShowColumnHeader = false;
 			this.dataGrid_Exceptions_Exceptions.FullRowSelect = true;
@@ -4010,7 +3993,7 @@ namespace MailClient.UI.Forms
 
 			public override string ToString()
 			{
-				return this.Account.Configuration.AccountName + " (" + this.Account.Configuration.ProtocolName + ")";
+				return this.Account.Configuration.AccountName + " (" + this.Account.ReadableAccountType + ")";
 			}
 
 			public override bool Equals(object obj)
