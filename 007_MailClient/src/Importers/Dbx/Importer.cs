@@ -189,7 +189,7 @@ namespace MailClient.Importers.Dbx
                             }
 
                             // Every imported mail is assigned to the fallback account.
-                            var mail = new MailClient.Storage.Application.Mail.MailItem(mailItem, AccountManager.Instance.FallbackMailAccount, mailItem.Type, mailItem.ReceivedDate);
+                            var mail = new MailClient.Storage.Application.Mail.MailItem(mailItem, AccountManager.Instance.FallbackMailAccount, mailItem.Type, mailItem.ReceivedDate, null, null, null);
                             mail.Flags = mailItem.Flags;
                             mailFolder.MailItems.Add(mail);
                             itemsIndex++;

@@ -4,7 +4,6 @@ using System.IO;
 
 using MailClient.Accounts;
 using System.Collections;
-using MailClient.Common.Synchronization;
 using MailClient.Mail;
 using MailClient.Storage.Query;
 using MailClient.Storage.Structure;

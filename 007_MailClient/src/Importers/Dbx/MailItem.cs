@@ -16,8 +16,8 @@ namespace MailClient.Importers.Dbx
 			{
                 // Recomputed on every read from the stored record's bits. A MailView is built each
                 // time just to count attachments.
-                int flags = (new MailView(this).Attachments.Count > 0 ? (int)MailFlags.Attachment : 0) |
-                    ((this.messageInfo.Flags & MessageInfo.MessageFlags.Read) != 0 ? (int)MailFlags.Seen : 0) |
+                int flags = (new MailView(this).Attachments.Count > 0 ? (int)MailFlags.HasAttachments : 0) |
+                    ((this.messageInfo.Flags & MessageInfo.MessageFlags.Read) != 0 ? (int)MailFlags.HasBeenRead : 0) |
                     ((this.messageInfo.Flags & MessageInfo.MessageFlags.Flagged) != 0 ? (int)MailFlags.Flagged : 0);
                 return (MailFlags)flags;
 			}
@@ -101,7 +101,7 @@ namespace MailClient.Importers.Dbx
 			// there supplies the body to parse.
 			this.messageInfo = new MessageInfo(folder.stream, offset);
 			this.message = new Message(folder.stream, this.messageInfo.MessagePtr);
-			this.realMail = new MailParser(this.message.Body);
+			this.realMail = new MailParser(new System.IO.MemoryStream(this.message.Body));
 		}
 	}
 }

@@ -107,7 +107,7 @@ namespace MailClient.Importers.Facebook
                             ContactType.Contact,
                             gender,
                             user.Birthday.HasValue ? user.Birthday.Value : DateTime.MinValue,
-                            new ContactName(String.Empty, user.FirstName, String.Empty, user.LastName, String.Empty, fullName, String.Empty, String.Empty, String.Empty),
+                            new Contact.ContactName(String.Empty, user.FirstName, String.Empty, user.LastName, String.Empty, fullName, String.Empty, String.Empty, String.Empty),
                             fullName,
                             String.Empty,
                             String.Empty,
@@ -147,7 +147,7 @@ namespace MailClient.Importers.Facebook
                         int i = 0;
                         foreach (MailAddress mailAddress in Folder.AllItems.MailItems.FindMailAddressesByDisplayName(user.Name))
                         {
-                            contact.Emails.Add(new ContactEmail(new MailAddress(mailAddress.Name, mailAddress.Address), string.Format("EMAIL_{0}", ++i), String.Empty, i == 1));
+                            contact.Emails.Add(new Contact.ContactEmail(new MailAddress(mailAddress.Name, mailAddress.Address), string.Format("EMAIL_{0}", ++i), String.Empty, i == 1));
                         }
 
                         // If no address matched the display name, the name is tried again with its
@@ -162,7 +162,7 @@ namespace MailClient.Importers.Facebook
                                 String trimmedName = String.Format("{0} {1}", parts[1], parts[0]).ToLowerInvariant();
                                 foreach (MailAddress mailAddress in Folder.AllItems.MailItems.FindMailAddressesByDisplayName(trimmedName))
                                 {
-                                    contact.Emails.Add(new ContactEmail(new MailAddress(mailAddress.Name, mailAddress.Address), string.Format("EMAIL_{0}", ++i), String.Empty, i == 1));
+                                    contact.Emails.Add(new Contact.ContactEmail(new MailAddress(mailAddress.Name, mailAddress.Address), string.Format("EMAIL_{0}", ++i), String.Empty, i == 1));
                                 }
                             }
                         }

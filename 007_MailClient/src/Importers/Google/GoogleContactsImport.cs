@@ -96,7 +96,7 @@ namespace MailClient.Importers.Google
 							ContactType.Contact,
 							Gender.Unknown,
 							DateTime.MinValue,
-							new ContactName(prefix, firstname, middlename, lastname, string.Empty, displayName, string.Empty, string.Empty, string.Empty),
+							new Contact.ContactName(prefix, firstname, middlename, lastname, string.Empty, displayName, string.Empty, string.Empty, string.Empty),
 							displayName,
 							string.Empty,
 							string.Empty,
@@ -150,7 +150,7 @@ namespace MailClient.Importers.Google
 					int index = 1;
 					foreach (global::Google.GData.Extensions.EMail email in entry.Emails)
 					{
-						composer.Emails.Add(new ContactEmail(new Mail.MailAddress(string.Empty, email.Address),string.Format("EMAIL_{0}", index), string.Empty, email.Primary));
+						composer.Emails.Add(new Contact.ContactEmail(new Mail.MailAddress(string.Empty, email.Address),string.Format("EMAIL_{0}", index), string.Empty, email.Primary));
 						index++;
 					}
 
@@ -190,7 +190,7 @@ namespace MailClient.Importers.Google
 							label = string.Format("OTHER_{0}", otherCounter);
 							otherCounter++;
 						}
-						composer.Telephones.Add(new ContactTelephone(string.Empty, telephone.Value, string.Empty, label, string.Empty, telephone.Primary));
+						composer.Telephones.Add(new Contact.ContactTelephone(string.Empty, telephone.Value, string.Empty, label, string.Empty, telephone.Primary));
 					}
 
 					// The counters are reset so that address labels start again at 1, independent
@@ -246,7 +246,7 @@ namespace MailClient.Importers.Google
 						else if (im.Protocol == "http://schemas.google.com/g/2005#JABBER") { protocol = IMType.Jabber; }
 						else { protocol = IMType.Unknown; }
 
-						var cim = new ContactIM(im.Address, protocol, im.Address, string.Empty, im.Address, null, OnlineStatus.Unknown, string.Empty, string.Empty, null);
+						var cim = new Contact.ContactIM(im.Address, protocol, im.Address, string.Empty, im.Address, null, OnlineStatus.Unknown, string.Empty, string.Empty, null);
 						cim.BoundAccount = MailClient.IM.Common.GetSuitableIMAccount(cim);
 						composer.InstantMessengers.Add(cim);
 					}

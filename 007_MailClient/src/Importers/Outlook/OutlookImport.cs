@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Deployment.Application;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -15,7 +14,6 @@ using MailClient.Importers.Outlook.ComWrappers;
 using MailClient.TimeZone;
 using MailClient.Mail;
 using MailClient.Contact;
-using MailClient.Calendar;
 using Microsoft.Win32;
 using MailClient.Storage;
 using MailClient.Storage.Application;
@@ -54,6 +52,11 @@ using OlDaysOfWeek = Microsoft.Office.Interop.Outlook.OlDaysOfWeek;
 using OlTaskStatus = Microsoft.Office.Interop.Outlook.OlTaskStatus;
 using _PropertyAccessor = Microsoft.Office.Interop.Outlook._PropertyAccessor;
 using _MailItem = Microsoft.Office.Interop.Outlook._MailItem;
+using ContactName = MailClient.Contact.ContactName;
+using ContactEmail = MailClient.Contact.ContactEmail;
+using ContactTelephone = MailClient.Contact.ContactTelephone;
+using ContactAddress = MailClient.Contact.ContactAddress;
+using ContactHomepage = MailClient.Contact.ContactHomepage;
 
 namespace MailClient.Importers.Outlook
 {
@@ -332,8 +335,7 @@ namespace MailClient.Importers.Outlook
                         // Only unexpected COM errors are sent to the error reporter; the known
                         // ones are shown to the user.
                         errormsg = string.Format(Resources.Importers.Outlook.MSOutlookThrewAnExceptionWithCode, exception.ErrorCode, System.Windows.Forms.Application.ProductName);
-                        ErrorReporter errorreporter = new ErrorReporter(exception, false);
-                        errorreporter.Report();
+                        Program.ErrorReporterFactory.Create().ReportException(exception, ErrorReporter.ReporterMode.Safe);
                         break;
                 }
 

@@ -46,7 +46,8 @@ namespace MailClient.Importers.Outlook.ComWrappers {
 		protected virtual void Dispose(bool disposing) {
 			// Clearing the field after release makes repeated Dispose calls do nothing.
 			if (comObject != null) {
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(comObject);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(comObject))
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(comObject);
 				comObject = null;
 			}
 		}
