@@ -28,6 +28,15 @@ namespace MailClient.Importers.TheBat
 			workingDirectory = Environment.ExpandEnvironmentVariables((string)registry.GetValue("Working Directory", "")); 
 			this.destinationFolder = destinationFolder;
 		}
+		/// <summary>
+		/// Imports the bases under the given working directory (where the registry has none, as
+		/// on Linux).
+		/// </summary>
+		public TheBatImport(string workingDirectory, Folder destinationFolder)
+		{
+			this.workingDirectory = workingDirectory;
+			this.destinationFolder = destinationFolder;
+		}
 		public void ImportDataWorker(object sender, DoWorkEventArgs e)
 		{
 			BackgroundWorker worker = sender as BackgroundWorker;

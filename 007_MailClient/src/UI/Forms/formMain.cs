@@ -60,6 +60,7 @@ namespace MailClient.UI.Forms
 			InitializeSearch();
 			InitializeAccounts();
 			InitializeNewItems();
+			InitializeImport();
 
 			showPane(splitMail);
 			ActivateFolders(DisplayItemType.Mail, false);
@@ -387,5 +388,7 @@ namespace MailClient.UI.Forms
 		partial void InitializeAccounts();
 
 		partial void InitializeNewItems();
+
+		partial void InitializeImport();
 	}
 }
