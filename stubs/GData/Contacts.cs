@@ -48,7 +48,7 @@ namespace Google.GData.Contacts
 
         public static string CreateGroupsUri(string user)
         {
-            return "https://www.google.com/m8/feeds/groups/" + System.Uri.EscapeDataString(user) + "/full";
+            return "https://www.google.com/m8/feeds/groups/" + System.Uri.EscapeDataString(user ?? "default") + "/full";
         }
     }
 
@@ -60,7 +60,7 @@ namespace Google.GData.Contacts
 
         public static string CreateContactsUri(string user)
         {
-            return "https://www.google.com/m8/feeds/contacts/" + System.Uri.EscapeDataString(user) + "/full";
+            return "https://www.google.com/m8/feeds/contacts/" + System.Uri.EscapeDataString(user ?? "default") + "/full";
         }
     }
 
