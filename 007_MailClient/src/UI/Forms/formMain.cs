@@ -60,6 +60,7 @@ namespace MailClient.UI.Forms
 			InitializeSearch();
 			InitializeAccounts();
 			InitializeNewItems();
+			InitializeImport();
 
 			showPane(splitMail);
 			ActivateFolders(DisplayItemType.Mail, false);
@@ -388,5 +389,7 @@ namespace MailClient.UI.Forms
 		partial void InitializeAccounts();
 
 		partial void InitializeNewItems();
+
+		partial void InitializeImport();
 	}
 }
