@@ -19,7 +19,7 @@ using Microsoft.ConsultingServices.HtmlEditor;
 
 namespace MailClient.Tests.Shell
 {
-    using HtmlEditorControl = Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl;
+	using HtmlEditorControl = Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl;
 	/// <summary>
 	/// The program started through Program.Main with a temporary profile, in an application
 	/// domain of its own: the profile's settings, database and accounts are statics of the

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MailClient.Tests.Shell
 {
-    using HtmlEditorControl = Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl;
+	using HtmlEditorControl = Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl;
 	/// <summary>
 	/// The rules the start and the compose window rest on: what a command line asks for, and the
 	/// body editor's way between HTML and text.

@@ -16,7 +16,7 @@ using Attachment = MailClient.Mail.Attachment;
 
 namespace MailClient.UI.Forms
 {
-    using HtmlEditorControl = Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl;
+	using HtmlEditorControl = Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl;
 	/// <summary>
 	/// The window a message is written in: the account it goes from, its recipients (To, Cc),
 	/// subject, text and attached files. Send puts the message into the Outbox of the account and

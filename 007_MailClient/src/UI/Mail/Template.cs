@@ -7,7 +7,7 @@ using MailClient.Utils;
 
 namespace MailClient.UI.Mail
 {
-    using HtmlEditorControl = Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl;
+	using HtmlEditorControl = Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl;
 	/// <summary>
 	/// Message formatting template stored in the database.
 	/// </summary>
