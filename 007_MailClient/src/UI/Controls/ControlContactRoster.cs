@@ -48,7 +48,7 @@ namespace MailClient.UI.Controls
             status.DisplayMode = DataGridColumn.DisplayModeType.ImageOnly;
             status.UseFixedWidth = true;
             status.FixedWidth = 20;
-            status.SetBindingImage(null);
+            status.SetBindingImage((string)null);
             DataGridColumn name = new DataGridColumn("Name", String.Empty, 150);
             name.Binding = "Caption";
             dataGrid.Columns.Add(status);

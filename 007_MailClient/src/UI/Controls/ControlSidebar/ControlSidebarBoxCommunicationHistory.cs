@@ -15,6 +15,7 @@ using MailClient.Storage.Application.Mail;
 using MailClient.Storage.Application.Contact;
 using MailClient.UI.History;
 using MailClient.Mail;
+using MailClient.UI.Mail;
 using MailClient.Collections;
 using MailClient.UI.DragDropData;
 using System.Threading;
