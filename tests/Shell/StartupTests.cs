@@ -29,7 +29,7 @@ namespace MailClient.Tests.Shell
 		[Fact]
 		public void TheBodyEditorShowsHtmlAsTextAndGivesItsTextBackAsHtml()
 		{
-			using (HtmlEditorControl editor = new HtmlEditorControl())
+			using (var editor = new Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl())
 			{
 				editor.InnerHtml = "<html><head><title>T</title><style>p { color: red }</style></head>\r\n<body><p>One &amp;\r\n  two</p><div>three<br>four</div></body></html>";
 				Assert.Equal("One & two\r\nthree\r\nfour", editor.InnerText);
