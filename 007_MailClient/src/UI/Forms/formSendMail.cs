@@ -50,7 +50,7 @@ namespace MailClient.UI.Forms
 		private TextBox textCc;
 		private TextBox textSubject;
 		private ListBox listAttachments;
-		private HtmlEditorControl editor;
+		private Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl editor;
 
 		private readonly List<ComposedAttachment> attachments = new List<ComposedAttachment>();
 
@@ -98,7 +98,7 @@ namespace MailClient.UI.Forms
 			this.textCc = new TextBox();
 			this.textSubject = new TextBox();
 			this.listAttachments = new ListBox();
-			this.editor = new HtmlEditorControl();
+			this.editor = new Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl();
 			TableLayoutPanel fields = new TableLayoutPanel();
 
 			this.SuspendLayout();
