@@ -4,7 +4,6 @@ using Xunit;
 
 namespace MailClient.Tests.Shell
 {
-	using HtmlEditorControl = Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl;
 	/// <summary>
 	/// The rules the start and the compose window rest on: what a command line asks for, and the
 	/// body editor's way between HTML and text.
@@ -30,7 +29,7 @@ namespace MailClient.Tests.Shell
 		[Fact]
 		public void TheBodyEditorShowsHtmlAsTextAndGivesItsTextBackAsHtml()
 		{
-			using (HtmlEditorControl editor = new HtmlEditorControl())
+			using (var editor = new Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl())
 			{
 				editor.InnerHtml = "<html><head><title>T</title><style>p { color: red }</style></head>\r\n<body><p>One &amp;\r\n  two</p><div>three<br>four</div></body></html>";
 				Assert.Equal("One & two\r\nthree\r\nfour", editor.InnerText);

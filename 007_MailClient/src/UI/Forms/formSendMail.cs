@@ -16,7 +16,6 @@ using Attachment = MailClient.Mail.Attachment;
 
 namespace MailClient.UI.Forms
 {
-	using HtmlEditorControl = Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl;
 	/// <summary>
 	/// The window a message is written in: the account it goes from, its recipients (To, Cc),
 	/// subject, text and attached files. Send puts the message into the Outbox of the account and
@@ -51,7 +50,7 @@ namespace MailClient.UI.Forms
 		private TextBox textCc;
 		private TextBox textSubject;
 		private ListBox listAttachments;
-		private HtmlEditorControl editor;
+		private Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl editor;
 
 		private readonly List<ComposedAttachment> attachments = new List<ComposedAttachment>();
 
@@ -99,7 +98,7 @@ namespace MailClient.UI.Forms
 			this.textCc = new TextBox();
 			this.textSubject = new TextBox();
 			this.listAttachments = new ListBox();
-			this.editor = new HtmlEditorControl();
+			this.editor = new Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl();
 			TableLayoutPanel fields = new TableLayoutPanel();
 
 			this.SuspendLayout();
