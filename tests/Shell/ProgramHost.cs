@@ -19,7 +19,6 @@ using Microsoft.ConsultingServices.HtmlEditor;
 
 namespace MailClient.Tests.Shell
 {
-	using HtmlEditorControl = Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl;
 	/// <summary>
 	/// The program started through Program.Main with a temporary profile, in an application
 	/// domain of its own: the profile's settings, database and accounts are statics of the
@@ -210,7 +209,7 @@ namespace MailClient.Tests.Shell
 				}
 				compose.Controls.Find("textTo", true)[0].Text = to;
 				compose.Controls.Find("textSubject", true)[0].Text = subject;
-				((HtmlEditorControl)compose.Controls.Find("editor", true)[0]).InnerText = text;
+				((Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl)compose.Controls.Find("editor", true)[0]).InnerText = text;
 				((ToolStrip)compose.Controls.Find("toolStrip", true)[0]).Items["buttonSend"].PerformClick();
 				return 0;
 			});

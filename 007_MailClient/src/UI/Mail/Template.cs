@@ -7,7 +7,6 @@ using MailClient.Utils;
 
 namespace MailClient.UI.Mail
 {
-	using HtmlEditorControl = Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl;
 	/// <summary>
 	/// Message formatting template stored in the database.
 	/// </summary>
@@ -240,7 +239,7 @@ namespace MailClient.UI.Mail
 			return this.name;
 		}
 
-		public void Apply(HtmlEditorControl editor)
+		public void Apply(Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl editor)
 		{
 			if (this.useBackground)
 			{
