@@ -29,6 +29,8 @@ namespace MailClient.Accounts
 		private AccountManager()
 		{
 			localAccounts = new AccountCollection();
+			if (localAccounts.GetAccountById(LocalAccountId) == null)
+				localAccounts.Add(new MailAccountConfiguration("Local", string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, false, true).Account);
 		}
 
 		/// <summary>
@@ -38,25 +40,28 @@ namespace MailClient.Accounts
 		{
 			get
 			{
+				AccountManager manager;
+				bool created = false;
 				lock (instanceLock)
 				{
 					if (instance == null)
 					{
-						// Loading accounts creates folders, which look their account up here, so
-						// the instance is published before the accounts are loaded.
 						instance = new AccountManager();
-						instance.LoadAccounts();
+						created = true;
 					}
-					return instance;
+					manager = instance;
 				}
+				// Loading accounts creates folders and starts their work, which look their account
+				// up here (also from other threads), so the accounts are loaded once the instance
+				// is published and outside the lock.
+				if (created)
+					manager.LoadAccounts();
+				return manager;
 			}
 		}
 
 		private void LoadAccounts()
 		{
-			if (localAccounts.GetAccountById(LocalAccountId) == null)
-				localAccounts.Add(new MailAccountConfiguration("Local", string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, false, true).Account);
-
 			foreach (IAccount account in localAccounts)
 			{
 				if (((AccountConfiguration)account.Configuration).Id != LocalAccountId)
