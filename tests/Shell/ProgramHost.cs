@@ -209,7 +209,7 @@ namespace MailClient.Tests.Shell
 				}
 				compose.Controls.Find("textTo", true)[0].Text = to;
 				compose.Controls.Find("textSubject", true)[0].Text = subject;
-				((HtmlEditorControl)compose.Controls.Find("editor", true)[0]).InnerText = text;
+				((Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl)compose.Controls.Find("editor", true)[0]).InnerText = text;
 				((ToolStrip)compose.Controls.Find("toolStrip", true)[0]).Items["buttonSend"].PerformClick();
 				return 0;
 			});

@@ -239,7 +239,7 @@ namespace MailClient.UI.Mail
 			return this.name;
 		}
 
-		public void Apply(HtmlEditorControl editor)
+		public void Apply(Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl editor)
 		{
 			if (this.useBackground)
 			{
