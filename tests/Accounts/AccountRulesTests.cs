@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows.Forms;
 using MailClient.Accounts;
 using MailClient.Accounts.AutoDiscover;
+using MailClient.Imap;
 using MailClient.Mail;
 using MailClient.Pop3;
 using MailClient.Smtp;
@@ -86,8 +87,8 @@ namespace MailClient.Tests.Accounts
 			IBindingAccount identity;
 			XmlProvider.ProtocolXml[] protocols =
 			{
-				new XmlProvider.ProtocolXml { Type = "IMAP", Server = "imap.isp.test" },
 				new XmlProvider.ProtocolXml { Type = "pop3", Server = "pop.isp.test", LoginName = "login" },
+				new XmlProvider.ProtocolXml { Type = "IMAP", Server = "imap.isp.test", SSL = "off" },
 				new XmlProvider.ProtocolXml { Type = "SMTP", Server = "smtp.isp.test", Encryption = "TLS", SSL = "on", AuthRequired = "off" },
 			};
 			Assert.Equal(AutoDiscoverStatus.OK, XmlProvider.TryCreateAccount(null, protocols, new MailAddress("Jo", "jo@isp.test"), null, out identity));
@@ -104,7 +105,13 @@ namespace MailClient.Tests.Accounts
 			Assert.Equal(TlsType.UseTlsAlways, smtp.SSL);
 			Assert.Equal(CredentialsModelTypes.Anonymous, smtp.AccountCredentialsModel);
 
-			Assert.Equal(AutoDiscoverStatus.NotSupported, XmlProvider.TryCreateAccount(null, new[] { protocols[0], protocols[2] },
+			Assert.Equal(AutoDiscoverStatus.OK, XmlProvider.TryCreateAccount(null, new[] { protocols[1], protocols[2] },
+				new MailAddress("jo@isp.test"), null, out identity));
+			IImapAccountConfiguration imap = ((ImapAccount)((MailAccount)identity).MailConfiguration.PrimarySynchronizableAccount).IMAPConfiguration;
+			Assert.Equal(143, imap.Port);
+			Assert.Equal(TlsType.NoTls, imap.SSL);
+
+			Assert.Equal(AutoDiscoverStatus.NotSupported, XmlProvider.TryCreateAccount(null, new[] { protocols[2] },
 				new MailAddress("jo@isp.test"), null, out identity));
 		}
 

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Xml.Serialization;
 using MailClient.Mail;
+using MailClient.Imap.Db;
 using MailClient.Pop3.Db;
 using MailClient.Smtp.Db;
 
@@ -14,8 +15,8 @@ namespace MailClient.Accounts.AutoDiscover
 	public abstract class XmlProvider : Provider
 	{
 		/// <summary>
-		/// Creates a mail account from the protocol settings: the first POP3 protocol receives and
-		/// the first SMTP protocol sends, both with the mail account's credentials.
+		/// Creates a mail account from the protocol settings: the first POP3 or IMAP protocol
+		/// receives and the first SMTP protocol sends, both with the mail account's credentials.
 		/// </summary>
 		/// <param name="displayName">The user's name, or null to take the one of the address.</param>
 		/// <returns>OK, or NotSupported when no protocol can receive mail.</returns>
@@ -30,7 +31,7 @@ namespace MailClient.Accounts.AutoDiscover
 			foreach (ProtocolXml protocol in protocols)
 			{
 				string type = (protocol.Type ?? string.Empty).Trim().ToUpperInvariant();
-				if (receive == null && type == "POP3")
+				if (receive == null && (type == "POP3" || type == "IMAP"))
 					receive = protocol;
 				else if (send == null && type == "SMTP")
 					send = protocol;
@@ -48,10 +49,16 @@ namespace MailClient.Accounts.AutoDiscover
 				userName, password, !string.IsNullOrEmpty(password), true);
 			MailAccount account = (MailAccount)mailConfiguration.Account;
 
-			Pop3AccountConfiguration pop3Configuration = new Pop3AccountConfiguration(receive.Server, string.Empty, string.Empty, false, true,
-				receive.Server, receive.GetPort(110, 995), receive.GetTlsType(),
-				CredentialsModelTypes.UseBindingAccount, true, -1, false, new NotificationSettingCollection());
-			mailConfiguration.AddAccount((IBindableAccount)pop3Configuration.Account);
+			AccountConfiguration receiveConfiguration;
+			if (receive.Type.Trim().ToUpperInvariant() == "IMAP")
+				receiveConfiguration = new ImapAccountConfiguration(receive.Server, string.Empty, string.Empty, false, true,
+					receive.Server, receive.GetPort(143, 993), receive.GetTlsType(),
+					CredentialsModelTypes.UseBindingAccount, new NotificationSettingCollection());
+			else
+				receiveConfiguration = new Pop3AccountConfiguration(receive.Server, string.Empty, string.Empty, false, true,
+					receive.Server, receive.GetPort(110, 995), receive.GetTlsType(),
+					CredentialsModelTypes.UseBindingAccount, true, -1, false, new NotificationSettingCollection());
+			mailConfiguration.AddAccount((IBindableAccount)receiveConfiguration.Account);
 
 			if (send != null)
 			{
