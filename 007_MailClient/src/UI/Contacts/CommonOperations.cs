@@ -14,6 +14,19 @@ namespace MailClient.UI.Contacts
     /// </summary>
     public static class CommonOperations
     {
+        /// <summary>
+        /// Binds each instant messenger of a contact that has no account yet to the IM account it
+        /// is best reached through.
+        /// </summary>
+        public static void UpdateIMBoundAccount(IContact contact)
+        {
+            foreach (IContactIM im in contact.InstantMessengers)
+            {
+                if (im.BoundAccount == null)
+                    im.BoundAccount = MailClient.IM.Common.GetSuitableIMAccount(im);
+            }
+        }
+
         public static void SaveAs(IContact contact)
         {
             ItemFileOperations.SaveAs(contact, fileName, content);
