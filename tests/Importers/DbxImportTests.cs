@@ -41,7 +41,7 @@ namespace MailClient.Tests.Importers
 
             ImportRun.Run(importer);
 
-            Folder inbox = ImportRun.Sub(ImportRun.Sub(Folder.TopFolder, "Local Folders"), "Inbox");
+            Folder inbox = Local.Account.GetSpecialFolder(SpecialFolderType.Inbox);
             MailItem mail = inbox.MailItems.Single();
             Assert.Equal("Welcome", mail.Envelope.Subject);
             Assert.Equal(MailType.Received, mail.Type);

@@ -130,12 +130,14 @@ namespace MailClient.Importers.Dbx
             else if (path == "Local Folders/Sent Items/")
                 path = "Local Folders/Sent/";
 
-            Folder EMFolder = Folder.TopFolder;
+            // "Local Folders" (where every path starts) is the local account's folder.
+            Folder EMFolder = AccountManager.Instance.DefaultLocalAccount.AccountFolder;
+            path = path.Substring(path.IndexOf('/') + 1);
             while (path.Length > 0)
             {
                 int p = path.IndexOf('/');
-                // InternalPath must end with '/'. Each pass takes one segment, so "Local
-                // Folders/Inbox/" yields "Local Folders" and then "Inbox", leaving path empty.
+                // InternalPath must end with '/'. Each pass takes one segment, so "Inbox/Sub/"
+                // yields "Inbox" and then "Sub", leaving path empty.
                 string name = path.Substring(0, p);
                 path = path.Substring(p + 1);
                 Folder foundFolder = null;
