@@ -80,6 +80,30 @@ namespace MailClient.UI.Schedule
             }
         }
 
+        /// <summary>
+        /// Pastes as above onto a day: each pasted item (the copy, or the cut item itself) keeps
+        /// its time of day and length and starts on that day. A series keeps the days of its rule.
+        /// </summary>
+        public static void PasteFromClipboard<TItem>(Folder targetFolder, DateTime date) where TItem : IScheduleObject
+        {
+            ItemFileOperations.ClipboardItems<TItem> clipboardItems = ItemFileOperations.GetClipboardItems<TItem>();
+            if (clipboardItems == null || clipboardItems.Items.Count == 0)
+            {
+                return;
+            }
+
+            HashSet<TItem> before = new HashSet<TItem>(targetFolder.GetItems<TItem>());
+            PasteFromClipboard<TItem>(targetFolder);
+            foreach (TItem item in clipboardItems.Cut ? clipboardItems.Items : new List<TItem>(targetFolder.GetItems<TItem>()).FindAll(i => !before.Contains(i)))
+            {
+                if (item.Type != RecurringItemType.Recurring)
+                {
+                    DateTime start = date.Date + item.StartLocal.TimeOfDay;
+                    ((dynamic)item).SetStartAndEndLocal(start, start + (item.EndLocal - item.StartLocal));
+                }
+            }
+        }
+
         private static string fileName<TItem>(TItem item) where TItem : IScheduleObject
         {
             return item.Summary + ".ics";
