@@ -10,6 +10,7 @@ using MailClient.Schedule.Recurrence;
 using MailClient.Storage.Application;
 using MailClient.Storage.Application.Event;
 using MailClient.Storage.Data;
+using Folder = MailClient.Storage.Application.Folder;
 using MailClient.UI.Controls;
 using MailClient.UI.Forms;
 using Xunit;
@@ -32,6 +33,9 @@ namespace MailClient.Tests.CalendarViews
 
         public CalendarJobsTests()
         {
+            calendarFolder = CalendarFolder();
+            // As the start does: the storage's notifications reach the views through it.
+            MailClient.UI.Marshaling.Initialize();
             host = new Form();
             host.ClientSize = new Size(900, 640);
             panel = new controlCalendarPanel();
@@ -41,7 +45,6 @@ namespace MailClient.Tests.CalendarViews
             Application.DoEvents();
 
             calendar = panel.ControlCalendar;
-            calendarFolder = CalendarFolder();
             SearchFolder search = new SearchFolder(FolderType.Event);
             search.AddMonitoredFolder(calendarFolder);
             search.ActiveFolder = calendarFolder;

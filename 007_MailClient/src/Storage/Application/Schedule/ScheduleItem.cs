@@ -97,7 +97,7 @@ namespace MailClient.Storage.Application.Schedule
         {
             parentItem = null;
 
-            dataObject = new ScheduleRepositoryItem(0, 0, RecurringItemType.Single, null,
+            dataObject = new ScheduleRepositoryItem(0, 0, RecurringItemType.Single, new RepositoryRecurrenceRule(new RecurrenceRuleComposer(null)),
                 DateTime.MinValue, //created
                 DateTime.MinValue, //start
                 DateTime.MinValue, //startUtc
@@ -138,6 +138,9 @@ namespace MailClient.Storage.Application.Schedule
                 0, //ConversationTreeId
                 0 //TreeLastModified
                 );
+
+            recurrence = new ScheduleRecurrenceRule<TItem>(this);
+            recurrence.BoundariesChanged += recurrence_BoundariesChanged;
         }
 
         /// <summary>
