@@ -85,13 +85,13 @@ namespace MailClient.Tests.CalDav
 		/// </summary>
 		public static void Synchronize(Folder folder)
 		{
-			using (ManualResetEvent done = new ManualResetEvent(false))
-			{
-				CompletionEventArgs result = null;
-				folder.EventItems.Synchronize(e => { result = e; done.Set(); });
-				if (!done.WaitOne(60000)) throw new TimeoutException("synchronization of " + folder.Path);
-				if (result.Exception != null) throw new Exception("synchronization failed", result.Exception);
-			}
+			// Not disposed: a synchronization that outlasts the wait still completes (aborted, when
+			// the account goes offline) and sets it.
+			ManualResetEvent done = new ManualResetEvent(false);
+			CompletionEventArgs result = null;
+			folder.EventItems.Synchronize(e => { result = e; done.Set(); });
+			if (!done.WaitOne(60000)) throw new TimeoutException("synchronization of " + folder.Path);
+			if (result.Exception != null) throw new Exception("synchronization failed", result.Exception);
 		}
 
 		/// <summary>

@@ -606,6 +606,8 @@ namespace MailClient.Schedule
 			Calendar c;
 
 			c = new Calendar();
+			// The source's own PRODID and VERSION are copied below; two VERSIONs are refused.
+			c.Properties.Clear();
 
 			// Add properties except METHOD. METHOD property is for iTIP purposes and has no use here.
 			foreach (IProperty property in calendar.Properties) {
