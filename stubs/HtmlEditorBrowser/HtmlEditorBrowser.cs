@@ -10,7 +10,7 @@ using System.Text;
 using System.Windows.Forms;
 using Xilium.CefGlue.WindowsForms;
 
-namespace HtmlEditorControl
+namespace Microsoft.ConsultingServices.HtmlEditor
 {
 	public class HtmlEditorBrowser : Control
 	{

@@ -9,7 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Google.Apis.Kiota.Gmail.Models;
-using HtmlEditorControl;
+using Microsoft.ConsultingServices.HtmlEditor;
 using MailClient.Accounts;
 using MailClient.Accounts.Rules;
 using MailClient.Collections;
