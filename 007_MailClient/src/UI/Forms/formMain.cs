@@ -60,6 +60,7 @@ namespace MailClient.UI.Forms
 			InitializeSearch();
 			InitializeAccounts();
 			InitializeNewItems();
+			InitializeImport();
 
 			showPane(splitMail);
 			ActivateFolders(DisplayItemType.Mail, false);
@@ -98,6 +99,7 @@ namespace MailClient.UI.Forms
 			this.menuItem_DataAccounts = new ToolStripMenuItem("&Accounts");
 			this.menuItem_DataAccounts.Name = "menuItem_DataAccounts";
 			menuItem_Tools.DropDownItems.Add(this.menuItem_DataAccounts);
+			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Options...", null, delegate { using (formSettings form = new formSettings(0)) form.ShowDialog(this); }));
 
 			ToolStripMenuItem menuItem_Go = new ToolStripMenuItem("&Go");
 			menuItem_Go.Name = "menuItem_Go";
@@ -387,5 +389,7 @@ namespace MailClient.UI.Forms
 		partial void InitializeAccounts();
 
 		partial void InitializeNewItems();
+
+		partial void InitializeImport();
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MailClient.Storage;
-using MailClient.Application;
 using MailClient.Contact;
 using MailClient.Resources;
 using System.Drawing;
@@ -14,6 +13,15 @@ namespace MailClient.UI.History.Provider.Modules
 	/// </summary>
 	public class SkypeChatProvider : BaseHistoryProvider<CommunicationHistoryItem>
 	{
+		/// <summary>
+		/// One provider for all Skype names of the owner; none when it has no Skype name.
+		/// </summary>
+		public static IEnumerable<BaseHistoryProvider> GetProviders(HistoryOwner owner)
+		{
+			if (owner.SkypeNames.Count > 0)
+				yield return new SkypeChatProvider { Owner = owner };
+		}
+
 		/// <summary>
 		/// Loads the history items.
 		/// </summary>
