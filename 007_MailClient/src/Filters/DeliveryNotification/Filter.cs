@@ -56,9 +56,10 @@ namespace MailClient.Filters.DeliveryNotification
 
 					string MessageId = data ["original-message-id"];
 
+					// The field names the message as "<id>"; messages are stored by the id alone.
 					if (MessageId != null)
 					{
-						foreach (MailItem item in Folder.AllItems.CreateFilteredFolder (new QueryDefinition (new FieldQuery ("messageId", MessageId))).MailItems)
+						foreach (MailItem item in Folder.AllItems.CreateFilteredFolder (new QueryDefinition (new FieldQuery ("messageId", MessageId.Trim ().Trim ('<', '>')))).MailItems)
 						{
 							item.Flags |= MailFlags.Delivered;
 						}

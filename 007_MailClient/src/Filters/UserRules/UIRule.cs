@@ -53,6 +53,11 @@ namespace MailClient.Filters.UserRules
         public bool hasCategory;
         public string[] hasCategoryData;
         public bool hasClassification;
+        /// <summary>
+        /// Not written to the rule XML: classification is not part of this build and has no
+        /// classes to write.
+        /// </summary>
+        [XmlIgnore]
         public MailClassification[] hasClassificationData;
         public bool isInvitation;
         public bool isImportant;
