@@ -410,7 +410,7 @@ public class RealPosition : Component, IExtenderProvider, ISupportInitialize
                 Settings.Settings settings = Program.Settings;
 
                 // A missing RestoreToMaximize reads as false, giving flags 0.
-                placement.flags = settings.GetDynamicKeyBoolValue(prefix + "RestoreToMaximize") ? WinApi.WPF_RESTORETOMAXIMIZED : 0;
+                placement.flags = settings.GetDynamicKeyBoolValue(prefix + "RestoreToMaximize") ? WinApi.Win32.WPF_RESTORETOMAXIMIZED : 0;
 
                 // The saved whole-window size is applied to form.Size only on the doNotSet path.
                 // The screen is chosen from the current location combined with the saved size.
@@ -646,10 +646,10 @@ public class RealPosition : Component, IExtenderProvider, ISupportInitialize
                 }
                 else
                 {
-                    settings.SetDynamicKeyIntValue(prefix + "Left", placement.rcNormalPosition.left + offset.Width);
-                    settings.SetDynamicKeyIntValue(prefix + "Top", placement.rcNormalPosition.top + offset.Height);
-                    settings.SetDynamicKeyIntValue(prefix + "Right", placement.rcNormalPosition.right + offset.Width);
-                    settings.SetDynamicKeyIntValue(prefix + "Bottom", placement.rcNormalPosition.bottom + offset.Height);
+                    settings.SetDynamicKeyIntValue(prefix + "Left", placement.rcNormalPosition.Left + offset.Width);
+                    settings.SetDynamicKeyIntValue(prefix + "Top", placement.rcNormalPosition.Top + offset.Height);
+                    settings.SetDynamicKeyIntValue(prefix + "Right", placement.rcNormalPosition.Right + offset.Width);
+                    settings.SetDynamicKeyIntValue(prefix + "Bottom", placement.rcNormalPosition.Bottom + offset.Height);
                 }
 
                 settings.SetDynamicKeyIntValue(prefix + "WindowStateNative", placement.showCmd);
@@ -683,8 +683,8 @@ public class RealPosition : Component, IExtenderProvider, ISupportInitialize
                 form.WindowState = FormWindowState.Minimized;
             }
 
-            int targetWidth = placement.rcNormalPosition.right - placement.rcNormalPosition.left;
-            int targetHeight = placement.rcNormalPosition.bottom - placement.rcNormalPosition.top;
+            int targetWidth = placement.rcNormalPosition.Right - placement.rcNormalPosition.Left;
+            int targetHeight = placement.rcNormalPosition.Bottom - placement.rcNormalPosition.Top;
 
             if (restoredBoundsSizeScaledForDpi && form.IsHandleCreated && OperatingSystem.IsWindows()
                 && (placement.showCmd == (int)WinApi.ShowWindowState.NORMAL || placement.showCmd == (int)WinApi.ShowWindowState.SHOWNOACTIVATE))
@@ -706,7 +706,7 @@ public class RealPosition : Component, IExtenderProvider, ISupportInitialize
                 targetHeight = (int)Math.Round((double)(targetHeight * ratio));
             }
 
-            form.SetBounds(placement.rcNormalPosition.left, placement.rcNormalPosition.top, targetWidth, targetHeight, BoundsSpecified.All);
+            form.SetBounds(placement.rcNormalPosition.Left, placement.rcNormalPosition.Top, targetWidth, targetHeight, BoundsSpecified.All);
             if (restoredBoundsSizeScaledForDpi && form is DPIScalableForm scalableForm)
             {
                 // The stored size was already scaled for DPI, so the first-show (load-time)
