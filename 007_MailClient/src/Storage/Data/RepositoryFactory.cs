@@ -5,7 +5,7 @@ namespace MailClient.Storage.Data
     /// <summary>
     /// Фабрика хранилищ.
     /// </summary>
-    class RepositoryFactory
+    public class RepositoryFactory
     {
         /// <summary>
         /// Компрессор базы данных.

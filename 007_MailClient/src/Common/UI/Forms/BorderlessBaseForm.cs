@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace MailClient.Common.UI.Forms
@@ -7,7 +8,7 @@ namespace MailClient.Common.UI.Forms
     /// The base of the program's own dialogs: a BorderlessForm that can be brought back to the
     /// front.
     /// </summary>
-    public class BorderlessBaseForm : BorderlessForm
+    public class BorderlessBaseForm : BorderlessForm, ISupportInitialize
     {
         /// <summary>
         /// Shows the window again at its normal size and activates it.
@@ -20,6 +21,18 @@ namespace MailClient.Common.UI.Forms
             }
             Show();
             Activate();
+        }
+
+        /// <summary>
+        /// The designer code of the dialogs brackets its work with BeginInit and EndInit; the
+        /// form has nothing to put off until the end.
+        /// </summary>
+        void ISupportInitialize.BeginInit()
+        {
+        }
+
+        void ISupportInitialize.EndInit()
+        {
         }
     }
 }
