@@ -5,7 +5,7 @@ namespace MailClient.Storage.Data
     /// <summary>
     /// Фабрика хранилищ.
     /// </summary>
-    public class RepositoryFactory
+    class RepositoryFactory
     {
         /// <summary>
         /// Компрессор базы данных.
