@@ -1374,7 +1374,7 @@ namespace MailClient.UI.Controls
 
 						if (!found)
 						{
-							cardsContact.Emails.Add(new ContactEmail(mails[0].Envelope.From.Address, "Email", string.Empty, false));
+							cardsContact.Emails.Add(new MailClient.Contact.ContactEmail((MailClient.Mail.MailAddress)mails[0].Envelope.From.Address, "Email", string.Empty, false));
 						}
 					}
 				}

@@ -101,14 +101,14 @@ namespace MailClient.UI.Controls
                 {
                     case "Contact Icon":
                         {
-                            result.Image = Properties.Resources.contact;
+                            result.Image = Properties.Resources.contact.ToBitmap();
                             result.DisplayMode = DataGridColumn.DisplayModeType.ImageOnly;
                             result.HorizontalAlign = HorizontalAlignment.Center;
                             result.ContentHorizontalAlign = HorizontalAlignment.Center;
 
                             Dictionary<object, Bitmap> imageBindings = new Dictionary<object, Bitmap>();
-                            imageBindings.Add(ContactType.Contact, Properties.Resources.contact);
-                            imageBindings.Add(ContactType.Organization, Properties.Resources.contact);
+                            imageBindings.Add(ContactType.Contact, Properties.Resources.contact.ToBitmap());
+                            imageBindings.Add(ContactType.Organization, Properties.Resources.contact.ToBitmap());
                             imageBindings.Add(ContactType.DistributionList, Properties.Resources.distribution_list);
 
                             // The icon is chosen from the contact's Type. Contact and Organization
@@ -1361,7 +1361,7 @@ namespace MailClient.UI.Controls
                     // Only a single contact held in the root folder of a Jabber account is treated
                     // as an IM contact to pair. Any other dragged set, including a single ordinary
                     // contact, goes to the move or copy branch below.
-                    if (contacts.Count == 1 && contacts[0].Folder.Type.Has(FolderType.Root) && contacts[0].Folder.Account is JabberAccount)
+                    if (contacts.Count == 1 && contacts[0].Folder.Type.HasFlag(FolderType.Root) && contacts[0].Folder.Account is JabberAccount)
                     {
                         // The drop point arrives in screen coordinates and is converted to client
                         // coordinates before hit-testing the grid. A drop on empty space yields
@@ -1497,7 +1497,7 @@ namespace MailClient.UI.Controls
                                 }
                             }
 
-                            if (!exists) target.Emails.Add(new ContactEmail(mails[0].Envelope.From.Address, ContactEmail.Email, String.Empty, false));
+                            if (!exists) target.Emails.Add(new MailClient.Contact.ContactEmail((MailClient.Mail.MailAddress)mails[0].Envelope.From.Address, "Email", String.Empty, false));
                         }
                     }
                 }

@@ -24,7 +24,6 @@ using MailClient.Schedule.Recurrence;
 using MailClient.Schedule.Task;
 using MailClient;
 using MailClient.UI.Forms.PrintingForms;
-using Message = MailClient.Storage.Application.Message;
 using System.IO;
 using MailClient.Collections;
 using CheckBoxState = System.Windows.Forms.VisualStyles.CheckBoxState;

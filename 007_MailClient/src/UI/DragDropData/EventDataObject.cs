@@ -65,7 +65,7 @@ namespace MailClient.UI.DragDropData
 
 					using (Stream output = new FileStream(path, FileMode.Create))
 					{
-						Calendar calendar = events[i].UpdatedCalendar;
+						Calendar calendar = events[i].Calendar;
 						calendar.GetFirstScheduleComponent().CreateUid();
 						using (Stream input = new MemoryStream(Encoding.UTF8.GetBytes(calendar.Compose())))
 						{

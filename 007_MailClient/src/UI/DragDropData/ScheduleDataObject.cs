@@ -7,6 +7,7 @@ using MailClient.iCalendar;
 using System.IO;
 using MailClient.Utils;
 using System.Windows.Forms;
+using MailClient.Resources;
 using MailClient.Resources.UI;
 
 namespace MailClient.UI.DragDropData {
@@ -72,7 +73,7 @@ namespace MailClient.UI.DragDropData {
                         using (Stream inputStream = new MemoryStream(Encoding.UTF8.GetBytes(calendar.Compose()))) {
                             // A false return from CopyStream marks the work as cancelled; the loop
                             // still moves on to the next item.
-                            e.Cancel = !inputStream.CopyStream(outputStream, worker);
+                            e.Cancel = !MailClient.Utils.Utils.CopyStream(inputStream, outputStream, worker);
                         }
                     }
                 }

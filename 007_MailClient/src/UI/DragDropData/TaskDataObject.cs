@@ -69,7 +69,7 @@ namespace MailClient.UI.DragDropData
 
 					using (Stream output = new FileStream(path, FileMode.Create))
 					{
-						Calendar calendar = tasks[i].UpdatedCalendar;
+						Calendar calendar = tasks[i].Calendar;
 						// A UID is created on the first schedule component before composing, so
 						// every saved file carries an identifier.
 						calendar.GetFirstScheduleComponent().CreateUid();

@@ -66,7 +66,7 @@ namespace MailClient.UI.Mail
 
 				return content;
 			} else {
-				return new MimePart(null);
+				return new MimePart((System.IO.Stream)null);
 			}
 		}
 	}
