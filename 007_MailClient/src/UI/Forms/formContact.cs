@@ -10,9 +10,9 @@ namespace MailClient.UI.Forms
 {
 	/// <summary>
 	/// The window of a contact: names, company, three e-mail addresses, phones, web page and
-	/// birthday; the work and home addresses; notes. Save writes the changes in one update (a
-	/// new contact is first stored in its folder); a field that is emptied removes the e-mail
-	/// address or phone it held.
+	/// birthday; the work and home addresses; notes. Save writes the changes in one update, the
+	/// addresses after it (a new contact is first stored in its folder); a field that is emptied
+	/// removes the e-mail address or phone it held.
 	/// </summary>
 	public class formContact : Form
 	{
@@ -136,6 +136,10 @@ namespace MailClient.UI.Forms
 				{
 					item.EndUpdate();
 				}
+				// An address is made by its first field and then looked up among the contact's
+				// addresses, so it is written once the other changes are stored.
+				workAddress.Apply(item.WorkAddress);
+				homeAddress.Apply(item.HomeAddress);
 			}
 			catch (MailExceptions.OperationException ex)
 			{
@@ -172,9 +176,6 @@ namespace MailClient.UI.Forms
 			DateTime birthday = checkBirthday.Checked ? dateBirthday.Value.Date : DateTime.MinValue;
 			if (item.Birthday != birthday)
 				item.Birthday = birthday;
-
-			workAddress.Apply(item.WorkAddress);
-			homeAddress.Apply(item.HomeAddress);
 		}
 
 		private static void setText(string current, string value, Action<string> set)

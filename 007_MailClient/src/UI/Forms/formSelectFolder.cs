@@ -19,6 +19,11 @@ namespace MailClient.UI.Forms
 		private readonly FolderType folderType;
 		private readonly bool checkSubfolders;
 		private bool checking;
+		/// <summary>
+		/// The folder of the node last selected; kept apart from the tree, which forgets its
+		/// selection when the dialog closes.
+		/// </summary>
+		private Folder selectedFolder;
 
 		private TreeView treeView;
 		private Button buttonNewFolder;
@@ -55,10 +60,7 @@ namespace MailClient.UI.Forms
 		{
 			get
 			{
-				if (treeView.SelectedNode == null)
-					return null;
-				Folder folder = (Folder)treeView.SelectedNode.Tag;
-				return isChoosable(folder) ? folder : null;
+				return selectedFolder != null && isChoosable(selectedFolder) ? selectedFolder : null;
 			}
 		}
 
@@ -123,6 +125,7 @@ namespace MailClient.UI.Forms
 			{
 				treeView.SelectedNode = node;
 				node.EnsureVisible();
+				this.selectedFolder = folder;
 			}
 		}
 
@@ -197,6 +200,7 @@ namespace MailClient.UI.Forms
 			this.treeView.Size = new Size(316, 330);
 			this.treeView.Name = "treeView";
 			this.treeView.AfterCheck += treeView_AfterCheck;
+			this.treeView.AfterSelect += delegate(object sender, TreeViewEventArgs e) { selectedFolder = (Folder)e.Node.Tag; };
 			this.treeView.NodeMouseDoubleClick += treeView_NodeMouseDoubleClick;
 
 			this.buttonNewFolder.Anchor = AnchorStyles.Left | AnchorStyles.Bottom;

@@ -1,0 +1,123 @@
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using MailClient.Accounts;
+using MailClient.Storage.Application;
+using MailClient.UI.Forms;
+using Xunit;
+using static MailClient.Tests.Dialogs.DialogSupport;
+
+namespace MailClient.Tests.Dialogs
+{
+    /// <summary>
+    /// The dialogs of the program as a whole: the options, the accounts, the progress of an
+    /// import.
+    /// </summary>
+    [Collection("Dialogs")]
+    public class ProgramDialogTests
+    {
+        [Fact]
+        public void CalendarOptionsAreWrittenToTheSettings()
+        {
+            NewFolder(FolderType.Event);
+            Settings.Settings settings = Settings.Settings.Instance;
+            int firstDay = settings.GetIntValue("CalendarFirstDayOfWeek", 0);
+            bool monday = settings.GetBoolValue("CalendarWorkDay1", true);
+            try
+            {
+                using (formSettings form = new formSettings(6))
+                {
+                    Answer<formSettings>(dialog =>
+                    {
+                        Assert.Equal("Calendar", Find<TabControl>(dialog, "tabs").SelectedTab.Text);
+                        Find<ComboBox>(dialog, "comboFirstDay").SelectedIndex = 6;
+                        Find<CheckBox>(dialog, "checkWorkDay1").Checked = false;
+                        Click(dialog, "buttonOk");
+                    });
+                    Assert.Equal(DialogResult.OK, form.ShowDialog());
+                }
+                Assert.Equal(6, settings.GetIntValue("CalendarFirstDayOfWeek", 0));
+                Assert.False(settings.GetBoolValue("CalendarWorkDay1", true));
+            }
+            finally
+            {
+                settings.SetIntValue("CalendarFirstDayOfWeek", firstDay);
+                settings.SetBoolValue("CalendarWorkDay1", monday);
+            }
+        }
+
+        [Fact]
+        public void ProgressRunsTheWorkToTheEndOrUntilCancelled()
+        {
+            bool done = false;
+            DoWorkEventHandler steps = (sender, e) =>
+            {
+                for (int i = 1; i <= 4; i++)
+                {
+                    Thread.Sleep(20);
+                    ((BackgroundWorker)sender).ReportProgress(i * 25, "Step " + i);
+                }
+                done = true;
+            };
+            using (formProgress form = new formProgress("Import", steps, true))
+                Assert.Equal(DialogResult.OK, form.ShowDialog());
+            Assert.True(done);
+
+            bool stopped = false;
+            DoWorkEventHandler endless = (sender, e) =>
+            {
+                while (!((BackgroundWorker)sender).CancellationPending)
+                    Thread.Sleep(10);
+                e.Cancel = true;
+                stopped = true;
+            };
+            using (formProgress form = new formProgress("Import", endless, true))
+            {
+                Answer<formProgress>(dialog => Click(dialog, "buttonCancel"));
+                Assert.Equal(DialogResult.Cancel, form.ShowDialog());
+            }
+            Assert.True(stopped);
+        }
+
+        [Fact]
+        public void AccountIsAddedWithItsServersAndRemoved()
+        {
+            NewFolder(FolderType.Mail);
+            string name = "Work " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            using (formAccounts form = new formAccounts())
+            {
+                form.Show();
+                Answer<formNewAccount>(dialog => Click(dialog, "buttonOk"));
+                Answer<formMailAccountDetail>(dialog =>
+                {
+                    Find<TextBox>(dialog, "text_General_AccountName").Text = name;
+                    Find<TextBox>(dialog, "text_General_Email").Text = "work@example.org";
+                    Find<TextBox>(dialog, "text_Servers_IncomingServer").Text = "127.0.0.1";
+                    Find<TextBox>(dialog, "text_Servers_OutgoingServer").Text = "127.0.0.1";
+                    Find<TextBox>(dialog, "text_Advanced_IncomingPort").Text = "9";
+                    Find<TextBox>(dialog, "text_Advanced_OutgoingPort").Text = "9";
+                    Click(dialog, "buttonOk");
+                });
+                Click(form, "buttonAdd");
+
+                MailAccount account = AccountManager.Instance.LocalAccounts.OfType<MailAccount>().Single(a => a.Configuration.AccountName == name);
+                Assert.Equal("work@example.org", account.MailConfiguration.EmailAddress.Address);
+                Assert.Equal(2, account.Accounts.Count());
+                Assert.IsType<MailClient.Pop3.Pop3Account>(account.MailConfiguration.PrimaryReceiveAccount);
+                ListView list = Find<ListView>(form, "listAccounts");
+                Assert.Contains(list.Items.Cast<ListViewItem>(), row => row.Text == name && row.Selected);
+
+                AnswerMessageBox(DialogResult.Yes);
+                Click(form, "buttonRemove");
+
+                Assert.True(((AccountConfiguration)account.Configuration).Deleted);
+                Assert.DoesNotContain(account, AccountManager.Instance.LocalAccounts);
+                Assert.DoesNotContain(list.Items.Cast<ListViewItem>(), row => row.Text == name);
+                form.Close();
+            }
+        }
+    }
+}
