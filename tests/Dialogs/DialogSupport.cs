@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Windows.Forms;
 using MailClient.Accounts;
+using MailClient.Mail;
 using MailClient.Storage.Application;
+using MailClient.Storage.Application.Mail;
 using DataStore = MailClient.Storage.Data.DataStore;
 
 namespace MailClient.Tests.Dialogs
@@ -47,6 +50,15 @@ namespace MailClient.Tests.Dialogs
                 Folder root = AccountManager.Instance.DefaultLocalAccount.AccountFolder;
                 return root.CreateFolder(new Folder(type, type + "-" + Guid.NewGuid().ToString("N").Substring(0, 8)));
             }
+        }
+
+        /// <summary>
+        /// Stores a short message in the folder.
+        /// </summary>
+        public static void AddMail(Folder folder, string from, string subject)
+        {
+            folder.MailItems.Add(new MailItem(new MailParser(new MemoryStream(Encoding.ASCII.GetBytes(
+                "From: " + from + "\r\nTo: bob@example.org\r\nSubject: " + subject + "\r\nDate: Tue, 1 Jun 2021 10:00:00 +0000\r\n\r\nText\r\n")))));
         }
 
         /// <summary>

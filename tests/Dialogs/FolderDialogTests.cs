@@ -1,7 +1,10 @@
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using MailClient.Filters;
+using MailClient.Filters.UserRules;
 using MailClient.Storage.Application;
+using MailClient.Storage.Rule;
 using MailClient.UI.Forms;
 using Xunit;
 using static MailClient.Tests.Dialogs.DialogSupport;
@@ -99,6 +102,45 @@ namespace MailClient.Tests.Dialogs
                 });
                 Assert.Equal(DialogResult.OK, form.ShowDialog());
                 Assert.Equal(calendar, form.SelectedFolder);
+            }
+        }
+
+        [Fact]
+        public void CheckedRulesAreRunOverTheMessagesOfTheFolder()
+        {
+            Folder folder = NewFolder(FolderType.Mail);
+            Folder invoices = folder.CreateFolder(new Folder(FolderType.Mail, "Invoices"));
+            AddMail(folder, "alice@example.org", "Invoice 7");
+            AddMail(folder, "bob@example.org", "Lunch");
+            UIRule wizard = new UIRule
+            {
+                name = "Invoices " + folder.Name,
+                fromPeople = true,
+                fromPeopleData = new[] { "alice@example.org" },
+                moveToFolder = true,
+                moveToFolderData = invoices.Path
+            };
+            Rule rule = RuleManager.Instance.CreateRule(wizard.name, true, wizard.invocation, wizard.ToSieve(SieveConversionOptions.NoSpam),
+                Rule.RuleScope.AllAccounts, null, RuleType.FilterRule, wizard.Serialize(), UIRule.SieveCodeVersion);
+            try
+            {
+                using (formApplyRule form = new formApplyRule(new[] { folder }))
+                {
+                    Answer<formApplyRule>(dialog =>
+                    {
+                        CheckedListBox rules = Find<CheckedListBox>(dialog, "listRules");
+                        rules.SetItemChecked(rules.Items.IndexOf(rule), true);
+                        Click(dialog, "buttonApply");
+                    });
+                    form.ShowDialog();
+                }
+
+                Assert.Equal("Lunch", folder.MailItems.Single().Envelope.Subject);
+                Assert.Equal("Invoice 7", invoices.MailItems.Single().Envelope.Subject);
+            }
+            finally
+            {
+                RuleManager.Instance.DeleteRule(rule);
             }
         }
     }

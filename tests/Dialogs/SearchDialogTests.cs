@@ -1,8 +1,5 @@
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
-using MailClient.Mail;
 using MailClient.Storage.Application;
 using MailClient.Storage.Application.Mail;
 using MailClient.UI.Forms;
@@ -18,19 +15,13 @@ namespace MailClient.Tests.Dialogs
     [Collection("Dialogs")]
     public class SearchDialogTests
     {
-        private static void add(Folder folder, string from, string subject)
-        {
-            folder.MailItems.Add(new MailItem(new MailParser(new MemoryStream(Encoding.ASCII.GetBytes(
-                "From: " + from + "\r\nTo: bob@example.org\r\nSubject: " + subject + "\r\nDate: Tue, 1 Jun 2021 10:00:00 +0000\r\n\r\nText\r\n")))));
-        }
-
         [Fact]
         public void AdvancedSearchFindsTheMessagesOfTheChosenFolder()
         {
             Folder folder = NewFolder(FolderType.Mail);
-            add(folder, "alice@example.org", "Quarterly figures");
-            add(folder, "carol@example.org", "Quarterly figures");
-            add(folder, "alice@example.org", "Lunch");
+            AddMail(folder, "alice@example.org", "Quarterly figures");
+            AddMail(folder, "carol@example.org", "Quarterly figures");
+            AddMail(folder, "alice@example.org", "Lunch");
 
             using (formSearch form = new formSearch())
             {
