@@ -173,5 +173,30 @@ namespace MailClient.Tests.Dialogs
                 Assert.Equal(address + ";", form.textUsers.Text);
             }
         }
+
+        [Fact]
+        public void AnAddressIsAddedToTheContactFolderChosenAndItsWindowOpens()
+        {
+            Folder folder = NewFolder(FolderType.Contact);
+            string address = "dan-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org";
+
+            using (FormCreateContactInFolder form = new FormCreateContactInFolder(new MailAddress("Dan", address)))
+            {
+                Answer<FormCreateContactInFolder>(dialog =>
+                {
+                    Find<MailClient.UI.Controls.controlFolders>(dialog, "folders").SelectedFolder = folder;
+                    Find<TextBox>(dialog, "textName").Text = "Dan Brown";
+                    Click(dialog, "buttonOk");
+                });
+                Assert.Equal(DialogResult.OK, form.ShowDialog());
+            }
+
+            ContactItem stored = folder.ContactItems.Single();
+            Assert.Equal("Dan Brown", stored.Name.DisplayName);
+            Assert.Equal(address, stored.Email1Address);
+            formContact window = Application.OpenForms.OfType<formContact>().Single();
+            Assert.Equal(address, Find<TextBox>(window, "textEmail1").Text);
+            window.Close();
+        }
     }
 }

@@ -31,7 +31,9 @@ namespace MailClient.UI.Forms
 			labelAddress.Text = "Add " + mailAddress.Address + " as:";
 			textName.Text = mailAddress.Name;
 			folders.DefaultFolderType = FolderType.Contact;
-			folders.FilterFolderType = true;
+			// Filtering by type would hide the contact folders of mail accounts (the tree counts
+			// those as mail only), so every folder is shown and OK takes only a contact folder.
+			folders.FilterFolderType = false;
 			folders.ShowContextMenu = false;
 			folders.AllowDragDrop = false;
 			folders.HideSelection = false;
