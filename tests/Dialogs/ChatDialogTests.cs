@@ -1,0 +1,127 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using jabber.client;
+using jabber.protocol.client;
+using jabber.protocol.iq;
+using MailClient.IM;
+using MailClient.Tests.Jabber;
+using MailClient.Tests.Storage;
+using MailClient.UI.Forms;
+using Xunit;
+
+namespace MailClient.Tests.Dialogs
+{
+    /// <summary>
+    /// The chat dialogs of the running program (alice, on prosody at 127.0.0.1), answered as the
+    /// user would; the other side is a plain client.
+    /// </summary>
+    [Collection("Program")]
+    public class ChatDialogTests
+    {
+        private const string Alice = "alice@" + JabberServer.Domain;
+
+        /// <summary>
+        /// Clicks the button of the window of the type with the text, once the window is shown.
+        /// </summary>
+        private static void click<T>(string button) where T : Form
+        {
+            T form = null;
+            Assert.True(JabberServer.WaitFor(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => (bool)f.Invoke(new Func<bool>(() => f.Visible)))) != null),
+                typeof(T).Name + " was not shown");
+            form.Invoke(new MethodInvoker(() => form.Controls.OfType<Button>().Single(b => b.Text == button).PerformClick()));
+        }
+
+        /// <summary>
+        /// Whether the client's roster, as the server keeps it, lets it see the presence of the
+        /// address.
+        /// </summary>
+        private static bool seesPresence(JabberClient client, string address)
+        {
+            RosterIQ get = new RosterIQ(client.Document);
+            get.Type = IQType.get;
+            IQ answer = null;
+            client.Tracker.BeginIQ(get, (sender, iq, data) => answer = iq, null);
+            if (!JabberServer.WaitFor(() => answer != null, 5) || !(answer.Query is Roster))
+                return false;
+            return ((Roster)answer.Query).GetItems().Any(item => item.JID.Bare == address &&
+                (item.Subscription == Subscription.to || item.Subscription == Subscription.both));
+        }
+
+        [Fact]
+        public void ARequestToSeeThePresenceIsAllowedFromItsWindow()
+        {
+            JabberServer.Start();
+            ProfileDomain.Run(ProfileDomain.NewProfile(), AllowRequest);
+        }
+
+        private static void AllowRequest()
+        {
+            JabberClient bob = JabberServer.Connect("bob", JabberServer.Start());
+            try
+            {
+                // Bob asks anew: nothing is left of an earlier subscription.
+                bob.RemoveRosterItem(Alice);
+                using (ChatProgram program = ChatProgram.Start("alice"))
+                {
+                    bob.Subscribe(Alice, "Alice", null);
+
+                    click<FormIMContactSubscription>("Allow");
+                    Assert.True(JabberServer.WaitFor(() => seesPresence(bob, Alice)), "bob was not allowed");
+                }
+            }
+            finally
+            {
+                bob.Close();
+            }
+        }
+
+        [Fact]
+        public void TheStatusMessageTypedGoesOutWithThePresence()
+        {
+            JabberServer.Start();
+            ProfileDomain.Run(ProfileDomain.NewProfile(), SetStatusMessage);
+        }
+
+        private static void SetStatusMessage()
+        {
+            string password = JabberServer.Start();
+            JabberClient bob = JabberServer.Connect("bob", password);
+            try
+            {
+                // Bob may see alice's presence: alice, on a plain client, allows him.
+                JabberClient plainAlice = JabberServer.Connect("alice", password);
+                RosterManager allowing = new RosterManager();
+                allowing.Stream = plainAlice;
+                allowing.OnSubscription += (manager, item, presence) => manager.ReplyAllow(presence);
+                bob.Subscribe(Alice, "Alice", null);
+                Assert.True(JabberServer.WaitFor(() => seesPresence(bob, Alice)), "bob may not see alice's presence");
+                plainAlice.Close();
+
+                string said = null;
+                bob.OnPresence += (sender, presence) => { if (presence.From.Bare == Alice && presence.Status != null) said = presence.Status; };
+                bob.Presence(PresenceType.available, null, null, 0, null);
+                using (ChatProgram program = ChatProgram.Start("alice"))
+                {
+
+                    // As the status menu opens it after the user picked "Away".
+                    Form main = Application.OpenForms.OfType<formMain>().First();
+                    main.Invoke(new MethodInvoker(() =>
+                    {
+                        FormIMChangeStatusMessage form = new FormIMChangeStatusMessage(program.Account, OnlineStatus.Away);
+                        form.Show();
+                        form.Controls.OfType<TextBox>().Single().Text = "In a meeting";
+                    }));
+                    click<FormIMChangeStatusMessage>("OK");
+
+                    Assert.True(JabberServer.WaitFor(() => said == "In a meeting"), "bob did not see the status message");
+                    Assert.Equal(OnlineStatus.Away, program.Account.Status.Status);
+                }
+            }
+            finally
+            {
+                bob.Close();
+            }
+        }
+    }
+}
