@@ -4,7 +4,10 @@ using System.Windows.Forms;
 using jabber.client;
 using jabber.protocol.client;
 using jabber.protocol.iq;
+using MailClient.Accounts;
 using MailClient.IM;
+using MailClient.Storage.Application;
+using MailClient.Storage.Application.Contact;
 using MailClient.Tests.Jabber;
 using MailClient.Tests.Storage;
 using MailClient.UI.Forms;
@@ -20,6 +23,7 @@ namespace MailClient.Tests.Dialogs
     public class ChatDialogTests
     {
         private const string Alice = "alice@" + JabberServer.Domain;
+        private const string Bob = "bob@" + JabberServer.Domain;
 
         /// <summary>
         /// Clicks the button of the window of the type with the text, once the window is shown.
@@ -121,6 +125,32 @@ namespace MailClient.Tests.Dialogs
             finally
             {
                 bob.Close();
+            }
+        }
+
+        [Fact]
+        public void OnTheFirstConnectionTheContactsAreImportedIntoTheAddressBook()
+        {
+            JabberServer.Start();
+            ProfileDomain.Run(ProfileDomain.NewProfile(), ImportContacts);
+        }
+
+        private static void ImportContacts()
+        {
+            // Bob is on alice's contact list.
+            JabberClient plainAlice = JabberServer.Connect("alice", JabberServer.Start());
+            plainAlice.Subscribe(Bob, "Bob", null);
+            plainAlice.Close();
+
+            using (ChatProgram program = ChatProgram.Start("alice", true))
+            {
+                click<FormFirstIMConnection>("Yes");
+                click<FormIMContactImport>("Import");
+
+                Folder addressBook = AccountManager.Instance.FallbackMailAccount.GetSpecialFolder(SpecialFolderType.DefaultContacts);
+                Assert.True(JabberServer.WaitFor(() => addressBook.ContactItems.Cast<ContactItem>().Any(item => item.InstantMessengers.Any(im => im.SpecificUin == Bob))),
+                    "bob was not imported");
+                Assert.False(program.Account.JabberConfiguration.ShowImportWizardWhenConnected);
             }
         }
     }

@@ -27,7 +27,9 @@ namespace MailClient.Tests.Jabber
 		private formMain window;
 		private Thread ui;
 
-		public static ChatProgram Start(string user)
+		/// <param name="importWizard">Whether the account offers, on its first connection, to import
+		/// its contacts into the address book.</param>
+		public static ChatProgram Start(string user, bool importWizard = false)
 		{
 			string password = JabberServer.Start();
 			ChatProgram program = new ChatProgram();
@@ -46,7 +48,7 @@ namespace MailClient.Tests.Jabber
 
 			program.window.Invoke(new MethodInvoker(delegate
 			{
-				program.Account = CreateAccount(user, password);
+				program.Account = CreateAccount(user, password, importWizard);
 				AccountManager.Instance.Add(program.Account);
 			}));
 			Assert.True(JabberServer.WaitFor(() => program.Account.IsConnected()), user + "'s account did not go online");
@@ -57,11 +59,11 @@ namespace MailClient.Tests.Jabber
 		/// A Jabber account as the account wizard makes it: its configuration (whose class is
 		/// internal to the program) creates it.
 		/// </summary>
-		private static JabberAccount CreateAccount(string user, string password)
+		private static JabberAccount CreateAccount(string user, string password, bool importWizard)
 		{
 			Type type = typeof(JabberAccount).Assembly.GetType("MailClient.Jabber.Db.JabberAccountConfiguration", true);
 			AccountConfiguration config = (AccountConfiguration)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
-				new object[] { "Chat " + user, user + "@" + JabberServer.Domain, password, true, true, JabberServer.Host, JabberServer.Port, false, false,
+				new object[] { "Chat " + user, user + "@" + JabberServer.Domain, password, true, true, JabberServer.Host, JabberServer.Port, false, importWizard,
 					OnlineStatus.Online, CredentialsModelTypes.UseAccountDefaults, new NotificationSettingCollection() }, null);
 			return (JabberAccount)config.Account;
 		}
