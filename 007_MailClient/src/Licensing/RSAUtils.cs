@@ -6,7 +6,7 @@ using Mono.Security.Cryptography;
 using System.Security.Cryptography;
 using System.Xml;
 using System.IO;
-using RSACryptoServiceProvider = Mono.Security.Cryptography.RSACryptoServiceProvider;
+using RSACryptoServiceProvider = System.Security.Cryptography.RSACryptoServiceProvider;
 
 namespace MailClient.Licensing
 {
