@@ -63,6 +63,12 @@ namespace MailClient.Tests.Jabber
 			roster.AutoSubscribe = true;
 			roster.Stream = client;
 			roster.OnSubscription += (manager, item, presence) => manager.ReplyAllow(presence);
+			// The server pushes roster changes only to a client that fetched the roster, and hands
+			// subscription requests only to one that is available.
+			RosterIQ get = new RosterIQ(client.Document);
+			get.Type = IQType.get;
+			client.Tracker.BeginIQ(get, null, null);
+			client.Presence(PresenceType.available, null, null, 0, null);
 			return roster;
 		}
 
