@@ -90,6 +90,19 @@ public static partial class RegistrySettings
 			}
 		}
 
+		public void SetValue<T>(string valueName, T newValue, string subKey)
+		{
+			lock (keys)
+			{
+				var path = Normalize(subKey);
+				if (!keys.TryGetValue(path, out var values))
+				{
+					keys[path] = values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+				}
+				values[valueName] = newValue;
+			}
+		}
+
 		public void RemoveSubkey(string key)
 		{
 			lock (keys)
@@ -267,7 +280,7 @@ public static partial class RegistrySettings
 			return;
 		}
 		var leaf = components[^1];
-		var parent = string.Join('\\', components, 0, components.Length - 1);
+		var parent = string.Join("\\", components, 0, components.Length - 1);
 		lock (mainLock)
 		{
 			if (GetNode(parent) != null)
@@ -363,7 +376,7 @@ public static partial class RegistrySettings
 		inMemoryStore = new InMemoryStore();
 	}
 
-	public static T GetValue<T>(string valueName, T defaultValue, string subKey = null)
+	public static T GetValue<T>(string valueName, T defaultValue = default, string subKey = null)
 		=> inMemoryStore is { } store ? store.GetValue(valueName, defaultValue, subKey) : PlatformGetValue(valueName, defaultValue, subKey);
 
 	public static void SetValue<T>(string valueName, T newValue, string subKey = null)

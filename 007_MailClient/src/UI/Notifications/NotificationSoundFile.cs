@@ -114,7 +114,8 @@ namespace MailClient.UI.Notifications
 
                 Directory.CreateDirectory(Path.GetDirectoryName(destinationPath)!);
                 // Overwrite is true here because the overwrite decision was already made above.
-                File.Move(tempPath, destinationPath, true);
+                File.Delete(destinationPath);
+                File.Move(tempPath, destinationPath);
                 return CopyResult.Copied;
             }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
@@ -235,7 +236,7 @@ namespace MailClient.UI.Notifications
                     UseShellExecute = false,
                     CreateNoWindow = true,
                     RedirectStandardError = true,
-                    ArgumentList = { "-f", "caff", "-d", "LEI16", sourcePath, outputPath }
+                    Arguments = $"-f caff -d LEI16 \"{sourcePath}\" \"{outputPath}\""
                 });
                 if (process is null)
                     return CopyResult.Failed;
