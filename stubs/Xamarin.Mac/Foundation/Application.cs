@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 
 namespace Foundation
@@ -22,8 +21,8 @@ namespace Foundation
 		}
 
 		/// <summary>
-		/// The bundle of the running program: the folder of its executable, or the ".app" folder
-		/// that holds it.
+		/// The bundle of the running program: the folder of its files, or the ".app" folder that
+		/// holds it.
 		/// </summary>
 		public static NSBundle MainBundle => mainBundle ??= new NSBundle(FindBundlePath());
 
@@ -37,7 +36,7 @@ namespace Foundation
 
 		static string FindBundlePath()
 		{
-			var folder = Path.GetDirectoryName(Path.GetFullPath((Assembly.GetEntryAssembly() ?? typeof(NSBundle).Assembly).Location));
+			var folder = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory).TrimEnd(Path.DirectorySeparatorChar);
 			for (var dir = folder; dir != null; dir = Path.GetDirectoryName(dir))
 				if (dir.EndsWith(".app", StringComparison.OrdinalIgnoreCase))
 					return dir;

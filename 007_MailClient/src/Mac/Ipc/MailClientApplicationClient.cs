@@ -47,7 +47,7 @@ namespace MailClient.Interop.MailClientApplication
             NSDistributedNotificationCenter.DefaultCenter.PostNotificationName(name, receiver, userInfo, deliverImmediately: true);
         }
 
-        private void Post(string name, string key, string value) => Post(name, key, new NSString(value ?? string.Empty));
+        private void Post(string name, string key, string value) => Post(name, key, (NSObject)new NSString(value ?? string.Empty));
 
         /// <summary>
         /// Posts the request and waits for the first answer addressed to this client that is not a
