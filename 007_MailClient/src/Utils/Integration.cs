@@ -11,28 +11,17 @@ using CoreFoundation;
 using CoreServices;
 using Foundation;
 using MacApi;
-using MacApi.AppKit;
-using MacApi.Cocoa;
-using MacApi.CoreFoundation;
-using MacApi.CoreServices;
-using MacApi.CoreText;
-using MacApi.Darwin;
 using MacApi.Foundation;
-using MacApi.ServiceManagement;
-using MacApi.UserNotifications;
 using MailClient;
-using MailClient.Calendar;
 using MailClient.Data.Collections;
 using MailClient.Defaults;
 using MailClient.ErrorReporter;
-using MailClient.ErrorReporter.Data;
 using MailClient.Jobs;
 using MailClient.Settings;
 using MailClient.Threading;
 using MailClient.UI;
 using MailClient.UI.Notifications;
 using MailClient.Utils;
-using MailClient.Utils.Environment;
 using MailClient.Utils.IO;
 using MailClient.Utils.Json;
 using MailClient.Utils.Network;
@@ -115,7 +104,7 @@ namespace MailClient.Utils
 				var a = new List<string>(BundleIdentifier.Split('.'));
 				a.RemoveAt(a.Count - 1);
 				a.Add("backup");
-				return string.Join('.', a);
+				return string.Join(".", a);
 			} 
 		}
 
@@ -262,7 +251,7 @@ namespace MailClient.Utils
 
         public static void LaunchApplicationWhenProcessTerminates(int pid, string path, string[] arguments)
 		{
-            string me = Environment.ProcessPath;
+            string me = Process.GetCurrentProcess().MainModule.FileName;
 			// ProcessPath is Contents/MacOS/<exe>, so going up two levels lands on Contents, and
 			// the helper is expected at Contents/Helpers/Relauncher.app.
 			string relauncher = Path.GetFullPath(Path.Combine(me, "..", "..", "Helpers", "Relauncher.app"));
@@ -530,7 +519,7 @@ namespace MailClient.Utils
 
 			// Check that our file is a supported sound type
 			if (!NotificationSoundFile.IsAvailableLocally(fileName)) return fileName;
-			if (NotificationSoundFile.Check(fileName, out var _) != NotificationSoundCheckResult.Ok) return fileName;
+			if (NotificationSoundFile.Check(fileName, out var _) != NotificationSoundFile.Compatibility.Playable) return fileName;
 
 			// Find one of the sound folders available in this order
 			var soundFolder = GetPreferredSoundFolder(createIfNotExist: true);

@@ -30,6 +30,10 @@ namespace Foundation
 
 		public NSDictionary InfoDictionary { get; }
 
+		public string ResourcePath => Directory.Exists(Path.Combine(BundlePath, "Contents")) ? Path.Combine(BundlePath, "Contents", "Resources") : BundlePath;
+
+		public string ExecutablePath => Process.GetCurrentProcess().MainModule?.FileName;
+
 		public string BundleIdentifier => ObjectForInfoDictionary("CFBundleIdentifier")?.ToString();
 
 		public NSObject ObjectForInfoDictionary(string key) => InfoDictionary?.ObjectForKey(new NSString(key));

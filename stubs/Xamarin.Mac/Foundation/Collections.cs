@@ -28,6 +28,9 @@ namespace Foundation
 			items[key] = value;
 		}
 
+		/// <summary>The dictionary of the property list file, or null when it cannot be read.</summary>
+		public static NSDictionary FromFile(string path) => NSMutableDictionary.FromFile(path);
+
 		public static NSDictionary FromObjectsAndKeys(object[] objects, object[] keys)
 		{
 			var dictionary = new NSDictionary();
@@ -107,6 +110,18 @@ namespace Foundation
 
 		public NSMutableDictionary(string fileName) : base(fileName)
 		{
+		}
+
+		public static new NSMutableDictionary FromFile(string path)
+		{
+			try
+			{
+				return System.IO.File.Exists(path) && PropertyList.Read(path) is NSDictionary read ? read.MutableCopy() : null;
+			}
+			catch (System.Xml.XmlException)
+			{
+				return null;
+			}
 		}
 
 		public override NSObject this[NSObject key]

@@ -12,16 +12,38 @@ namespace Foundation
 	public class NSObject : IDisposable
 	{
 		static long lastHandle;
+		static readonly Dictionary<IntPtr, WeakReference<NSObject>> live = new Dictionary<IntPtr, WeakReference<NSObject>>();
 		Dictionary<string, NSObject> keyedValues;
 
 		public NSObject()
 		{
 			Handle = new IntPtr(Interlocked.Increment(ref lastHandle));
+			Register(this);
 		}
 
 		protected NSObject(IntPtr handle)
 		{
 			Handle = handle != IntPtr.Zero ? handle : new IntPtr(Interlocked.Increment(ref lastHandle));
+			Register(this);
+		}
+
+		static void Register(NSObject obj)
+		{
+			lock (live)
+			{
+				live[obj.Handle] = new WeakReference<NSObject>(obj);
+				// Now and then the entries of collected objects are dropped.
+				if (live.Count % 4096 == 0)
+					foreach (var dead in live.Where(e => !e.Value.TryGetTarget(out _)).Select(e => e.Key).ToList())
+						live.Remove(dead);
+			}
+		}
+
+		/// <summary>The live object with the handle, or null.</summary>
+		internal static NSObject Lookup(IntPtr handle)
+		{
+			lock (live)
+				return live.TryGetValue(handle, out var reference) && reference.TryGetTarget(out var obj) ? obj : null;
 		}
 
 		public IntPtr Handle { get; }

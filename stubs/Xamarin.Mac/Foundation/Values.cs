@@ -21,6 +21,20 @@ namespace Foundation
 
 		public nint Length => value.Length;
 
+		public static NSString FromData(NSData data, NSStringEncoding encoding)
+		{
+			if (data == null)
+				return null;
+			var bytes = data.ToArray();
+			switch (encoding)
+			{
+				case NSStringEncoding.UTF8: return new NSString(System.Text.Encoding.UTF8.GetString(bytes));
+				case NSStringEncoding.ASCIIStringEncoding: return new NSString(System.Text.Encoding.ASCII.GetString(bytes));
+				case NSStringEncoding.Unicode: return new NSString(System.Text.Encoding.Unicode.GetString(bytes));
+				default: return new NSString(System.Text.Encoding.GetEncoding(28591).GetString(bytes));
+			}
+		}
+
 		public NSString CreateStringByRemovingPercentEncoding() => new NSString(Uri.UnescapeDataString(value));
 
 		public static explicit operator NSString(string str) => str == null ? null : new NSString(str);
@@ -36,6 +50,30 @@ namespace Foundation
 		public static bool operator ==(NSString a, NSString b) => ReferenceEquals(a, b) || (a is not null && a.Equals(b));
 
 		public static bool operator !=(NSString a, NSString b) => !(a == b);
+	}
+
+	public enum NSStringEncoding : ulong
+	{
+		ASCIIStringEncoding = 1,
+		UTF8 = 4,
+		ISOLatin1 = 5,
+		Unicode = 10,
+	}
+
+	public class NSData : NSObject
+	{
+		readonly byte[] bytes;
+
+		NSData(byte[] bytes)
+		{
+			this.bytes = bytes;
+		}
+
+		public static NSData FromArray(byte[] buffer) => new NSData((byte[])buffer.Clone());
+
+		public nuint Length => (nuint)bytes.Length;
+
+		public byte[] ToArray() => (byte[])bytes.Clone();
 	}
 
 	public class NSNumber : NSObject, IComparable

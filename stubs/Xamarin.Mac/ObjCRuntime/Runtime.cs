@@ -2,7 +2,6 @@
 // no Objective-C runtime behind them.
 using System;
 using System.Collections.Generic;
-using System.Threading;
 
 namespace ObjCRuntime
 {
@@ -30,6 +29,11 @@ namespace ObjCRuntime
 		public override bool Equals(object obj) => obj is Selector other && other.Name == Name;
 
 		public override int GetHashCode() => Name.GetHashCode();
+	}
+
+	public static class Runtime
+	{
+		public static Foundation.NSObject GetNSObject(IntPtr handle) => Foundation.NSObject.Lookup(handle);
 	}
 
 	public class Class
