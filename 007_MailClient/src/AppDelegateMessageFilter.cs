@@ -136,7 +136,7 @@ namespace MailClient {
 		private void PerformDeferredTasks() {
 			// Always activate the app when it's not launched on login,
 			// because the window is already created but hidden.
-			if (Environment.GetCommandLineArgs().IndexOf("/no-activateapp") == -1) {
+			if (Array.IndexOf(Environment.GetCommandLineArgs(), "/no-activateapp") == -1) {
 				NSRunningApplication.CurrentApplication.Activate(NSApplicationActivationOptions.ActivateAllWindows | NSApplicationActivationOptions.ActivateIgnoringOtherApps);
 			}
 

@@ -75,3 +75,43 @@ namespace MacApi.Foundation
 		}
 	}
 }
+
+namespace MacApi.Foundation
+{
+	/// <summary>The notification settings the user chose for one program.</summary>
+	public class BundleNotificationSettings
+	{
+		public string BundleId { get; set; }
+		public long Flags { get; set; }
+	}
+
+	/// <summary>
+	/// The user's notification settings per program, read from the notification centre's
+	/// preferences file (~/Library/Preferences/com.apple.ncprefs.plist).
+	/// </summary>
+	public class NotificationCenterPreferences
+	{
+		public static NotificationCenterPreferences Shared { get; } = new NotificationCenterPreferences();
+
+		public bool ReadPreferencesForBundleId(string bundleId, out BundleNotificationSettings settings)
+		{
+			settings = null;
+			var path = Path.Combine(NSFileManager.HomeDirectory, "Library", "Preferences", "com.apple.ncprefs.plist");
+			var apps = NSDictionary.FromFile(path)?.ObjectForKey(new NSString("apps")) as NSArray;
+			var entry = apps?.OfType<NSDictionary>().FirstOrDefault(app => app.ObjectForKey(new NSString("bundle-id"))?.ToString() == bundleId);
+			if (entry == null)
+				return false;
+			settings = new BundleNotificationSettings { BundleId = bundleId, Flags = (entry.ObjectForKey(new NSString("flags")) as NSNumber)?.Int64Value ?? 0 };
+			return true;
+		}
+	}
+}
+
+namespace MacApi.CoreGraphics
+{
+	public static class Quartz
+	{
+		/// <summary>No screen lock is reported to programs here, so the screen counts as unlocked.</summary>
+		public static bool IsScreenLocked() => false;
+	}
+}

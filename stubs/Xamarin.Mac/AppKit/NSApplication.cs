@@ -8,9 +8,16 @@ using Foundation;
 
 namespace AppKit
 {
+	public delegate void ContinueUserActivityRestorationHandler(NSObject[] restorableObjects);
+
+	public delegate bool NSApplicationContinueUserActivity(NSApplication application, NSUserActivity userActivity, ContinueUserActivityRestorationHandler restorationHandler);
+
 	public class NSApplication : NSObject
 	{
 		public static NSApplication SharedApplication { get; } = new NSApplication();
+
+		/// <summary>Asked to continue an activity handed over from another device or Spotlight.</summary>
+		public NSApplicationContinueUserActivity ContinueUserActivity { get; set; }
 
 		/// <summary>Runs the action on the thread of the program's windows (at once when there are none).</summary>
 		public void BeginInvokeOnMainThread(Action action)
@@ -37,7 +44,7 @@ namespace AppKit
 	{
 		Default = 0,
 		ActivateAllWindows = 1,
-		ActivateIgnoringOtherWindows = 2,
+		ActivateIgnoringOtherApps = 2,
 	}
 
 	public class NSRunningApplication : NSObject
@@ -78,6 +85,82 @@ namespace AppKit
 			var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible);
 			form?.Activate();
 			return form != null;
+		}
+	}
+}
+
+namespace AppKit
+{
+	public class NSMenu : NSObject
+	{
+		readonly System.Collections.Generic.List<NSMenuItem> items = new System.Collections.Generic.List<NSMenuItem>();
+
+		public NSMenuItem[] Items => items.ToArray();
+
+		public void AddItem(NSMenuItem newItem)
+		{
+			items.Add(newItem);
+			newItem.Menu = this;
+		}
+
+		public void RemoveAllItems()
+		{
+			foreach (var item in items)
+				item.Menu = null;
+			items.Clear();
+		}
+	}
+
+	public class NSMenuItem : NSObject
+	{
+		public NSMenuItem(string title, EventHandler handler)
+		{
+			Title = title;
+			Activated += handler;
+		}
+
+		NSMenuItem()
+		{
+			Title = string.Empty;
+			IsSeparatorItem = true;
+		}
+
+		/// <summary>A new separator each time, as an item can be in one menu only.</summary>
+		public static NSMenuItem SeparatorItem => new NSMenuItem();
+
+		public string Title { get; set; }
+		public bool IsSeparatorItem { get; }
+		public NSObject RepresentedObject { get; set; }
+		public NSMenu Submenu { get; set; }
+		public NSMenu Menu { get; internal set; }
+
+		public event EventHandler Activated;
+
+		/// <summary>Chooses the item, as a click on it does.</summary>
+		public void PerformAction() => Activated?.Invoke(this, EventArgs.Empty);
+	}
+
+	/// <summary>A sound file, played through Mono's sound player (WAVE files).</summary>
+	public class NSSound : NSObject
+	{
+		readonly string path;
+
+		public NSSound(NSUrl url, bool byRef)
+		{
+			path = url.Path;
+		}
+
+		public bool Play()
+		{
+			try
+			{
+				new System.Media.SoundPlayer(path).Play();
+				return true;
+			}
+			catch (Exception ex) when (ex is InvalidOperationException || ex is System.IO.IOException || ex is TimeoutException)
+			{
+				return false;
+			}
 		}
 	}
 }

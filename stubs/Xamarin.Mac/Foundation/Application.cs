@@ -203,6 +203,8 @@ namespace Foundation
 
 		public static NSTimer CreateScheduledTimer(double seconds, Action<NSTimer> block) => new NSTimer(seconds, false, block);
 
+		public static NSTimer CreateScheduledTimer(TimeSpan interval, Action<NSTimer> block) => new NSTimer(interval.TotalSeconds, false, block);
+
 		public static NSTimer CreateScheduledTimer(double seconds, bool repeats, Action<NSTimer> block) => new NSTimer(seconds, repeats, block);
 
 		public static NSTimer CreateRepeatingScheduledTimer(double seconds, Action<NSTimer> block) => new NSTimer(seconds, true, block);

@@ -82,6 +82,8 @@ namespace Foundation
 
 		public virtual bool IsEqual(NSObject anObject) => Equals(anObject);
 
+		public static implicit operator NSObject(string str) => str == null ? null : new NSString(str);
+
 		/// <summary>Wraps a .NET value in the matching Foundation object.</summary>
 		public static NSObject FromObject(object obj)
 		{

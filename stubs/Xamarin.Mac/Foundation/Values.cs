@@ -37,7 +37,7 @@ namespace Foundation
 
 		public NSString CreateStringByRemovingPercentEncoding() => new NSString(Uri.UnescapeDataString(value));
 
-		public static explicit operator NSString(string str) => str == null ? null : new NSString(str);
+		public static implicit operator NSString(string str) => str == null ? null : new NSString(str);
 
 		public static implicit operator string(NSString str) => str?.value;
 

@@ -49,3 +49,27 @@ namespace System.Windows.Forms.Mac
 		}
 	}
 }
+
+namespace System.Windows.Forms.Mac
+{
+	public static class ApplicationExtensions
+	{
+		static bool terminating;
+
+		static ApplicationExtensions()
+		{
+			Application.ApplicationExit += (sender, e) => terminating = true;
+		}
+
+		/// <summary>True once the program has begun to quit.</summary>
+		public static bool IsTerminating(this AppKit.NSApplication application) => terminating;
+
+		/// <summary>True on macOS 12 (Monterey) or later; false on other systems.</summary>
+		public static bool IsMontereyOrHigher(this NSProcessInfo processInfo)
+		{
+			const string systemVersion = "/System/Library/CoreServices/SystemVersion.plist";
+			return IO.File.Exists(systemVersion) && new NSDictionary(systemVersion).ObjectForKey(new NSString("ProductVersion")) is NSString version &&
+				Version.TryParse(version.ToString(), out var parsed) && parsed.Major >= 12;
+		}
+	}
+}

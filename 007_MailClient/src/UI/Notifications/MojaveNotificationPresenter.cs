@@ -373,7 +373,7 @@ namespace MailClient.UI.Notifications
             var foregroundPatterns = new[] { "Create", "Reply", "Forward", "Add", "Custom" };
             foreach (var pattern in foregroundPatterns)
             {
-                if (action.Contains(pattern, StringComparison.OrdinalIgnoreCase))
+                if (action.IndexOf(pattern, StringComparison.OrdinalIgnoreCase) >= 0)
                     return UNNotificationActionOptions.Foreground;
             }
             return UNNotificationActionOptions.None;
