@@ -272,7 +272,7 @@ namespace MailClient.Db
 								insertIMs.Parameters.Clear();
 								Database.AddParameter(insertIMs, "@parentId", newContactId);
 								Database.AddParameter(insertIMs, "@displayName", "");
-								Database.AddParameter(insertIMs, "@imType", (long)((purpose == "IM") ? IMType.AIM : IMType.Skype));
+								Database.AddParameter(insertIMs, "@imType", (long)((purpose == "IM") ? Contact.IMType.AIM : Contact.IMType.Skype));
 								Database.AddParameter(insertIMs, "@uin", homepageReader["url"]);
 								Database.AddParameter(insertIMs, "@uri", "");
 								Database.AddParameter(insertIMs, "@purpose", homepageReader["purpose"]);

@@ -247,8 +247,8 @@ namespace MailClient.UI.Forms
      		dataGridColumn.UseFixedWidth = true;
      		dataGridColumn.FixedWidth = 24;
      		dataGridColumn.DisplayMode = DataGridColumn.DisplayModeType.ImageOnly;
-			dataGridColumn.Image = Properties.Resources.contact;
-			dataGridColumn.SetBindingImage(Properties.Resources.contact);
+			dataGridColumn.Image = Properties.Resources.contact.ToBitmap();
+			dataGridColumn.SetBindingImage(Properties.Resources.contact.ToBitmap());
 			dataGridColumn.EditMode = EditModeType.ReadOnly;
      		this.controlDataGridRules.Columns.Add(dataGridColumn);
      		

@@ -343,7 +343,7 @@ namespace MailClient.UI.Forms {
             comboIDsToJabberContacts = new Dictionary<int, ContactItem>();
             cachedcontactitems.Clear();
             int count = 0;
-            foreach(ContactItem contactitem in MailClient.Accounts.AccountManager.Instance.FallbackMailAccount.AccountFolder.ContactFolder.Items) {
+            foreach(ContactItem contactitem in MailClient.Accounts.AccountManager.Instance.FallbackMailAccount.AccountFolder.ContactFolder.ContactItems) {
                 cachedcontactitems.Add( contactitem );
                 // The key is the contact's position in cachedcontactitems.
                 comboIDsToJabberContacts.Add( count, contactitem );
@@ -549,10 +549,10 @@ namespace MailClient.UI.Forms {
 						string caption = wizardguicontact.JabberContact.Nickname != null ? wizardguicontact.JabberContact.Nickname : wizardguicontact.JabberContact.JID.User;
 						// The display names fall back to the JID user part when the roster item
 						// has no nickname, the same as the grid text.
-						IContact contact = new ContactComposer(ContactType.Contact, new ContactName(Gender.Unknown, DateTime.MinValue, "", "", "", "", "", caption, caption, ""), caption, "", "", "", null, null, null, null, null, "", "", "", "", null, null);
+						IContact contact = new ContactComposer(ContactType.Contact, Gender.Unknown, DateTime.MinValue, new MailClient.Contact.ContactName("", "", "", "", "", caption, caption, "", ""), caption, "", "", "", null, null, null, null, null, "", "", "", "", null, null, null, "", "", "", "", "", "", "", DateTime.MinValue, "", "", DateTime.UtcNow, DateTime.UtcNow, "", "", "", MailClient.Schedule.ScheduleClass.None, null);
 						contact.InstantMessengers.Add(new MailClient.Contact.ContactIM("", MailClient.IM.Common.GuessIMType(wizardguicontact.JabberContact.JID.Bare), imid, "", wizardguicontact.JabberContact.JID.Bare, wizardguicontact.JabberAccount, MailClient.IM.OnlineStatus.Unknown, "", "", null));
 						ContactItem citem = new ContactItem(contact);
-						AccountManager.Instance.FallbackMailAccount.AccountFolder.ContactFolder.Items.Add(citem);
+						AccountManager.Instance.FallbackMailAccount.AccountFolder.ContactFolder.ContactItems.Add(citem);
 					}
 					else if (wizardguicontact.IsPairWith && wizardguicontact.CBPairWith != null) {
 						ContactItem pairedcontact = wizardguicontact.CBPairWith;
