@@ -42,31 +42,52 @@ namespace MailClient.Tests.Contacts
 			try
 			{
 				Folder folder = MailClient.Program.AccountManager.DefaultLocalAccount.GetSpecialFolder(SpecialFolderType.DefaultContacts);
-				ContactComposer carol = new ContactComposer(ContactType.Contact);
-				carol.Name.FirstName = "Carol";
-				carol.Name.LastName = "Smith";
-				carol.Name.DisplayName = "Carol Smith";
-				carol.Emails.Add(new MailClient.Contact.ContactEmail(new MailAddress("Carol Smith", "carol@example.org"), "EMAIL_1", "", true));
-				folder.ContactItems.Add(new ContactItem(carol));
+				ContactItem carol = contact("Carol", "Smith", "carol@example.org");
+				folder.ContactItems.Add(carol);
 
 				window.Invoke(new MethodInvoker(() => window.SelectedFolder = folder));
-				string[] shown = null;
-				Assert.True(waitFor(() => (shown = (string[])window.Invoke(new Func<string[]>(() =>
-				{
-					ControlContacts pane = (ControlContacts)window.Controls.Find("contacts", true)[0];
-					List<string> captions = new List<string>();
-					if (pane.Visible && pane.DataGrid.DataSource != null)
-						foreach (ContactItem contact in pane.DataGrid.DataSource)
-							captions.Add(contact.Caption);
-					return captions.ToArray();
-				}))).Length > 0), "the contact pane shows no contact");
-				Assert.Equal(new[] { "Carol Smith" }, shown);
+				Assert.True(shows(window, "Carol Smith"), "the contact pane does not show the stored contact");
+
+				// The pane follows the folder while it is shown: a contact added appears, one
+				// removed leaves.
+				folder.ContactItems.Add(contact("Dan", "Brown", "dan@example.org"));
+				Assert.True(shows(window, "Carol Smith", "Dan Brown"), "the added contact does not show");
+				folder.ContactItems.Remove(carol);
+				Assert.True(shows(window, "Dan Brown"), "the removed contact still shows");
 			}
 			finally
 			{
 				window.BeginInvoke(new MethodInvoker(window.Close));
 				ui.Join(30000);
 			}
+		}
+
+		private static ContactItem contact(string first, string last, string email)
+		{
+			ContactComposer contact = new ContactComposer(ContactType.Contact);
+			contact.Name.FirstName = first;
+			contact.Name.LastName = last;
+			contact.Name.DisplayName = first + " " + last;
+			contact.Emails.Add(new MailClient.Contact.ContactEmail(new MailAddress(first + " " + last, email), "EMAIL_1", "", true));
+			return new ContactItem(contact);
+		}
+
+		/// <summary>
+		/// Waits until the contact pane is shown and lists exactly these contacts, in any order.
+		/// </summary>
+		private static bool shows(formMain window, params string[] captions)
+		{
+			Array.Sort(captions);
+			return waitFor(() => string.Join("|", captions) == (string)window.Invoke(new Func<string>(() =>
+			{
+				ControlContacts pane = (ControlContacts)window.Controls.Find("contacts", true)[0];
+				List<string> shown = new List<string>();
+				if (pane.Visible && pane.DataGrid.DataSource != null)
+					foreach (ContactItem item in pane.DataGrid.DataSource)
+						shown.Add(item.Caption);
+				shown.Sort();
+				return string.Join("|", shown);
+			})));
 		}
 
 		private static bool waitFor(Func<bool> condition)
