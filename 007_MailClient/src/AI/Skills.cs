@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Text;
 using Microsoft.Agents.AI;
 using Microsoft.Extensions.AI;

@@ -80,7 +80,7 @@ internal sealed class McpStreamServerTransport : StreamServerTransport
 	private async Task WriteStreamedAsync(byte[] json, McpStreamedBlobs.StreamedBlob blob, RequestId responseId, CancellationToken cancellationToken)
 	{
 		// The blob stream is disposed on every return and throw, including the disconnected path.
-		await using ConfiguredAsyncDisposable _ = blob.Content.ConfigureAwait(false);
+		using Stream _ = blob.Content;
 
 		if (!IsConnected)
 		{

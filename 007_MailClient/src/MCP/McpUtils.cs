@@ -90,7 +90,7 @@ internal static partial class McpUtils
 	{
 		// Any other exception type is treated as unexpected and is not converted into a
 		// client-visible error.
-		return exception is McpException || exception is OperationException || exception is JsonException;
+		return exception is McpException || exception is MailExceptions.OperationException || exception is JsonException;
 	}
 
 	/// <summary>
@@ -134,7 +134,8 @@ internal static partial class McpUtils
 		{
 			// The original stack trace is carried onto the new exception so that logs still show
 			// where the failure came from.
-			ExceptionDispatchInfo.SetRemoteStackTrace(toolException, stackTrace);
+			// net48 lacks ExceptionDispatchInfo.SetRemoteStackTrace; the field it sets is set here.
+			typeof(Exception).GetField("_remoteStackTraceString", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.SetValue(toolException, stackTrace + Environment.NewLine);
 		}
 
 		return toolException;

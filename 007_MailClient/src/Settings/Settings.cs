@@ -174,6 +174,14 @@ namespace MailClient.Settings
         }
 
         /// <summary>
+        /// Whether the MCP server offers the tool of this snake_case name.
+        /// </summary>
+        public bool GetMcpToolEnabled(string toolName, bool defaultValue)
+        {
+            return GetBoolValue("McpToolEnabled_" + toolName, defaultValue);
+        }
+
+        /// <summary>
         /// Nothing is left to write; the running profile's settings stop being Instance.
         /// </summary>
         public void Dispose()

@@ -1,0 +1,137 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using MailClient.Mail;
+using MailClient.MCP;
+using MailClient.Storage.Application;
+using MailClient.Storage.Application.Mail;
+using MailClient.Tests.Storage;
+using Xunit;
+
+namespace MailClient.Tests.AI
+{
+    public class McpServerTests
+    {
+        private const string Message =
+            "From: Alice <alice@example.org>\r\n" +
+            "To: Bob <bob@example.org>\r\n" +
+            "Subject: Quarterly figures\r\n" +
+            "Date: Tue, 1 Jun 2021 10:00:00 +0000\r\n" +
+            "Content-Type: text/plain; charset=utf-8\r\n" +
+            "\r\n" +
+            "The turnover rose.\r\n";
+
+        [Fact]
+        public void ServerAnswersInitializeListsToolsAndSearchesTheStore()
+        {
+            ProfileDomain.Run(ProfileDomain.NewProfile(), InitializeListAndSearch);
+        }
+
+        [Fact]
+        public void DisabledToolIsNotOfferedAndToolErrorsNameToolsInSnakeCase()
+        {
+            ProfileDomain.Run(ProfileDomain.NewProfile(), DisabledAndError);
+        }
+
+        private static void InitializeListAndSearch()
+        {
+            Folder inbox = Local.Root.CreateFolder(new Folder(FolderType.Mail, "Inbox"));
+            inbox.MailItems.Add(new MailItem(new MailParser(new MemoryStream(Encoding.ASCII.GetBytes(Message)))));
+
+            using (var client = new Client())
+            {
+                JsonElement init = client.Call("initialize", "{\"protocolVersion\":\"2025-06-18\",\"capabilities\":{},\"clientInfo\":{\"name\":\"test\",\"version\":\"1\"}}");
+                Assert.True(init.GetProperty("capabilities").TryGetProperty("tools", out _));
+                client.Notify("notifications/initialized");
+
+                Assert.Equal(new[] { "list_email_folders", "search_emails" }, client.ToolNames());
+
+                JsonElement result = client.Call("tools/call", "{\"name\":\"search_emails\",\"arguments\":{\"query\":\"Quarterly\"}}");
+                Assert.False(result.TryGetProperty("isError", out JsonElement isError) && isError.GetBoolean());
+                string text = result.GetProperty("content")[0].GetProperty("text").GetString();
+                Assert.Contains("Quarterly figures", text);
+                Assert.Contains(inbox.Path, text);
+            }
+        }
+
+        private static void DisabledAndError()
+        {
+            MailClient.Settings.Settings.Instance.SetBoolValue("McpToolEnabled_list_email_folders", false);
+
+            using (var client = new Client())
+            {
+                client.Call("initialize", "{\"protocolVersion\":\"2025-06-18\",\"capabilities\":{},\"clientInfo\":{\"name\":\"test\",\"version\":\"1\"}}");
+                client.Notify("notifications/initialized");
+                Assert.Equal(new[] { "search_emails" }, client.ToolNames());
+
+                JsonElement result = client.Call("tools/call", "{\"name\":\"search_emails\",\"arguments\":{\"query\":\"x\",\"folderId\":\"nowhere\"}}");
+                Assert.True(result.GetProperty("isError").GetBoolean());
+                string text = result.GetProperty("content")[0].GetProperty("text").GetString();
+                Assert.Contains("list_email_folders", text);
+                Assert.DoesNotContain("ListEmailFolders", text);
+            }
+        }
+
+        /// <summary>
+        /// A JSON-RPC client of the server, which serves it over a loopback socket.
+        /// </summary>
+        private sealed class Client : System.IDisposable
+        {
+            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            private readonly TcpClient tcp = new TcpClient();
+            private readonly CancellationTokenSource stop = new CancellationTokenSource();
+            private readonly Task server;
+            private readonly StreamReader reader;
+            private readonly StreamWriter writer;
+            private int lastId;
+
+            public Client()
+            {
+                listener.Start();
+                Task<TcpClient> accepted = listener.AcceptTcpClientAsync();
+                tcp.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                NetworkStream serverStream = accepted.Result.GetStream();
+                server = Task.Run(() => McpServerHost.RunSessionAsync(serverStream, serverStream, stop.Token));
+                reader = new StreamReader(tcp.GetStream(), new UTF8Encoding(false));
+                writer = new StreamWriter(tcp.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+            }
+
+            public JsonElement Call(string method, string parameters = null)
+            {
+                int id = ++lastId;
+                writer.WriteLine("{\"jsonrpc\":\"2.0\",\"id\":" + id + ",\"method\":\"" + method + "\"" + (parameters == null ? "" : ",\"params\":" + parameters) + "}");
+                while (true)
+                {
+                    Task<string> line = reader.ReadLineAsync();
+                    Assert.True(line.Wait(30000), "no answer to " + method);
+                    JsonElement message = JsonDocument.Parse(line.Result).RootElement;
+                    if (message.TryGetProperty("id", out JsonElement answerId) && answerId.GetInt32() == id)
+                        return message.GetProperty("result");
+                }
+            }
+
+            public void Notify(string method)
+            {
+                writer.WriteLine("{\"jsonrpc\":\"2.0\",\"method\":\"" + method + "\"}");
+            }
+
+            public string[] ToolNames()
+            {
+                return Call("tools/list").GetProperty("tools").EnumerateArray().Select(t => t.GetProperty("name").GetString()).OrderBy(n => n).ToArray();
+            }
+
+            public void Dispose()
+            {
+                stop.Cancel();
+                tcp.Close();
+                server.Wait(10000);
+                listener.Stop();
+            }
+        }
+    }
+}
