@@ -56,6 +56,8 @@ namespace MailClient
 		public static int Main(string[] args)
 		{
 			Startup startup = new Startup(args);
+			if (startup.McpServer)
+				return RunMcpServer(startup.ProfilePath ?? DefaultProfilePath);
 
 			int result;
 			if (ForwardToPreviousInstance(startup, out result))

@@ -6,16 +6,19 @@ namespace MailClient
 {
 	/// <summary>
 	/// What a start of the program is asked for on its command line: a new message (a "mailto:"
-	/// URL), a message file to open (.eml), and the profile folder ("--profile &lt;folder&gt;").
+	/// URL), a message file to open (.eml), the profile folder ("--profile &lt;folder&gt;"), and
+	/// the MCP server on standard input and output instead of the window ("--mcp").
 	/// </summary>
 	public class Startup
 	{
 		private const string profileOption = "--profile";
 		private const string mailtoScheme = "mailto:";
+		private const string mcpOption = "--mcp";
 
 		private readonly string mailTo;
 		private readonly string messageFile;
 		private readonly string profilePath;
+		private readonly bool mcpServer;
 
 		public Startup(IEnumerable<string> args)
 		{
@@ -34,6 +37,8 @@ namespace MailClient
 					}
 					else if (value.StartsWith(profileOption + "=", StringComparison.Ordinal))
 						profilePath = value.Substring(profileOption.Length + 1);
+					else if (value == mcpOption)
+						mcpServer = true;
 					else if (value.StartsWith(mailtoScheme, StringComparison.OrdinalIgnoreCase))
 						mailTo = value;
 					else
@@ -64,6 +69,14 @@ namespace MailClient
 		public string ProfilePath
 		{
 			get { return profilePath; }
+		}
+
+		/// <summary>
+		/// Whether the start serves an MCP client on standard input and output.
+		/// </summary>
+		public bool McpServer
+		{
+			get { return mcpServer; }
 		}
 
 		/// <summary>

@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -27,9 +29,50 @@ namespace MailClient.Tests.AI
             "The turnover rose.\r\n";
 
         [Fact]
-        public void ServerAnswersInitializeListsToolsAndSearchesTheStore()
+        public void ProgramServesMcpOnStandardIOListsToolsAndSearchesTheStore()
         {
-            ProfileDomain.Run(ProfileDomain.NewProfile(), InitializeListAndSearch);
+            string profile = ProfileDomain.NewProfile();
+            ProfileDomain.Run(profile, StoreMessage);
+
+            // xunit runs a shadow copy of the assemblies; the program is started from its build folder.
+            var start = new ProcessStartInfo("mono", "\"" + new Uri(typeof(Program).Assembly.CodeBase).LocalPath + "\" --mcp --profile \"" + profile + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            using (Process program = Process.Start(start))
+            {
+                try
+                {
+                    var client = new Client(program.StandardInput.BaseStream, program.StandardOutput.BaseStream);
+                    JsonElement init = client.Call("initialize", "{\"protocolVersion\":\"2025-06-18\",\"capabilities\":{},\"clientInfo\":{\"name\":\"test\",\"version\":\"1\"}}");
+                    Assert.True(init.GetProperty("capabilities").TryGetProperty("tools", out _));
+                    client.Notify("notifications/initialized");
+
+                    Assert.Equal(new[] { "list_email_folders", "search_emails" }, client.ToolNames());
+
+                    JsonElement result = client.Call("tools/call", "{\"name\":\"search_emails\",\"arguments\":{\"query\":\"Quarterly\"}}");
+                    Assert.False(result.TryGetProperty("isError", out JsonElement isError) && isError.GetBoolean());
+                    string text = result.GetProperty("content")[0].GetProperty("text").GetString();
+                    Assert.Contains("Quarterly figures", text);
+                    Assert.Contains("/Inbox", text);
+
+                    // The server ends with its client's input.
+                    program.StandardInput.Close();
+                    Assert.True(program.WaitForExit(30000));
+                }
+                catch (Exception e) when (program.WaitForExit(1000))
+                {
+                    throw new Exception("the program ended: " + program.StandardError.ReadToEnd(), e);
+                }
+                finally
+                {
+                    if (!program.HasExited)
+                        program.Kill();
+                }
+            }
         }
 
         [Fact]
@@ -38,33 +81,19 @@ namespace MailClient.Tests.AI
             ProfileDomain.Run(ProfileDomain.NewProfile(), DisabledAndError);
         }
 
-        private static void InitializeListAndSearch()
+        private static void StoreMessage()
         {
             Folder inbox = Local.Root.CreateFolder(new Folder(FolderType.Mail, "Inbox"));
             inbox.MailItems.Add(new MailItem(new MailParser(new MemoryStream(Encoding.ASCII.GetBytes(Message)))));
-
-            using (var client = new Client())
-            {
-                JsonElement init = client.Call("initialize", "{\"protocolVersion\":\"2025-06-18\",\"capabilities\":{},\"clientInfo\":{\"name\":\"test\",\"version\":\"1\"}}");
-                Assert.True(init.GetProperty("capabilities").TryGetProperty("tools", out _));
-                client.Notify("notifications/initialized");
-
-                Assert.Equal(new[] { "list_email_folders", "search_emails" }, client.ToolNames());
-
-                JsonElement result = client.Call("tools/call", "{\"name\":\"search_emails\",\"arguments\":{\"query\":\"Quarterly\"}}");
-                Assert.False(result.TryGetProperty("isError", out JsonElement isError) && isError.GetBoolean());
-                string text = result.GetProperty("content")[0].GetProperty("text").GetString();
-                Assert.Contains("Quarterly figures", text);
-                Assert.Contains(inbox.Path, text);
-            }
         }
 
         private static void DisabledAndError()
         {
             MailClient.Settings.Settings.Instance.SetBoolValue("McpToolEnabled_list_email_folders", false);
 
-            using (var client = new Client())
+            using (var connection = new Connection())
             {
+                Client client = connection.Client;
                 client.Call("initialize", "{\"protocolVersion\":\"2025-06-18\",\"capabilities\":{},\"clientInfo\":{\"name\":\"test\",\"version\":\"1\"}}");
                 client.Notify("notifications/initialized");
                 Assert.Equal(new[] { "search_emails" }, client.ToolNames());
@@ -78,27 +107,18 @@ namespace MailClient.Tests.AI
         }
 
         /// <summary>
-        /// A JSON-RPC client of the server, which serves it over a loopback socket.
+        /// A JSON-RPC client of the server, one message a line.
         /// </summary>
-        private sealed class Client : System.IDisposable
+        private sealed class Client
         {
-            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            private readonly TcpClient tcp = new TcpClient();
-            private readonly CancellationTokenSource stop = new CancellationTokenSource();
-            private readonly Task server;
             private readonly StreamReader reader;
             private readonly StreamWriter writer;
             private int lastId;
 
-            public Client()
+            public Client(Stream toServer, Stream fromServer)
             {
-                listener.Start();
-                Task<TcpClient> accepted = listener.AcceptTcpClientAsync();
-                tcp.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
-                NetworkStream serverStream = accepted.Result.GetStream();
-                server = Task.Run(() => McpServerHost.RunSessionAsync(serverStream, serverStream, stop.Token));
-                reader = new StreamReader(tcp.GetStream(), new UTF8Encoding(false));
-                writer = new StreamWriter(tcp.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+                reader = new StreamReader(fromServer, new UTF8Encoding(false));
+                writer = new StreamWriter(toServer, new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
             }
 
             public JsonElement Call(string method, string parameters = null)
@@ -108,7 +128,8 @@ namespace MailClient.Tests.AI
                 while (true)
                 {
                     Task<string> line = reader.ReadLineAsync();
-                    Assert.True(line.Wait(30000), "no answer to " + method);
+                    Assert.True(line.Wait(60000), "no answer to " + method);
+                    Assert.NotNull(line.Result);
                     JsonElement message = JsonDocument.Parse(line.Result).RootElement;
                     if (message.TryGetProperty("id", out JsonElement answerId) && answerId.GetInt32() == id)
                         return message.GetProperty("result");
@@ -124,6 +145,29 @@ namespace MailClient.Tests.AI
             {
                 return Call("tools/list").GetProperty("tools").EnumerateArray().Select(t => t.GetProperty("name").GetString()).OrderBy(n => n).ToArray();
             }
+        }
+
+        /// <summary>
+        /// The server of this domain's profile, served in-process over a loopback socket.
+        /// </summary>
+        private sealed class Connection : System.IDisposable
+        {
+            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            private readonly TcpClient tcp = new TcpClient();
+            private readonly CancellationTokenSource stop = new CancellationTokenSource();
+            private readonly Task server;
+
+            public Connection()
+            {
+                listener.Start();
+                Task<TcpClient> accepted = listener.AcceptTcpClientAsync();
+                tcp.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                NetworkStream serverStream = accepted.Result.GetStream();
+                server = Task.Run(() => McpServerHost.RunSessionAsync(serverStream, serverStream, stop.Token));
+                Client = new Client(tcp.GetStream(), tcp.GetStream());
+            }
+
+            public Client Client { get; }
 
             public void Dispose()
             {
