@@ -28,15 +28,6 @@ namespace AppKit
 			else
 				action();
 		}
-
-		public void InvokeOnMainThread(Action action)
-		{
-			var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.IsHandleCreated && !f.IsDisposed);
-			if (form != null && form.InvokeRequired)
-				form.Invoke(action);
-			else
-				action();
-		}
 	}
 
 	[Flags]
@@ -60,10 +51,6 @@ namespace AppKit
 		public string BundleIdentifier { get; }
 
 		public string LocalizedName => process.ProcessName;
-
-		public int ProcessIdentifier => process.Id;
-
-		public bool Terminated => process.HasExited;
 
 		public static NSRunningApplication CurrentApplication =>
 			new NSRunningApplication(Process.GetCurrentProcess(), NSBundle.MainBundle.BundleIdentifier);
@@ -95,8 +82,6 @@ namespace AppKit
 	{
 		readonly System.Collections.Generic.List<NSMenuItem> items = new System.Collections.Generic.List<NSMenuItem>();
 
-		public NSMenuItem[] Items => items.ToArray();
-
 		public void AddItem(NSMenuItem newItem)
 		{
 			items.Add(newItem);
@@ -122,22 +107,17 @@ namespace AppKit
 		NSMenuItem()
 		{
 			Title = string.Empty;
-			IsSeparatorItem = true;
 		}
 
 		/// <summary>A new separator each time, as an item can be in one menu only.</summary>
 		public static NSMenuItem SeparatorItem => new NSMenuItem();
 
 		public string Title { get; set; }
-		public bool IsSeparatorItem { get; }
 		public NSObject RepresentedObject { get; set; }
 		public NSMenu Submenu { get; set; }
 		public NSMenu Menu { get; internal set; }
 
 		public event EventHandler Activated;
-
-		/// <summary>Chooses the item, as a click on it does.</summary>
-		public void PerformAction() => Activated?.Invoke(this, EventArgs.Empty);
 	}
 
 	/// <summary>A sound file, played through Mono's sound player (WAVE files).</summary>

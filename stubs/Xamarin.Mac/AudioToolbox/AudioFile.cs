@@ -29,7 +29,6 @@ namespace AudioToolbox
 	public enum AudioFileError
 	{
 		Success = 0,
-		Unspecified = 0x7768743f,
 		UnsupportedFileType = 0x7479703f,
 		InvalidFile = 0x64746121,
 		FileNotFound = -43,

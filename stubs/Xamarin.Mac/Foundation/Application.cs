@@ -56,7 +56,6 @@ namespace Foundation
 
 		public string OperatingSystemVersionString => Environment.OSVersion.VersionString;
 
-		public string[] Arguments => Environment.GetCommandLineArgs();
 	}
 
 	public enum NSUserDefaultsType
@@ -96,8 +95,6 @@ namespace Foundation
 
 		public override void SetValueForKey(NSObject value, NSString key) => this[key] = value;
 
-		public void SetValueForKey(NSObject value, string key) => this[key] = value;
-
 		public void RemoveObject(string defaultName)
 		{
 			lock (values)
@@ -105,8 +102,6 @@ namespace Foundation
 		}
 
 		public NSDictionary DictionaryForKey(string defaultName) => this[defaultName] as NSDictionary;
-
-		public string StringForKey(string defaultName) => this[defaultName] as NSString;
 
 		public NSDictionary ToDictionary()
 		{
@@ -144,8 +139,6 @@ namespace Foundation
 
 		readonly List<Observer> observers = new List<Observer>();
 
-		public static NSNotificationCenter DefaultCenter { get; } = new NSNotificationCenter();
-
 		public NSObject AddObserver(NSString aName, Action<NSNotification> notify, NSObject fromObject = null)
 		{
 			var observer = new Observer { Name = aName?.ToString(), Sender = fromObject, Handler = notify };
@@ -166,9 +159,6 @@ namespace Foundation
 				RemoveObserver(key);
 		}
 
-		public void PostNotificationName(string aName, NSObject anObject, NSDictionary aUserInfo = null) =>
-			Post(new NSNotification(aName, anObject, aUserInfo));
-
 		protected void Post(NSNotification notification)
 		{
 			List<Observer> matching;
@@ -185,7 +175,7 @@ namespace Foundation
 	/// </summary>
 	public class NSDistributedNotificationCenter : NSNotificationCenter
 	{
-		public static new NSDistributedNotificationCenter DefaultCenter { get; } = new NSDistributedNotificationCenter();
+		public static NSDistributedNotificationCenter DefaultCenter { get; } = new NSDistributedNotificationCenter();
 
 		public void PostNotificationName(string name, string anObject, NSDictionary userInfo, bool deliverImmediately) =>
 			Post(new NSNotification(name, anObject == null ? null : new NSString(anObject), userInfo));
@@ -205,10 +195,6 @@ namespace Foundation
 
 		public static NSTimer CreateScheduledTimer(TimeSpan interval, Action<NSTimer> block) => new NSTimer(interval.TotalSeconds, false, block);
 
-		public static NSTimer CreateScheduledTimer(double seconds, bool repeats, Action<NSTimer> block) => new NSTimer(seconds, repeats, block);
-
-		public static NSTimer CreateRepeatingScheduledTimer(double seconds, Action<NSTimer> block) => new NSTimer(seconds, true, block);
-
 		public void Invalidate() => timer.Dispose();
 
 		protected override void Dispose(bool disposing)
@@ -216,9 +202,5 @@ namespace Foundation
 			if (disposing)
 				timer.Dispose();
 		}
-	}
-
-	public class NSAutoreleasePool : NSObject
-	{
 	}
 }

@@ -31,19 +31,9 @@ namespace Foundation
 		/// <summary>The dictionary of the property list file, or null when it cannot be read.</summary>
 		public static NSDictionary FromFile(string path) => NSMutableDictionary.FromFile(path);
 
-		public static NSDictionary FromObjectsAndKeys(object[] objects, object[] keys)
-		{
-			var dictionary = new NSDictionary();
-			for (int i = 0; i < keys.Length; i++)
-				dictionary.items[FromObject(keys[i])] = FromObject(objects[i]);
-			return dictionary;
-		}
-
 		public nuint Count => (nuint)items.Count;
 
 		public NSObject[] Keys => items.Keys.ToArray();
-
-		public NSObject[] Values => items.Values.ToArray();
 
 		public virtual NSObject this[NSObject key]
 		{
@@ -156,10 +146,6 @@ namespace Foundation
 
 		public void Remove(NSObject key) => items.Remove(key);
 
-		public void RemoveObjectForKey(NSObject key) => items.Remove(key);
-
-		public void Clear() => items.Clear();
-
 		public override void SetValueForKey(NSObject value, NSString key) => SetObject(value, key);
 	}
 
@@ -184,8 +170,6 @@ namespace Foundation
 			return array;
 		}
 
-		public static NSArray FromNSObjects<T>(IList<T> items) where T : NSObject => FromNSObjects(items.Cast<NSObject>().ToArray());
-
 		public T GetItem<T>(nuint index) where T : class => items[(int)index] as T;
 
 		public IntPtr ValueAt(nuint index) => items[(int)index].Handle;
@@ -203,33 +187,6 @@ namespace Foundation
 
 		public void Add(NSObject obj) => items.Add(obj);
 
-		public void AddObjects(params NSObject[] objects) => items.AddRange(objects);
-
-		public void Insert(NSObject obj, nint index) => items.Insert((int)index, obj);
-
-		public void RemoveObject(nint index) => items.RemoveAt((int)index);
-
-		public void RemoveAllObjects() => items.Clear();
-	}
-
-	public class NSMutableArray<TValue> : NSMutableArray, IEnumerable<TValue> where TValue : NSObject
-	{
-		public NSMutableArray()
-		{
-		}
-
-		public void Add(TValue obj) => items.Add(obj);
-
-		public new IEnumerator<TValue> GetEnumerator() => items.Cast<TValue>().GetEnumerator();
-	}
-
-	public class NSArray<TValue> : NSArray, IEnumerable<TValue> where TValue : NSObject
-	{
-		public NSArray()
-		{
-		}
-
-		public new IEnumerator<TValue> GetEnumerator() => items.Cast<TValue>().GetEnumerator();
 	}
 
 	public class NSSet<TKey> : NSObject, IEnumerable<TKey> where TKey : NSObject
@@ -240,12 +197,6 @@ namespace Foundation
 		{
 			items = new HashSet<TKey>(objs);
 		}
-
-		public nuint Count => (nuint)items.Count;
-
-		public bool Contains(TKey obj) => items.Contains(obj);
-
-		public TKey[] ToArray() => items.ToArray();
 
 		public IEnumerator<TKey> GetEnumerator() => items.GetEnumerator();
 

@@ -48,8 +48,6 @@ namespace Foundation
 
 		public IntPtr Handle { get; }
 
-		public virtual IntPtr ClassHandle => Class.GetHandle(GetType());
-
 		/// <summary>Key-value coding: the value stored under the key, or null.</summary>
 		public virtual NSObject ValueForKey(NSString key)
 		{

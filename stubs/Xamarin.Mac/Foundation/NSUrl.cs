@@ -9,11 +9,9 @@ namespace Foundation
 	{
 		public static readonly NSString VolumeIsLocalKey = new NSString("NSURLVolumeIsLocalKey");
 		public static readonly NSString IsVolumeKey = new NSString("NSURLIsVolumeKey");
-		public static readonly NSString IsDirectoryKey = new NSString("NSURLIsDirectoryKey");
 		public static readonly NSString IsUbiquitousItemKey = new NSString("NSURLIsUbiquitousItemKey");
 		public static readonly NSString UbiquitousItemDownloadingStatusKey = new NSString("NSURLUbiquitousItemDownloadingStatusKey");
 		public static readonly NSString UbiquitousItemDownloadingStatusNotDownloaded = new NSString("NSURLUbiquitousItemDownloadingStatusNotDownloaded");
-		public static readonly NSString UbiquitousItemDownloadingStatusCurrent = new NSString("NSURLUbiquitousItemDownloadingStatusCurrent");
 
 		readonly Uri uri;
 
@@ -37,11 +35,7 @@ namespace Foundation
 
 		public static NSUrl FromFilename(string path) => new NSUrl(path, Directory.Exists(path));
 
-		public static NSUrl FromString(string s) => Uri.TryCreate(s, UriKind.Absolute, out _) ? new NSUrl(s) : null;
-
 		public string AbsoluteString => uri.IsAbsoluteUri ? uri.AbsoluteUri : uri.OriginalString;
-
-		public string Scheme => uri.IsAbsoluteUri ? uri.Scheme : null;
 
 		public bool IsFileUrl => uri.IsAbsoluteUri && uri.IsFile;
 
@@ -66,9 +60,6 @@ namespace Foundation
 					return true;
 				case "NSURLIsUbiquitousItemKey":
 					value = new NSNumber(false);
-					return true;
-				case "NSURLIsDirectoryKey":
-					value = new NSNumber(Directory.Exists(Path));
 					return true;
 				case "NSURLIsVolumeKey":
 					value = new NSNumber(Array.Exists(DriveInfo.GetDrives(), d => d.RootDirectory.FullName.TrimEnd('/') == Path.TrimEnd('/')));

@@ -53,7 +53,6 @@ namespace Foundation
 		public string ResponsePlaceholder { get; set; }
 		public NSDictionary UserInfo { get; set; }
 		public NSUserNotificationAction[] AdditionalActions { get; set; }
-		public NSDate ActualDeliveryDate { get; internal set; }
 
 		/// <summary>How the user answered; set by the centre when the notification is activated.</summary>
 		public NSUserNotificationActivationType ActivationType { get; internal set; }
@@ -94,7 +93,6 @@ namespace Foundation
 			{
 				if (notification.Identifier != null)
 					delivered.RemoveAll(n => n.Identifier == notification.Identifier);
-				notification.ActualDeliveryDate = NSDate.Now;
 				delivered.Add(notification);
 			}
 			Delegate?.DidDeliverNotification(this, notification);

@@ -76,7 +76,7 @@ namespace Foundation
 		public byte[] ToArray() => (byte[])bytes.Clone();
 	}
 
-	public class NSNumber : NSObject, IComparable
+	public class NSNumber : NSObject
 	{
 		readonly object value;
 
@@ -91,16 +91,11 @@ namespace Foundation
 
 		public static NSNumber FromBoolean(bool value) => new NSNumber(value);
 		public static NSNumber FromInt32(int value) => new NSNumber(value);
-		public static NSNumber FromInt64(long value) => new NSNumber(value);
-		public static NSNumber FromUInt64(ulong value) => new NSNumber(value);
-		public static NSNumber FromDouble(double value) => new NSNumber(value);
 
 		public bool BoolValue => Convert.ToBoolean(value);
 		public int Int32Value => Convert.ToInt32(value);
 		public long Int64Value => Convert.ToInt64(value);
-		public ulong UInt64Value => Convert.ToUInt64(value);
-		public nint NIntValue => (nint)Convert.ToInt64(value);
-		public double DoubleValue => Convert.ToDouble(value);
+		double DoubleValue => Convert.ToDouble(value);
 
 		/// <summary>The boxed .NET value: a bool, long, ulong or double.</summary>
 		internal object Value => value;
@@ -110,8 +105,6 @@ namespace Foundation
 		public override bool Equals(object obj) => obj is NSNumber other && other.DoubleValue.Equals(DoubleValue);
 
 		public override int GetHashCode() => DoubleValue.GetHashCode();
-
-		public int CompareTo(object obj) => DoubleValue.CompareTo(((NSNumber)obj).DoubleValue);
 	}
 
 	public class NSDate : NSObject
@@ -124,8 +117,6 @@ namespace Foundation
 		}
 
 		public double SecondsSinceReferenceDate { get; }
-
-		public static NSDate Now => (NSDate)DateTime.UtcNow;
 
 		public static explicit operator NSDate(DateTime dateTime) =>
 			new NSDate((dateTime.ToUniversalTime() - referenceDate).TotalSeconds);

@@ -62,19 +62,9 @@ namespace NaturalLanguage
 
 		public string String { get; set; }
 
-		public NLLanguage? Language { get; private set; }
-
-		public void SetLanguage(NLLanguage language) => Language = language;
-
-		public NSRange[] GetTokens(NSRange range)
+		/// <summary>Word boundaries here do not depend on the language.</summary>
+		public void SetLanguage(NLLanguage language)
 		{
-			var tokens = new List<NSRange>();
-			EnumerateTokens(range, (NSRange tokenRange, NLTokenizerAttributes flags, out bool stop) =>
-			{
-				tokens.Add(tokenRange);
-				stop = false;
-			});
-			return tokens.ToArray();
 		}
 
 		public void EnumerateTokens(NSRange range, NLTokenizerEnumerateContinuationHandler handler)

@@ -24,8 +24,6 @@ namespace ObjCRuntime
 
 		public IntPtr Handle { get; }
 
-		public static Selector GetHandle(string name) => new Selector(name);
-
 		public override bool Equals(object obj) => obj is Selector other && other.Name == Name;
 
 		public override int GetHashCode() => Name.GetHashCode();
@@ -34,21 +32,5 @@ namespace ObjCRuntime
 	public static class Runtime
 	{
 		public static Foundation.NSObject GetNSObject(IntPtr handle) => Foundation.NSObject.Lookup(handle);
-	}
-
-	public class Class
-	{
-		static readonly Dictionary<Type, IntPtr> handles = new Dictionary<Type, IntPtr>();
-
-		/// <summary>A handle that stands for the class of the .NET type, the same for each call.</summary>
-		public static IntPtr GetHandle(Type type)
-		{
-			lock (handles)
-			{
-				if (!handles.TryGetValue(type, out var handle))
-					handles[type] = handle = new IntPtr(-(handles.Count + 1));
-				return handle;
-			}
-		}
 	}
 }

@@ -109,7 +109,6 @@ namespace UserNotifications
 
 	public class UNNotificationTrigger : NSObject
 	{
-		public bool Repeats { get; protected set; }
 	}
 
 	public class UNTimeIntervalNotificationTrigger : UNNotificationTrigger
@@ -117,7 +116,6 @@ namespace UserNotifications
 		UNTimeIntervalNotificationTrigger(double timeInterval, bool repeats)
 		{
 			TimeInterval = timeInterval;
-			Repeats = repeats;
 		}
 
 		public double TimeInterval { get; }
@@ -146,11 +144,9 @@ namespace UserNotifications
 		internal UNNotification(UNNotificationRequest request)
 		{
 			Request = request;
-			Date = NSDate.Now;
 		}
 
 		public UNNotificationRequest Request { get; }
-		public NSDate Date { get; }
 	}
 
 	public class UNNotificationAction : NSObject
