@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Foundation;
 
@@ -53,7 +51,7 @@ namespace MailClient.Interop.MailClientApplication
         /// Posts the request and waits for the first answer addressed to this client that is not a
         /// receipt; throws TimeoutException when none comes.
         /// </summary>
-        private Task<NSNotification> Request(string name, NSMutableDictionary userInfo)
+        private async Task<NSNotification> Request(string name, NSMutableDictionary userInfo)
         {
             var answer = new TaskCompletionSource<NSNotification>(TaskCreationOptions.RunContinuationsAsynchronously);
             var center = NSDistributedNotificationCenter.DefaultCenter;
@@ -62,13 +60,18 @@ namespace MailClient.Interop.MailClientApplication
                 if (n.Name != receiptName)
                     answer.TrySetResult(n);
             }, new NSString(receiverKey));
-            userInfo["receiverKey"] = new NSString(receiverKey);
-            Post(name, userInfo: userInfo);
-            return answer.Task.ContinueWith(t =>
+            try
+            {
+                userInfo["receiverKey"] = new NSString(receiverKey);
+                Post(name, userInfo: userInfo);
+                if (await System.Threading.Tasks.Task.WhenAny(answer.Task, System.Threading.Tasks.Task.Delay(answerTimeout)).ConfigureAwait(false) != answer.Task)
+                    throw new TimeoutException($"The running application did not answer {name}.");
+                return answer.Task.Result;
+            }
+            finally
             {
                 center.RemoveObserver(observer);
-                return t.Result;
-            }, TaskContinuationOptions.ExecuteSynchronously).TimeoutAfter(answerTimeout, name);
+            }
         }
 
         public void Activate() => Post("Activate");
@@ -110,16 +113,6 @@ namespace MailClient.Interop.MailClientApplication
 
         public void Dispose()
         {
-        }
-    }
-
-    internal static class TaskTimeoutExtensions
-    {
-        public static async Task<T> TimeoutAfter<T>(this Task<T> task, TimeSpan timeout, string request)
-        {
-            if (await System.Threading.Tasks.Task.WhenAny(task, System.Threading.Tasks.Task.Delay(timeout)).ConfigureAwait(false) != task)
-                throw new TimeoutException($"The running application did not answer {request}.");
-            return await task.ConfigureAwait(false);
         }
     }
 }
