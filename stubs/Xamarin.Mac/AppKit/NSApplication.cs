@@ -1,5 +1,5 @@
 // Stand-in for the macOS host (Xamarin.Mac, AppKit): the application object of this process, the
-// running programs and system sounds, done with .NET means.
+// running programs, menus and sounds, done with .NET means.
 using System;
 using System.Diagnostics;
 using System.Linq;

@@ -1,5 +1,5 @@
-// Stand-in for the macOS host: helpers that the Cocoa port of System.Windows.Forms adds for
-// reading and writing .NET values as Foundation objects (key-value coding on NSObject).
+// Stand-in for the macOS host: helpers that the Cocoa port of System.Windows.Forms adds (reading
+// and writing .NET values as Foundation objects, the state of the application and the system).
 using System;
 using System.Globalization;
 using System.Linq;
