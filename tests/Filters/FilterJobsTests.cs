@@ -59,7 +59,7 @@ namespace MailClient.Tests.Filters
 		/// </summary>
 		private static void CreateRule(UIRule rule)
 		{
-			MailFilterManager.Instance.UserRules.CreateRule(rule.name, true, rule.invocation, rule.ToSieve(SieveConversionOptions.NoSpam),
+			MailFilterManager.Instance.UserRules.CreateRule(rule.name, rule.active, rule.invocation, rule.ToSieve(SieveConversionOptions.NoSpam),
 				Rule.RuleScope.AllAccounts, null, RuleType.FilterRule, rule.Serialize(), UIRule.SieveCodeVersion);
 		}
 
@@ -116,6 +116,55 @@ namespace MailClient.Tests.Filters
 			}
 			Assert.NotNull(redirected);
 			Assert.Contains("To: accounts@mail.test", redirected);
+		}
+
+		/// <summary>
+		/// The rules run in their order on each received message: an inactive rule and a send rule
+		/// are passed over; a rule's conditions must all hold, any of a condition's words will do;
+		/// a rule that stops processing keeps the rules after it from the message; and each action
+		/// kind (flag, copy, to junk, to trash, delete for good) does its work.
+		/// </summary>
+		[Fact]
+		public void ReceiveRulesRunInOrderUntilOneStopsAndDoEachAction()
+		{
+			ProfileDomain.Run(ProfileDomain.NewProfile(), ReceiveWithRules);
+		}
+
+		private static void ReceiveWithRules()
+		{
+			MailAccount account = CreateAccount("f4");
+			Folder archive = account.AccountFolder.CreateFolder(new Folder(FolderType.Mail, "Archive"));
+			CreateRule(new UIRule { name = "Off", active = false, moveToJunk = true });
+			CreateRule(new UIRule { name = "On send", invocation = Rule.RuleInvocation.OnSend, permanentlyDeleteMail = true });
+			CreateRule(new UIRule
+			{
+				name = "Boss's plans",
+				fromPeople = true,
+				fromPeopleData = new[] { "boss@" },
+				wordsInSubject = true,
+				wordsInSubjectData = new[] { "plans", "budget" },
+				markAsFlagged = true,
+				moveCopyToFolder = true,
+				moveCopyToFolderData = archive.Path,
+				terminateProcessing = true
+			});
+			CreateRule(new UIRule { name = "Boss", fromPeople = true, fromPeopleData = new[] { "boss@" }, permanentlyDeleteMail = true });
+			CreateRule(new UIRule { name = "Junk", wordsInSubject = true, wordsInSubjectData = new[] { "win" }, moveToJunk = true });
+			CreateRule(new UIRule { name = "Trash", wordsInSubject = true, wordsInSubjectData = new[] { "unsubscribe" }, deleteMail = true });
+
+			TestServers.EmptyMaildir("f4");
+			string[][] messages = { new[] { "boss", "Budget 2027" }, new[] { "boss", "Lunch" }, new[] { "ann", "You win" }, new[] { "ann", "Please unsubscribe" }, new[] { "ann", "Plans" } };
+			for (int i = 0; i < messages.Length; i++)
+				TestServers.Deliver("f4", i + ".test", "From: " + messages[i][0] + "@mail.test\r\nTo: f4@mail.test\r\nSubject: " + messages[i][1] + "\r\nMessage-ID: <m" + i + "@mail.test>\r\n\r\nText.\r\n");
+
+			account.Receive();
+
+			Folder inbox = account.GetSpecialFolder(SpecialFolderType.Inbox);
+			Assert.Equal(new[] { "Budget 2027", "Plans" }, Subjects(inbox));
+			Assert.Equal(new[] { true, false }, inbox.MailItems.Cast<MailItem>().OrderBy(item => item.Envelope.Subject).Select(item => (item.Flags & MailFlags.Flagged) != 0).ToArray());
+			Assert.Equal(new[] { "Budget 2027" }, Subjects(archive));
+			Assert.Equal(new[] { "You win" }, Subjects(account.GetSpecialFolder(SpecialFolderType.Spam)));
+			Assert.Equal(new[] { "Please unsubscribe" }, Subjects(account.GetSpecialFolder(SpecialFolderType.Trash)));
 		}
 
 		[Fact]

@@ -19,7 +19,8 @@ namespace MailClient.Tests.Filters
 {
 	/// <summary>
 	/// The rule wizard makes a local Sieve rule: a template, the values the preview's links ask
-	/// for, Finish; the rule is stored, runs, and opens in the wizard again.
+	/// for, Finish; the rule is stored, the folder's "Apply rule" command runs it on the mail
+	/// there, and it opens in the wizard again.
 	/// </summary>
 	public class RuleWizardTests
 	{
@@ -66,10 +67,21 @@ namespace MailClient.Tests.Filters
 			Assert.Equal(RuleType.FilterRule, rule.Type);
 			Assert.Equal(Rule.RuleInvocation.OnReceive, rule.Invocation);
 
-			Rule.RuleResult result = rule.Execute(new MailParser(new MemoryStream(Encoding.ASCII.GetBytes(
-				"From: Boss <boss@example.com>\r\nTo: me@example.org\r\nSubject: Plans\r\n\r\nSee you.\r\n"))));
-			Assert.Equal(Rule.RuleAction.DeletePermanent, result.Action);
-			Assert.Equal("Plans", Assert.Single(work.MailItems.Cast<MailItem>()).Envelope.Subject);
+			// The folder's "Apply rule" command runs the checked rule over the folder's mail.
+			Folder unsorted = Local.Root.CreateFolder(new Folder(FolderType.Mail, "Unsorted"));
+			foreach (string from in new[] { "Boss <boss@example.com>", "friend@example.net" })
+				unsorted.MailItems.Add(new MailItem(new MailParser(new MemoryStream(Encoding.ASCII.GetBytes(
+					"From: " + from + "\r\nTo: me@example.org\r\nSubject: From " + from + "\r\n\r\nSee you.\r\n")))));
+			formApplyRule apply = new formApplyRule(new Folder[] { unsorted });
+			apply.Show();
+			CheckedListBox rules = (CheckedListBox)apply.Controls.Find("listRules", true).Single();
+			Assert.Same(rule, rules.Items.Cast<Rule>().Single());
+			rules.SetItemChecked(0, true);
+			((Button)apply.Controls.Find("buttonApply", true).Single()).PerformClick();
+			apply.Close();
+			Application.DoEvents();
+			Assert.Equal("From Boss <boss@example.com>", Assert.Single(work.MailItems.Cast<MailItem>()).Envelope.Subject);
+			Assert.Equal("From friend@example.net", Assert.Single(unsorted.MailItems.Cast<MailItem>()).Envelope.Subject);
 
 			wizardRule.ShowWizard(null, rule, null);
 			form = Application.OpenForms.OfType<wizardRule>().Single();
