@@ -20,14 +20,16 @@ namespace MailClient.Tests.Filters
 	/// <summary>
 	/// The rule wizard makes a local Sieve rule: a template, the values the preview's links ask
 	/// for, Finish; the rule is stored, the folder's "Apply rule" command runs it on the mail
-	/// there, and it opens in the wizard again.
+	/// there, and it opens in the wizard again to be changed.
 	/// </summary>
 	public class RuleWizardTests
 	{
 		[Fact]
 		public void TheWizardMakesALocalRuleThatFilesMailAndOpensAgain()
 		{
-			ProfileDomain.Run(ProfileDomain.NewProfile(), MakeRuleInWizard);
+			string profile = ProfileDomain.NewProfile();
+			ProfileDomain.Run(profile, MakeRuleInWizard);
+			ProfileDomain.Run(profile, EditedRuleAfterRestart);
 		}
 
 		private static void MakeRuleInWizard()
@@ -87,6 +89,23 @@ namespace MailClient.Tests.Filters
 			form = Application.OpenForms.OfType<wizardRule>().Single();
 			Assert.Equal(new[] { "boss@example.com" }, form.ComposedRule.fromPeopleData);
 			Assert.Equal(work.Path, form.ComposedRule.moveToFolderData);
+
+			// Finish on an opened rule changes that rule.
+			Folder later = Local.Root.CreateFolder(new Folder(FolderType.Mail, "Later"));
+			form.ComposedRule.moveToFolderData = later.Path;
+			form.Controls.OfType<Wizard>().Single().Finish();
+			Application.DoEvents();
+			Assert.Same(rule, Assert.Single(MailFilterManager.Instance.UserRules.GetRules()));
+		}
+
+		private static void EditedRuleAfterRestart()
+		{
+			MailClient.UI.Marshaling.Initialize();
+			Rule rule = Assert.Single(MailFilterManager.Instance.UserRules.GetRules());
+			Assert.Contains("\"" + Local.Get("Later").Path + "\"", rule.SieveCode);
+			wizardRule.ShowWizard(null, rule, null);
+			wizardRule form = Application.OpenForms.OfType<wizardRule>().Single();
+			Assert.Equal(Local.Get("Later").Path, form.ComposedRule.moveToFolderData);
 			form.Close();
 			Application.DoEvents();
 		}
