@@ -60,7 +60,7 @@ namespace MailClient.Tests.Filters
 		private static void CreateRule(UIRule rule)
 		{
 			MailFilterManager.Instance.UserRules.CreateRule(rule.name, rule.active, rule.invocation, rule.ToSieve(SieveConversionOptions.NoSpam),
-				Rule.RuleScope.AllAccounts, null, RuleType.FilterRule, rule.Serialize(), UIRule.SieveCodeVersion);
+				rule.usingAccount ? Rule.RuleScope.SpecifiedAccount : Rule.RuleScope.AllAccounts, rule.usingAccount ? rule.usingAccountData : null, RuleType.FilterRule, rule.Serialize(), UIRule.SieveCodeVersion);
 		}
 
 		[Fact]
@@ -119,8 +119,8 @@ namespace MailClient.Tests.Filters
 		}
 
 		/// <summary>
-		/// The rules run in their order on each received message: an inactive rule and a send rule
-		/// are passed over; a rule's conditions must all hold, any of a condition's words will do;
+		/// The rules run in their order on each received message: an inactive rule, a send rule and
+		/// a rule for another account are passed over; a rule's conditions must all hold, any of a condition's words will do;
 		/// a rule that stops processing keeps the rules after it from the message; and each action
 		/// kind (flag, copy, to junk, to trash, delete for good) does its work.
 		/// </summary>
@@ -136,6 +136,7 @@ namespace MailClient.Tests.Filters
 			Folder archive = account.AccountFolder.CreateFolder(new Folder(FolderType.Mail, "Archive"));
 			CreateRule(new UIRule { name = "Off", active = false, moveToJunk = true });
 			CreateRule(new UIRule { name = "On send", invocation = Rule.RuleInvocation.OnSend, permanentlyDeleteMail = true });
+			CreateRule(new UIRule { name = "Local mail", usingAccount = true, usingAccountData = AccountManager.Instance.DefaultLocalAccount.Configuration.ConfigurationUID, permanentlyDeleteMail = true });
 			CreateRule(new UIRule
 			{
 				name = "Boss's plans",
@@ -149,7 +150,7 @@ namespace MailClient.Tests.Filters
 				terminateProcessing = true
 			});
 			CreateRule(new UIRule { name = "Boss", fromPeople = true, fromPeopleData = new[] { "boss@" }, permanentlyDeleteMail = true });
-			CreateRule(new UIRule { name = "Junk", wordsInSubject = true, wordsInSubjectData = new[] { "win" }, moveToJunk = true });
+			CreateRule(new UIRule { name = "Junk", usingAccount = true, usingAccountData = account.Configuration.ConfigurationUID, wordsInSubject = true, wordsInSubjectData = new[] { "win" }, moveToJunk = true });
 			CreateRule(new UIRule { name = "Trash", wordsInSubject = true, wordsInSubjectData = new[] { "unsubscribe" }, deleteMail = true });
 
 			TestServers.EmptyMaildir("f4");
