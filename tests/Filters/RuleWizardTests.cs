@@ -19,14 +19,17 @@ namespace MailClient.Tests.Filters
 {
 	/// <summary>
 	/// The rule wizard makes a local Sieve rule: a template, the values the preview's links ask
-	/// for, Finish; the rule is stored, runs, and opens in the wizard again.
+	/// for, Finish; the rule is stored, the folder's "Apply rule" command runs it on the mail
+	/// there, and it opens in the wizard again to be changed.
 	/// </summary>
 	public class RuleWizardTests
 	{
 		[Fact]
 		public void TheWizardMakesALocalRuleThatFilesMailAndOpensAgain()
 		{
-			ProfileDomain.Run(ProfileDomain.NewProfile(), MakeRuleInWizard);
+			string profile = ProfileDomain.NewProfile();
+			ProfileDomain.Run(profile, MakeRuleInWizard);
+			ProfileDomain.Run(profile, EditedRuleAfterRestart);
 		}
 
 		private static void MakeRuleInWizard()
@@ -66,15 +69,43 @@ namespace MailClient.Tests.Filters
 			Assert.Equal(RuleType.FilterRule, rule.Type);
 			Assert.Equal(Rule.RuleInvocation.OnReceive, rule.Invocation);
 
-			Rule.RuleResult result = rule.Execute(new MailParser(new MemoryStream(Encoding.ASCII.GetBytes(
-				"From: Boss <boss@example.com>\r\nTo: me@example.org\r\nSubject: Plans\r\n\r\nSee you.\r\n"))));
-			Assert.Equal(Rule.RuleAction.DeletePermanent, result.Action);
-			Assert.Equal("Plans", Assert.Single(work.MailItems.Cast<MailItem>()).Envelope.Subject);
+			// The folder's "Apply rule" command runs the checked rule over the folder's mail.
+			Folder unsorted = Local.Root.CreateFolder(new Folder(FolderType.Mail, "Unsorted"));
+			foreach (string from in new[] { "Boss <boss@example.com>", "friend@example.net" })
+				unsorted.MailItems.Add(new MailItem(new MailParser(new MemoryStream(Encoding.ASCII.GetBytes(
+					"From: " + from + "\r\nTo: me@example.org\r\nSubject: From " + from + "\r\n\r\nSee you.\r\n")))));
+			formApplyRule apply = new formApplyRule(new Folder[] { unsorted });
+			apply.Show();
+			CheckedListBox rules = (CheckedListBox)apply.Controls.Find("listRules", true).Single();
+			Assert.Same(rule, rules.Items.Cast<Rule>().Single());
+			rules.SetItemChecked(0, true);
+			((Button)apply.Controls.Find("buttonApply", true).Single()).PerformClick();
+			apply.Close();
+			Application.DoEvents();
+			Assert.Equal("From Boss <boss@example.com>", Assert.Single(work.MailItems.Cast<MailItem>()).Envelope.Subject);
+			Assert.Equal("From friend@example.net", Assert.Single(unsorted.MailItems.Cast<MailItem>()).Envelope.Subject);
 
 			wizardRule.ShowWizard(null, rule, null);
 			form = Application.OpenForms.OfType<wizardRule>().Single();
 			Assert.Equal(new[] { "boss@example.com" }, form.ComposedRule.fromPeopleData);
 			Assert.Equal(work.Path, form.ComposedRule.moveToFolderData);
+
+			// Finish on an opened rule changes that rule.
+			Folder later = Local.Root.CreateFolder(new Folder(FolderType.Mail, "Later"));
+			form.ComposedRule.moveToFolderData = later.Path;
+			form.Controls.OfType<Wizard>().Single().Finish();
+			Application.DoEvents();
+			Assert.Same(rule, Assert.Single(MailFilterManager.Instance.UserRules.GetRules()));
+		}
+
+		private static void EditedRuleAfterRestart()
+		{
+			MailClient.UI.Marshaling.Initialize();
+			Rule rule = Assert.Single(MailFilterManager.Instance.UserRules.GetRules());
+			Assert.Contains("\"" + Local.Get("Later").Path + "\"", rule.SieveCode);
+			wizardRule.ShowWizard(null, rule, null);
+			wizardRule form = Application.OpenForms.OfType<wizardRule>().Single();
+			Assert.Equal(Local.Get("Later").Path, form.ComposedRule.moveToFolderData);
 			form.Close();
 			Application.DoEvents();
 		}
