@@ -93,6 +93,13 @@ namespace MailClient.Tests.Resources
         [Fact]
         public void EveryFormAndControlWithResourcesOpens()
         {
+            // In a domain of its own: a constructor that touches the storage without a profile leaves a
+            // failed type initializer behind, which must not reach the tests that follow.
+            MailClient.Tests.Storage.ProfileDomain.Run(MailClient.Tests.Storage.ProfileDomain.NewProfile(), OpenEveryFormAndControl);
+        }
+
+        static void OpenEveryFormAndControl()
+        {
             var failures = new List<string>();
             int opened = 0;
             foreach (Type type in App.GetTypes().Where(t => typeof(Control).IsAssignableFrom(t) && !t.IsAbstract
@@ -106,7 +113,7 @@ namespace MailClient.Tests.Resources
                 catch (Exception e) when (!IsResourceFault(e))
                 {
                     // Faults of the constructor's own logic (settings, accounts not set up) are not resource faults.
-                    output.WriteLine($"{type.FullName}: not created ({Unwrap(e).GetType().Name})");
+                    Console.WriteLine($"{type.FullName}: not created ({Unwrap(e).GetType().Name})");
                     continue;
                 }
                 catch (Exception e)
@@ -132,10 +139,10 @@ namespace MailClient.Tests.Resources
                 }
                 catch (Exception e)
                 {
-                    output.WriteLine($"{type.FullName}: not shown ({Unwrap(e).GetType().Name})");
+                    Console.WriteLine($"{type.FullName}: not shown ({Unwrap(e).GetType().Name})");
                 }
             }
-            output.WriteLine($"{opened} forms and controls opened");
+            Console.WriteLine($"{opened} forms and controls opened");
             Assert.Empty(failures);
         }
 
