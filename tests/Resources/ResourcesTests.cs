@@ -180,13 +180,11 @@ namespace MailClient.Tests.Resources
         static Exception Unwrap(Exception e) => e is TargetInvocationException && e.InnerException != null ? Unwrap(e.InnerException) : e;
 
         /// <summary>A missing resource shows as MissingManifestResourceException, or as a fault inside InitializeComponent
-        /// (a null image list stream, a null size): the program's innermost frame is InitializeComponent, not the constructor
-        /// of a child control that needs an open profile.</summary>
+        /// (a null image list stream, a null size).</summary>
         static bool IsResourceFault(Exception e)
         {
             e = Unwrap(e);
-            MethodBase inner = new System.Diagnostics.StackTrace(e).GetFrames()?.Select(f => f.GetMethod()).FirstOrDefault(m => m?.DeclaringType?.Assembly == App);
-            return e is MissingManifestResourceException || inner?.Name == "InitializeComponent";
+            return e is MissingManifestResourceException || (e.StackTrace ?? "").Contains("InitializeComponent");
         }
     }
 }
