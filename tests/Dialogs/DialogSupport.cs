@@ -53,6 +53,20 @@ namespace MailClient.Tests.Dialogs
         }
 
         /// <summary>
+        /// Adds the printer of the print previews (printer/start.sh).
+        /// </summary>
+        public static void StartPrinter([System.Runtime.CompilerServices.CallerFilePath] string path = "")
+        {
+            string script = Path.Combine(Path.GetDirectoryName(path), "printer", "start.sh");
+            using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "\"" + script + "\"") { UseShellExecute = false }))
+            {
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                    throw new InvalidOperationException("printer/start.sh failed");
+            }
+        }
+
+        /// <summary>
         /// Stores a short message in the folder.
         /// </summary>
         public static void AddMail(Folder folder, string from, string subject)

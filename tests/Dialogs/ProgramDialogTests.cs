@@ -1,11 +1,14 @@
 using System;
 using System.ComponentModel;
+using System.Drawing.Printing;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using MailClient.Accounts;
 using MailClient.Storage.Application;
+using MailClient.Storage.Application.Event;
 using MailClient.UI.Forms;
+using MailClient.UI.Forms.PrintingForms;
 using Xunit;
 using static MailClient.Tests.Dialogs.DialogSupport;
 
@@ -13,7 +16,7 @@ namespace MailClient.Tests.Dialogs
 {
     /// <summary>
     /// The dialogs of the program as a whole: the options, the accounts, the progress of an
-    /// import.
+    /// import, the print preview.
     /// </summary>
     [Collection("Dialogs")]
     public class ProgramDialogTests
@@ -79,6 +82,38 @@ namespace MailClient.Tests.Dialogs
                 Assert.Equal(DialogResult.Cancel, form.ShowDialog());
             }
             Assert.True(stopped);
+        }
+
+        [Fact]
+        public void PrintPreviewLaysOutTheEventsOverThePages()
+        {
+            // Mono lays pages out only for an installed printer.
+            if (PrinterSettings.InstalledPrinters.Count == 0)
+                StartPrinter();
+            Folder folder = NewFolder(FolderType.Event);
+            for (int i = 0; i < 60; i++)
+            {
+                EventItem item = new EventItem();
+                item.Summary = "Dentist " + i;
+                item.Location = "Surgery";
+                item.SetStartAndEndLocal(DateTime.Today.AddHours(15), DateTime.Today.AddHours(16));
+                folder.EventItems.Add(item);
+            }
+
+            using (FormEventPrintPreview preview = new FormEventPrintPreview())
+            {
+                preview.Events = folder.EventItems.Take(1).ToList();
+                PreviewPrintController controller = new PreviewPrintController();
+                preview.Document.PrintController = controller;
+                preview.Document.Print();
+                Assert.Single(controller.GetPreviewPageInfo());
+
+                preview.Events = folder.EventItems.ToList();
+                controller = new PreviewPrintController();
+                preview.Document.PrintController = controller;
+                preview.Document.Print();
+                Assert.InRange(controller.GetPreviewPageInfo().Length, 3, 10);
+            }
         }
 
         [Fact]
