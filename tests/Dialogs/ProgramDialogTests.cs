@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using MailClient.Accounts;
+using MailClient.CalDav;
 using MailClient.Storage.Application;
 using MailClient.Storage.Application.Event;
 using MailClient.UI.Forms;
@@ -151,6 +152,43 @@ namespace MailClient.Tests.Dialogs
                 Assert.True(((AccountConfiguration)account.Configuration).Deleted);
                 Assert.DoesNotContain(account, AccountManager.Instance.LocalAccounts);
                 Assert.DoesNotContain(list.Items.Cast<ListViewItem>(), row => row.Text == name);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void CalendarAccountIsAddedWithItsLocationToTheIdentity()
+        {
+            NewFolder(FolderType.Mail);
+            string location = "http://127.0.0.1:9/" + Guid.NewGuid().ToString("N").Substring(0, 8) + "/";
+
+            using (formAccounts form = new formAccounts())
+            {
+                form.Show();
+                Answer<formNewAccount>(dialog =>
+                {
+                    Find<ComboBox>(dialog, "comboType").SelectedIndex = 2;
+                    Click(dialog, "buttonOk");
+                });
+                // The account's own options panel, in a dialog of its own.
+                Answer<Form>(dialog =>
+                {
+                    Find<TextBox>(dialog, "text_Location").Text = location;
+                    Find<TextBox>(dialog, "text_LoginName").Text = "c1";
+                    Find<CheckBox>(dialog, "check_EnableService").Checked = false;
+                    ((Button)dialog.AcceptButton).PerformClick();
+                }, dialog => dialog.Controls.OfType<MailClient.CalDav.OptionsControl>().Any());
+                Click(form, "buttonAdd");
+
+                CalDavAccount account = AccountManager.Instance.LocalAccounts.OfType<CalDavAccount>().Single(a => a.CalDavConfiguration.Host == location);
+                Assert.Equal("c1", account.CalDavConfiguration.Username);
+                Assert.False(account.Configuration.Enabled);
+                Assert.Same(AccountManager.Instance.DefaultLocalAccount, account.BindingAccount);
+                Assert.Contains(Find<ListView>(form, "listAccounts").Items.Cast<ListViewItem>(), row => row.Tag == account);
+
+                AnswerMessageBox(DialogResult.Yes);
+                Click(form, "buttonRemove");
+                Assert.DoesNotContain(account, AccountManager.Instance.LocalAccounts);
                 form.Close();
             }
         }

@@ -220,7 +220,7 @@ namespace MailClient.UI.Forms
 				form.MaximizeBox = false;
 				form.MinimizeBox = false;
 				form.ShowInTaskbar = false;
-				form.StartPosition = FormStartPosition.CenterParent;
+				form.StartPosition = FormStartPosition.CenterScreen;
 				form.Text = account.Configuration.AccountName + " - " + account.ReadableAccountType;
 
 				DialogResult result = form.ShowDialog(this);
