@@ -153,5 +153,31 @@ namespace MailClient.Tests.Dialogs
                 Assert.False(program.Account.JabberConfiguration.ShowImportWizardWhenConnected);
             }
         }
+
+        [Fact]
+        public void ServiceDiscoveryShowsTheServerOfTheAccount()
+        {
+            JabberServer.Start();
+            ProfileDomain.Run(ProfileDomain.NewProfile(), DiscoverServices);
+        }
+
+        private static void DiscoverServices()
+        {
+            using (ChatProgram program = ChatProgram.Start("alice"))
+            {
+                Form main = Application.OpenForms.OfType<formMain>().First();
+                FormIMServiceDiscovery form = null;
+                main.Invoke(new MethodInvoker(() =>
+                {
+                    form = new FormIMServiceDiscovery(program.Account);
+                    form.Show();
+                }));
+                TreeView tree = (TreeView)form.Controls.Find("treeViewServices", true).Single();
+                Func<string> root = () => (string)form.Invoke(new Func<string>(() => tree.Nodes.Count == 0 ? null : tree.Nodes[0].Text));
+                Assert.True(JabberServer.WaitFor(() => root() != null), "no service was shown");
+                Assert.Contains(JabberServer.Domain, root());
+                main.Invoke(new MethodInvoker(form.Close));
+            }
+        }
     }
 }
