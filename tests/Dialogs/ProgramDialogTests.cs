@@ -192,5 +192,45 @@ namespace MailClient.Tests.Dialogs
                 form.Close();
             }
         }
+
+        [Fact]
+        public void TheOutgoingServerLogsOnWithALogonOfItsOwn()
+        {
+            NewFolder(FolderType.Mail);
+            string name = "Home " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            using (formAccounts form = new formAccounts())
+            {
+                form.Show();
+                Answer<formNewAccount>(dialog => Click(dialog, "buttonOk"));
+                Answer<formMailAccountDetail>(dialog =>
+                {
+                    Find<TextBox>(dialog, "text_General_AccountName").Text = name;
+                    Find<TextBox>(dialog, "text_General_Email").Text = "home@example.org";
+                    Find<TextBox>(dialog, "text_Servers_IncomingServer").Text = "127.0.0.1";
+                    Find<TextBox>(dialog, "text_Servers_OutgoingServer").Text = "127.0.0.1";
+                    Answer<formOutgoingAuthentication>(logon =>
+                    {
+                        Find<RadioButton>(logon, "radioLogOnUsing").Checked = true;
+                        Find<TextBox>(logon, "textUserName").Text = "sender";
+                        Find<TextBox>(logon, "textPassword").Text = "secret";
+                        Click(logon, "buttonOk");
+                    });
+                    // The button is on the Servers page.
+                    TabControl pages = Find<TabControl>(dialog, "tabControl1");
+                    pages.SelectedTab = pages.TabPages["tabServers"];
+                    Click(dialog, "button_Servers_OutgoingAuthentication");
+                    Click(dialog, "buttonOk");
+                });
+                Click(form, "buttonAdd");
+                form.Close();
+            }
+
+            MailAccount account = AccountManager.Instance.LocalAccounts.OfType<MailAccount>().Single(a => a.Configuration.AccountName == name);
+            MailClient.Smtp.SmtpAccount smtp = (MailClient.Smtp.SmtpAccount)account.MailConfiguration.PrimarySendAccount;
+            Assert.Equal(CredentialsModelTypes.UseAccountDefaults, smtp.SMTPConfiguration.AccountCredentialsModel);
+            Assert.Equal("sender", smtp.SMTPConfiguration.Username);
+            Assert.Equal("secret", smtp.SMTPConfiguration.Password);
+        }
     }
 }
