@@ -150,7 +150,8 @@ namespace MailClient.Tests.Dialogs
                 Folder addressBook = AccountManager.Instance.FallbackMailAccount.GetSpecialFolder(SpecialFolderType.DefaultContacts);
                 Assert.True(JabberServer.WaitFor(() => addressBook.ContactItems.Cast<ContactItem>().Any(item => item.InstantMessengers.Any(im => im.SpecificUin == Bob))),
                     "bob was not imported");
-                Assert.False(program.Account.JabberConfiguration.ShowImportWizardWhenConnected);
+                // Offered once only.
+                Assert.True(JabberServer.WaitFor(() => !program.Account.JabberConfiguration.ShowImportWizardWhenConnected));
             }
         }
 
