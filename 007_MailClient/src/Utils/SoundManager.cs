@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Media;
 
 using MailClient.Script;
-using MailClient.Storage.Object;
 using MailClient.Net.Protocol.Smtp;
 
 namespace MailClient.Utils {
