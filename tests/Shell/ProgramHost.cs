@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
 using InternetProtocol;
@@ -141,6 +142,15 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
+		/// Adds a certificate with its private key from a PKCS#12 file, as the certificate
+		/// manager's import does.
+		/// </summary>
+		public void ImportPersonalCertificate(string file, string password)
+		{
+			MailClient.Security.SecurityManager.Instance.AddCertificate(new X509Certificate2(file, password, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet));
+		}
+
+		/// <summary>
 		/// Shows the Inbox and returns the subjects its message list shows.
 		/// </summary>
 		public string[] ShowInbox()
@@ -159,15 +169,22 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
-		/// Selects the first message of the list and returns the page the message pane shows for
-		/// it, as the msg: protocol serves it.
+		/// Selects the message with the subject in the list and returns the page the message pane
+		/// shows for it, as the msg: protocol serves it.
 		/// </summary>
-		public string SelectFirstMessage()
+		public string SelectMessage(string subject)
 		{
 			string id = onUi(() =>
 			{
 				controlMails mails = (controlMails)form.Controls.Find("mails", true)[0];
-				mails.DataGrid.FocusedIndex = 0;
+				int index = 0;
+				foreach (MailItem mail in mails.DataGrid.DataSource)
+				{
+					if (mail.Envelope.Subject == subject)
+						break;
+					index++;
+				}
+				mails.DataGrid.FocusedIndex = index;
 				Control detail = form.Controls.Find("messageDetail", true)[0];
 				return (string)detail.GetType().GetField("messageId", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(detail);
 			});

@@ -38,7 +38,36 @@ namespace MailClient.Tests.Shell
 				"Date: Tue, 1 Apr 2025 10:00:00 +0200\r\nMessage-ID: <minutes@example.org>\r\n\r\nThe budget was approved.\r\n");
 
 			Assert.Contains("Minutes of Monday", host.Program.ShowInbox());
-			Assert.Contains("The budget was approved.", host.Program.SelectFirstMessage());
+			Assert.Contains("The budget was approved.", host.Program.SelectMessage("Minutes of Monday"));
+		}
+
+		[Fact]
+		public void AnEncryptedMessageShowsDecryptedInTheMessagePane()
+		{
+			// A personal certificate made now, imported as the certificate manager does, and a
+			// message encrypted (S/MIME enveloped data) to it.
+			string dir = Path.Combine(host.ProfilePath, "smime");
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, "body.txt"), "Content-Type: text/plain; charset=us-ascii\r\n\r\nOnly for me: the budget stands.\r\n");
+			openssl(dir, "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 2 -subj /CN=Me/emailAddress=me@example.net");
+			openssl(dir, "pkcs12 -export -in cert.pem -inkey key.pem -out me.p12 -passout pass:pw -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
+			openssl(dir, "smime -encrypt -aes256 -in body.txt -out encrypted.eml -from anna@example.org -to me@example.net -subject Encrypted cert.pem");
+			host.Program.ImportPersonalCertificate(Path.Combine(dir, "me.p12"), "pw");
+
+			host.Program.PutInInbox(File.ReadAllText(Path.Combine(dir, "encrypted.eml")));
+
+			Assert.Contains("Encrypted", host.Program.ShowInbox());
+			Assert.Contains("Only for me: the budget stands.", host.Program.SelectMessage("Encrypted"));
+		}
+
+		private static void openssl(string dir, string arguments)
+		{
+			using (Process process = Process.Start(new ProcessStartInfo("openssl", arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
+			{
+				string error = process.StandardError.ReadToEnd();
+				process.WaitForExit();
+				Assert.True(process.ExitCode == 0, error);
+			}
 		}
 
 		[Fact]
