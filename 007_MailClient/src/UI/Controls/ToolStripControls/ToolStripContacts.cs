@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using MailClient.UI.Mail;
-using MailClient.UI.Calendar;
 using MailClient.UI.Contacts;
 using MailClient.UI.Controls;
 using MailClient.UI.Forms;
