@@ -4,6 +4,8 @@ using System.IO;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 using MailClient.Accounts;
 using MailClient.Db;
@@ -56,6 +58,9 @@ namespace MailClient
 		public static int Main(string[] args)
 		{
 			Startup startup = new Startup(args);
+			// Each profile runs as an instance of its own: a start on another profile opens it
+			// instead of handing over to the instance of this one.
+			Utils.Utils.InstanceString += "-" + ProfileKey(startup.ProfilePath ?? DefaultProfilePath);
 
 			int result;
 			if (ForwardToPreviousInstance(startup, out result))
@@ -89,6 +94,15 @@ namespace MailClient
 				ChannelServices.UnregisterChannel(channel);
 			}
 			return 0;
+		}
+
+		/// <summary>
+		/// A short name of the profile folder that an IPC port name can carry.
+		/// </summary>
+		private static string ProfileKey(string folder)
+		{
+			using (MD5 md5 = MD5.Create())
+				return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar)))).Replace("-", "").Substring(0, 12);
 		}
 
 		/// <summary>

@@ -10,7 +10,7 @@ namespace MailClient.Tests.Shell
 	/// The jobs of the main window, with the program started through Program.Main on a temporary
 	/// profile (ProgramHost), once for the class.
 	/// </summary>
-	[Collection("Shell")]
+	[Collection("Program")]
 	public class ShellTests : IClassFixture<ProgramHost>
 	{
 		private readonly ProgramHost host;
@@ -89,7 +89,7 @@ namespace MailClient.Tests.Shell
 		public void ASecondStartWithAMailtoOpensTheComposeWindowOfTheFirst()
 		{
 			string exe = typeof(MailClient.Program).Assembly.Location;
-			using (Process second = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" \"mailto:bob@example.org?subject=From%20the%20second%20start\"") { UseShellExecute = false }))
+			using (Process second = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --profile \"" + host.ProfilePath + "\" \"mailto:bob@example.org?subject=From%20the%20second%20start\"") { UseShellExecute = false }))
 			{
 				Assert.True(second.WaitForExit(60000));
 				Assert.Equal(0, second.ExitCode);

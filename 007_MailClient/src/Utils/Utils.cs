@@ -13,12 +13,10 @@ namespace MailClient.Utils
 		private const int bufferSize = 81920;
 
 		/// <summary>
-		/// The name under which this user's running instance is reachable by a second start.
+		/// The name under which this user's running instance is reachable by a second start
+		/// (the start adds its profile to it).
 		/// </summary>
-		public static string InstanceString
-		{
-			get { return "MailClient-" + Environment.UserName; }
-		}
+		public static string InstanceString { get; set; } = "MailClient-" + Environment.UserName;
 
 		/// <summary>
 		/// Copies the rest of <paramref name="source"/> to <paramref name="destination"/>.

@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 using MailClient.Storage.Application;
 using MailClient.UI.Controls;
@@ -17,6 +18,8 @@ namespace MailClient.UI.Forms
 		{
 			calendarPanel = new controlCalendarPanel();
 			calendarPanel.Name = "calendarPanel";
+			// The designer left a fixed date in the panel; the calendar opens on today.
+			calendarPanel.ControlCalendar.SelectedDate = DateTime.Today;
 			calendarFolder = new SearchFolder(FolderType.Event);
 		}
 
