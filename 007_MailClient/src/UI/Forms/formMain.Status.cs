@@ -46,12 +46,44 @@ namespace MailClient.UI.Forms
 		{
 			if (folder == null || (folder.Type & FolderType.Mail) == 0)
 			{
+				watchFolderCounts(null);
 				status.ClearFolderLabels();
 				return;
 			}
+			watchFolderCounts(folder);
 			int unread = folder.CreateFilteredFolder(new QueryDefinition(new NotQuery(
 				new FieldQuery("flags", ((uint)MailFlags.HasBeenRead).ToString(CultureInfo.InvariantCulture), FieldQuery.QueryMatchType.BitAnd)))).MailItems.Count;
 			status.SetFolderLabels(unread, folder.MailItems.Count);
+		}
+
+		private Folder countedFolder;
+
+		/// <summary>
+		/// The counts follow the messages of the folder shown as they arrive, go, or are read.
+		/// </summary>
+		private void watchFolderCounts(Folder folder)
+		{
+			if (folder == countedFolder)
+				return;
+			if (countedFolder != null)
+			{
+				countedFolder.MailItems.NewItems -= folderCountsChanged;
+				countedFolder.MailItems.RemoveItems -= folderCountsChanged;
+				countedFolder.MailItems.RefreshItems -= folderCountsChanged;
+			}
+			countedFolder = folder;
+			if (folder != null)
+			{
+				folder.MailItems.NewItems += folderCountsChanged;
+				folder.MailItems.RemoveItems += folderCountsChanged;
+				folder.MailItems.RefreshItems += folderCountsChanged;
+			}
+		}
+
+		private void folderCountsChanged(object sender, System.EventArgs e)
+		{
+			Folder folder = countedFolder;
+			ShowStatus(() => { if (folder == countedFolder) ShowFolderLabels(folder); });
 		}
 	}
 }
