@@ -32,6 +32,14 @@ namespace MailClient.UI
         }
 
         /// <summary>
+        /// True while the Option key (Alt on other keyboards) is held down.
+        /// </summary>
+        public static bool IsOptionPressed
+        {
+            get { return (Control.ModifierKeys & Keys.Alt) != 0; }
+        }
+
+        /// <summary>
         /// Asks whether the items may be deleted. name is the single item's name, or null when
         /// several are deleted.
         /// </summary>
