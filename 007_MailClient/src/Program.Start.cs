@@ -58,6 +58,8 @@ namespace MailClient
 		public static int Main(string[] args)
 		{
 			Startup startup = new Startup(args);
+			if (startup.McpServer)
+				return RunMcpServer(startup.ProfilePath ?? DefaultProfilePath);
 			// Each profile runs as an instance of its own: a start on another profile opens it
 			// instead of handing over to the instance of this one.
 			Utils.Utils.InstanceString += "-" + ProfileKey(startup.ProfilePath ?? DefaultProfilePath);
