@@ -169,6 +169,34 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
+		/// Whether the status bar comes to show the Inbox's unread and total counts (the folder
+		/// shown) within the wait.
+		/// </summary>
+		public bool StatusShowsInboxCounts()
+		{
+			MailItemCollection items = inbox.MailItems;
+			int unread = 0;
+			foreach (MailItem mail in items)
+			{
+				if ((mail.Flags & MailFlags.HasBeenRead) == 0)
+					unread++;
+			}
+			string expected = string.Format(MailClient.Resources.UI.Controls_base.Unread0, unread) + "|" + string.Format(MailClient.Resources.UI.Controls_base.Total0, items.Count);
+			try
+			{
+				return WaitFor(() => onUi(() =>
+				{
+					StatusStrip strip = (StatusStrip)form.Controls.Find("status", true)[0];
+					return strip.Items["unreadLabel"].Text + "|" + strip.Items["totalLabel"].Text == expected ? "shown" : null;
+				})) != null;
+			}
+			catch (TimeoutException)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
 		/// Selects the message with the subject in the list and returns the page the message pane
 		/// shows for it, as the msg: protocol serves it.
 		/// </summary>

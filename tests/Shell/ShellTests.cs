@@ -38,6 +38,7 @@ namespace MailClient.Tests.Shell
 				"Date: Tue, 1 Apr 2025 10:00:00 +0200\r\nMessage-ID: <minutes@example.org>\r\n\r\nThe budget was approved.\r\n");
 
 			Assert.Contains("Minutes of Monday", host.Program.ShowInbox());
+			Assert.True(host.Program.StatusShowsInboxCounts());
 			Assert.Contains("The budget was approved.", host.Program.SelectMessage("Minutes of Monday"));
 		}
 
