@@ -22,6 +22,7 @@ namespace MailClient.Tests.CalendarViews
     /// controlCalendarPanel, its folder a search folder over the local account's calendar), with
     /// the mouse and keys as the calendar receives them.
     /// </summary>
+    [Collection("Windows")]
     public class CalendarJobsTests : IDisposable
     {
         static readonly object profileLock = new object();
@@ -63,6 +64,14 @@ namespace MailClient.Tests.CalendarViews
         /// </summary>
         static Folder CalendarFolder()
         {
+            return LocalFolder(SpecialFolderType.DefaultCalendar);
+        }
+
+        /// <summary>
+        /// A special folder of the local account in that profile.
+        /// </summary>
+        internal static Folder LocalFolder(SpecialFolderType type)
+        {
             lock (profileLock)
             {
                 if (Settings.Settings.Instance == null)
@@ -77,7 +86,7 @@ namespace MailClient.Tests.CalendarViews
                     Directory.CreateDirectory(folder);
                     Settings.Settings.Instance.SetValue("DBLocation", folder + Path.DirectorySeparatorChar);
                 }
-                return AccountManager.Instance.DefaultLocalAccount.GetSpecialFolder(SpecialFolderType.DefaultCalendar);
+                return AccountManager.Instance.DefaultLocalAccount.GetSpecialFolder(type);
             }
         }
 
@@ -191,6 +200,12 @@ namespace MailClient.Tests.CalendarViews
                 }
                 Assert.Single(shown.Keys.Where(item => item.Summary == "Dentist"));
             }
+        }
+
+        [Fact]
+        public void ThePanelOpensOnToday()
+        {
+            Assert.Equal(DateTime.Today, calendar.SelectedDate.Date);
         }
 
         [Fact]

@@ -61,9 +61,9 @@ namespace MailClient.Storage.Query
 
         public static QueryDefinition Merge(QueryDefinition a, QueryDefinition b)
         {
-            // When one side is null, the result is a copy of the other side; passing both as null
-            // fails inside the copy constructor.
-            if (a == null || b == null) return new QueryDefinition(b ?? a);
+            // When one side is null, the result is a copy of the other side; both null give null
+            // (no restriction).
+            if (a == null || b == null) return (b ?? a) == null ? null : new QueryDefinition(b ?? a);
 
             QueryCondition condition;
             // Both conditions are kept and combined with BooleanQuery(true, ...); limit and order

@@ -81,6 +81,8 @@ namespace MailClient.UI.Controls
 		public controlCalendarPanel()
 		{
 			this.InitializeComponent();
+			// The designer's date is the day the panel was designed on; the calendar opens on today.
+			this.controlCalendar1.SelectedDate = DateTime.Now;
 		}
 
 		private void controlCalendarPanel_Load(object sender, System.EventArgs e)
