@@ -92,6 +92,19 @@ namespace MailClient.Tests.Calendar
         }
 
         [Fact]
+        public void AReminderAtTheStartIsWrittenWithAZeroTrigger()
+        {
+            MailClient.iCalendar.Calendar calendar = Parse("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nBEGIN:VEVENT\r\nUID:a\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+            Alarm alarm = new Alarm();
+            calendar.GetFirstEvent().Components.Add(alarm);
+            // As ScheduleConvert writes a reminder with no advance.
+            alarm.TriggerDuration = TimeSpan.Zero;
+            alarm.Related = "START";
+
+            Assert.Contains("TRIGGER;RELATED=START:PT0S\r\n", calendar.Compose());
+        }
+
+        [Fact]
         public void UnknownBlocksAreKeptAndNestedOnesAreSkippedWhereTheParentTakesNone()
         {
             MailClient.iCalendar.Calendar calendar = Parse(

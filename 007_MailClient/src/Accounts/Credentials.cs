@@ -66,12 +66,12 @@ namespace MailClient.Accounts
         }
 
         /// <summary>
-        /// Asks the user for the credentials again, from a worker thread. Returns false when the
-        /// user cancels.
+        /// Asks the user for the credentials again, from a worker thread, on the windows' thread
+        /// (a dialog of its own thread hangs under Mono). Returns false when the user cancels.
         /// </summary>
         public bool ReacquireCredentials(WorkerStatus status, string caption)
         {
-            return ReacquireCredentials(caption);
+            return true.Equals(MailClient.Common.UI.Marshalling.SafeInvoke(MailClient.Common.UI.Marshalling.InvokeForm, new Func<bool>(() => ReacquireCredentials(caption))));
         }
 
         /// <summary>

@@ -410,7 +410,7 @@ namespace MailClient.iCalendar
 
         /// <summary>
         /// When the property does not exist, one is created with an empty value just to hold the
-        /// parameter.
+        /// parameter; removing a parameter (a null value) creates none.
         /// </summary>
         public void SetParameterValueParameter(string propertyName, string parameterName, string value, bool quote)
         {
@@ -419,7 +419,7 @@ namespace MailClient.iCalendar
             {
                 prop.Parameters.SetParameterValueParameter(parameterName, value, quote);
             }
-            else
+            else if (value != null)
             {
                 IProperty newProp = new Property(propertyName, new Value(""));
                 newProp.Parameters.SetParameterValueParameter(parameterName, value, quote);
