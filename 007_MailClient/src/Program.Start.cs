@@ -146,6 +146,7 @@ namespace MailClient
 			MailClient.Settings.Settings.Instance = new Settings.Settings(new DataStore(Path.Combine(folder, "settings.dat")));
 			// The settings' DBLocation is the profile folder (with a path separator at its end).
 			_ = Database.Instance;
+			MailClient.Categories.CategoriesManager.Instance.Initialize();
 
 			InitializeContacts();
 			InitializeFilters();
