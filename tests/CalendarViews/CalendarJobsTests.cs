@@ -22,7 +22,6 @@ namespace MailClient.Tests.CalendarViews
     /// controlCalendarPanel, its folder a search folder over the local account's calendar), with
     /// the mouse and keys as the calendar receives them.
     /// </summary>
-    [Collection("Windows")]
     public class CalendarJobsTests : IDisposable
     {
         static readonly object profileLock = new object();

@@ -14,7 +14,6 @@ namespace MailClient.Tests.CalendarViews
     /// <summary>
     /// The task pane (controlTasks) as the main window shows a task folder in it.
     /// </summary>
-    [Collection("Windows")]
     public class TaskPaneTests
     {
         /// <summary>
