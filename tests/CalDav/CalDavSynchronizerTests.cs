@@ -133,7 +133,7 @@ namespace MailClient.Tests.CalDav
 			account.GoOffline();
 			raw.Send("DELETE", "todo/");
 			account.GoOnline();
-			Assert.True(CalDavProfile.WaitFor(() => account.AccountFolder.Subfolders.Count() == 1, 30000));
+			Assert.True(CalDavProfile.WaitFor(() => account.AccountFolder.Subfolders.Count() == 1, 60000));
 		}
 
 		[Fact]

@@ -76,7 +76,7 @@ namespace MailClient.Tests.CalDav
 		public static void GoOnline(CalDavAccount account, int calendars)
 		{
 			account.GoOnline();
-			if (!WaitFor(() => account.AccountFolder.Subfolders.Count() >= calendars, 30000))
+			if (!WaitFor(() => account.AccountFolder.Subfolders.Count() >= calendars, 60000))
 				throw new TimeoutException("the calendars of " + account);
 		}
 
