@@ -548,6 +548,15 @@ namespace MailClient.UI.Controls
             base.OnHandleCreated(e);
         }
 
+        /// <summary>
+        /// Typed characters are the subject of a new event (KeyPress); Mono would otherwise hand
+        /// them to the menu's mnemonics without Alt.
+        /// </summary>
+        protected override bool IsInputChar(char charCode)
+        {
+            return true;
+        }
+
         void controlCalendar_MouseWheel(object sender, MouseEventArgs e)
         {
             activeView.MouseWheel(sender, e);
