@@ -63,6 +63,14 @@ namespace MailClient.Tests.CalendarViews
         /// </summary>
         static Folder CalendarFolder()
         {
+            return LocalFolder(SpecialFolderType.DefaultCalendar);
+        }
+
+        /// <summary>
+        /// A special folder of the local account in that profile.
+        /// </summary>
+        internal static Folder LocalFolder(SpecialFolderType type)
+        {
             lock (profileLock)
             {
                 if (Settings.Settings.Instance == null)
@@ -77,7 +85,7 @@ namespace MailClient.Tests.CalendarViews
                     Directory.CreateDirectory(folder);
                     Settings.Settings.Instance.SetValue("DBLocation", folder + Path.DirectorySeparatorChar);
                 }
-                return AccountManager.Instance.DefaultLocalAccount.GetSpecialFolder(SpecialFolderType.DefaultCalendar);
+                return AccountManager.Instance.DefaultLocalAccount.GetSpecialFolder(type);
             }
         }
 
@@ -191,6 +199,12 @@ namespace MailClient.Tests.CalendarViews
                 }
                 Assert.Single(shown.Keys.Where(item => item.Summary == "Dentist"));
             }
+        }
+
+        [Fact]
+        public void ThePanelOpensOnToday()
+        {
+            Assert.Equal(DateTime.Today, calendar.SelectedDate.Date);
         }
 
         [Fact]
