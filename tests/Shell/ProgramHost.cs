@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
 using InternetProtocol;
@@ -141,6 +142,15 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
+		/// Adds a certificate with its private key from a PKCS#12 file, as the certificate
+		/// manager's import does.
+		/// </summary>
+		public void ImportPersonalCertificate(string file, string password)
+		{
+			MailClient.Security.SecurityManager.Instance.AddCertificate(new X509Certificate2(file, password, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet));
+		}
+
+		/// <summary>
 		/// Shows the Inbox and returns the subjects its message list shows.
 		/// </summary>
 		public string[] ShowInbox()
@@ -159,15 +169,50 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
-		/// Selects the first message of the list and returns the page the message pane shows for
-		/// it, as the msg: protocol serves it.
+		/// Whether the status bar comes to show the Inbox's unread and total counts (the folder
+		/// shown) within the wait.
 		/// </summary>
-		public string SelectFirstMessage()
+		public bool StatusShowsInboxCounts()
+		{
+			MailItemCollection items = inbox.MailItems;
+			int unread = 0;
+			foreach (MailItem mail in items)
+			{
+				if ((mail.Flags & MailFlags.HasBeenRead) == 0)
+					unread++;
+			}
+			string expected = string.Format(MailClient.Resources.UI.Controls_base.Unread0, unread) + "|" + string.Format(MailClient.Resources.UI.Controls_base.Total0, items.Count);
+			try
+			{
+				return WaitFor(() => onUi(() =>
+				{
+					StatusStrip strip = (StatusStrip)form.Controls.Find("status", true)[0];
+					return strip.Items["unreadLabel"].Text + "|" + strip.Items["totalLabel"].Text == expected ? "shown" : null;
+				})) != null;
+			}
+			catch (TimeoutException)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Selects the message with the subject in the list and returns the page the message pane
+		/// shows for it, as the msg: protocol serves it.
+		/// </summary>
+		public string SelectMessage(string subject)
 		{
 			string id = onUi(() =>
 			{
 				controlMails mails = (controlMails)form.Controls.Find("mails", true)[0];
-				mails.DataGrid.FocusedIndex = 0;
+				int index = 0;
+				foreach (MailItem mail in mails.DataGrid.DataSource)
+				{
+					if (mail.Envelope.Subject == subject)
+						break;
+					index++;
+				}
+				mails.DataGrid.FocusedIndex = index;
 				Control detail = form.Controls.Find("messageDetail", true)[0];
 				return (string)detail.GetType().GetField("messageId", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(detail);
 			});
