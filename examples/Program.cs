@@ -14,6 +14,7 @@ namespace Examples
             { "sync-crypto", SyncCryptoExample.Run },
             { "licensing", LicensingExample.Run },
             { "prompting", PromptingExample.Run },
+            { "html-editor", HtmlEditorExample.Run },
         };
 
         private static int Main(string[] args)
