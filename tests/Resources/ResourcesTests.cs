@@ -93,6 +93,27 @@ namespace MailClient.Tests.Resources
         [Fact]
         public void EveryFormAndControlWithResourcesOpens()
         {
+            // Forms and controls reach the settings, accounts and storage, which keep their state in statics: they
+            // open in a domain of their own on an empty profile, so the domain the other tests share keeps its own.
+            AppDomain domain = AppDomain.CreateDomain("resources-test", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.SetData("profile", MailClient.Tests.Storage.ProfileDomain.NewProfile());
+                domain.DoCallBack(OpenEveryFormAndControl);
+                foreach (string line in (string[])domain.GetData("notes"))
+                    output.WriteLine(line);
+                Assert.Empty((string[])domain.GetData("failures"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        static void OpenEveryFormAndControl()
+        {
+            MailClient.Settings.Settings.Instance = new MailClient.Settings.Settings(new MailClient.Storage.Data.DataStore(MailClient.Tests.Storage.ProfileDomain.Current + "settings.dat"));
+            var notes = new List<string>();
             var failures = new List<string>();
             int opened = 0;
             foreach (Type type in App.GetTypes().Where(t => typeof(Control).IsAssignableFrom(t) && !t.IsAbstract
@@ -106,7 +127,7 @@ namespace MailClient.Tests.Resources
                 catch (Exception e) when (!IsResourceFault(e))
                 {
                     // Faults of the constructor's own logic (settings, accounts not set up) are not resource faults.
-                    output.WriteLine($"{type.FullName}: not created ({Unwrap(e).GetType().Name})");
+                    notes.Add($"{type.FullName}: not created ({Unwrap(e).GetType().Name})");
                     continue;
                 }
                 catch (Exception e)
@@ -132,11 +153,12 @@ namespace MailClient.Tests.Resources
                 }
                 catch (Exception e)
                 {
-                    output.WriteLine($"{type.FullName}: not shown ({Unwrap(e).GetType().Name})");
+                    notes.Add($"{type.FullName}: not shown ({Unwrap(e).GetType().Name})");
                 }
             }
-            output.WriteLine($"{opened} forms and controls opened");
-            Assert.Empty(failures);
+            notes.Add($"{opened} forms and controls opened");
+            AppDomain.CurrentDomain.SetData("notes", notes.ToArray());
+            AppDomain.CurrentDomain.SetData("failures", failures.ToArray());
         }
 
         /// <summary>Whether the type's InitializeComponent creates a ComponentResourceManager (scans its IL for that newobj).</summary>
