@@ -600,6 +600,15 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Never.
+        /// </summary>
+        internal static string NeverBackedUp {
+            get {
+                return ResourceManager.GetString("NeverBackedUp", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to No folders selected.
         /// </summary>
         internal static string NoFoldersSelected {

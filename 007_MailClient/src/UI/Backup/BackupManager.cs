@@ -38,7 +38,7 @@ public class BackupManager
 
 	public string BackupLastDate
 	{
-		get => RegistrySettings.GetValue("BackupLastDate", Forms.NeverBackedUp, null);
+		get => RegistrySettings.GetValue("BackupLastDate", Resources.UI.Forms.NeverBackedUp, null);
 		set => RegistrySettings.SetValue("BackupLastDate", value, null);
 	}
 
