@@ -35,6 +35,9 @@ namespace MailClient.Tests.Storage
         {
             // Mono creates and unloads domains safely one at a time only; test classes run in
             // parallel.
+            // Mono's WinForms keeps the display of the domain that opened it first; once that domain is
+            // unloaded, drawing in another one aborts the process. So the test run's own domain opens it.
+            System.Windows.Forms.Application.DoEvents();
             lock (typeof(ProfileDomain))
                 RunLocked(profile, step);
         }
