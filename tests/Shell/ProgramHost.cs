@@ -32,8 +32,6 @@ namespace MailClient.Tests.Shell
 		public ProgramHost()
 		{
 			ProfilePath = Path.Combine(Path.GetTempPath(), "mailclient-shell-" + Guid.NewGuid().ToString("N"));
-			// The test run's own domain opens the display first (see ProfileDomain.Run).
-			System.Windows.Forms.Application.DoEvents();
 			domain = AppDomain.CreateDomain("MailClient program", null, AppDomain.CurrentDomain.SetupInformation);
 			Program = (ProgramDriver)domain.CreateInstanceAndUnwrap(typeof(ProgramDriver).Assembly.FullName, typeof(ProgramDriver).FullName);
 			Program.Start(new[] { "--profile", ProfilePath });
@@ -50,6 +48,7 @@ namespace MailClient.Tests.Shell
 		{
 			Program.Stop();
 			AppDomain.Unload(domain);
+			MailClient.Tests.Storage.ProfileDomain.RestoreDisplayErrorHandler();
 			Directory.Delete(ProfilePath, true);
 		}
 	}

@@ -35,9 +35,6 @@ namespace MailClient.Tests.Storage
         {
             // Mono creates and unloads domains safely one at a time only; test classes run in
             // parallel.
-            // Mono's WinForms keeps the display of the domain that opened it first; once that domain is
-            // unloaded, drawing in another one aborts the process. So the test run's own domain opens it.
-            System.Windows.Forms.Application.DoEvents();
             lock (typeof(ProfileDomain))
                 RunLocked(profile, step);
         }
@@ -58,7 +55,23 @@ namespace MailClient.Tests.Storage
             finally
             {
                 AppDomain.Unload(domain);
+                RestoreDisplayErrorHandler();
             }
+        }
+
+        /// <summary>
+        /// Each domain's WinForms points the process's one X error handler at its own code. Once such a
+        /// domain is unloaded, the handler is gone and the next X error aborts the process; so the test
+        /// run's own domain takes it back (opening its display first if it has none yet).
+        /// </summary>
+        internal static void RestoreDisplayErrorHandler()
+        {
+            System.Windows.Forms.Application.DoEvents();
+            Type x11 = typeof(System.Windows.Forms.Form).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+            System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+            object handler = x11?.GetField("ErrorHandler", flags)?.GetValue(null);
+            if (handler != null)
+                x11.GetMethod("XSetErrorHandler", flags).Invoke(null, new[] { handler });
         }
 
         /// <summary>
