@@ -32,6 +32,15 @@ namespace MailClient.Tests.Shell
 		}
 
 		[Fact]
+		public void AnAddedAccountShowsInTheFolderTree()
+		{
+			host.Program.AddAccount("u9", "pw", 9, 9);
+
+			string localAccount, localInbox;
+			Assert.Contains(host.Program.FolderTree(out localAccount, out localInbox), node => node.StartsWith("u9@mail.test"));
+		}
+
+		[Fact]
 		public void AStoredMessageShowsInTheListAndSelectedInTheMessagePane()
 		{
 			host.Program.PutInInbox("From: Anna <anna@example.org>\r\nTo: me@example.net\r\nSubject: Minutes of Monday\r\n" +

@@ -2027,8 +2027,8 @@ namespace MailClient.UI.Controls
 			{
 				IBindingAccount ba = (IBindingAccount)account;
 
-				// A binding account has no folder of its own, so the folders of each bound account
-				// are loaded instead.
+				// The folders of each bound account are loaded besides the binding account's own
+				// (a mail account keeps the mail its POP3 account receives in its own folder).
 				foreach (IAccount a in ((IBindingAccountConfiguration)ba.Configuration).Accounts)
 				{
 					IAccountWithFolder af = 
@@ -2040,7 +2040,7 @@ namespace MailClient.UI.Controls
 					}
 				}
 			}
-			else
+
 			{
 				Folder accountFolder = account.AccountFolder;
 				
