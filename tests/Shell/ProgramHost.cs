@@ -133,6 +133,24 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
+		/// Whether the tool strip's Delete is enabled while the local account's folder of the
+		/// type shows.
+		/// </summary>
+		public bool DeleteEnabledWith(SpecialFolderType type)
+		{
+			return onUi(() =>
+			{
+				form.SelectedFolder = MailClient.Program.AccountManager.DefaultLocalAccount.GetSpecialFolder(type);
+				foreach (ToolStripItem item in ((ToolStrip)form.Controls.Find("toolStrip", true)[0]).Items)
+				{
+					if (item.Text == MailClient.Resources.UI.Controls_base.Delete)
+						return item.Enabled;
+				}
+				return false;
+			});
+		}
+
+		/// <summary>
 		/// Stores the message in the Inbox of the local account, as received now.
 		/// </summary>
 		public void PutInInbox(string eml)

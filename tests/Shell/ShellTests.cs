@@ -41,6 +41,15 @@ namespace MailClient.Tests.Shell
 		}
 
 		[Fact]
+		public void TheToolStripsDeleteServesTheContactTheEventAndTheTaskPanes()
+		{
+			Assert.True(host.Program.DeleteEnabledWith(MailClient.Storage.Application.SpecialFolderType.DefaultContacts));
+			Assert.True(host.Program.DeleteEnabledWith(MailClient.Storage.Application.SpecialFolderType.DefaultCalendar));
+			Assert.True(host.Program.DeleteEnabledWith(MailClient.Storage.Application.SpecialFolderType.DefaultTasks));
+			Assert.True(host.Program.DeleteEnabledWith(MailClient.Storage.Application.SpecialFolderType.Inbox));
+		}
+
+		[Fact]
 		public void AStoredMessageShowsInTheListAndSelectedInTheMessagePane()
 		{
 			host.Program.PutInInbox("From: Anna <anna@example.org>\r\nTo: me@example.net\r\nSubject: Minutes of Monday\r\n" +

@@ -18,6 +18,7 @@ namespace MailClient.UI.Forms
 		{
 			calendarPanel = new controlCalendarPanel();
 			calendarPanel.Name = "calendarPanel";
+			paneDeletes[calendarPanel] = calendarPanel.ControlCalendar.DeleteSelected;
 			// The designer left a fixed date in the panel; the calendar opens on today.
 			calendarPanel.ControlCalendar.SelectedDate = DateTime.Today;
 			calendarFolder = new SearchFolder(FolderType.Event);

@@ -15,6 +15,7 @@ namespace MailClient.UI.Forms
 		{
 			contacts = new ControlContacts();
 			contacts.Name = "contacts";
+			paneDeletes[contacts] = contacts.Delete;
 		}
 
 		partial void ShowContactFolder(Folder folder, ref Control pane)

@@ -16,6 +16,7 @@ namespace MailClient.UI.Forms
 		{
 			tasks = new controlTasks();
 			tasks.Name = "tasks";
+			paneDeletes[tasks] = tasks.Delete;
 		}
 
 		partial void ShowTaskFolder(Folder folder, ref Control pane)

@@ -45,6 +45,11 @@ namespace MailClient.UI.Forms
 		private controlMails mails;
 		private Folder selectedFolder;
 		private readonly List<ToolStripItem> mailCommands = new List<ToolStripItem>();
+		private readonly List<ToolStripItem> deleteCommands = new List<ToolStripItem>();
+		/// <summary>
+		/// The delete command of each pane that has one, by pane.
+		/// </summary>
+		private readonly Dictionary<Control, MethodInvoker> paneDeletes = new Dictionary<Control, MethodInvoker>();
 
 		public formMain()
 		{
@@ -91,7 +96,7 @@ namespace MailClient.UI.Forms
 			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("Reply &all", null, delegate { reply(true); }, Keys.Control | Keys.Shift | Keys.R)));
 			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Forward", null, delegate { forward(); }, Keys.Control | Keys.F)));
 			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Open", Properties.Resources.open, delegate { mails.OpenCurrentMail(); })));
-			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem(Resources.UI.Controls_base.Delete, Properties.Resources.cross, delegate { mails.DeleteSelected(); })));
+			menuItem_Message.DropDownItems.Add(deleteCommand(new ToolStripMenuItem(Resources.UI.Controls_base.Delete, Properties.Resources.cross, delegate { deleteInPane(); })));
 
 			ToolStripMenuItem menuItem_Tools = new ToolStripMenuItem("&Tools");
 			menuItem_Tools.Name = "menuItem_Tools";
@@ -117,7 +122,7 @@ namespace MailClient.UI.Forms
 			this.toolStrip.Items.Add(mailCommand(new ToolStripButton("Reply", null, delegate { reply(false); })));
 			this.toolStrip.Items.Add(mailCommand(new ToolStripButton("Reply all", null, delegate { reply(true); })));
 			this.toolStrip.Items.Add(mailCommand(new ToolStripButton("Forward", null, delegate { forward(); })));
-			this.toolStrip.Items.Add(mailCommand(new ToolStripButton(Resources.UI.Controls_base.Delete, Properties.Resources.cross, delegate { mails.DeleteSelected(); })));
+			this.toolStrip.Items.Add(deleteCommand(new ToolStripButton(Resources.UI.Controls_base.Delete, Properties.Resources.cross, delegate { deleteInPane(); })));
 			this.toolStrip.Items.Add(new ToolStripSeparator());
 			this.toolStrip.Items.Add(new ToolStripButton("Send and receive", null, delegate { SendAndReceive(); }));
 
@@ -125,6 +130,7 @@ namespace MailClient.UI.Forms
 			this.mails.Name = "mails";
 			this.mails.Dock = DockStyle.Fill;
 			this.mails.SelectedMailChanged += mails_SelectedMailChanged;
+			this.paneDeletes[this.splitMail] = this.mails.DeleteSelected;
 
 			this.splitMail.Name = "splitMail";
 			this.splitMail.Dock = DockStyle.Fill;
@@ -163,6 +169,28 @@ namespace MailClient.UI.Forms
 		{
 			mailCommands.Add(item);
 			return item;
+		}
+
+		/// <summary>
+		/// Marks a command as the Delete of the pane shown, enabled while a pane with a delete
+		/// command shows.
+		/// </summary>
+		private ToolStripItem deleteCommand(ToolStripItem item)
+		{
+			deleteCommands.Add(item);
+			return item;
+		}
+
+		/// <summary>
+		/// Deletes what is selected in the pane shown, through the pane's own delete command.
+		/// </summary>
+		private void deleteInPane()
+		{
+			foreach (Control pane in panelCenter.Controls)
+			{
+				if (pane.Visible && paneDeletes.ContainsKey(pane))
+					paneDeletes[pane]();
+			}
 		}
 
 		#region Panes
@@ -204,6 +232,8 @@ namespace MailClient.UI.Forms
 				control.Visible = control == pane;
 			foreach (ToolStripItem item in mailCommands)
 				item.Enabled = pane == splitMail;
+			foreach (ToolStripItem item in deleteCommands)
+				item.Enabled = pane != null && paneDeletes.ContainsKey(pane);
 		}
 
 		/// <summary>
