@@ -49,7 +49,7 @@ namespace MailClient.UI
             switch (type)
             {
                 case ItemTypes.Task:
-                    question = name == null ? Resources.UI_base.AskRemoveTask : String.Format(Resources.UI_base.AskRemoveTask, name);
+                    question = name == null ? Resources.UI_base.AskremoveTasks : String.Format(Resources.UI_base.AskRemoveTask, name);
                     break;
                 case ItemTypes.Contact:
                     question = name == null ? Resources.UI_base.AskRemoveContacts : String.Format(Resources.UI_base.AskRemoveContact, name);

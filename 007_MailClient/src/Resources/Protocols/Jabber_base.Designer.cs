@@ -240,7 +240,7 @@ namespace MailClient.Resources.Protocols {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Standard login form instructions.
+        ///   Looks up a localized string similar to Enter the user name and password for the account..
         /// </summary>
         internal static string StandardLoginFormInstructions {
             get {

@@ -60,7 +60,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cant verify identity: {0} {1}.
+        ///   Looks up a localized string similar to {0} cannot verify the identity of the server {1}..
         /// </summary>
         internal static string CantVerifyIdentity {
             get {
@@ -69,7 +69,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cert UNKNOWN.
+        ///   Looks up a localized string similar to The certificate has an unknown problem..
         /// </summary>
         internal static string CertUNKNOWN {
             get {
@@ -87,7 +87,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Do not connet.
+        ///   Looks up a localized string similar to Do not connect.
         /// </summary>
         internal static string DoNotConnet {
             get {
@@ -114,7 +114,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Verify certificate content: {0} {1} {2} {3} {4}.
+        ///   Looks up a localized string similar to {0}  Server: {1} Subject: {2} Issuer: {3} Expires: {4}.
         /// </summary>
         internal static string VerifyCertificateContent {
             get {

@@ -87,7 +87,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to A required rule information: {0}.
+        ///   Looks up a localized string similar to Required rule information is missing: {0}.
         /// </summary>
         internal static string ARequiredRuleInformation {
             get {
@@ -339,7 +339,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error title.
+        ///   Looks up a localized string similar to Error.
         /// </summary>
         internal static string ErrorTitle {
             get {
@@ -681,7 +681,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Provider incoming settings.
+        ///   Looks up a localized string similar to incoming server settings.
         /// </summary>
         internal static string ProviderIncomingSettings {
             get {
@@ -690,7 +690,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Provider outgoing settings.
+        ///   Looks up a localized string similar to outgoing server settings.
         /// </summary>
         internal static string ProviderOutgoingSettings {
             get {
@@ -699,7 +699,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Provider recognized: {0} {1}.
+        ///   Looks up a localized string similar to Provider recognized: {0} ({1}).
         /// </summary>
         internal static string ProviderRecognized {
             get {
@@ -708,7 +708,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Provider recognized label: {0} {1} {2}.
+        ///   Looks up a localized string similar to The {1} account looks like one at {0}. Use the known {2} of {0}?.
         /// </summary>
         internal static string ProviderRecognizedLabel {
             get {
@@ -1140,7 +1140,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule error name.
+        ///   Looks up a localized string similar to the rule has no name.
         /// </summary>
         internal static string RuleErrorName {
             get {
@@ -1149,7 +1149,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule error name too long.
+        ///   Looks up a localized string similar to the rule name is longer than 256 characters.
         /// </summary>
         internal static string RuleErrorNameTooLong {
             get {

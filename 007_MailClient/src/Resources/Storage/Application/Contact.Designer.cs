@@ -69,7 +69,7 @@ namespace MailClient.Resources.Storage.Application {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Contacts name.
+        ///   Looks up a localized string similar to Contacts.
         /// </summary>
         internal static string ContactsName {
             get {

@@ -60,7 +60,7 @@ namespace MailClient.Resources.Storage.Application {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Calendar name.
+        ///   Looks up a localized string similar to Calendar.
         /// </summary>
         internal static string CalendarName {
             get {
