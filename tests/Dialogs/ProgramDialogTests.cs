@@ -55,6 +55,9 @@ namespace MailClient.Tests.Dialogs
         [Fact]
         public void ProgressRunsTheWorkToTheEndOrUntilCancelled()
         {
+            // The worker reports back through the thread's context, which is the windows' one in the
+            // program; xunit's own would run the form's handlers on another thread.
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             bool done = false;
             DoWorkEventHandler steps = (sender, e) =>
             {
