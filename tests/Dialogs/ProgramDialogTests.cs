@@ -55,9 +55,13 @@ namespace MailClient.Tests.Dialogs
         [Fact]
         public void ProgressRunsTheWorkToTheEndOrUntilCancelled()
         {
-            // The worker reports back through the thread's context, which is the windows' one in the
-            // program; xunit's own would run the form's handlers on another thread.
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            // Mono's windows context hands every report to the thread that used it first; the test threads
+            // change, the program's windows thread does not. A domain of its own starts it on this thread.
+            MailClient.Tests.Storage.ProfileDomain.Run(MailClient.Tests.Storage.ProfileDomain.NewProfile(), Progress);
+        }
+
+        private static void Progress()
+        {
             bool done = false;
             DoWorkEventHandler steps = (sender, e) =>
             {
