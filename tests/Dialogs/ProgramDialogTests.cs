@@ -52,15 +52,43 @@ namespace MailClient.Tests.Dialogs
             }
         }
 
-        [Fact]
-        public void ProgressRunsTheWorkToTheEndOrUntilCancelled()
+        /// <summary>
+        /// Hands the worker's reports to the form's thread, as the windows' context does in the program
+        /// (Mono's hands them to the first thread that used it, and the test threads change).
+        /// </summary>
+        private sealed class FormContext : SynchronizationContext
         {
-            // Mono's windows context hands every report to the thread that used it first; the test threads
-            // change, the program's windows thread does not. A domain of its own starts it on this thread.
-            MailClient.Tests.Storage.ProfileDomain.Run(MailClient.Tests.Storage.ProfileDomain.NewProfile(), Progress);
+            private readonly Control control;
+
+            public FormContext(Control control)
+            {
+                this.control = control;
+            }
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                control.BeginInvoke(callback, state);
+            }
         }
 
-        private static void Progress()
+        private static DialogResult ShowWithItsOwnContext(Form form)
+        {
+            SynchronizationContext previous = SynchronizationContext.Current;
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            SynchronizationContext.SetSynchronizationContext(new FormContext(form));
+            try
+            {
+                return form.ShowDialog();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+                WindowsFormsSynchronizationContext.AutoInstall = true;
+            }
+        }
+
+        [Fact]
+        public void ProgressRunsTheWorkToTheEndOrUntilCancelled()
         {
             bool done = false;
             DoWorkEventHandler steps = (sender, e) =>
@@ -73,7 +101,7 @@ namespace MailClient.Tests.Dialogs
                 done = true;
             };
             using (formProgress form = new formProgress("Import", steps, true))
-                Assert.Equal(DialogResult.OK, form.ShowDialog());
+                Assert.Equal(DialogResult.OK, ShowWithItsOwnContext(form));
             Assert.True(done);
 
             bool stopped = false;
@@ -87,7 +115,7 @@ namespace MailClient.Tests.Dialogs
             using (formProgress form = new formProgress("Import", endless, true))
             {
                 Answer<formProgress>(dialog => Click(dialog, "buttonCancel"));
-                Assert.Equal(DialogResult.Cancel, form.ShowDialog());
+                Assert.Equal(DialogResult.Cancel, ShowWithItsOwnContext(form));
             }
             Assert.True(stopped);
         }
