@@ -29,12 +29,13 @@ namespace MailClient.Tests.Storage
         }
 
         /// <summary>
-        /// Opens the profile in a new domain, runs the step there and closes the domain.
+        /// Opens the profile in a new domain and runs the step there. The domain is kept: under Mono,
+        /// unloading domains that made windows and threads breaks the runtime's locks and the X error
+        /// handler, and the test host aborts later.
         /// </summary>
         public static void Run(string profile, CrossAppDomainDelegate step)
         {
-            // Mono creates and unloads domains safely one at a time only; test classes run in
-            // parallel.
+            // Mono creates domains safely one at a time only.
             lock (typeof(ProfileDomain))
                 RunLocked(profile, step);
         }
@@ -42,21 +43,13 @@ namespace MailClient.Tests.Storage
         private static void RunLocked(string profile, CrossAppDomainDelegate step)
         {
             AppDomain domain = AppDomain.CreateDomain("storage-test", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                domain.SetData("profile", profile);
-                domain.SetData("step", step);
-                domain.DoCallBack(Open);
-                domain.DoCallBack(RunStep);
-                string error = (string)domain.GetData("error");
-                if (error != null)
-                    throw new Xunit.Sdk.XunitException(error);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-                RestoreDisplayErrorHandler();
-            }
+            domain.SetData("profile", profile);
+            domain.SetData("step", step);
+            domain.DoCallBack(Open);
+            domain.DoCallBack(RunStep);
+            string error = (string)domain.GetData("error");
+            if (error != null)
+                throw new Xunit.Sdk.XunitException(error);
         }
 
         /// <summary>
