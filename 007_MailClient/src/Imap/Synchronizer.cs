@@ -1345,12 +1345,15 @@ namespace MailClient.Imap
 			}
 
 			// A message moved or copied away from here, which the server still has here until the
-			// move is carried out, is not new either.
+			// move is carried out, is not new either; nor is one of the stored messages read above
+			// whose move began while this ran (it is stored with its new folder only later).
 			HashSet<uint> claimed = new HashSet<uint>();
-			foreach (IMailRepositoryItem item in FindItems(new FieldQuery("syncFolder", folderOid)))
+			List<IMailRepositoryItem> leaving = FindItems(new FieldQuery("syncFolder", folderOid));
+			leaving.AddRange(localItems);
+			foreach (IMailRepositoryItem item in leaving)
 			{
 				uint? uid = ToUid(item.UniqueId);
-				if ((item.SynchronizationFlags & CopyItems) != 0 && uid != null) claimed.Add(uid.Value);
+				if ((item.SynchronizationFlags & CopyItems) != 0 && item.OldFolderId == folder.dataObject.Oid && uid != null) claimed.Add(uid.Value);
 			}
 
 			List<uint> newUids = new List<uint>();
