@@ -1,12 +1,14 @@
 // Stand-in for the Chromium (CEF) based HTML view of the HTML editor, which is not available
-// here. It draws nothing: it keeps the page it is given (the body set with SetInnerHtml and the
-// style sheets added by title) and gives it back, and a link is followed with Navigate, which
-// asks BeforeBrowse as a click in the page would.
+// here. It keeps the page it is given (the body set with SetInnerHtml and the style sheets added
+// by title) and gives it back, and shows the body's text, a <br> as a line break and each <a href>
+// as a link (no other HTML is drawn). A click on a link, like Navigate, asks BeforeBrowse.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Xilium.CefGlue.WindowsForms;
 
@@ -16,11 +18,19 @@ namespace Microsoft.ConsultingServices.HtmlEditor
 	{
 		private readonly BrowserView browser;
 		private readonly Dictionary<string, string> styles = new Dictionary<string, string>();
+		private readonly LinkLabel page = new LinkLabel { Dock = DockStyle.Fill, BackColor = SystemColors.Window };
 		private string innerHtml = String.Empty;
+
+		/// <summary>
+		/// A link (its address and text), a line break, or any other tag.
+		/// </summary>
+		private static readonly Regex markup = new Regex("<a\\s+href=\"([^\"]*)\"[^>]*>(.*?)</a>|<(br)\\s*/?>|<[^>]*>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
 		public HtmlEditorBrowser()
 		{
 			this.browser = new BrowserView();
+			this.page.LinkClicked += (sender, e) => this.Navigate((string)e.Link.LinkData);
+			this.Controls.Add(this.page);
 		}
 
 		/// <summary>
@@ -86,9 +96,34 @@ namespace Microsoft.ConsultingServices.HtmlEditor
 			}
 		}
 
+		/// <summary>
+		/// Keeps the body and shows its text with its links.
+		/// </summary>
 		public void SetInnerHtml(StringBuilder html)
 		{
 			this.innerHtml = html.ToString();
+			StringBuilder text = new StringBuilder();
+			List<LinkLabel.Link> links = new List<LinkLabel.Link>();
+			int end = 0;
+			foreach (Match match in markup.Matches(this.innerHtml))
+			{
+				string plain = WebUtility.HtmlDecode(this.innerHtml.Substring(end, match.Index - end));
+				// As in a page, a line starts with no white space.
+				text.Append(text.Length == 0 || text[text.Length - 1] == '\n' ? plain.TrimStart() : plain);
+				if (match.Groups[1].Success)
+				{
+					string linkText = WebUtility.HtmlDecode(Regex.Replace(match.Groups[2].Value, "<[^>]*>", String.Empty));
+					links.Add(new LinkLabel.Link(text.Length, linkText.Length, WebUtility.HtmlDecode(match.Groups[1].Value)));
+					text.Append(linkText);
+				}
+				else if (match.Groups[3].Success)
+					text.Append('\n');
+				end = match.Index + match.Length;
+			}
+			this.page.Text = text.Append(WebUtility.HtmlDecode(this.innerHtml.Substring(end))).ToString();
+			this.page.Links.Clear();
+			foreach (LinkLabel.Link link in links)
+				this.page.Links.Add(link);
 		}
 
 		public void AppendStyle(string css, string title, BrowserFrame frame)

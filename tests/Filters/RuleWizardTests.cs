@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using MailClient.Filters;
@@ -10,10 +11,12 @@ using MailClient.Storage.Application;
 using MailClient.Storage.Application.Mail;
 using MailClient.Storage.Rule;
 using MailClient.Tests.Storage;
+using MailClient.UI.Controls.ControlDataGrid;
 using MailClient.UI.Forms;
 using MailClient.UI.Wizard;
 using Microsoft.ConsultingServices.HtmlEditor;
 using Xunit;
+using static MailClient.Tests.Dialogs.DialogSupport;
 
 namespace MailClient.Tests.Filters
 {
@@ -96,6 +99,81 @@ namespace MailClient.Tests.Filters
 			form.Controls.OfType<Wizard>().Single().Finish();
 			Application.DoEvents();
 			Assert.Same(rule, Assert.Single(MailFilterManager.Instance.UserRules.GetRules()));
+		}
+
+		[Fact]
+		public void TheRulesWindowListsMovesAndDeletesARuleMadeThroughThePreviewsLinks()
+		{
+			ProfileDomain.Run(ProfileDomain.NewProfile(), RuleFromTheRulesWindow);
+		}
+
+		/// <summary>
+		/// As the Tools menu's Rules window is used: New opens the wizard, where the template and
+		/// the preview's links are clicked; the rule is listed, moved up, applied and deleted.
+		/// </summary>
+		private static void RuleFromTheRulesWindow()
+		{
+			MailClient.UI.Marshaling.Initialize();
+			Folder invoices = Local.Root.CreateFolder(new Folder(FolderType.Mail, "Invoices"));
+			Rule first = MailFilterManager.Instance.UserRules.CreateRule("First", true, Rule.RuleInvocation.OnReceive, "keep;", Rule.RuleScope.AllAccounts, null, false, "");
+			FormRuleManager manager = new FormRuleManager();
+			manager.Show();
+			Click(manager, "buttonNew");
+
+			wizardRule wizard = Application.OpenForms.OfType<wizardRule>().Single();
+			Find<ControlDataGrid>(wizard, "dataGrid_Templates_Templates").FocusedIndex = 1;
+			LinkLabel preview = Find<HtmlEditorBrowser>(wizard, "htmlEditorBrowser").Controls.OfType<LinkLabel>().Single();
+			Answer<FormInputBox>(box =>
+			{
+				Find<TextBox>(box, "textResult").Text = "Invoice";
+				Click(box, "buttonOk");
+			});
+			clickLink(preview, "specific words");
+			Answer<formSelectFolder>(select =>
+			{
+				TreeView tree = Find<TreeView>(select, "treeView");
+				tree.SelectedNode = tree.Nodes.Cast<TreeNode>().SelectMany(node => node.Nodes.Cast<TreeNode>()).Single(node => invoices.Equals(node.Tag));
+				Click(select, "buttonOk");
+			});
+			clickLink(preview, "a specific folder");
+			Assert.Equal("After the message has been received\nwith 'Invoice' in the subject\nmove it to Invoices\n", preview.Text);
+			wizard.Controls.OfType<Wizard>().Single().Finish();
+			Application.DoEvents();
+
+			// The window lists the new rule, by the name the wizard gave it, after the first.
+			ListBox list = Find<ListBox>(manager, "listRules");
+			Rule rule = (Rule)list.Items[1];
+			Assert.Equal("After the message has been received with 'Invoice' in the subject move it to Invoices", rule.Name);
+			list.SelectedItem = rule;
+			Click(manager, "buttonUp");
+			Assert.Equal(new[] { rule, first }, list.Items.Cast<Rule>());
+			Assert.Equal(new[] { rule, first }, MailFilterManager.Instance.UserRules.GetRules());
+
+			Folder unsorted = Local.Root.CreateFolder(new Folder(FolderType.Mail, "Unsorted"));
+			AddMail(unsorted, "ann@example.org", "Invoice 7");
+			AddMail(unsorted, "ann@example.org", "Lunch");
+			formApplyRule apply = new formApplyRule(new[] { unsorted });
+			apply.Show();
+			Find<CheckedListBox>(apply, "listRules").SetItemChecked(0, true);
+			Click(apply, "buttonApply");
+			apply.Close();
+			Assert.Equal("Invoice 7", Assert.Single(invoices.MailItems.Cast<MailItem>()).Envelope.Subject);
+
+			AnswerMessageBox(DialogResult.Yes);
+			Click(manager, "buttonDelete");
+			Assert.Equal(new[] { first }, list.Items.Cast<Rule>());
+			Assert.Equal(new[] { first }, MailFilterManager.Instance.UserRules.GetRules());
+			manager.Close();
+		}
+
+		/// <summary>
+		/// Clicks the link of the preview that shows the text.
+		/// </summary>
+		private static void clickLink(LinkLabel preview, string text)
+		{
+			LinkLabel.Link link = preview.Links.Cast<LinkLabel.Link>().Single(l => preview.Text.Substring(l.Start, l.Length) == text);
+			typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(preview, new object[] { new LinkLabelLinkClickedEventArgs(link) });
+			Application.DoEvents();
 		}
 
 		private static void EditedRuleAfterRestart()

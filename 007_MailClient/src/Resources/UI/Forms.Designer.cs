@@ -60,7 +60,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to A found in body br.
+        ///   Looks up a localized string similar to &lt;/a&gt; in the body&lt;br&gt;.
         /// </summary>
         internal static string AFoundInBodyBr {
             get {
@@ -69,7 +69,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to A found in body or subject.
+        ///   Looks up a localized string similar to &lt;/a&gt; in the subject or body&lt;br&gt;.
         /// </summary>
         internal static string AFoundInBodyOrSubject {
             get {
@@ -78,7 +78,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to A found in header br.
+        ///   Looks up a localized string similar to &lt;/a&gt; in the message header&lt;br&gt;.
         /// </summary>
         internal static string AFoundInHeaderBr {
             get {
@@ -96,7 +96,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to A required value for the rule: {0}.
+        ///   Looks up a localized string similar to A value the rule needs is missing: {0}.
         /// </summary>
         internal static string ARequiredValueForTheRule {
             get {
@@ -105,7 +105,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to A required value for the rule: {0}.
+        ///   Looks up a localized string similar to A value the rule needs is missing: {0}.
         /// </summary>
         internal static string ARequiredValueForTheRule2 {
             get {
@@ -114,7 +114,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to A required value for the rule: {0}.
+        ///   Looks up a localized string similar to A value the rule needs is missing: {0}.
         /// </summary>
         internal static string ARequiredValueForTheRule3 {
             get {
@@ -141,7 +141,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to After message has been: {0}.
+        ///   Looks up a localized string similar to After the message has been {0}&lt;br&gt;.
         /// </summary>
         internal static string AfterMessageHasBeen {
             get {
@@ -150,7 +150,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to After message has been a href: {0}.
+        ///   Looks up a localized string similar to After the message has been &lt;a href=&quot;wizardrule://invocation&quot;&gt;{0}&lt;/a&gt;&lt;br&gt;.
         /// </summary>
         internal static string AfterMessageHasBeenAHref3 {
             get {
@@ -213,7 +213,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cannot edit rule which hasn.
+        ///   Looks up a localized string similar to This rule cannot be edited: it was not made in the rule wizard..
         /// </summary>
         internal static string CannotEditRuleWhichHasn {
             get {
@@ -222,7 +222,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cannot edit server rule.
+        ///   Looks up a localized string similar to This rule has parts the rule wizard cannot show, so it cannot be edited here..
         /// </summary>
         internal static string CannotEditServerRule {
             get {
@@ -240,7 +240,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cannot save rule.
+        ///   Looks up a localized string similar to Cannot save the rule.
         /// </summary>
         internal static string CannotSaveRule {
             get {
@@ -249,7 +249,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Changes made to this rule.
+        ///   Looks up a localized string similar to Discard the changes made to this rule?.
         /// </summary>
         internal static string ChangesMadeToThisRule {
             get {
@@ -258,7 +258,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Changing template will cause.
+        ///   Looks up a localized string similar to Changing the template discards the conditions and actions chosen so far. Change it?.
         /// </summary>
         internal static string ChangingTemplateWillCause {
             get {
@@ -348,7 +348,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ews cannot mix contains and exact.
+        ///   Looks up a localized string similar to An Exchange rule cannot mix addresses that contain a text with exact addresses..
         /// </summary>
         internal static string EwsCannotMixContainsAndExact {
             get {
@@ -357,7 +357,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Except from a href wizard rule: {0}.
+        ///   Looks up a localized string similar to except if it is from &lt;a href=&quot;wizardrule://unlessFromPeople&quot;&gt;{0}&lt;/a&gt;&lt;br&gt;.
         /// </summary>
         internal static string ExceptFromAHrefWizardRule2 {
             get {
@@ -366,7 +366,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Except when sent to a href.
+        ///   Looks up a localized string similar to except if it is sent to &lt;a href=&quot;wizardrule://unlessSentToPeople&quot;&gt;.
         /// </summary>
         internal static string ExceptWhenSentToAHref3 {
             get {
@@ -375,7 +375,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Except when the message has.
+        ///   Looks up a localized string similar to except if it has an attachment&lt;br&gt;.
         /// </summary>
         internal static string ExceptWhenTheMessageHas {
             get {
@@ -384,7 +384,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Except with a href wizard rule.
+        ///   Looks up a localized string similar to except if it has a size &lt;a href=&quot;wizardrule://unlessWithSize&quot;&gt;.
         /// </summary>
         internal static string ExceptWithAHrefWizardRule10 {
             get {
@@ -393,7 +393,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Except with a href wizard rule: {0}.
+        ///   Looks up a localized string similar to except if it has &lt;a href=&quot;wizardrule://unlessWordsInSubject&quot;&gt;{0}&lt;/a&gt; in the subject&lt;br&gt;.
         /// </summary>
         internal static string ExceptWithAHrefWizardRule2 {
             get {
@@ -402,7 +402,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Except with a href wizard rule.
+        ///   Looks up a localized string similar to except if it has &lt;a href=&quot;wizardrule://unlessWordsInBody&quot;&gt;.
         /// </summary>
         internal static string ExceptWithAHrefWizardRule4 {
             get {
@@ -411,7 +411,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Except with a href wizard rule.
+        ///   Looks up a localized string similar to except if it has &lt;a href=&quot;wizardrule://unlessWordsInSubjectOrBody&quot;&gt;.
         /// </summary>
         internal static string ExceptWithAHrefWizardRule6 {
             get {
@@ -420,7 +420,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Except with a href wizard rule.
+        ///   Looks up a localized string similar to except if it has &lt;a href=&quot;wizardrule://unlessWordsInHeader&quot;&gt;.
         /// </summary>
         internal static string ExceptWithAHrefWizardRule8 {
             get {
@@ -429,7 +429,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Folder has been deleted.
+        ///   Looks up a localized string similar to The folder of the rule has been deleted..
         /// </summary>
         internal static string FolderHasBeenDeleted {
             get {
@@ -438,7 +438,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Form rule manager error rule has no action.
+        ///   Looks up a localized string similar to The rule has no action. Choose at least one action..
         /// </summary>
         internal static string FormRuleManagerErrorRuleHasNoAction {
             get {
@@ -447,7 +447,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Forward to a href wizard rule: {0}.
+        ///   Looks up a localized string similar to forward it to &lt;a href=&quot;wizardrule://forwardToPeople&quot;&gt;{0}&lt;/a&gt;&lt;br&gt;.
         /// </summary>
         internal static string ForwardToAHrefWizardRule2 {
             get {
@@ -456,7 +456,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Forward to a href wizard rule: {0}.
+        ///   Looks up a localized string similar to forward it to &lt;a href=&quot;wizardrule://forwardToPeopleAsAttachment&quot;&gt;{0}&lt;/a&gt; as an attachment&lt;br&gt;.
         /// </summary>
         internal static string ForwardToAHrefWizardRule3 {
             get {
@@ -465,7 +465,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to From a href wizard rule from member of group: {0}.
+        ///   Looks up a localized string similar to from a member of &lt;a href=&quot;wizardrule://fromMemberOfGroup&quot;&gt;{0}&lt;/a&gt;&lt;br&gt;.
         /// </summary>
         internal static string FromAHrefWizardRuleFromMemberOfGroup {
             get {
@@ -474,7 +474,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to From a href wizard rule from people: {0}.
+        ///   Looks up a localized string similar to from &lt;a href=&quot;wizardrule://fromPeople&quot;&gt;{0}&lt;/a&gt;&lt;br&gt;.
         /// </summary>
         internal static string FromAHrefWizardRuleFromPeople2 {
             get {
@@ -537,7 +537,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Make a copy to a href wizard rule.
+        ///   Looks up a localized string similar to move a copy to &lt;a href=&quot;wizardrule://moveCopyToFolder&quot;&gt;.
         /// </summary>
         internal static string MakeACopyToAHrefWizardRule2 {
             get {
@@ -546,7 +546,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Move to a href wizard rule.
+        ///   Looks up a localized string similar to move it to &lt;a href=&quot;wizardrule://moveToFolder&quot;&gt;.
         /// </summary>
         internal static string MoveToAHrefWizardRule2 {
             get {
@@ -555,7 +555,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to My name is in the cc field br.
+        ///   Looks up a localized string similar to where my name is in the Cc field&lt;br&gt;.
         /// </summary>
         internal static string MyNameIsInTheCcFieldBr {
             get {
@@ -564,7 +564,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to My name is in the to field br.
+        ///   Looks up a localized string similar to where my name is in the To field&lt;br&gt;.
         /// </summary>
         internal static string MyNameIsInTheToFieldBr {
             get {
@@ -573,7 +573,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to My name is in the to or cc field.
+        ///   Looks up a localized string similar to where my name is in the To or Cc field&lt;br&gt;.
         /// </summary>
         internal static string MyNameIsInTheToOrCcField {
             get {
@@ -582,7 +582,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to My name is not in the to field.
+        ///   Looks up a localized string similar to where my name is not in the To field&lt;br&gt;.
         /// </summary>
         internal static string MyNameIsNotInTheToField {
             get {
@@ -735,7 +735,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action add note.
+        ///   Looks up a localized string similar to add a note to it.
         /// </summary>
         internal static string RuleActionAddNote {
             get {
@@ -744,7 +744,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action archive.
+        ///   Looks up a localized string similar to archive it.
         /// </summary>
         internal static string RuleActionArchive {
             get {
@@ -753,7 +753,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action copy.
+        ///   Looks up a localized string similar to move a copy to a specific folder.
         /// </summary>
         internal static string RuleActionCopy {
             get {
@@ -762,7 +762,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action delete.
+        ///   Looks up a localized string similar to delete it.
         /// </summary>
         internal static string RuleActionDelete {
             get {
@@ -771,7 +771,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action expand folder.
+        ///   Looks up a localized string similar to expand its folder.
         /// </summary>
         internal static string RuleActionExpandFolder {
             get {
@@ -780,7 +780,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action forward.
+        ///   Looks up a localized string similar to forward it to specific people.
         /// </summary>
         internal static string RuleActionForward {
             get {
@@ -789,7 +789,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action forward as attachment.
+        ///   Looks up a localized string similar to forward it to specific people as an attachment.
         /// </summary>
         internal static string RuleActionForwardAsAttachment {
             get {
@@ -798,7 +798,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action hide categories.
+        ///   Looks up a localized string similar to hide specific categories.
         /// </summary>
         internal static string RuleActionHideCategories {
             get {
@@ -807,7 +807,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action mark as flagged.
+        ///   Looks up a localized string similar to flag it.
         /// </summary>
         internal static string RuleActionMarkAsFlagged {
             get {
@@ -816,7 +816,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action mark as read.
+        ///   Looks up a localized string similar to mark it as read.
         /// </summary>
         internal static string RuleActionMarkAsRead {
             get {
@@ -825,7 +825,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action mark as starred.
+        ///   Looks up a localized string similar to star it.
         /// </summary>
         internal static string RuleActionMarkAsStarred {
             get {
@@ -834,7 +834,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action move.
+        ///   Looks up a localized string similar to move it to a specific folder.
         /// </summary>
         internal static string RuleActionMove {
             get {
@@ -843,7 +843,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action move to junk.
+        ///   Looks up a localized string similar to move it to the Junk folder.
         /// </summary>
         internal static string RuleActionMoveToJunk {
             get {
@@ -852,7 +852,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action permanently delete.
+        ///   Looks up a localized string similar to delete it permanently.
         /// </summary>
         internal static string RuleActionPermanentlyDelete {
             get {
@@ -861,7 +861,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action play sound.
+        ///   Looks up a localized string similar to play a sound.
         /// </summary>
         internal static string RuleActionPlaySound {
             get {
@@ -870,7 +870,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action postfix subject.
+        ///   Looks up a localized string similar to add a text after the subject.
         /// </summary>
         internal static string RuleActionPostfixSubject {
             get {
@@ -879,7 +879,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action prefix subject.
+        ///   Looks up a localized string similar to add a text before the subject.
         /// </summary>
         internal static string RuleActionPrefixSubject {
             get {
@@ -888,7 +888,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action remove categories.
+        ///   Looks up a localized string similar to remove specific categories from it.
         /// </summary>
         internal static string RuleActionRemoveCategories {
             get {
@@ -897,7 +897,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action reply.
+        ///   Looks up a localized string similar to reply with a specific text.
         /// </summary>
         internal static string RuleActionReply {
             get {
@@ -906,7 +906,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action set categories.
+        ///   Looks up a localized string similar to assign it to specific categories.
         /// </summary>
         internal static string RuleActionSetCategories {
             get {
@@ -915,7 +915,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action skip notification.
+        ///   Looks up a localized string similar to do not notify me of it.
         /// </summary>
         internal static string RuleActionSkipNotification {
             get {
@@ -924,7 +924,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule action stop processing.
+        ///   Looks up a localized string similar to stop processing more rules.
         /// </summary>
         internal static string RuleActionStopProcessing {
             get {
@@ -933,7 +933,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition account.
+        ///   Looks up a localized string similar to through a specific account.
         /// </summary>
         internal static string RuleConditionAccount {
             get {
@@ -942,7 +942,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition attachment.
+        ///   Looks up a localized string similar to which has an attachment.
         /// </summary>
         internal static string RuleConditionAttachment {
             get {
@@ -951,7 +951,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition body.
+        ///   Looks up a localized string similar to with specific words in the body.
         /// </summary>
         internal static string RuleConditionBody {
             get {
@@ -960,7 +960,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition body or subject.
+        ///   Looks up a localized string similar to with specific words in the subject or body.
         /// </summary>
         internal static string RuleConditionBodyOrSubject {
             get {
@@ -969,7 +969,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition from.
+        ///   Looks up a localized string similar to from specific people.
         /// </summary>
         internal static string RuleConditionFrom {
             get {
@@ -978,7 +978,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition from member of group.
+        ///   Looks up a localized string similar to from a member of a specific group.
         /// </summary>
         internal static string RuleConditionFromMemberOfGroup {
             get {
@@ -987,7 +987,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition has category.
+        ///   Looks up a localized string similar to which has a specific category.
         /// </summary>
         internal static string RuleConditionHasCategory {
             get {
@@ -996,7 +996,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition has category with a href: {0}.
+        ///   Looks up a localized string similar to which has a &lt;a href=&quot;wizardrule://hasCategory&quot;&gt;{0}&lt;/a&gt; category&lt;br&gt;.
         /// </summary>
         internal static string RuleConditionHasCategoryWithAHref {
             get {
@@ -1005,7 +1005,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition has classification.
+        ///   Looks up a localized string similar to which has a specific classification.
         /// </summary>
         internal static string RuleConditionHasClassification {
             get {
@@ -1014,7 +1014,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition has classification with a href: {0}.
+        ///   Looks up a localized string similar to which has a &lt;a href=&quot;wizardrule://hasClassification&quot;&gt;{0}&lt;/a&gt; classification&lt;br&gt;.
         /// </summary>
         internal static string RuleConditionHasClassificationWithAHref {
             get {
@@ -1023,7 +1023,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition header.
+        ///   Looks up a localized string similar to with specific words in the message header.
         /// </summary>
         internal static string RuleConditionHeader {
             get {
@@ -1032,7 +1032,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition is important.
+        ///   Looks up a localized string similar to marked as important.
         /// </summary>
         internal static string RuleConditionIsImportant {
             get {
@@ -1041,7 +1041,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition is invitation.
+        ///   Looks up a localized string similar to which is a meeting invitation.
         /// </summary>
         internal static string RuleConditionIsInvitation {
             get {
@@ -1050,7 +1050,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition is low importance.
+        ///   Looks up a localized string similar to marked as low importance.
         /// </summary>
         internal static string RuleConditionIsLowImportance {
             get {
@@ -1059,7 +1059,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition me in cc.
+        ///   Looks up a localized string similar to where my name is in the Cc field.
         /// </summary>
         internal static string RuleConditionMeInCc {
             get {
@@ -1068,7 +1068,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition me in to.
+        ///   Looks up a localized string similar to where my name is in the To field.
         /// </summary>
         internal static string RuleConditionMeInTo {
             get {
@@ -1077,7 +1077,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition me in to or cc.
+        ///   Looks up a localized string similar to where my name is in the To or Cc field.
         /// </summary>
         internal static string RuleConditionMeInToOrCc {
             get {
@@ -1086,7 +1086,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition me not in to.
+        ///   Looks up a localized string similar to where my name is not in the To field.
         /// </summary>
         internal static string RuleConditionMeNotInTo {
             get {
@@ -1095,7 +1095,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition only to me.
+        ///   Looks up a localized string similar to sent only to me.
         /// </summary>
         internal static string RuleConditionOnlyToMe {
             get {
@@ -1104,7 +1104,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition size.
+        ///   Looks up a localized string similar to with a size in a specified range (in KB: min-max).
         /// </summary>
         internal static string RuleConditionSize {
             get {
@@ -1113,7 +1113,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition subject.
+        ///   Looks up a localized string similar to with specific words in the subject.
         /// </summary>
         internal static string RuleConditionSubject {
             get {
@@ -1122,7 +1122,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition to.
+        ///   Looks up a localized string similar to sent to specific people.
         /// </summary>
         internal static string RuleConditionTo {
             get {
@@ -1131,7 +1131,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule condition to member of group.
+        ///   Looks up a localized string similar to sent to a member of a specific group.
         /// </summary>
         internal static string RuleConditionToMemberOfGroup {
             get {
@@ -1158,7 +1158,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule except attachment.
+        ///   Looks up a localized string similar to except if it has an attachment.
         /// </summary>
         internal static string RuleExceptAttachment {
             get {
@@ -1167,7 +1167,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule except body.
+        ///   Looks up a localized string similar to except with specific words in the body.
         /// </summary>
         internal static string RuleExceptBody {
             get {
@@ -1176,7 +1176,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule except body or subject.
+        ///   Looks up a localized string similar to except with specific words in the subject or body.
         /// </summary>
         internal static string RuleExceptBodyOrSubject {
             get {
@@ -1185,7 +1185,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule except from.
+        ///   Looks up a localized string similar to except if from specific people.
         /// </summary>
         internal static string RuleExceptFrom {
             get {
@@ -1194,7 +1194,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule except header.
+        ///   Looks up a localized string similar to except with specific words in the message header.
         /// </summary>
         internal static string RuleExceptHeader {
             get {
@@ -1203,7 +1203,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule except me in cc.
+        ///   Looks up a localized string similar to except if my name is in the Cc field.
         /// </summary>
         internal static string RuleExceptMeInCc {
             get {
@@ -1212,7 +1212,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule except me in to.
+        ///   Looks up a localized string similar to except if my name is in the To field.
         /// </summary>
         internal static string RuleExceptMeInTo {
             get {
@@ -1221,7 +1221,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule except me in to or cc.
+        ///   Looks up a localized string similar to except if my name is in the To or Cc field.
         /// </summary>
         internal static string RuleExceptMeInToOrCc {
             get {
@@ -1230,7 +1230,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule except me not in to.
+        ///   Looks up a localized string similar to except if my name is not in the To field.
         /// </summary>
         internal static string RuleExceptMeNotInTo {
             get {
@@ -1239,7 +1239,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule except only to me.
+        ///   Looks up a localized string similar to except if sent only to me.
         /// </summary>
         internal static string RuleExceptOnlyToMe {
             get {
@@ -1248,7 +1248,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule except size.
+        ///   Looks up a localized string similar to except with a size in a specified range.
         /// </summary>
         internal static string RuleExceptSize {
             get {
@@ -1257,7 +1257,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule except subject.
+        ///   Looks up a localized string similar to except with specific words in the subject.
         /// </summary>
         internal static string RuleExceptSubject {
             get {
@@ -1266,7 +1266,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule except to.
+        ///   Looks up a localized string similar to except if sent to specific people.
         /// </summary>
         internal static string RuleExceptTo {
             get {
@@ -1275,7 +1275,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule only one of the options can be selected: {0}.
+        ///   Looks up a localized string similar to Only one of these can be chosen: {0}.
         /// </summary>
         internal static string RuleOnlyOneOfTheOptionsCanBeSelected {
             get {
@@ -1284,7 +1284,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule template body folder.
+        ///   Looks up a localized string similar to Move messages with specific words in the body to a folder.
         /// </summary>
         internal static string RuleTemplateBodyFolder {
             get {
@@ -1293,7 +1293,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule template body or subject folder.
+        ///   Looks up a localized string similar to Move messages with specific words in the subject or body to a folder.
         /// </summary>
         internal static string RuleTemplateBodyOrSubjectFolder {
             get {
@@ -1302,7 +1302,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule template custom receive.
+        ///   Looks up a localized string similar to Blank rule for messages I receive.
         /// </summary>
         internal static string RuleTemplateCustomReceive {
             get {
@@ -1311,7 +1311,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule template custom send.
+        ///   Looks up a localized string similar to Blank rule for messages I send.
         /// </summary>
         internal static string RuleTemplateCustomSend {
             get {
@@ -1320,7 +1320,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule template somebody category.
+        ///   Looks up a localized string similar to Assign messages from someone to a category.
         /// </summary>
         internal static string RuleTemplateSomebodyCategory {
             get {
@@ -1329,7 +1329,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule template somebody folder.
+        ///   Looks up a localized string similar to Move messages from someone to a folder.
         /// </summary>
         internal static string RuleTemplateSomebodyFolder {
             get {
@@ -1338,7 +1338,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule template spam folder.
+        ///   Looks up a localized string similar to Move messages marked as spam to the Spam folder.
         /// </summary>
         internal static string RuleTemplateSpamFolder {
             get {
@@ -1347,7 +1347,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule template subject folder.
+        ///   Looks up a localized string similar to Move messages with specific words in the subject to a folder.
         /// </summary>
         internal static string RuleTemplateSubjectFolder {
             get {
@@ -1356,7 +1356,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text account.
+        ///   Looks up a localized string similar to a specific account.
         /// </summary>
         internal static string RuleTextAccount {
             get {
@@ -1365,7 +1365,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text add categories: {0}.
+        ///   Looks up a localized string similar to assign it to &lt;a href=&quot;wizardrule://addCategories&quot;&gt;{0}&lt;/a&gt;&lt;br&gt;.
         /// </summary>
         internal static string RuleTextAddCategories {
             get {
@@ -1374,7 +1374,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text add note: {0}.
+        ///   Looks up a localized string similar to add &lt;a href=&quot;wizardrule://addNote&quot;&gt;{0}&lt;/a&gt; as a note&lt;br&gt;.
         /// </summary>
         internal static string RuleTextAddNote {
             get {
@@ -1383,7 +1383,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text and.
+        ///   Looks up a localized string similar to and.
         /// </summary>
         internal static string RuleTextAnd {
             get {
@@ -1392,7 +1392,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text categories.
+        ///   Looks up a localized string similar to specific categories.
         /// </summary>
         internal static string RuleTextCategories {
             get {
@@ -1401,7 +1401,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text delete.
+        ///   Looks up a localized string similar to delete it.
         /// </summary>
         internal static string RuleTextDelete {
             get {
@@ -1410,7 +1410,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text delete permanently.
+        ///   Looks up a localized string similar to delete it permanently.
         /// </summary>
         internal static string RuleTextDeletePermanently {
             get {
@@ -1419,7 +1419,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text except when in cc.
+        ///   Looks up a localized string similar to except if my name is in the Cc field.
         /// </summary>
         internal static string RuleTextExceptWhenInCc {
             get {
@@ -1428,7 +1428,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text except when in to.
+        ///   Looks up a localized string similar to except if my name is in the To field.
         /// </summary>
         internal static string RuleTextExceptWhenInTo {
             get {
@@ -1437,7 +1437,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text except when in to cc.
+        ///   Looks up a localized string similar to except if my name is in the To or Cc field.
         /// </summary>
         internal static string RuleTextExceptWhenInToCc {
             get {
@@ -1446,7 +1446,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text except when not in to.
+        ///   Looks up a localized string similar to except if my name is not in the To field.
         /// </summary>
         internal static string RuleTextExceptWhenNotInTo {
             get {
@@ -1455,7 +1455,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text except when sent only to me.
+        ///   Looks up a localized string similar to except if it is sent only to me.
         /// </summary>
         internal static string RuleTextExceptWhenSentOnlyToMe {
             get {
@@ -1464,7 +1464,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text folder.
+        ///   Looks up a localized string similar to a specific folder.
         /// </summary>
         internal static string RuleTextFolder {
             get {
@@ -1473,7 +1473,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text from file.
+        ///   Looks up a localized string similar to from a file.
         /// </summary>
         internal static string RuleTextFromFile {
             get {
@@ -1482,7 +1482,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text group.
+        ///   Looks up a localized string similar to a specific group.
         /// </summary>
         internal static string RuleTextGroup {
             get {
@@ -1491,7 +1491,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text hide categories: {0}.
+        ///   Looks up a localized string similar to hide &lt;a href=&quot;wizardrule://hideCategories&quot;&gt;{0}&lt;/a&gt;&lt;br&gt;.
         /// </summary>
         internal static string RuleTextHideCategories {
             get {
@@ -1500,7 +1500,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text mark as read.
+        ///   Looks up a localized string similar to mark it as read.
         /// </summary>
         internal static string RuleTextMarkAsRead {
             get {
@@ -1509,7 +1509,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text note.
+        ///   Looks up a localized string similar to a specific text.
         /// </summary>
         internal static string RuleTextNote {
             get {
@@ -1518,7 +1518,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text or.
+        ///   Looks up a localized string similar to or.
         /// </summary>
         internal static string RuleTextOr {
             get {
@@ -1527,7 +1527,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text people.
+        ///   Looks up a localized string similar to specific people.
         /// </summary>
         internal static string RuleTextPeople {
             get {
@@ -1536,7 +1536,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text play sound: {0}.
+        ///   Looks up a localized string similar to play a sound &lt;a href=&quot;wizardrule://playSound&quot;&gt;{0}&lt;/a&gt;.
         /// </summary>
         internal static string RuleTextPlaySound {
             get {
@@ -1545,7 +1545,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text postfix subject: {0}.
+        ///   Looks up a localized string similar to add &lt;a href=&quot;wizardrule://postfixSubject&quot;&gt;{0}&lt;/a&gt; after the subject.
         /// </summary>
         internal static string RuleTextPostfixSubject {
             get {
@@ -1554,7 +1554,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text prefix postfix text.
+        ///   Looks up a localized string similar to a specific text.
         /// </summary>
         internal static string RuleTextPrefixPostfixText {
             get {
@@ -1563,7 +1563,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text prefix subject: {0}.
+        ///   Looks up a localized string similar to add &lt;a href=&quot;wizardrule://prefixSubject&quot;&gt;{0}&lt;/a&gt; before the subject.
         /// </summary>
         internal static string RuleTextPrefixSubject {
             get {
@@ -1572,7 +1572,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text received.
+        ///   Looks up a localized string similar to received.
         /// </summary>
         internal static string RuleTextReceived {
             get {
@@ -1581,7 +1581,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text remove categories: {0}.
+        ///   Looks up a localized string similar to remove &lt;a href=&quot;wizardrule://removeCategories&quot;&gt;{0}&lt;/a&gt; from it&lt;br&gt;.
         /// </summary>
         internal static string RuleTextRemoveCategories {
             get {
@@ -1590,7 +1590,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text reply: {0}.
+        ///   Looks up a localized string similar to &lt;a href=&quot;wizardrule://reply&quot;&gt;{0}&lt;/a&gt;&lt;br&gt;.
         /// </summary>
         internal static string RuleTextReply {
             get {
@@ -1599,7 +1599,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text selected.
+        ///   Looks up a localized string similar to specific.
         /// </summary>
         internal static string RuleTextSelected {
             get {
@@ -1608,7 +1608,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text sent.
+        ///   Looks up a localized string similar to sent.
         /// </summary>
         internal static string RuleTextSent {
             get {
@@ -1617,7 +1617,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text size between: {0} {1}.
+        ///   Looks up a localized string similar to between {0} and {1} KB.
         /// </summary>
         internal static string RuleTextSizeBetween {
             get {
@@ -1626,7 +1626,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text skip notification.
+        ///   Looks up a localized string similar to do not notify me of it.
         /// </summary>
         internal static string RuleTextSkipNotification {
             get {
@@ -1635,7 +1635,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text stop processing other rules.
+        ///   Looks up a localized string similar to stop processing more rules.
         /// </summary>
         internal static string RuleTextStopProcessingOtherRules {
             get {
@@ -1644,7 +1644,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rule text words.
+        ///   Looks up a localized string similar to specific words.
         /// </summary>
         internal static string RuleTextWords {
             get {
@@ -1662,7 +1662,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Save rule.
+        ///   Looks up a localized string similar to Saving the rule.
         /// </summary>
         internal static string SaveRule {
             get {
@@ -1689,7 +1689,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Sent only to me br.
+        ///   Looks up a localized string similar to sent only to me&lt;br&gt;.
         /// </summary>
         internal static string SentOnlyToMeBr {
             get {
@@ -1698,7 +1698,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Sent to a href wizard rule: {0}.
+        ///   Looks up a localized string similar to sent to &lt;a href=&quot;wizardrule://sentToPeople&quot;&gt;{0}&lt;/a&gt;&lt;br&gt;.
         /// </summary>
         internal static string SentToAHrefWizardRule2 {
             get {
@@ -1752,7 +1752,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Specified size.
+        ///   Looks up a localized string similar to in a specified range.
         /// </summary>
         internal static string SpecifiedSize2 {
             get {
@@ -1788,7 +1788,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Template change.
+        ///   Looks up a localized string similar to Change template.
         /// </summary>
         internal static string TemplateChange {
             get {
@@ -1833,7 +1833,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to To a href wizard rule to member of group: {0}.
+        ///   Looks up a localized string similar to sent to a member of &lt;a href=&quot;wizardrule://toMemberOfGroup&quot;&gt;{0}&lt;/a&gt;&lt;br&gt;.
         /// </summary>
         internal static string ToAHrefWizardRuleToMemberOfGroup {
             get {
@@ -1887,7 +1887,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Using a href wizard rule using account.
+        ///   Looks up a localized string similar to through &lt;a href=&quot;wizardrule://usingAccount&quot;&gt;.
         /// </summary>
         internal static string UsingAHrefWizardRuleUsingAccount2 {
             get {
@@ -1941,7 +1941,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to With a href wizard rule with size.
+        ///   Looks up a localized string similar to with a size &lt;a href=&quot;wizardrule://withSize&quot;&gt;.
         /// </summary>
         internal static string WithAHrefWizardRuleWithSize2 {
             get {
@@ -1950,7 +1950,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to With a href wizard rule words in body: {0}.
+        ///   Looks up a localized string similar to with &lt;a href=&quot;wizardrule://wordsInBody&quot;&gt;{0}&lt;/a&gt; in the body&lt;br&gt;.
         /// </summary>
         internal static string WithAHrefWizardRuleWordsInBody2 {
             get {
@@ -1959,7 +1959,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to With a href wizard rule words in header: {0}.
+        ///   Looks up a localized string similar to with &lt;a href=&quot;wizardrule://wordsInHeader&quot;&gt;{0}&lt;/a&gt; in the message header&lt;br&gt;.
         /// </summary>
         internal static string WithAHrefWizardRuleWordsInHeader2 {
             get {
@@ -1968,7 +1968,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to With a href wizard rule words in subject: {0}.
+        ///   Looks up a localized string similar to with &lt;a href=&quot;wizardrule://wordsInSubject&quot;&gt;{0}&lt;/a&gt; in the subject&lt;br&gt;.
         /// </summary>
         internal static string WithAHrefWizardRuleWordsInSubject2 {
             get {
@@ -1977,7 +1977,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to With a href wizard rule words in subject or body: {0}.
+        ///   Looks up a localized string similar to with &lt;a href=&quot;wizardrule://wordsInSubjectOrBody&quot;&gt;{0}&lt;/a&gt; in the subject or body&lt;br&gt;.
         /// </summary>
         internal static string WithAHrefWizardRuleWordsInSubjectOrBody2 {
             get {
@@ -1986,7 +1986,7 @@ namespace MailClient.Resources.UI {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to With attachment br.
+        ///   Looks up a localized string similar to which has an attachment&lt;br&gt;.
         /// </summary>
         internal static string WithAttachmentBr {
             get {
