@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Reflection;
@@ -242,7 +243,8 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
-		/// Adds a mail account that sends through the SMTP server on 127.0.0.1.
+		/// Adds a mail account that sends through the SMTP server on 127.0.0.1, with its Inbox (as
+		/// its first receive makes it: the mail section shows an account with its mail folders).
 		/// </summary>
 		public void AddAccount(string user, string password, int pop3Port, int smtpPort)
 		{
@@ -251,6 +253,7 @@ namespace MailClient.Tests.Shell
 			IBindingAccount identity;
 			XmlProvider.TryCreateAccount("Shell " + user, new[] { pop3, smtp }, new MailAddress(user + "@mail.test"), new NetworkCredential(user, password), out identity);
 			MailClient.Program.AccountManager.Add(identity);
+			((MailAccount)identity).GetSpecialFolder(SpecialFolderType.Inbox);
 		}
 
 		/// <summary>
@@ -312,6 +315,142 @@ namespace MailClient.Tests.Shell
 					windows.Add(compose.Controls.Find("textTo", true)[0].Text + "|" + compose.Controls.Find("textSubject", true)[0].Text);
 				return windows.Count > 0 ? windows.ToArray() : null;
 			}));
+		}
+
+		/// <summary>
+		/// The name of the pane the centre of the window shows.
+		/// </summary>
+		public string ShownPane()
+		{
+			return onUi(() =>
+			{
+				foreach (Control pane in form.Controls.Find("panelCenter", true)[0].Controls)
+				{
+					if (pane.Visible)
+						return pane.Name;
+				}
+				return null;
+			});
+		}
+
+		/// <summary>
+		/// Clicks the item of the menu (names and texts without their ampersands) if it is
+		/// enabled, answering Yes to a message box it asks with if confirm is set; says whether it
+		/// was enabled.
+		/// </summary>
+		public bool ClickMenu(string menu, string item, bool confirm = false)
+		{
+			return onUi(() =>
+			{
+				foreach (ToolStripItem command in ((ToolStripMenuItem)form.MainMenuStrip.Items["menuItem_" + menu]).DropDownItems)
+				{
+					if (command.Text.Replace("&", "") != item || !command.Enabled)
+						continue;
+					if (confirm)
+						MailClient.Tests.Dialogs.DialogSupport.AnswerMessageBox(DialogResult.Yes);
+					command.PerformClick();
+					return true;
+				}
+				return false;
+			});
+		}
+
+		/// <summary>
+		/// Releases the left button on the header of the left spine's section (0 mail, 1 calendar,
+		/// 2 tasks, 3 contacts) and returns the pane shown then.
+		/// </summary>
+		public string ClickSpineSection(int section)
+		{
+			onUi(() =>
+			{
+				ToolStrip sections = (ToolStrip)form.Controls.Find("toolStrip1", true)[0];
+				Rectangle header = sections.Items[section].Bounds;
+				typeof(ToolStrip).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(sections, new object[] { new MouseEventArgs(MouseButtons.Left, 1, header.X + 10, header.Y + 5, 0) });
+				return 0;
+			});
+			return ShownPane();
+		}
+
+		/// <summary>
+		/// Clicks the control of the widget pane with the name and returns the pane shown then and
+		/// the calendar's view.
+		/// </summary>
+		public string ClickWidget(string name)
+		{
+			return onUi(() =>
+			{
+				typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form.Controls.Find(name, true)[0], new object[] { EventArgs.Empty });
+				return ShownPane() + " " + ((controlCalendarPanel)form.Controls.Find("calendarPanel", true)[0]).ControlCalendar.ActualViewType;
+			});
+		}
+
+		/// <summary>
+		/// Stores an event of today in the local account's calendar.
+		/// </summary>
+		public void AddEvent(string summary)
+		{
+			MailClient.Storage.Application.Event.EventItem item = new MailClient.Storage.Application.Event.EventItem();
+			item.Summary = summary;
+			item.SetStartAndEndLocal(DateTime.Today.AddHours(10), DateTime.Today.AddHours(11));
+			MailClient.Program.AccountManager.DefaultLocalAccount.GetSpecialFolder(SpecialFolderType.DefaultCalendar).EventItems.Add(item);
+		}
+
+		/// <summary>
+		/// How many events of the summary the local account's calendar holds, and how many of them
+		/// are flagged.
+		/// </summary>
+		public int[] CountEvents(string summary)
+		{
+			int[] count = new int[2];
+			foreach (MailClient.Storage.Application.Event.EventItem item in MailClient.Program.AccountManager.DefaultLocalAccount.GetSpecialFolder(SpecialFolderType.DefaultCalendar).EventItems)
+			{
+				if (item.Summary == summary)
+				{
+					count[0]++;
+					if (item.Flagged)
+						count[1]++;
+				}
+			}
+			return count;
+		}
+
+		/// <summary>
+		/// Sets the work day (1 Monday to 7 Sunday) in the options that the calendar's Preferences
+		/// opens, and returns the work days the calendar then shows, by DayOfWeek.
+		/// </summary>
+		public bool[] SetWorkDayInCalendarPreferences(int day, bool work)
+		{
+			return onUi(() =>
+			{
+				controlCalendar calendar = ((controlCalendarPanel)form.Controls.Find("calendarPanel", true)[0]).ControlCalendar;
+				MailClient.Tests.Dialogs.DialogSupport.Answer<formSettings>(delegate(formSettings options)
+				{
+					((CheckBox)options.Controls.Find("checkWorkDay" + day, true)[0]).Checked = work;
+					((Button)options.Controls.Find("buttonOk", true)[0]).PerformClick();
+				});
+				((ToolStripItem)typeof(controlCalendar).GetField("menuItem_Context_Preferences", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(calendar)).PerformClick();
+				return (bool[])calendar.WorkDays.Clone();
+			});
+		}
+
+		/// <summary>
+		/// Makes a mail folder of the name in the local account, shows the Inbox and clicks Open
+		/// in the mail folder tree's context menu on the new folder; returns the name of the folder
+		/// shown then.
+		/// </summary>
+		public string OpenFromFolderMenu(string name)
+		{
+			Folder folder = MailClient.Program.AccountManager.DefaultLocalAccount.AccountFolder.CreateFolder(new Folder(FolderType.Mail, name));
+			return onUi(() =>
+			{
+				form.SelectedFolder = inbox;
+				controlFolders tree = (controlFolders)form.Controls.Find("leftSpine", true)[0].Controls.Find("treeView", true)[0].Parent;
+				typeof(controlFolders).GetMethod("OpenContextMenu", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tree, new object[] { Point.Empty, folder });
+				ContextMenuStrip menu = (ContextMenuStrip)typeof(controlFolders).GetField("menuContext", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tree);
+				menu.Items["menuItem_Context_Open"].PerformClick();
+				menu.Close();
+				return form.SelectedFolder.DisplayName;
+			});
 		}
 
 		private static List<formSendMail> composeWindows()

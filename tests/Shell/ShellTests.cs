@@ -50,6 +50,74 @@ namespace MailClient.Tests.Shell
 		}
 
 		[Fact]
+		public void TheLeftSpinesSectionsShowTheirKindOfItem()
+		{
+			Assert.Equal("calendarPanel", host.Program.ClickSpineSection(1));
+			Assert.Equal("tasks", host.Program.ClickSpineSection(2));
+			Assert.Equal("contacts", host.Program.ClickSpineSection(3));
+			// The mail section is open: the first click closes it, the second opens it again.
+			Assert.Equal("contacts", host.Program.ClickSpineSection(0));
+			Assert.Equal("splitMail", host.Program.ClickSpineSection(0));
+		}
+
+		[Fact]
+		public void TheContactsShowAsBusinessCardsAndBackAsTheGrid()
+		{
+			host.Program.ClickMenu("Go", "Contacts");
+			Assert.True(host.Program.ClickMenu("View", "Business cards"));
+			Assert.Equal("businessCards", host.Program.ShownPane());
+			Assert.True(host.Program.ClickMenu("View", "Business cards"));
+			Assert.Equal("contacts", host.Program.ShownPane());
+		}
+
+		[Fact]
+		public void TheCalendarWidgetOpensTheCalendarInItsView()
+		{
+			Assert.True(host.Program.ClickMenu("Go", "Widgets"));
+			Assert.Equal("widgets", host.Program.ShownPane());
+			Assert.Equal("calendarPanel Month", host.Program.ClickWidget("labelMonthWeek"));
+		}
+
+		[Fact]
+		public void TheEditMenuServesTheCalendarWithItsOwnCommands()
+		{
+			string summary = "Review " + Guid.NewGuid().ToString("N");
+			host.Program.AddEvent(summary);
+			host.Program.ClickMenu("Go", "Mail");
+			Assert.False(host.Program.ClickMenu("Edit", "Follow up"));
+
+			host.Program.ClickMenu("Go", "Calendar");
+			Assert.False(host.Program.ClickMenu("Edit", "Undo"));
+			Assert.True(host.Program.ClickMenu("Edit", "Select all"));
+			Assert.True(host.Program.ClickMenu("Message", "Delete", true));
+			Assert.Equal(0, host.Program.CountEvents(summary)[0]);
+			Assert.True(host.Program.ClickMenu("Edit", "Undo"));
+			Assert.Equal(1, host.Program.CountEvents(summary)[0]);
+			Assert.True(host.Program.ClickMenu("Edit", "Redo"));
+			Assert.Equal(0, host.Program.CountEvents(summary)[0]);
+			Assert.True(host.Program.ClickMenu("Edit", "Undo"));
+
+			Assert.True(host.Program.ClickMenu("Edit", "Select all"));
+			Assert.True(host.Program.ClickMenu("Edit", "Follow up"));
+			Assert.Equal(new[] { 1, 1 }, host.Program.CountEvents(summary));
+		}
+
+		[Fact]
+		public void TheCalendarShowsTheWorkDaysItsPreferencesSet()
+		{
+			// Sunday (the seventh work-day setting) is DayOfWeek 0.
+			host.Program.ClickMenu("Go", "Calendar");
+			Assert.True(host.Program.SetWorkDayInCalendarPreferences(7, true)[0]);
+			Assert.False(host.Program.SetWorkDayInCalendarPreferences(7, false)[0]);
+		}
+
+		[Fact]
+		public void OpenInTheFolderTreesMenuShowsTheFolder()
+		{
+			Assert.Equal("Archive", host.Program.OpenFromFolderMenu("Archive"));
+		}
+
+		[Fact]
 		public void AStoredMessageShowsInTheListAndSelectedInTheMessagePane()
 		{
 			host.Program.PutInInbox("From: Anna <anna@example.org>\r\nTo: me@example.net\r\nSubject: Minutes of Monday\r\n" +

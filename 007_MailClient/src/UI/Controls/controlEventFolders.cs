@@ -13,6 +13,9 @@ namespace MailClient.UI.Controls
         {
             menuItem_Context_NewFolder.Text = MailClient.Resources.UI.Controls_base.NewCalendar;
             menuItem_Context_NewItem.Text = MailClient.Resources.UI.Controls_base.NewEvent;
+            // The tree filters by the fields these base setters write (as controlContactFolders does).
+            base.FilterFolderType = true;
+            base.DefaultFolderType = FolderType.Event;
         }
 
         public override FolderType DefaultFolderType

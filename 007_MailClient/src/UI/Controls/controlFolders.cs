@@ -426,6 +426,7 @@ namespace MailClient.UI.Controls
 		protected ToolStripMenuItem menuItem_Context_NewItem;
 		private ToolStripMenuItem menuItem_Context_Mail_DeleteJunkMessages;
 		private ToolStripMenuItem menuItem_Context_Properties;
+		private ToolStripMenuItem menuItem_Context_Open;
 		private ToolStripMenuItem menuItem_Context_CopyFolder;
 		private ToolStripMenuItem menuItem_Context_MoveFolder;
 		private ToolStripSeparator menuItem_Context_FolderSelectSeparator;
@@ -1787,6 +1788,7 @@ namespace MailClient.UI.Controls
 		  this.contextMenuFolder = folder;
 		  
 			menuItem_Context_Properties.Visible = (folder != null);
+			menuItem_Context_Open.Visible = (folder != null);
 
 			if (folder == null)
 			{
@@ -2733,6 +2735,7 @@ namespace MailClient.UI.Controls
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(controlFolders));
 			this.imageListFolders = new System.Windows.Forms.ImageList(this.components);
 			this.menuContext = new System.Windows.Forms.ContextMenuStrip(this.components);
+			this.menuItem_Context_Open = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuItem_Context_NewItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuItem_Context_NewFolder = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuItem_Context_Rename = new System.Windows.Forms.ToolStripMenuItem();
@@ -2772,6 +2775,7 @@ namespace MailClient.UI.Controls
 			// menuContext
 			// 
 			this.menuContext.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+				this.menuItem_Context_Open,
 				this.menuItem_Context_NewItem,
 				this.menuItem_Context_NewDistributionList,
 				this.menuItem_Context_NewFolder,
@@ -2791,6 +2795,12 @@ namespace MailClient.UI.Controls
 			this.menuContext.Name = "contextMenuStrip";
 			resources.ApplyResources(this.menuContext, "menuContext");
 			this.menuContext.Closing += new System.Windows.Forms.ToolStripDropDownClosingEventHandler(this.contextMenuStrip_Closing);
+			// 
+			// menuItem_Context_Open
+			// 
+			this.menuItem_Context_Open.Name = "menuItem_Context_Open";
+			resources.ApplyResources(this.menuItem_Context_Open, "menuItem_Context_Open");
+			this.menuItem_Context_Open.Click += new System.EventHandler(this.menuOpen_Click);
 			// 
 			// menuItem_Context_NewItem
 			// 

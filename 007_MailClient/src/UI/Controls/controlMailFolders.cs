@@ -12,6 +12,9 @@ namespace MailClient.UI.Controls
             : base()
         {
             menuItem_Context_NewItem.Text = MailClient.Resources.UI.Controls_base.NewMail;
+            // The tree filters by the fields these base setters write (as controlContactFolders does).
+            base.FilterFolderType = true;
+            base.DefaultFolderType = FolderType.Mail;
         }
 
         public override FolderType DefaultFolderType

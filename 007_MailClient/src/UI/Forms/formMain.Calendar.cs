@@ -7,7 +7,8 @@ namespace MailClient.UI.Forms
 {
 	/// <summary>
 	/// The calendar pane of the main window: the calendar shows the selected calendar folder
-	/// through a search folder whose active folder it is.
+	/// through a search folder whose active folder it is, on the day picked in the left spine's
+	/// date selector; it shows the work days anew after its preferences change them.
 	/// </summary>
 	public partial class formMain
 	{
@@ -22,6 +23,12 @@ namespace MailClient.UI.Forms
 			// The designer left a fixed date in the panel; the calendar opens on today.
 			calendarPanel.ControlCalendar.SelectedDate = DateTime.Today;
 			calendarFolder = new SearchFolder(FolderType.Event);
+			calendarPanel.ControlCalendar.CalendarPreferencesChanged += delegate { calendarPanel.ControlCalendar.ForceRefreshWorkDaysSettings(); };
+			leftSpine.DateSelector.DateSelected += delegate(object sender, DateRangeEventArgs e)
+			{
+				ActivateFolders(DisplayItemType.Event, true);
+				calendarPanel.ControlCalendar.SelectedDate = e.Start;
+			};
 		}
 
 		partial void ShowEventFolder(Folder folder, ref Control pane)

@@ -50,6 +50,11 @@ namespace MailClient.UI.Forms
 		/// The delete command of each pane that has one, by pane.
 		/// </summary>
 		private readonly Dictionary<Control, MethodInvoker> paneDeletes = new Dictionary<Control, MethodInvoker>();
+		/// <summary>
+		/// The commands that the pane shown serves with its own command (Print, Copy, Move to
+		/// folder, ...): for each, the command of each pane that has it.
+		/// </summary>
+		private readonly Dictionary<ToolStripItem, Dictionary<Control, MethodInvoker>> paneCommands = new Dictionary<ToolStripItem, Dictionary<Control, MethodInvoker>>();
 
 		public formMain()
 		{
@@ -66,6 +71,8 @@ namespace MailClient.UI.Forms
 			InitializeAccounts();
 			InitializeNewItems();
 			InitializeImport();
+			InitializeWidgets();
+			InitializePaneCommands();
 
 			showPane(splitMail);
 			ActivateFolders(DisplayItemType.Mail, false);
@@ -104,7 +111,7 @@ namespace MailClient.UI.Forms
 			this.menuItem_DataAccounts = new ToolStripMenuItem("&Accounts");
 			this.menuItem_DataAccounts.Name = "menuItem_DataAccounts";
 			menuItem_Tools.DropDownItems.Add(this.menuItem_DataAccounts);
-			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Options...", null, delegate { using (formSettings form = new formSettings(0)) form.ShowDialog(this); }));
+			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Options...", null, delegate { using (formSettings form = new formSettings(0)) if (form.ShowDialog(this) == DialogResult.OK) calendarPanel.ControlCalendar.ForceRefreshWorkDaysSettings(); }));
 
 			ToolStripMenuItem menuItem_Go = new ToolStripMenuItem("&Go");
 			menuItem_Go.Name = "menuItem_Go";
@@ -182,14 +189,33 @@ namespace MailClient.UI.Forms
 		}
 
 		/// <summary>
+		/// Makes a command that the pane shown serves with its own command, enabled while a pane
+		/// that has one shows.
+		/// </summary>
+		private ToolStripMenuItem paneCommand(string text, Dictionary<Control, MethodInvoker> commands)
+		{
+			ToolStripMenuItem item = new ToolStripMenuItem(text, null, delegate { commandInPane(commands); });
+			paneCommands[item] = commands;
+			return item;
+		}
+
+		/// <summary>
 		/// Deletes what is selected in the pane shown, through the pane's own delete command.
 		/// </summary>
 		private void deleteInPane()
 		{
+			commandInPane(paneDeletes);
+		}
+
+		/// <summary>
+		/// Runs the command of the pane shown, if it has one.
+		/// </summary>
+		private void commandInPane(Dictionary<Control, MethodInvoker> commands)
+		{
 			foreach (Control pane in panelCenter.Controls)
 			{
-				if (pane.Visible && paneDeletes.ContainsKey(pane))
-					paneDeletes[pane]();
+				if (pane.Visible && commands.ContainsKey(pane))
+					commands[pane]();
 			}
 		}
 
@@ -234,6 +260,8 @@ namespace MailClient.UI.Forms
 				item.Enabled = pane == splitMail;
 			foreach (ToolStripItem item in deleteCommands)
 				item.Enabled = pane != null && paneDeletes.ContainsKey(pane);
+			foreach (KeyValuePair<ToolStripItem, Dictionary<Control, MethodInvoker>> command in paneCommands)
+				command.Key.Enabled = pane != null && command.Value.ContainsKey(pane);
 		}
 
 		/// <summary>
@@ -273,6 +301,7 @@ namespace MailClient.UI.Forms
 		/// <summary>
 		/// Shows the section of the kind of item: the default folder of that kind of the local
 		/// account is selected, unless keepSelection is set and a folder of that kind already is.
+		/// The widgets show in their own pane.
 		/// </summary>
 		public void ActivateFolders(DisplayItemType type, bool keepSelection)
 		{
@@ -292,6 +321,10 @@ namespace MailClient.UI.Forms
 					special = SpecialFolderType.DefaultContacts;
 					folderType = FolderType.Contact;
 					break;
+				case DisplayItemType.Widget:
+					SelectedFolder = null;
+					showPane(widgets);
+					return;
 				default:
 					special = SpecialFolderType.Inbox;
 					folderType = FolderType.Mail;
@@ -421,5 +454,9 @@ namespace MailClient.UI.Forms
 		partial void InitializeNewItems();
 
 		partial void InitializeImport();
+
+		partial void InitializeWidgets();
+
+		partial void InitializePaneCommands();
 	}
 }

@@ -67,6 +67,18 @@ namespace MailClient.UI.Controls.ToolStripControls
             base.OnLayout(e);
         }
 
+        /// <summary>
+        /// Mono's ToolStrip clicks no item that hosts a control, so the section whose header the
+        /// left button is released on is clicked here.
+        /// </summary>
+        protected override void OnMouseUp(MouseEventArgs mea)
+        {
+            base.OnMouseUp(mea);
+            ToolStripExpandableButton button = GetItemAt(mea.Location) as ToolStripExpandableButton;
+            if (button != null && mea.Button == MouseButtons.Left && Type.GetType("Mono.Runtime") != null)
+                button.PerformClick();
+        }
+
         public void ComputeSizeValues()
         {
             if (Items.Count > 0)
