@@ -12,11 +12,11 @@ using MailClient.UI.Controls;
 namespace MailClient.UI.Forms
 {
 	/// <summary>
-	/// The main window: the folder tree of the accounts on the left and, beside it, what the
-	/// selected folder holds: for a mail folder its message list above the selected message. The
-	/// tree, the message pane, the panes of the other kinds of folder (calendar, tasks, contacts),
-	/// the sidebar and the status bar are joined in formMain.*.cs. The menu and the tool strip
-	/// carry the commands of the panes and forms.
+	/// The main window: the left spine with the folder trees of the accounts on the left and,
+	/// beside it, what the selected folder holds: for a mail folder its message list above the
+	/// selected message. The spine, the message pane, the panes of the other kinds of folder
+	/// (calendar, tasks, contacts), the widgets, the sidebar and the status bar are joined in
+	/// formMain.*.cs. The menu and the tool strip carry the commands of the panes and forms.
 	/// </summary>
 	public partial class formMain : Form
 	{
