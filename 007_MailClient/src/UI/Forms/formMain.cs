@@ -12,11 +12,11 @@ using MailClient.UI.Controls;
 namespace MailClient.UI.Forms
 {
 	/// <summary>
-	/// The main window: the folder tree of the accounts on the left and, beside it, what the
-	/// selected folder holds: for a mail folder its message list above the selected message. The
-	/// tree, the message pane, the panes of the other kinds of folder (calendar, tasks, contacts),
-	/// the sidebar and the status bar are joined in formMain.*.cs. The menu and the tool strip
-	/// carry the commands of the panes and forms.
+	/// The main window: the left spine with the folder trees of the accounts on the left and,
+	/// beside it, what the selected folder holds: for a mail folder its message list above the
+	/// selected message. The spine, the message pane, the panes of the other kinds of folder
+	/// (calendar, tasks, contacts), the widgets, the sidebar and the status bar are joined in
+	/// formMain.*.cs. The menu and the tool strip carry the commands of the panes and forms.
 	/// </summary>
 	public partial class formMain : Form
 	{
@@ -50,6 +50,11 @@ namespace MailClient.UI.Forms
 		/// The delete command of each pane that has one, by pane.
 		/// </summary>
 		private readonly Dictionary<Control, MethodInvoker> paneDeletes = new Dictionary<Control, MethodInvoker>();
+		/// <summary>
+		/// The commands that the pane shown serves with its own command (Print, Copy, Move to
+		/// folder, ...): for each, the command of each pane that has it.
+		/// </summary>
+		private readonly Dictionary<ToolStripItem, Dictionary<Control, MethodInvoker>> paneCommands = new Dictionary<ToolStripItem, Dictionary<Control, MethodInvoker>>();
 
 		public formMain()
 		{
@@ -66,6 +71,8 @@ namespace MailClient.UI.Forms
 			InitializeAccounts();
 			InitializeNewItems();
 			InitializeImport();
+			InitializeWidgets();
+			InitializePaneCommands();
 
 			showPane(splitMail);
 			ActivateFolders(DisplayItemType.Mail, false);
@@ -105,7 +112,7 @@ namespace MailClient.UI.Forms
 			this.menuItem_DataAccounts.Name = "menuItem_DataAccounts";
 			menuItem_Tools.DropDownItems.Add(this.menuItem_DataAccounts);
 			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Rules...", null, delegate { using (FormRuleManager form = new FormRuleManager()) form.ShowDialog(this); }));
-			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Options...", null, delegate { using (formSettings form = new formSettings(0)) form.ShowDialog(this); }));
+			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Options...", null, delegate { using (formSettings form = new formSettings(0)) if (form.ShowDialog(this) == DialogResult.OK) calendarPanel.ControlCalendar.ForceRefreshWorkDaysSettings(); }));
 
 			ToolStripMenuItem menuItem_Go = new ToolStripMenuItem("&Go");
 			menuItem_Go.Name = "menuItem_Go";
@@ -183,14 +190,33 @@ namespace MailClient.UI.Forms
 		}
 
 		/// <summary>
+		/// Makes a command that the pane shown serves with its own command, enabled while a pane
+		/// that has one shows.
+		/// </summary>
+		private ToolStripMenuItem paneCommand(string text, Dictionary<Control, MethodInvoker> commands)
+		{
+			ToolStripMenuItem item = new ToolStripMenuItem(text, null, delegate { commandInPane(commands); });
+			paneCommands[item] = commands;
+			return item;
+		}
+
+		/// <summary>
 		/// Deletes what is selected in the pane shown, through the pane's own delete command.
 		/// </summary>
 		private void deleteInPane()
 		{
+			commandInPane(paneDeletes);
+		}
+
+		/// <summary>
+		/// Runs the command of the pane shown, if it has one.
+		/// </summary>
+		private void commandInPane(Dictionary<Control, MethodInvoker> commands)
+		{
 			foreach (Control pane in panelCenter.Controls)
 			{
-				if (pane.Visible && paneDeletes.ContainsKey(pane))
-					paneDeletes[pane]();
+				if (pane.Visible && commands.ContainsKey(pane))
+					commands[pane]();
 			}
 		}
 
@@ -235,6 +261,8 @@ namespace MailClient.UI.Forms
 				item.Enabled = pane == splitMail;
 			foreach (ToolStripItem item in deleteCommands)
 				item.Enabled = pane != null && paneDeletes.ContainsKey(pane);
+			foreach (KeyValuePair<ToolStripItem, Dictionary<Control, MethodInvoker>> command in paneCommands)
+				command.Key.Enabled = pane != null && command.Value.ContainsKey(pane);
 		}
 
 		/// <summary>
@@ -274,6 +302,7 @@ namespace MailClient.UI.Forms
 		/// <summary>
 		/// Shows the section of the kind of item: the default folder of that kind of the local
 		/// account is selected, unless keepSelection is set and a folder of that kind already is.
+		/// The widgets show in their own pane.
 		/// </summary>
 		public void ActivateFolders(DisplayItemType type, bool keepSelection)
 		{
@@ -293,6 +322,10 @@ namespace MailClient.UI.Forms
 					special = SpecialFolderType.DefaultContacts;
 					folderType = FolderType.Contact;
 					break;
+				case DisplayItemType.Widget:
+					SelectedFolder = null;
+					showPane(widgets);
+					return;
 				default:
 					special = SpecialFolderType.Inbox;
 					folderType = FolderType.Mail;
@@ -422,5 +455,9 @@ namespace MailClient.UI.Forms
 		partial void InitializeNewItems();
 
 		partial void InitializeImport();
+
+		partial void InitializeWidgets();
+
+		partial void InitializePaneCommands();
 	}
 }
