@@ -15,8 +15,10 @@ using MailClient.Storage.Application;
 using MailClient.Storage.Application.Mail;
 using MailClient.UI;
 using MailClient.UI.Controls;
+using MailClient.UI.Controls.ControlDataGrid;
 using MailClient.UI.Forms;
 using Microsoft.ConsultingServices.HtmlEditor;
+using static MailClient.Tests.Dialogs.DialogSupport;
 
 namespace MailClient.Tests.Shell
 {
@@ -312,6 +314,84 @@ namespace MailClient.Tests.Shell
 					windows.Add(compose.Controls.Find("textTo", true)[0].Text + "|" + compose.Controls.Find("textSubject", true)[0].Text);
 				return windows.Count > 0 ? windows.ToArray() : null;
 			}));
+		}
+
+		/// <summary>
+		/// Through Tools > Certificates imports the PKCS#12 file (Import, the file dialog, the
+		/// password prompt); through Tools > Security profiles adds a profile of the name that signs
+		/// with that certificate; returns what that window lists when it opens again ("name|signing
+		/// certificate" for each profile).
+		/// </summary>
+		public string[] ImportCertificateAndMakeProfile(string file, string password, string name)
+		{
+			List<string> listed = new List<string>();
+			onUi(() =>
+			{
+				Answer<FormEditCertificates>(certificates =>
+				{
+					// Mono's file dialog: its file name box and Open button.
+					Answer<Form>(dialog =>
+					{
+						object fileDialog = dialog.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+						((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fileDialog)).Text = file;
+						((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fileDialog)).PerformClick();
+					}, dialog => dialog.GetType().Name == "DialogForm");
+					Answer<Form>(prompt =>
+					{
+						foreach (Control control in prompt.Controls)
+						{
+							if (control is TextBox)
+								control.Text = password;
+						}
+						((Button)prompt.AcceptButton).PerformClick();
+					}, prompt => prompt.GetType() == typeof(Form));
+					AnswerMessageBox(DialogResult.OK);
+					Click(certificates, "button_Personal_Import");
+					Click(certificates, "button_Close");
+				});
+				toolsItem("&Certificates...").PerformClick();
+
+				Answer<FormEditSecurityProfiles>(profiles =>
+				{
+					Click(profiles, "buttonAddProfile");
+					Find<TextBox>(profiles, "textName").Text = name;
+					Answer<FormSelectCertificate>(select =>
+					{
+						Find<ControlDataGrid>(select, "controlDataGridCertificates").FocusedIndex = 0;
+						// A self-signed certificate is not trusted: it is taken all the same.
+						AnswerMessageBox(DialogResult.Yes);
+						Click(select, "buttonOk");
+					});
+					Click(profiles, "buttonSelectSigningCertificate");
+					Click(profiles, "buttonOk");
+				});
+				toolsItem("Security &profiles...").PerformClick();
+
+				Answer<FormEditSecurityProfiles>(profiles =>
+				{
+					ListBox list = Find<ListBox>(profiles, "listSecurityProfiles");
+					for (int i = 0; i < list.Items.Count; i++)
+					{
+						list.SelectedIndex = i;
+						listed.Add(Find<TextBox>(profiles, "textName").Text + "|" + Find<TextBox>(profiles, "textCertificateSign").Text);
+					}
+					Click(profiles, "button_Close");
+				});
+				toolsItem("Security &profiles...").PerformClick();
+				return 0;
+			});
+			return listed.ToArray();
+		}
+
+		private ToolStripMenuItem toolsItem(string text)
+		{
+			MenuStrip menu = (MenuStrip)form.Controls.Find("menuStrip", true)[0];
+			foreach (ToolStripItem item in ((ToolStripMenuItem)menu.Items["menuItem_Tools"]).DropDownItems)
+			{
+				if (item.Text == text)
+					return (ToolStripMenuItem)item;
+			}
+			throw new InvalidOperationException("no Tools item " + text);
 		}
 
 		private static List<formSendMail> composeWindows()

@@ -79,6 +79,21 @@ namespace MailClient.Tests.Shell
 			Assert.Contains("Only for me: the budget stands.", host.Program.SelectMessage("Encrypted"));
 		}
 
+		[Fact]
+		public void ACertificateImportedFromToolsSignsASecurityProfileThatIsStored()
+		{
+			string dir = Path.Combine(host.ProfilePath, "certificates");
+			Directory.CreateDirectory(dir);
+			openssl(dir, "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 2 -subj /CN=Signer/emailAddress=signer@example.net");
+			openssl(dir, "pkcs12 -export -in cert.pem -inkey key.pem -out signer.p12 -passout pass:pw -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
+
+			string[] profiles = host.Program.ImportCertificateAndMakeProfile(Path.Combine(dir, "signer.p12"), "pw", "Work");
+
+			// The default profile a new profile holds, and the one made, with its certificate.
+			Assert.Equal(2, profiles.Length);
+			Assert.Contains(profiles, profile => profile.StartsWith("Work|") && profile.Contains("Signer"));
+		}
+
 		private static void openssl(string dir, string arguments)
 		{
 			using (Process process = Process.Start(new ProcessStartInfo("openssl", arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))

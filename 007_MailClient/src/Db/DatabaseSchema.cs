@@ -140,6 +140,8 @@ namespace MailClient.Db
 			new KeyValuePair<string, string[]>("securityprofiles", new string[]
 			{
 				@"CREATE TABLE IF NOT EXISTS securityprofiles.SecurityProfiles (""id"" INTEGER PRIMARY KEY AUTOINCREMENT, ""flags"" INTEGER NOT NULL ON CONFLICT REPLACE DEFAULT 0, ""name"" TEXT NOT NULL ON CONFLICT REPLACE DEFAULT '', ""encryptionAlgorithm"" TEXT NOT NULL ON CONFLICT REPLACE DEFAULT '', ""encryptionAlgorithmKeyLength"" INTEGER NOT NULL ON CONFLICT REPLACE DEFAULT 0, ""encryptionCertificate"" INTEGER NOT NULL ON CONFLICT REPLACE DEFAULT 0, ""signatureAlgorithm"" TEXT NOT NULL ON CONFLICT REPLACE DEFAULT '', ""signatureCertificate"" INTEGER NOT NULL ON CONFLICT REPLACE DEFAULT 0)",
+				// A new profile has its default security profile (which is never removed): Triple DES, SHA-1, certificates sent with signed messages.
+				@"INSERT INTO securityprofiles.SecurityProfiles (""flags"", ""encryptionAlgorithm"", ""signatureAlgorithm"") SELECT 9, '1.2.840.113549.3.7', '1.3.14.3.2.26' WHERE NOT EXISTS (SELECT 1 FROM securityprofiles.SecurityProfiles)",
 			}),
 		};
 

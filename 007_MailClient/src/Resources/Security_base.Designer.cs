@@ -48,7 +48,7 @@ namespace MailClient.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to N=Nazwa podmiotu;CN=Nazwa zwyczajowa;CA=Nazwa wystawcy;Valid=Okres ważności.
+        ///   Looks up a localized string similar to {0} (issued by {1}, serial number {2}).
         /// </summary>
         internal static string CertificateItemFriendlyIdentification {
             get {
@@ -57,7 +57,7 @@ namespace MailClient.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Okres ważności certyfikatu upłynął..
+        ///   Looks up a localized string similar to The certificate has expired..
         /// </summary>
         internal static string ValidationErrorDateExpired {
             get {
@@ -66,7 +66,7 @@ namespace MailClient.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Certyfikat jeszcze nie jest ważny..
+        ///   Looks up a localized string similar to The certificate is not valid yet..
         /// </summary>
         internal static string ValidationErrorDateNotValidYet {
             get {
@@ -75,7 +75,7 @@ namespace MailClient.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Opis.
+        ///   Looks up a localized string similar to Description.
         /// </summary>
         internal static string ValidationErrorDescription {
             get {
@@ -84,7 +84,7 @@ namespace MailClient.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Przyczyna.
+        ///   Looks up a localized string similar to {0}: {1}.
         /// </summary>
         internal static string ValidationErrorHumanReadable {
             get {
@@ -93,7 +93,7 @@ namespace MailClient.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Nieprawidłowy certyfikat..
+        ///   Looks up a localized string similar to The certificate is not valid..
         /// </summary>
         internal static string ValidationErrorInvalidCertificate {
             get {
@@ -102,7 +102,7 @@ namespace MailClient.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Nie ma poświadczeń podpisu klucza w celu zweryfikowania certyfikatu..
+        ///   Looks up a localized string similar to There are no key signing credentials to verify the certificate..
         /// </summary>
         internal static string ValidationErrorKeySigningCredentials {
             get {
@@ -111,7 +111,7 @@ namespace MailClient.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Certyfikat został unieważniony..
+        ///   Looks up a localized string similar to The certificate has been revoked..
         /// </summary>
         internal static string ValidationErrorRevocated {
             get {
@@ -120,7 +120,7 @@ namespace MailClient.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Nieznany.
+        ///   Looks up a localized string similar to Unknown.
         /// </summary>
         internal static string ValidationErrorUnknown {
             get {
@@ -129,7 +129,7 @@ namespace MailClient.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Certyfikat nie jest zaufany..
+        ///   Looks up a localized string similar to The certificate is not trusted..
         /// </summary>
         internal static string ValidationErrorUntrusted {
             get {
@@ -138,7 +138,7 @@ namespace MailClient.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Certyfikat jest ważny..
+        ///   Looks up a localized string similar to The certificate is valid..
         /// </summary>
         internal static string ValidationErrorValid {
             get {

@@ -245,6 +245,7 @@ namespace MailClient.UI.Forms
 			this.uiCertificates = new BindableList<UICertificate>();
 
 			this.worker = new BackgroundWorker();
+			this.worker.WorkerSupportsCancellation = true;
 			this.worker.DoWork += new DoWorkEventHandler(this.worker_DoWork);
 			this.worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.worker_RunWorkerCompleted);
 		}

@@ -104,6 +104,8 @@ namespace MailClient.UI.Forms
 			this.menuItem_DataAccounts = new ToolStripMenuItem("&Accounts");
 			this.menuItem_DataAccounts.Name = "menuItem_DataAccounts";
 			menuItem_Tools.DropDownItems.Add(this.menuItem_DataAccounts);
+			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Certificates...", null, delegate { using (FormEditCertificates form = new FormEditCertificates()) form.ShowDialog(this); }));
+			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("Security &profiles...", null, delegate { using (FormEditSecurityProfiles form = new FormEditSecurityProfiles()) form.ShowDialog(this); }));
 			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Options...", null, delegate { using (formSettings form = new formSettings(0)) form.ShowDialog(this); }));
 
 			ToolStripMenuItem menuItem_Go = new ToolStripMenuItem("&Go");
