@@ -112,6 +112,8 @@ namespace MailClient.UI.Forms
 			this.menuItem_DataAccounts.Name = "menuItem_DataAccounts";
 			menuItem_Tools.DropDownItems.Add(this.menuItem_DataAccounts);
 			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Rules...", null, delegate { using (FormRuleManager form = new FormRuleManager()) form.ShowDialog(this); }));
+			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Certificates...", null, delegate { using (FormEditCertificates form = new FormEditCertificates()) form.ShowDialog(this); }));
+			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("Security &profiles...", null, delegate { using (FormEditSecurityProfiles form = new FormEditSecurityProfiles()) form.ShowDialog(this); }));
 			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Options...", null, delegate { using (formSettings form = new formSettings(0)) if (form.ShowDialog(this) == DialogResult.OK) calendarPanel.ControlCalendar.ForceRefreshWorkDaysSettings(); }));
 
 			ToolStripMenuItem menuItem_Go = new ToolStripMenuItem("&Go");
