@@ -1445,6 +1445,10 @@ namespace MailClient.UI.Controls
 			else
 			{
 				TextBox tb = treeView.EditControl;
+				// Mono's TreeView edits in a text box of its own, with no native edit window: it
+				// starts from the node text and hands the typed name to AfterLabelEdit.
+				if (tb == null)
+					return;
 
 				// Node text can differ from the folder name when SpecializeFolderNode changed it,
 				// so the edit box starts from the bare name.
@@ -1496,9 +1500,10 @@ namespace MailClient.UI.Controls
 					if (substitute == null)
 						return;
 
-          // KeyState bit 8 is the Ctrl key. Ctrl copies the items and anything else moves them,
-          // going through the AllItems collection into the substitute of the drop target.
-          if ((e.KeyState & 8) != 0)
+          // KeyState bit 8 is the Ctrl key (Mono's drops carry no key state, so the keyboard is
+          // asked too). Ctrl copies the items and anything else moves them, going through the
+          // AllItems collection into the substitute of the drop target.
+          if ((e.KeyState & 8) != 0 || (ModifierKeys & Keys.Control) != 0)
             folder.MailItems.CopyRange(items, substitute);
           else
             folder.MailItems.MoveRange(items, substitute);

@@ -9,6 +9,7 @@ using MailClient.Storage.Application;
 using MailClient.Storage.Application.Mail;
 using MailClient.Storage.Query;
 using MailClient.UI.Controls.ControlDataGrid;
+using MailClient.UI.DragDropData;
 
 namespace MailClient.UI.Controls
 {
@@ -31,6 +32,8 @@ namespace MailClient.UI.Controls
 			this.Name = "controlMails";
 			this.CacheVisibleItems = true;
 			this.AllowDrop = false;
+			// The grid toggles a Boolean cell (the flag) only while the list is editable.
+			this.Editable = true;
 			behaviourHandler = new MailItemBehaviour(this);
 			columnDefaultConfig = ColumnDefaultConfig.MailsDefault;
 		}
@@ -215,6 +218,18 @@ namespace MailClient.UI.Controls
 					parentControl.DeleteSelected();
 					e.Handled = true;
 				}
+			}
+
+			/// <summary>
+			/// Drags the selected messages, as files and as the list of the items the folder tree
+			/// takes on a drop.
+			/// </summary>
+			public override void BeginDrag(object sender, DataGridItemDragEventArgs e)
+			{
+				List<MailItem> mails = new List<MailItem>(parentControl.SelectedItems);
+				MailDataObject data = new MailDataObject(mails);
+				data.SetData(mails.AsReadOnly());
+				parentControl.DoDragDrop(data, DragDropEffects.All);
 			}
 		}
 	}

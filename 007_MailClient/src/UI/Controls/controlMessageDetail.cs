@@ -345,6 +345,14 @@ namespace MailClient.UI.Controls
 				if (header!=null)
 					header.SetWarning(null, null);
 				RefreshDocument();
+
+				// The item is marked read only after the timer interval, and only while the control
+				// is visible and the content was downloaded. Showing the message starts the timer:
+				// Mono's WebBrowser never completes the document.
+				if ((currentMailItem != null) && ((currentMailItem.Flags & MailFlags.HasBeenRead) == 0) && (!notDownloadedFlag) && Visible)
+				{
+					timerMarkRead.Start();
+				}
 			}
 		}
 
@@ -531,13 +539,6 @@ namespace MailClient.UI.Controls
 				}
 			}
 
-			// The item is marked read only after the timer interval, and only while the control is
-			// visible and the content was downloaded.
-			if ((currentMailItem != null) && ((currentMailItem.Flags & MailFlags.HasBeenRead) == 0) && (!notDownloadedFlag) && Visible)
-			{
-				timerMarkRead.Start();
-			}
-			
 			if (this.IsDisposed)
 				return;
 			
@@ -959,6 +960,7 @@ namespace MailClient.UI.Controls
 			this.Controls.Add(this.controlWaiting);
 			this.Controls.Add(this.webBrowser);
 			this.Controls.Add(this.header);
+			this.ContextMenuStrip = this.menuContext;
 			this.Name = "controlMessageDetail";
 			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.controlMessageDetail_KeyDown);
 			this.menuContext.ResumeLayout(false);

@@ -65,6 +65,7 @@ namespace MailClient.UI.Forms
 				this.DialogResult = DialogResult.None;
 				return;
 			}
+			this.DialogResult = DialogResult.OK;
 			formContact.ShowContactForm(item);
 		}
 
@@ -93,7 +94,6 @@ namespace MailClient.UI.Forms
 			this.folders.Name = "folders";
 
 			this.buttonOk.Anchor = AnchorStyles.Right | AnchorStyles.Bottom;
-			this.buttonOk.DialogResult = DialogResult.OK;
 			this.buttonOk.Location = new Point(172, 324);
 			this.buttonOk.Size = new Size(75, 23);
 			this.buttonOk.Name = "buttonOk";

@@ -82,6 +82,7 @@ namespace MailClient.UI.Forms
 					folder.ProcessReminders = checkReminders.Checked;
 				if (comboOffline.Visible && comboOffline.SelectedIndex != (int)folder.OfflineSynchronizationMode)
 					folder.OfflineSynchronizationMode = (OfflineSynchronizationMode)comboOffline.SelectedIndex;
+				this.DialogResult = DialogResult.OK;
 			}
 			catch (MailExceptions.OperationException ex)
 			{
@@ -143,7 +144,6 @@ namespace MailClient.UI.Forms
 			this.comboOffline.Size = new Size(228, 21);
 			this.comboOffline.Name = "comboOffline";
 
-			this.buttonOk.DialogResult = DialogResult.OK;
 			this.buttonOk.Location = new Point(192, 160);
 			this.buttonOk.Size = new Size(75, 23);
 			this.buttonOk.Name = "buttonOk";

@@ -474,8 +474,8 @@ namespace MailClient.UI.Forms
 		}
 
 		/// <summary>
-		/// The button's DialogResult is OK, so the dialog would close on click. Setting None keeps
-		/// it open until at least one folder has been picked through Browse.
+		/// The dialog closes with OK only once at least one folder has been picked through Browse;
+		/// until then it stays open.
 		/// </summary>
 		private void buttonAdvancedSearch_Click(object sender, EventArgs e)
 		{
@@ -483,6 +483,10 @@ namespace MailClient.UI.Forms
 			{
 				base.DialogResult = DialogResult.None;
 				MessageBox.Show(MailClient.Resources.UI.Forms.YouHavenTSelectedAnyFolders, MailClient.Resources.UI.Forms.NoFoldersSelected, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			}
+			else
+			{
+				base.DialogResult = DialogResult.OK;
 			}
 		}
 
@@ -570,7 +574,6 @@ namespace MailClient.UI.Forms
 			componentResourceManager.ApplyResources(this.buttonAdvancedCancel, "buttonAdvancedCancel");
 			this.buttonAdvancedCancel.Name = "buttonAdvancedCancel";
 			this.buttonAdvancedCancel.UseVisualStyleBackColor = true;
-			this.buttonAdvancedSearch.DialogResult = DialogResult.OK;
 			componentResourceManager.ApplyResources(this.buttonAdvancedSearch, "buttonAdvancedSearch");
 			this.buttonAdvancedSearch.Name = "buttonAdvancedSearch";
 			this.buttonAdvancedSearch.UseVisualStyleBackColor = true;

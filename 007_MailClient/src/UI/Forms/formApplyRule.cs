@@ -102,6 +102,7 @@ namespace MailClient.UI.Forms
 			{
 				Cursor.Current = Cursors.Default;
 			}
+			this.DialogResult = DialogResult.OK;
 		}
 
 		private void InitializeComponent()
@@ -132,7 +133,6 @@ namespace MailClient.UI.Forms
 			this.labelFolders.Name = "labelFolders";
 
 			this.buttonApply.Anchor = AnchorStyles.Right | AnchorStyles.Bottom;
-			this.buttonApply.DialogResult = DialogResult.OK;
 			this.buttonApply.Location = new Point(192, 266);
 			this.buttonApply.Size = new Size(75, 23);
 			this.buttonApply.Name = "buttonApply";

@@ -23,7 +23,8 @@ namespace MailClient.UI.Forms
 			InitializeComponent();
 			this.Text = mail.Envelope.Subject ?? String.Empty;
 			messageDetail.UpdateMarkInterval();
-			messageDetail.Refresh(mail);
+			// Shown first, so the message pane is visible and starts its read timer.
+			this.Shown += delegate { messageDetail.Refresh(mail); };
 		}
 
 		/// <summary>

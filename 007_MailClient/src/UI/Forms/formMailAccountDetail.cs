@@ -318,8 +318,8 @@ namespace MailClient.UI.Forms
 		}
 
         /// <summary>
-        /// OK handler. The button's DialogResult would close the dialog, so each failed check sets
-        /// None to keep it open.
+        /// OK handler. The dialog closes with OK only once every check has passed; a failed check
+        /// keeps it open.
         /// </summary>
         private void button3_Click(object sender, System.EventArgs e)
         {
@@ -346,6 +346,7 @@ namespace MailClient.UI.Forms
             }
 
             saveData();
+            this.DialogResult = DialogResult.OK;
         }
 
         /// <summary>
@@ -557,7 +558,6 @@ namespace MailClient.UI.Forms
             // 
             // buttonOk
             // 
-            this.buttonOk.DialogResult = System.Windows.Forms.DialogResult.OK;
             resources.ApplyResources(this.buttonOk, "buttonOk");
             this.buttonOk.Name = "buttonOk";
             this.buttonOk.UseCompatibleTextRendering = true;

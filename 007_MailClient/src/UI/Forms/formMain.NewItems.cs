@@ -14,7 +14,7 @@ namespace MailClient.UI.Forms
 	{
 		partial void InitializeNewItems()
 		{
-			menuItem_File.DropDownItems.Insert(1, new ToolStripMenuItem("New &folder...", null, delegate { showNewFolder(); }, Keys.Control | Keys.Shift | Keys.E));
+			menuItem_File.DropDownItems.Insert(1, new ToolStripMenuItem("New &folder...", null, delegate { showNewFolder(); }) { ShortcutKeys = Keys.Control | Keys.Shift | Keys.E });
 			menuItem_File.DropDownItems.Insert(2, new ToolStripMenuItem("New &event", null, delegate { showNewEvent(); }));
 			menuItem_File.DropDownItems.Insert(3, new ToolStripMenuItem("New &task", Properties.Resources.task, delegate { formTask.ShowTaskForm(selectedOrDefault(FolderType.Task, SpecialFolderType.DefaultTasks), DateTime.Now); }));
 			menuItem_File.DropDownItems.Insert(4, new ToolStripMenuItem("New &contact", Properties.Resources.createcontact, delegate { formContact.ShowContactForm(selectedOrDefault(FolderType.Contact, SpecialFolderType.DefaultContacts)); }));

@@ -12,7 +12,7 @@ namespace MailClient.UI.Forms
 	{
 		partial void InitializeSearch()
 		{
-			ToolStripMenuItem item = new ToolStripMenuItem(Resources.UI.Forms.Search + "...", null, delegate { Search(); }, Keys.Control | Keys.E);
+			ToolStripMenuItem item = new ToolStripMenuItem(Resources.UI.Forms.Search + "...", null, delegate { Search(); }) { ShortcutKeys = Keys.Control | Keys.E };
 			item.Name = "menuItem_Search";
 			((ToolStripMenuItem)menuStrip.Items["menuItem_Tools"]).DropDownItems.Insert(1, item);
 			toolStrip.Items.Add(new ToolStripButton(Resources.UI.Forms.Search, null, delegate { Search(); }));

@@ -85,22 +85,22 @@ namespace MailClient.UI.Forms
 			// menu and tool strip
 			this.menuItem_File = new ToolStripMenuItem("&File");
 			this.menuItem_File.Name = "menuItem_File";
-			this.menuItem_File.DropDownItems.Add(new ToolStripMenuItem("&New message", Properties.Resources.createemail2, delegate { ShowNewMessage(null); }, Keys.Control | Keys.N));
+			this.menuItem_File.DropDownItems.Add(new ToolStripMenuItem("&New message", Properties.Resources.createemail2, delegate { ShowNewMessage(null); }) { ShortcutKeys = Keys.Control | Keys.N });
 			this.menuItem_File.DropDownItems.Add(new ToolStripMenuItem("&Open message file...", Properties.Resources.open, delegate { openMessageFile(); }));
 			this.menuItem_File.DropDownItems.Add(new ToolStripSeparator());
 			this.menuItem_File.DropDownItems.Add(new ToolStripMenuItem("E&xit", null, delegate { Close(); }));
 
 			ToolStripMenuItem menuItem_Message = new ToolStripMenuItem("&Message");
 			menuItem_Message.Name = "menuItem_Message";
-			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Reply", null, delegate { reply(false); }, Keys.Control | Keys.R)));
-			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("Reply &all", null, delegate { reply(true); }, Keys.Control | Keys.Shift | Keys.R)));
-			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Forward", null, delegate { forward(); }, Keys.Control | Keys.F)));
+			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Reply", null, delegate { reply(false); }) { ShortcutKeys = Keys.Control | Keys.R }));
+			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("Reply &all", null, delegate { reply(true); }) { ShortcutKeys = Keys.Control | Keys.Shift | Keys.R }));
+			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Forward", null, delegate { forward(); }) { ShortcutKeys = Keys.Control | Keys.F }));
 			menuItem_Message.DropDownItems.Add(mailCommand(new ToolStripMenuItem("&Open", Properties.Resources.open, delegate { mails.OpenCurrentMail(); })));
 			menuItem_Message.DropDownItems.Add(deleteCommand(new ToolStripMenuItem(Resources.UI.Controls_base.Delete, Properties.Resources.cross, delegate { deleteInPane(); })));
 
 			ToolStripMenuItem menuItem_Tools = new ToolStripMenuItem("&Tools");
 			menuItem_Tools.Name = "menuItem_Tools";
-			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Send and receive", null, delegate { SendAndReceive(); }, Keys.F9));
+			menuItem_Tools.DropDownItems.Add(new ToolStripMenuItem("&Send and receive", null, delegate { SendAndReceive(); }) { ShortcutKeys = Keys.F9 });
 			this.menuItem_DataAccounts = new ToolStripMenuItem("&Accounts");
 			this.menuItem_DataAccounts.Name = "menuItem_DataAccounts";
 			menuItem_Tools.DropDownItems.Add(this.menuItem_DataAccounts);
@@ -108,10 +108,10 @@ namespace MailClient.UI.Forms
 
 			ToolStripMenuItem menuItem_Go = new ToolStripMenuItem("&Go");
 			menuItem_Go.Name = "menuItem_Go";
-			menuItem_Go.DropDownItems.Add(new ToolStripMenuItem("&Mail", Properties.Resources.email, delegate { ActivateFolders(DisplayItemType.Mail, false); }, Keys.Control | Keys.D1));
-			menuItem_Go.DropDownItems.Add(new ToolStripMenuItem("&Calendar", null, delegate { ActivateFolders(DisplayItemType.Event, false); }, Keys.Control | Keys.D2));
-			menuItem_Go.DropDownItems.Add(new ToolStripMenuItem("&Tasks", Properties.Resources.task, delegate { ActivateFolders(DisplayItemType.Task, false); }, Keys.Control | Keys.D3));
-			menuItem_Go.DropDownItems.Add(new ToolStripMenuItem("C&ontacts", Properties.Resources.user, delegate { ActivateFolders(DisplayItemType.Contact, false); }, Keys.Control | Keys.D4));
+			menuItem_Go.DropDownItems.Add(new ToolStripMenuItem("&Mail", Properties.Resources.email, delegate { ActivateFolders(DisplayItemType.Mail, false); }) { ShortcutKeys = Keys.Control | Keys.D1 });
+			menuItem_Go.DropDownItems.Add(new ToolStripMenuItem("&Calendar", null, delegate { ActivateFolders(DisplayItemType.Event, false); }) { ShortcutKeys = Keys.Control | Keys.D2 });
+			menuItem_Go.DropDownItems.Add(new ToolStripMenuItem("&Tasks", Properties.Resources.task, delegate { ActivateFolders(DisplayItemType.Task, false); }) { ShortcutKeys = Keys.Control | Keys.D3 });
+			menuItem_Go.DropDownItems.Add(new ToolStripMenuItem("C&ontacts", Properties.Resources.user, delegate { ActivateFolders(DisplayItemType.Contact, false); }) { ShortcutKeys = Keys.Control | Keys.D4 });
 
 			this.menuStrip.Name = "menuStrip";
 			this.menuStrip.Items.AddRange(new ToolStripItem[] { menuItem_File, menuItem_Message, menuItem_Go, menuItem_Tools });

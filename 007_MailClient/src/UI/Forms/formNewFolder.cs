@@ -83,6 +83,7 @@ namespace MailClient.UI.Forms
 			try
 			{
 				createdFolder = parentFolder.CreateFolder(new Folder(folderTypes[comboType.SelectedIndex], name));
+				this.DialogResult = DialogResult.OK;
 			}
 			catch (MailExceptions.OperationException ex)
 			{
@@ -126,7 +127,6 @@ namespace MailClient.UI.Forms
 			this.labelParent.Size = new Size(316, 18);
 			this.labelParent.Name = "labelParent";
 
-			this.buttonOk.DialogResult = DialogResult.OK;
 			this.buttonOk.Location = new Point(172, 96);
 			this.buttonOk.Size = new Size(75, 23);
 			this.buttonOk.Name = "buttonOk";

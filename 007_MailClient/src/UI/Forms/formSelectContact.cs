@@ -161,6 +161,8 @@ namespace MailClient.UI.Forms
 				addSelected();
 			if (selectType == SelectContactType.ChooseContact && SelectedContact == null)
 				this.DialogResult = DialogResult.None;
+			else
+				this.DialogResult = DialogResult.OK;
 		}
 
 		/// <summary>
@@ -225,7 +227,6 @@ namespace MailClient.UI.Forms
 			this.textUsers.Name = "textUsers";
 
 			this.buttonOk.Anchor = AnchorStyles.Right | AnchorStyles.Bottom;
-			this.buttonOk.DialogResult = DialogResult.OK;
 			this.buttonOk.Location = new Point(272, 312);
 			this.buttonOk.Size = new Size(75, 23);
 			this.buttonOk.Name = "buttonOk";

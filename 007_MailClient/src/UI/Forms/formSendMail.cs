@@ -455,10 +455,16 @@ namespace MailClient.UI.Forms
 
 		/// <summary>
 		/// Puts the message into the Outbox of the account, has the account send what waits there
-		/// and closes the window.
+		/// and closes the window. Without a recipient it says so and the window stays open.
 		/// </summary>
 		public void Send()
 		{
+			if (parseAddresses(textTo.Text).Count + parseAddresses(textCc.Text).Count == 0)
+			{
+				MessageBox.Show(this, "Enter at least one recipient in To or Cc.", Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				textTo.Focus();
+				return;
+			}
 			MailAccount account = Account;
 			MailItem item = compose(account, MailType.Outbox);
 			account.GetSpecialFolder(SpecialFolderType.Outbox).MailItems.Add(item);
