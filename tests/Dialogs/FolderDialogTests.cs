@@ -49,6 +49,26 @@ namespace MailClient.Tests.Dialogs
         }
 
         [Fact]
+        public void NewFolderStaysOpenWithoutANameAndClosesWithOne()
+        {
+            Folder parent = NewFolder(FolderType.Mail);
+
+            Answer<formNewFolder>(dialog =>
+            {
+                Click(dialog, "buttonOk");
+                // Still open: the name is given now.
+                Answer<formNewFolder>(still =>
+                {
+                    Find<TextBox>(still, "textName").Text = "Later";
+                    Click(still, "buttonOk");
+                });
+            });
+            Folder created = formNewFolder.Show(null, parent);
+
+            Assert.Equal("Later", created?.Name);
+        }
+
+        [Fact]
         public void PropertiesRenameAndColourTheFolder()
         {
             Folder folder = NewFolder(FolderType.Event);

@@ -76,6 +76,27 @@ namespace MailClient.Tests.Dialogs
         }
 
         [Fact]
+        public void SendWithoutARecipientWarnsAndKeepsTheWindowOpen()
+        {
+            NewFolder(FolderType.Mail);
+            MailAccount account = AccountManager.Instance.DefaultLocalAccount;
+            int queued = account.GetSpecialFolder(SpecialFolderType.Outbox).MailItems.Count;
+            bool warned = false;
+
+            using (formSendMail form = formSendMail.CreateNew(String.Empty, account))
+            {
+                form.Show();
+                Answer<Form>(box => { warned = true; box.DialogResult = DialogResult.OK; }, box => box.GetType().Name.Contains("MessageBox"));
+                Find<ToolStrip>(form, "toolStrip").Items["buttonSend"].PerformClick();
+
+                Assert.True(warned);
+                Assert.True(form.Visible);
+                Assert.Equal(queued, account.GetSpecialFolder(SpecialFolderType.Outbox).MailItems.Count);
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void ReadReceiptReportsTheMessageAsDisplayedToWhoAskedForIt()
         {
             ReceiptMail receipt = new ReceiptMail(parse(Message), new MailAddress("Bob", "bob@example.org"));
