@@ -458,10 +458,10 @@ namespace MailClient.Tests.Shell
 		/// <summary>
 		/// Through Tools > Certificates imports the PKCS#12 file (Import, the file dialog, the
 		/// password prompt); through Tools > Security profiles adds a profile of the name that signs
-		/// with that certificate; returns what that window lists when it opens again ("name|signing
+		/// with that certificate (of the subject); returns what that window lists when it opens again ("name|signing
 		/// certificate" for each profile).
 		/// </summary>
-		public string[] ImportCertificateAndMakeProfile(string file, string password, string name)
+		public string[] ImportCertificateAndMakeProfile(string file, string password, string subject, string name)
 		{
 			List<string> listed = new List<string>();
 			onUi(() =>
@@ -496,7 +496,15 @@ namespace MailClient.Tests.Shell
 					Find<TextBox>(profiles, "textName").Text = name;
 					Answer<FormSelectCertificate>(select =>
 					{
-						Find<ControlDataGrid>(select, "controlDataGridCertificates").FocusedIndex = 0;
+						ControlDataGrid grid = Find<ControlDataGrid>(select, "controlDataGridCertificates");
+						int index = 0;
+						foreach (object row in grid.DataSource)
+						{
+							if (row.GetType().GetProperty("Certificate").GetValue(row, null).ToString().Contains(subject))
+								break;
+							index++;
+						}
+						grid.FocusedIndex = index;
 						// A self-signed certificate is not trusted: it is taken all the same.
 						AnswerMessageBox(DialogResult.Yes);
 						Click(select, "buttonOk");

@@ -155,7 +155,7 @@ namespace MailClient.Tests.Shell
 			openssl(dir, "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 2 -subj /CN=Signer/emailAddress=signer@example.net");
 			openssl(dir, "pkcs12 -export -in cert.pem -inkey key.pem -out signer.p12 -passout pass:pw -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
 
-			string[] profiles = host.Program.ImportCertificateAndMakeProfile(Path.Combine(dir, "signer.p12"), "pw", "Work");
+			string[] profiles = host.Program.ImportCertificateAndMakeProfile(Path.Combine(dir, "signer.p12"), "pw", "Signer", "Work");
 
 			// The default profile a new profile holds, and the one made, with its certificate.
 			Assert.Equal(2, profiles.Length);
