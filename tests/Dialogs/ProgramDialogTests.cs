@@ -10,6 +10,7 @@ using MailClient.Storage.Application;
 using MailClient.Storage.Application.Event;
 using MailClient.UI.Forms;
 using MailClient.UI.Forms.PrintingForms;
+using Microsoft.ConsultingServices.HtmlEditor;
 using Xunit;
 using static MailClient.Tests.Dialogs.DialogSupport;
 
@@ -50,6 +51,36 @@ namespace MailClient.Tests.Dialogs
                 settings.SetIntValue("CalendarFirstDayOfWeek", firstDay);
                 settings.SetBoolValue("CalendarWorkDay1", monday);
             }
+        }
+
+        [Fact]
+        public void ASignatureMadeInTheOptionsGoesUnderTheAccountsNewMessages()
+        {
+            NewFolder(FolderType.Mail);
+            MailAccount account = AccountManager.Instance.DefaultLocalAccount;
+            string name = "Work " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            using (formSettings form = new formSettings(2))
+            {
+                Answer<formSettings>(dialog =>
+                {
+                    Answer<formNewSignature>(named =>
+                    {
+                        Find<TextBox>(named, "textName").Text = name;
+                        Click(named, "buttonOk");
+                    });
+                    Click(dialog, "buttonNewSignature");
+                    Find<HtmlEditorControl>(dialog, "editorSignature").InnerText = "Ann Lee\nExample Ltd";
+                    Find<ComboBox>(dialog, "comboSignatureAccount").SelectedItem = account;
+                    ComboBox forNew = Find<ComboBox>(dialog, "comboSignatureForNew");
+                    forNew.SelectedItem = forNew.Items.OfType<MailClient.UI.Mail.Signature>().Single(s => s.Name == name);
+                    Click(dialog, "buttonOk");
+                });
+                Assert.Equal(DialogResult.OK, form.ShowDialog());
+            }
+
+            using (formSendMail compose = formSendMail.CreateNew("bob@example.org", account))
+                Assert.EndsWith("Ann Lee\nExample Ltd", Find<HtmlEditorControl>(compose, "editor").InnerText.TrimEnd());
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using MailClient.Mail;
 using MailClient.Storage.Application;
+using MailClient.UI.Mail;
 
 namespace MailClient.Accounts
 {
@@ -10,16 +11,24 @@ namespace MailClient.Accounts
 	/// The settings of a mail identity: who the user is (name, address, organization), the
 	/// credentials its bound accounts may use, and which receive and send accounts belong to it.
 	/// The bound accounts are stored in rows of their own; this configuration keeps their ids and
-	/// finds them again once all accounts are read.
+	/// finds them again once all accounts are read. The signatures put under its new messages,
+	/// replies and forwards are kept by their ids.
 	/// </summary>
 	[Serializable]
-	public class MailAccountConfiguration : AccountConfiguration, IBindingAccountConfiguration
+	public class MailAccountConfiguration : AccountConfiguration, IBindingAccountConfiguration, IMailAccountConfiguration
 	{
 		private string personName;
 		private string address;
 		private string organization;
 		private bool includeInGlobalOperations = true;
 		private string defaultSchedulingFolderPath;
+
+		[OptionalField]
+		private int signatureForNewId;
+		[OptionalField]
+		private int signatureForRepliesId;
+		[OptionalField]
+		private int signatureForForwardsId;
 
 		/// <summary>
 		/// Ids of the bound accounts, filled when the configuration is written.
@@ -122,6 +131,47 @@ namespace MailClient.Accounts
 					defaultSchedulingFolderPath = path;
 					OnPropertyChanged("DefaultSchedulingFolder");
 				}
+			}
+		}
+
+		public Signature SignatureForNew
+		{
+			get { return findSignature(signatureForNewId); }
+			set { setSignature(ref signatureForNewId, value, "SignatureForNew"); }
+		}
+
+		public Signature SignatureForReplies
+		{
+			get { return findSignature(signatureForRepliesId); }
+			set { setSignature(ref signatureForRepliesId, value, "SignatureForReplies"); }
+		}
+
+		public Signature SignatureForForwards
+		{
+			get { return findSignature(signatureForForwardsId); }
+			set { setSignature(ref signatureForForwardsId, value, "SignatureForForwards"); }
+		}
+
+		/// <summary>
+		/// The stored signature with the id, or null (0 is no signature).
+		/// </summary>
+		private static Signature findSignature(int id)
+		{
+			foreach (Signature signature in new SignatureList())
+			{
+				if (signature.ID == id)
+					return signature;
+			}
+			return null;
+		}
+
+		private void setSignature(ref int signatureId, Signature value, string propertyName)
+		{
+			int id = value == null ? 0 : value.ID;
+			if (signatureId != id)
+			{
+				signatureId = id;
+				OnPropertyChanged(propertyName);
 			}
 		}
 

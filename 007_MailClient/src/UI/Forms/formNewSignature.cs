@@ -11,5 +11,13 @@ namespace MailClient.UI.Forms
 		{
 			InitializeComponent();
 		}
+
+		/// <summary>
+		/// The name typed for the new signature.
+		/// </summary>
+		public string SignatureName
+		{
+			get { return textName.Text; }
+		}
 	}
 }

@@ -194,6 +194,7 @@ namespace MailClient.UI.Forms
 		{
 			formSendMail form = new formSendMail(account);
 			form.applyMailto(mailto ?? String.Empty);
+			form.addSignature(form.Account.MailConfiguration.SignatureForNew, false);
 			return form;
 		}
 
@@ -239,6 +240,7 @@ namespace MailClient.UI.Forms
 			foreach (string line in GetText(mail).Replace("\r\n", "\n").Split('\n'))
 				text.Append("> ").AppendLine(line);
 			form.editor.InnerText = text.ToString();
+			form.addSignature(form.Account.MailConfiguration.SignatureForReplies, true);
 
 			form.originals.Add(mail);
 			form.originalsFlag = MailFlags.RepliedTo;
@@ -273,6 +275,7 @@ namespace MailClient.UI.Forms
 			if (mails.Count == 1)
 				form.textSubject.Text = prefixSubject("Fw: ", mails[0].Envelope.Subject);
 			form.editor.InnerText = text.ToString();
+			form.addSignature(form.Account.MailConfiguration.SignatureForForwards, true);
 			form.originalsFlag = MailFlags.Forwarded;
 			return form;
 		}
@@ -293,6 +296,19 @@ namespace MailClient.UI.Forms
 			form.addAttachments(draft);
 			form.draft = draft;
 			return form;
+		}
+
+		/// <summary>
+		/// Puts the signature the account has chosen for this kind of message (Options,
+		/// Signatures) under the place the text is written: after the text of a new message, above
+		/// the quoted or forwarded text of a reply or a forward.
+		/// </summary>
+		private void addSignature(Signature signature, bool aboveText)
+		{
+			if (signature == null)
+				return;
+			string lines = Environment.NewLine + Environment.NewLine;
+			editor.InnerText = aboveText ? lines + signature.PlainTextBody + editor.InnerText : editor.InnerText + lines + signature.PlainTextBody;
 		}
 
 		private void applyMailto(string mailto)

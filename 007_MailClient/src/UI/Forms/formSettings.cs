@@ -3,12 +3,17 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
+using MailClient.Accounts;
+using MailClient.UI.Mail;
 
 namespace MailClient.UI.Forms
 {
 	/// <summary>
-	/// The preferences the program reads from its settings, on pages: general (0), reading (1)
-	/// and calendar (6). OK writes them back; the page to show first is given by its number.
+	/// The preferences the program reads from its settings, on pages: general (0), reading (1),
+	/// signatures (2) and calendar (6). OK writes them back; the page to show first is given by its
+	/// number. The signatures are stored through SignatureList as they are made and deleted; their
+	/// texts and the signatures each mail account puts under its messages are stored when another
+	/// signature or account is chosen and on OK.
 	/// </summary>
 	public class formSettings : Form
 	{
@@ -17,6 +22,7 @@ namespace MailClient.UI.Forms
 		/// </summary>
 		private const int GeneralPage = 0;
 		private const int ReadingPage = 1;
+		private const int SignaturesPage = 2;
 		private const int CalendarPage = 6;
 
 		private static readonly string[] dayNames = { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday" };
@@ -28,6 +34,14 @@ namespace MailClient.UI.Forms
 
 		private readonly Settings.Settings settings = Settings.Settings.Instance;
 		private readonly Dictionary<CheckBox, string> boolSettings = new Dictionary<CheckBox, string>();
+		private readonly SignatureList signatureList = new SignatureList();
+
+		/// <summary>
+		/// The signature whose text the page shows, and the account whose signatures for new
+		/// messages, replies and forwards it shows.
+		/// </summary>
+		private Signature shownSignature;
+		private MailAccount shownAccount;
 
 		private TabControl tabs;
 		private NumericUpDown numericMarkInterval;
@@ -35,12 +49,21 @@ namespace MailClient.UI.Forms
 		private DateTimePicker timeWorkDayStart;
 		private ComboBox comboFirstDay;
 		private CheckBox[] checkWorkDays;
+		private ListBox listSignatures;
+		private Button buttonNewSignature;
+		private Button buttonDeleteSignature;
+		private Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl editorSignature;
+		private ComboBox comboSignatureAccount;
+		private ComboBox[] comboSignatureFor;
 		private Button buttonOk;
 		private Button buttonCancel;
 
 		public formSettings(int page)
 		{
 			InitializeComponent();
+			fillSignatures(null);
+			if (comboSignatureAccount.Items.Count > 0)
+				comboSignatureAccount.SelectedIndex = 0;
 
 			foreach (TabPage tabPage in tabs.TabPages)
 			{
@@ -61,7 +84,114 @@ namespace MailClient.UI.Forms
 			settings.SetIntValue("CalendarFirstDayOfWeek", comboFirstDay.SelectedIndex);
 			for (int day = 0; day < 7; day++)
 				settings.SetBoolValue("CalendarWorkDay" + (day + 1).ToString(CultureInfo.InvariantCulture), checkWorkDays[day].Checked);
+			storeSignatureText();
+			storeAccountSignatures();
 		}
+
+		#region Signatures
+
+		/// <summary>
+		/// Lists the stored signatures (selecting the one given) and offers them, besides none,
+		/// for the account's new messages, replies and forwards.
+		/// </summary>
+		private void fillSignatures(Signature selected)
+		{
+			listSignatures.Items.Clear();
+			foreach (ComboBox combo in comboSignatureFor)
+			{
+				combo.Items.Clear();
+				combo.Items.Add("(none)");
+			}
+			foreach (Signature signature in signatureList)
+			{
+				listSignatures.Items.Add(signature);
+				foreach (ComboBox combo in comboSignatureFor)
+					combo.Items.Add(signature);
+				if (selected != null && signature.ID == selected.ID)
+					listSignatures.SelectedItem = signature;
+			}
+			showSignature();
+			showAccountSignatures();
+		}
+
+		private void showSignature()
+		{
+			storeSignatureText();
+			shownSignature = listSignatures.SelectedItem as Signature;
+			editorSignature.InnerHtml = shownSignature == null ? string.Empty : shownSignature.Body;
+			editorSignature.Enabled = buttonDeleteSignature.Enabled = shownSignature != null;
+		}
+
+		private void storeSignatureText()
+		{
+			if (shownSignature != null && shownSignature.Body != editorSignature.InnerHtml)
+				shownSignature.Body = editorSignature.InnerHtml;
+		}
+
+		private void showAccountSignatures()
+		{
+			Signature[] chosen = new Signature[3];
+			if (shownAccount != null)
+				chosen = new Signature[] { shownAccount.MailConfiguration.SignatureForNew, shownAccount.MailConfiguration.SignatureForReplies, shownAccount.MailConfiguration.SignatureForForwards };
+			for (int i = 0; i < comboSignatureFor.Length; i++)
+			{
+				comboSignatureFor[i].SelectedIndex = 0;
+				foreach (object item in comboSignatureFor[i].Items)
+				{
+					if (chosen[i] != null && item is Signature && ((Signature)item).ID == chosen[i].ID)
+						comboSignatureFor[i].SelectedItem = item;
+				}
+			}
+		}
+
+		private void storeAccountSignatures()
+		{
+			if (shownAccount == null)
+				return;
+			shownAccount.MailConfiguration.SignatureForNew = comboSignatureFor[0].SelectedItem as Signature;
+			shownAccount.MailConfiguration.SignatureForReplies = comboSignatureFor[1].SelectedItem as Signature;
+			shownAccount.MailConfiguration.SignatureForForwards = comboSignatureFor[2].SelectedItem as Signature;
+		}
+
+		private void comboSignatureAccount_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			storeAccountSignatures();
+			shownAccount = comboSignatureAccount.SelectedItem as MailAccount;
+			showAccountSignatures();
+		}
+
+		/// <summary>
+		/// Asks the name of a new signature (formNewSignature) and stores it, empty, to be written.
+		/// </summary>
+		private void buttonNewSignature_Click(object sender, EventArgs e)
+		{
+			using (formNewSignature form = new formNewSignature())
+			{
+				if (form.ShowDialog(this) != DialogResult.OK || form.SignatureName.Trim().Length == 0)
+					return;
+				storeSignatureText();
+				storeAccountSignatures();
+				Signature signature = new Signature(0, form.SignatureName.Trim(), string.Empty);
+				signatureList.AddSignature(signature);
+				fillSignatures(signature);
+			}
+		}
+
+		/// <summary>
+		/// Deletes the selected signature; the accounts that put it under their messages put none.
+		/// </summary>
+		private void buttonDeleteSignature_Click(object sender, EventArgs e)
+		{
+			Signature signature = shownSignature;
+			if (signature == null)
+				return;
+			storeAccountSignatures();
+			shownSignature = null;
+			signatureList.RemoveSignature(signature);
+			fillSignatures(null);
+		}
+
+		#endregion
 
 		#region Layout
 
@@ -88,6 +218,17 @@ namespace MailClient.UI.Forms
 			parent.Controls.Add(check);
 			boolSettings.Add(check, key);
 			return check;
+		}
+
+		private static ComboBox addCombo(Control parent, string name, int x, int y, int width)
+		{
+			ComboBox combo = new ComboBox();
+			combo.DropDownStyle = ComboBoxStyle.DropDownList;
+			combo.Location = new Point(x, y);
+			combo.Size = new Size(width, 21);
+			combo.Name = name;
+			parent.Controls.Add(combo);
+			return combo;
 		}
 
 		private static void addLabel(Control parent, string text, int x, int y)
@@ -136,6 +277,46 @@ namespace MailClient.UI.Forms
 			this.comboReceipts.Items.AddRange(new object[] { "Never send one", "Always send one", "Ask me" });
 			this.comboReceipts.SelectedIndex = Math.Max(0, Array.IndexOf(receiptModes, settings.GetIntValue("ReturningRequestMode", 2)));
 			reading.Controls.Add(this.comboReceipts);
+
+			TabPage signatures = addPage("Signatures", SignaturesPage);
+			this.listSignatures = new ListBox();
+			this.listSignatures.Location = new Point(12, 12);
+			this.listSignatures.Size = new Size(140, 108);
+			this.listSignatures.Name = "listSignatures";
+			this.listSignatures.SelectedIndexChanged += delegate { showSignature(); };
+			signatures.Controls.Add(this.listSignatures);
+			this.buttonNewSignature = new Button();
+			this.buttonNewSignature.Location = new Point(12, 126);
+			this.buttonNewSignature.Size = new Size(66, 23);
+			this.buttonNewSignature.Name = "buttonNewSignature";
+			this.buttonNewSignature.Text = "&New...";
+			this.buttonNewSignature.Click += buttonNewSignature_Click;
+			signatures.Controls.Add(this.buttonNewSignature);
+			this.buttonDeleteSignature = new Button();
+			this.buttonDeleteSignature.Location = new Point(86, 126);
+			this.buttonDeleteSignature.Size = new Size(66, 23);
+			this.buttonDeleteSignature.Name = "buttonDeleteSignature";
+			this.buttonDeleteSignature.Text = "&Delete";
+			this.buttonDeleteSignature.Click += buttonDeleteSignature_Click;
+			signatures.Controls.Add(this.buttonDeleteSignature);
+			this.editorSignature = new Microsoft.ConsultingServices.HtmlEditor.HtmlEditorControl();
+			this.editorSignature.Location = new Point(164, 12);
+			this.editorSignature.Size = new Size(264, 137);
+			this.editorSignature.Name = "editorSignature";
+			signatures.Controls.Add(this.editorSignature);
+			addLabel(signatures, "&Account:", 12, 162);
+			this.comboSignatureAccount = addCombo(signatures, "comboSignatureAccount", 164, 162, 264);
+			foreach (IAccount account in Program.AccountManager.LocalAccounts)
+			{
+				if (account is MailAccount)
+					this.comboSignatureAccount.Items.Add(account);
+			}
+			this.comboSignatureAccount.SelectedIndexChanged += comboSignatureAccount_SelectedIndexChanged;
+			addLabel(signatures, "Signature for new &messages:", 12, 190);
+			addLabel(signatures, "Signature for &replies:", 12, 216);
+			addLabel(signatures, "Signature for &forwards:", 12, 242);
+			this.comboSignatureFor = new ComboBox[] { addCombo(signatures, "comboSignatureForNew", 164, 190, 264),
+				addCombo(signatures, "comboSignatureForReplies", 164, 216, 264), addCombo(signatures, "comboSignatureForForwards", 164, 242, 264) };
 
 			TabPage calendar = addPage("Calendar", CalendarPage);
 			addLabel(calendar, "&Working day starts at:", 12, 16);
