@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Reflection;
@@ -15,6 +16,7 @@ using MailClient.Storage.Application;
 using MailClient.Storage.Application.Mail;
 using MailClient.UI;
 using MailClient.UI.Controls;
+using MailClient.UI.Controls.ControlSidebar;
 using MailClient.UI.Forms;
 using Microsoft.ConsultingServices.HtmlEditor;
 
@@ -239,6 +241,44 @@ namespace MailClient.Tests.Shell
 			using (Stream stream = protocol.Start("msg://" + id + "/viewable"))
 			using (StreamReader reader = new StreamReader(stream))
 				return reader.ReadToEnd();
+		}
+
+		/// <summary>
+		/// Rests the mouse on the first row of the sidebar box of the type, once its grid has one,
+		/// and returns whether a window of the details type comes up over it.
+		/// </summary>
+		public bool RestOnSidebarRow(Type boxType, Type detailsType)
+		{
+			Point row = (Point)WaitFor(() => onUi(() =>
+			{
+				foreach (ControlSidebarBox box in ((ControlSidebar)form.Controls.Find("sidebar", true)[0]).Boxes)
+				{
+					MailClient.UI.Controls.ControlDataGrid.ControlDataGrid grid = box.GetType() == boxType ? (MailClient.UI.Controls.ControlDataGrid.ControlDataGrid)box.Controls.Find("controlDataGrid", true)[0] : null;
+					for (int y = 0; grid != null && grid.Visible && y < grid.Height; y++)
+					{
+						if (grid.GetItem(new Point(grid.Width / 2, y)) != null)
+							return (object)grid.PointToScreen(new Point(grid.Width / 2, y + 2));
+					}
+				}
+				return null;
+			}));
+			onUi(() => { Cursor.Position = new Point(row.X, row.Y - 1); Cursor.Position = row; return 0; });
+			try
+			{
+				return WaitFor(() => onUi(() =>
+				{
+					foreach (Form open in Application.OpenForms)
+					{
+						if (open.GetType() == detailsType && open.Visible)
+							return open;
+					}
+					return null;
+				})) != null;
+			}
+			catch (TimeoutException)
+			{
+				return false;
+			}
 		}
 
 		/// <summary>

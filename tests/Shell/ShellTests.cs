@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using MailClient.Tests.Accounts;
+using MailClient.UI.Controls.ControlSidebar;
+using MailClient.UI.Forms.SidebarForms;
 using Xunit;
 
 namespace MailClient.Tests.Shell
@@ -58,6 +60,20 @@ namespace MailClient.Tests.Shell
 			Assert.Contains("Minutes of Monday", host.Program.ShowInbox());
 			Assert.True(host.Program.StatusShowsInboxCounts());
 			Assert.Contains("The budget was approved.", host.Program.SelectMessage("Minutes of Monday"));
+		}
+
+		[Fact]
+		public void RestingOnARowOfTheSidebarsHistoriesShowsItsDetails()
+		{
+			host.Program.PutInInbox("From: Fay <fay@example.org>\r\nTo: me@example.net\r\nSubject: The report\r\nMIME-Version: 1.0\r\n" +
+				"Content-Type: multipart/mixed; boundary=\"b1\"\r\n\r\n--b1\r\nContent-Type: text/plain\r\n\r\nAttached.\r\n" +
+				"--b1\r\nContent-Type: application/pdf; name=\"report.pdf\"\r\nContent-Disposition: attachment; filename=\"report.pdf\"\r\n" +
+				"Content-Transfer-Encoding: base64\r\n\r\nJVBERi0xLjQK\r\n--b1--\r\n");
+			Assert.Contains("The report", host.Program.ShowInbox());
+			host.Program.SelectMessage("The report");
+
+			Assert.True(host.Program.RestOnSidebarRow(typeof(ControlSidebarBoxCommunicationHistory), typeof(FormSidebarCommunicationHistoryDetails)));
+			Assert.True(host.Program.RestOnSidebarRow(typeof(ControlSidebarBoxAttachmentHistory), typeof(FormSidebarAttachmentDetails)));
 		}
 
 		[Fact]

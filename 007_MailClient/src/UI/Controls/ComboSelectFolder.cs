@@ -121,7 +121,7 @@ namespace MailClient.UI.Controls
 
         private TreeNode addNode(TreeNodeCollection nodes, Folder folder)
         {
-            TreeNode node = nodes.Add(folder.DisplayName);
+            TreeNode node = nodes.Add(folderName(folder));
             node.Tag = folder;
             if (folder == selectedFolder)
             {
@@ -130,13 +130,22 @@ namespace MailClient.UI.Controls
             return node;
         }
 
+        /// <summary>
+        /// The folder's name; the "all items" folder is named as the contact folders' tree names
+        /// it.
+        /// </summary>
+        private static string folderName(Folder folder)
+        {
+            return folder == Folder.AllItems ? MailClient.Resources.UI.Controls_base.AllContacts : folder.DisplayName;
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
             if (selectedFolder != null)
             {
                 Rectangle text = new Rectangle(3, 0, Math.Max(0, Width - 20), Height);
-                TextRenderer.DrawText(e.Graphics, selectedFolder.DisplayName, Font, text, ForeColor,
+                TextRenderer.DrawText(e.Graphics, folderName(selectedFolder), Font, text, ForeColor,
                     TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix);
             }
         }

@@ -10,7 +10,8 @@ namespace MailClient.UI.Controls.ControlSidebar
     /// <summary>
     /// The sidebar box with the shown contact's details: picture, name, organization, e-mail
     /// addresses and telephone numbers, and the buttons to write, chat or add the sender to the
-    /// contacts. For a mail address without a contact only the address is shown.
+    /// contacts. For a mail address without a contact only the address is shown; with neither, the
+    /// box is empty.
     /// </summary>
     public class ControlSidebarBoxContactDetails : ControlSidebarBox
     {
@@ -24,6 +25,7 @@ namespace MailClient.UI.Controls.ControlSidebar
 
             contactDetailsButtons = new ContactDetailsButtons();
             contactDetailsButtons.Dock = DockStyle.Bottom;
+            contactDetailsButtons.Visible = false;
 
             pictureAvatar = new PictureBox();
             pictureAvatar.Dock = DockStyle.Left;
@@ -48,6 +50,8 @@ namespace MailClient.UI.Controls.ControlSidebar
         protected override void SidebarContactChanged(ContactChangedEventArgs e)
         {
             ContactItem contact = e.Contact;
+            // The buttons act on the contact or the address; with neither there are none.
+            contactDetailsButtons.Visible = contact != null || e.MailAddress != null;
             if (contact != null)
             {
                 contactDetailsButtons.Contact = contact;
