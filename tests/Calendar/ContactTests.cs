@@ -53,7 +53,7 @@ namespace MailClient.Tests.Calendar
         {
             string expected = "Jane Doe|Jane|Quinn|Doe|Dr.|PhD|Example Ltd|Research|Chemist|Met at the conference, 2023|1985-04-12|" +
                 "EMAIL_1=jane@example.org,EMAIL_2=jane.home@example.net|WORK_1=" + workPhone + ",CELL_1=" + cellPhone + "|" +
-                "OTHER_1=Main Street 1/Prague/11000/Czech Republic|URL_1=http://example.org/jane";
+                "HOME_1=Main Street 1/Prague/11000/Czech Republic|URL_1=http://example.org/jane";
 
             IContact contact = ContactConvert.ToContact(Read(text));
             Assert.Equal(expected, Describe(contact));

@@ -35,5 +35,26 @@ namespace MailClient.Tests.Importers
             ContactItem carl = ImportRun.Sub(folder, "work").ContactItems.Single();
             Assert.Equal("carl@example.org", carl.Emails.Single().Email.Address);
         }
+
+        [Fact]
+        public void WorkTypesOfVCard30AreTheWorkAddressAndPhone()
+        {
+            ProfileDomain.Run(ProfileDomain.NewProfile(), ImportWork);
+        }
+
+        private static void ImportWork()
+        {
+            string cards = ProfileDomain.Current + "rfc2426" + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(cards);
+            File.WriteAllText(cards + "dan.vcf", "BEGIN:VCARD\r\nVERSION:3.0\r\nN:Dale;Dan;;;\r\nFN:Dan Dale\r\n" +
+                "ADR;TYPE=WORK:;;1 Main St;Springfield;;12345;USA\r\nTEL;TYPE=WORK:+1 555 0100\r\nEND:VCARD\r\n");
+            Folder folder = Local.Root.CreateFolder(new Folder(FolderType.Contact, "Work cards"));
+
+            ImportRun.Run(ImportRun.Create("MailClient.Importers.Vcf.VcfImport", cards, folder, true, true));
+
+            ContactItem dan = folder.ContactItems.Single();
+            Assert.Equal("WORK_1", dan.Addresses.Single().Purpose);
+            Assert.Equal("WORK_1", dan.Telephones.Single().Purpose);
+        }
     }
 }

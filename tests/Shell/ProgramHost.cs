@@ -282,6 +282,45 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
+		/// Has the Facebook service give a friend of the name, imports through File, Import,
+		/// Facebook friends, and returns the names of the contacts in the local Facebook folders
+		/// once the import is done.
+		/// </summary>
+		public string[] ImportFacebookFriend(string firstName, string lastName)
+		{
+			lock (Facebook.API.FacebookAPI.Friends)
+				Facebook.API.FacebookAPI.Friends.Add(new Facebook.Entity.User { Name = firstName + " " + lastName, FirstName = firstName, LastName = lastName, Picture = new Bitmap(8, 8) });
+			form.BeginInvoke(new MethodInvoker(() =>
+			{
+				ToolStripMenuItem import = (ToolStripMenuItem)((ToolStripMenuItem)form.MainMenuStrip.Items["menuItem_File"]).DropDownItems["menuItem_Import"];
+				foreach (ToolStripItem item in import.DropDownItems)
+				{
+					if (item.Text == "&Facebook friends")
+						item.PerformClick();
+				}
+			}));
+			Form progress = WaitFor(() => onUi(() =>
+			{
+				foreach (Form open in Application.OpenForms)
+				{
+					if (open is formProgress && open.Controls.Find("buttonCancel", true)[0].Text == "Close")
+						return open;
+				}
+				return null;
+			}));
+			onUi(() => { progress.Close(); return 0; });
+
+			List<string> names = new List<string>();
+			foreach (Folder folder in MailClient.Program.AccountManager.DefaultLocalAccount.GetSpecialFolder(SpecialFolderType.DefaultContacts).Subfolders)
+			{
+				if (folder.Name == "Facebook")
+					foreach (MailClient.Storage.Application.Contact.ContactItem contact in folder.ContactItems)
+						names.Add(contact.Name.DisplayName);
+			}
+			return names.ToArray();
+		}
+
+		/// <summary>
 		/// Adds a mail account that sends through the SMTP server on 127.0.0.1.
 		/// </summary>
 		public void AddAccount(string user, string password, int pop3Port, int smtpPort)

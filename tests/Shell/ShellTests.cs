@@ -77,6 +77,12 @@ namespace MailClient.Tests.Shell
 		}
 
 		[Fact]
+		public void FileImportFacebookFriendsMakesContactsOfTheFriendsTheServiceGives()
+		{
+			Assert.Equal(new[] { "Ann Lee" }, host.Program.ImportFacebookFriend("Ann", "Lee"));
+		}
+
+		[Fact]
 		public void AnEncryptedMessageShowsDecryptedInTheMessagePane()
 		{
 			// A personal certificate made now, imported as the certificate manager does, and a

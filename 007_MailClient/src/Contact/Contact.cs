@@ -585,7 +585,8 @@ namespace MailClient.Contact
 
 		/// <summary>
 		/// Returns the first X-GROUP value immediately. Otherwise it returns the last HOME or WORK
-		/// parameter seen, or an empty string when there is neither.
+		/// parameter seen, bare or as a TYPE value (RFC 2426, TYPE=WORK or TYPE=dom,work), or an
+		/// empty string when there is neither.
 		/// </summary>
 		private static string GetGroup(MailClient.iCalendar.ParameterCollection parameters)
 		{
@@ -596,6 +597,14 @@ namespace MailClient.Contact
 					case "HOME":
 					case "WORK":
 						result = name;
+						break;
+					case "TYPE":
+						foreach (MailClient.iCalendar.ParameterValue value in parameter.Values) {
+							foreach (var type in value.ParameterData.ToUpper().Split(',')) {
+								if (type == "HOME" || type == "WORK")
+									result = type;
+							}
+						}
 						break;
 					case "X-GROUP":
 						if (parameter.Values != null && parameter.Values.Count > 0) {

@@ -509,6 +509,7 @@ namespace MailClient.iCalendar
                         // throws here.
                         string tel = ((URIValue)p.Values[0]).URIData;
                         bool pref = false;
+                        bool typed = false;
 
                         string group = null;
                         // A scratch property gathers the remaining parameters; its composed text
@@ -519,6 +520,7 @@ namespace MailClient.iCalendar
                         {
                             if (par.Name.Equals("TYPE", StringComparison.InvariantCultureIgnoreCase))
                             {
+                                typed = true;
                                 // vCard 4.0 may also quote the list as one value,
                                 // TYPE="work,voice", so each value is split again.
                                 foreach (ParameterValue val in par.Values)
@@ -559,6 +561,12 @@ namespace MailClient.iCalendar
                                 composedProperty.Parameters.Add(par);
                             }
                         }
+
+                        // A number whose kinds are TYPE values (RFC 2426) is a voice number unless
+                        // they say fax, so TYPE=WORK is read as the WORK;VOICE written for a work
+                        // phone; a bare WORK alone stays the company's number.
+                        if (typed && composedProperty.Parameters.Find("WORK") != null && composedProperty.Parameters.Find("FAX") == null && composedProperty.Parameters.Find("VOICE") == null)
+                            composedProperty.Parameters.Add(new Parameter("VOICE"));
 
                         yield return new ContactTelephone(
                             string.Empty,

@@ -114,7 +114,7 @@ namespace MailClient.Resources.Importers {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Errors import.
+        ///   Looks up a localized string similar to Import errors.
         /// </summary>
         internal static string ErrorsImport {
             get {
@@ -123,7 +123,7 @@ namespace MailClient.Resources.Importers {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Errors import text.
+        ///   Looks up a localized string similar to The contacts of the lines above were not imported; the others were.
         /// </summary>
         internal static string ErrorsImportText {
             get {
@@ -159,7 +159,7 @@ namespace MailClient.Resources.Importers {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Name.
+        ///   Looks up a localized string similar to Importing contacts (.vcf).
         /// </summary>
         internal static string Name {
             get {

@@ -185,11 +185,13 @@ namespace MailClient.UI.Forms
 		}
 
 		/// <summary>
-		/// The friends the service lists; it is gone, so there are none.
+		/// The friends the service gives (the stand-in of the service that is gone gives those put
+		/// in it).
 		/// </summary>
 		private void importFacebook()
 		{
-			runImport(new FacebookImport(new global::Facebook.API.FacebookAPI(), new List<global::Facebook.Entity.User>()));
+			global::Facebook.API.FacebookAPI facebook = new global::Facebook.API.FacebookAPI();
+			runImport(new FacebookImport(facebook, new List<global::Facebook.Entity.User>(facebook.GetFriends())));
 		}
 	}
 }
