@@ -87,7 +87,7 @@ namespace MailClient.Resources.Importers {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Completed: {0} {1}.
+        ///   Looks up a localized string similar to {0} of {1} contacts imported.
         /// </summary>
         internal static string Completed {
             get {
@@ -141,7 +141,7 @@ namespace MailClient.Resources.Importers {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log file: {0}.
+        ///   Looks up a localized string similar to File {0}:.
         /// </summary>
         internal static string LogFile {
             get {
@@ -150,7 +150,7 @@ namespace MailClient.Resources.Importers {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log row: {0}.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string LogRow {
             get {
@@ -177,7 +177,7 @@ namespace MailClient.Resources.Importers {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Status message: {0} {1} {2} {3}.
+        ///   Looks up a localized string similar to Importing {0} ({1} of {2} files done, {3:0} contacts a second).
         /// </summary>
         internal static string StatusMessage {
             get {
