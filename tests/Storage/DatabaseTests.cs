@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -29,6 +30,39 @@ namespace MailClient.Tests.Storage
         private static void OpenNewer()
         {
             Assert.Throws<DatabaseNewerVersionException>(() => Database.Instance);
+        }
+
+        [Fact]
+        public void ProfileOfAnOlderVersionIsUpgradedWhenItOpens()
+        {
+            string profile = ProfileDomain.NewProfile();
+            ProfileDomain.Run(profile, MarkOlder);
+            ProfileDomain.Run(profile, OpenOlder);
+        }
+
+        /// <summary>
+        /// The profile as an older version wrote it: no schema version, and a message whose
+        /// addresses are in columns of its own, with no address index.
+        /// </summary>
+        private static void MarkOlder()
+        {
+            using (IDbConnection connection = Database.Instance.OpenConnection("mail_index"))
+            {
+                foreach (string column in new[] { "from", "sender", "replyTo", "to", "cc", "bcc" })
+                    Database.Instance.CommandNonQuery(connection, "ALTER TABLE LocalMails ADD COLUMN \"" + column + "\" TEXT NOT NULL DEFAULT ''");
+                Database.Instance.CommandNonQuery(connection, "INSERT INTO LocalMails (\"subject\", \"from\", \"to\") VALUES ('Minutes', 'Ann Lee <ann@example.org>', 'Bob <bob@example.org>, carl@example.org')");
+            }
+            Database.Instance.CommandNonQuery("PRAGMA main.user_version=0");
+        }
+
+        private static void OpenOlder()
+        {
+            using (IDbConnection connection = Database.Instance.OpenConnection("mail_index"))
+            using (IDbCommand command = connection.CreateCommand())
+            {
+                command.CommandText = "SELECT group_concat(\"address\", ' ') FROM (SELECT \"address\" FROM MailAddresses WHERE \"address\" <> '' ORDER BY \"id\")";
+                Assert.Equal("ann@example.org bob@example.org carl@example.org", command.ExecuteScalar());
+            }
         }
 
         [Fact]

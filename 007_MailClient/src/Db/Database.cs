@@ -12,7 +12,8 @@ namespace MailClient.Db
 	/// folder named by the DBLocation setting (which ends with a path separator). The helpers of
 	/// this class work on "main.dat"; each repository opens connections of its own and attaches the
 	/// files it uses, so that its transactions lock only those files. The first access creates the
-	/// schema of a new profile. Dates are stored as ticks, so queries compare them as numbers.
+	/// schema of a new profile and upgrades that of a profile written by an older version. Dates
+	/// are stored as ticks, so queries compare them as numbers.
 	/// </summary>
 	public class Database
 	{
@@ -55,7 +56,8 @@ namespace MailClient.Db
 		}
 
 		/// <summary>
-		/// Creates the schema of a new profile, and refuses a profile written by a newer version.
+		/// Creates the schema of a new profile, upgrades a profile written by an older version (its
+		/// database has tables but an older version), and refuses one written by a newer version.
 		/// </summary>
 		private void CreateSchema()
 		{
@@ -64,6 +66,7 @@ namespace MailClient.Db
 				throw new DatabaseNewerVersionException(string.Format("The profile in {0} has database version {1}; this version reads up to {2}.", location, version, DatabaseSchema.Version));
 			if (version == DatabaseSchema.Version)
 				return;
+			bool older = (long)CommandScalar("SELECT count(*) FROM main.sqlite_master") > 0;
 
 			lock (connection)
 			{
@@ -89,8 +92,43 @@ namespace MailClient.Db
 						CommandNonQuery(connection, "DETACH DATABASE " + database.Key);
 				}
 
+				if (older)
+					Upgrade();
 				CommandNonQuery(connection, "PRAGMA main.user_version=" + DatabaseSchema.Version);
 			}
+		}
+
+		/// <summary>
+		/// Brings the data of a profile written by an older version to this schema through the
+		/// steps of DatabaseUpgrade, in one transaction, each where the older schema holds what it
+		/// reads: the composed rules are compiled again, the contacts of main.Contacts move to the
+		/// contact store, the address index is built from the address columns of the messages, and
+		/// the chat accounts get their SSL setting.
+		/// </summary>
+		private void Upgrade()
+		{
+			string[] attached = { "folders", "contact_index", "mail_index" };
+			foreach (string name in attached)
+			{
+				using (IDbCommand command = connection.CreateCommand())
+				{
+					command.CommandText = "ATTACH DATABASE @file AS " + name;
+					AddParameter(command, "@file", location + name + ".dat");
+					command.ExecuteNonQuery();
+				}
+			}
+			using (IDbTransaction transaction = connection.BeginTransaction())
+			{
+				DatabaseUpgrade.RebuildRules(connection);
+				if ((long)CommandScalar("SELECT count(*) FROM main.sqlite_master WHERE name='Contacts'") > 0)
+					DatabaseUpgrade.UpdateContacts(connection);
+				if ((long)CommandScalar("SELECT count(*) FROM mail_index.sqlite_master WHERE name='LocalMails' AND sql LIKE '%\"from\"%'") > 0)
+					DatabaseUpgrade.UpdateMailAddresses(connection);
+				DatabaseUpgrade.DisableUseSSLIMSetting(connection);
+				transaction.Commit();
+			}
+			foreach (string name in attached)
+				CommandNonQuery(connection, "DETACH DATABASE " + name);
 		}
 
 		/// <summary>
