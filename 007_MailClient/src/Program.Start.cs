@@ -11,6 +11,7 @@ using MailClient.Accounts;
 using MailClient.Db;
 using MailClient.Storage.Data;
 using MailClient.UI;
+using MailClient.UI.Backup;
 using MailClient.UI.Forms;
 
 namespace MailClient
@@ -39,6 +40,12 @@ namespace MailClient
 		{
 			get { return accountManager; }
 		}
+
+		/// <summary>
+		/// The backups of the profile, made when it opens: with backups on, their schedule goes
+		/// through Utils.Integration.
+		/// </summary>
+		public static BackupManager BackupManager { get; private set; }
 
 		/// <summary>
 		/// The profile folder used when the command line names none.
@@ -154,7 +161,7 @@ namespace MailClient
 
 		/// <summary>
 		/// Opens the profile in the folder: its settings, its databases and its accounts, which go
-		/// online.
+		/// online, and its backups.
 		/// </summary>
 		private static void OpenProfile(string folder)
 		{
@@ -171,6 +178,7 @@ namespace MailClient
 			accountManager.GoOnline();
 
 			InitializeNotifications();
+			BackupManager = new BackupManager(BrandingUtils.BrandName, Application.ExecutablePath, ErrorReporterFactory);
 		}
 
 		/// <summary>

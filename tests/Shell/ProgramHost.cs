@@ -32,10 +32,20 @@ namespace MailClient.Tests.Shell
 		private readonly AppDomain domain;
 
 		public ProgramHost()
+			: this(null)
+		{
+		}
+
+		/// <summary>
+		/// The program, with what is to be set in its domain before it starts.
+		/// </summary>
+		internal ProgramHost(Action<ProgramDriver> beforeStart)
 		{
 			ProfilePath = Path.Combine(Path.GetTempPath(), "mailclient-shell-" + Guid.NewGuid().ToString("N"));
 			domain = AppDomain.CreateDomain("MailClient program", null, AppDomain.CurrentDomain.SetupInformation);
 			Program = (ProgramDriver)domain.CreateInstanceAndUnwrap(typeof(ProgramDriver).Assembly.FullName, typeof(ProgramDriver).FullName);
+			if (beforeStart != null)
+				beforeStart(Program);
 			Program.Start(new[] { "--profile", ProfilePath });
 		}
 
@@ -279,6 +289,23 @@ namespace MailClient.Tests.Shell
 			{
 				return false;
 			}
+		}
+
+		/// <summary>
+		/// Turns the backups on, as their options do.
+		/// </summary>
+		public void TurnBackupsOn()
+		{
+			MailClient.Utils.RegistrySettings.SetValue("BackupIsEnabled", 1);
+		}
+
+		/// <summary>
+		/// The launch agent file that schedules the backups, or null when there is none.
+		/// </summary>
+		public string BackupLaunchAgent()
+		{
+			string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library", "LaunchAgents", MailClient.Utils.Integration.BackupBundleIdentifier + ".plist");
+			return File.Exists(path) ? path : null;
 		}
 
 		/// <summary>
