@@ -312,9 +312,9 @@ namespace MailClient.UI.Forms
 					this.comboSignatureAccount.Items.Add(account);
 			}
 			this.comboSignatureAccount.SelectedIndexChanged += comboSignatureAccount_SelectedIndexChanged;
-			addLabel(signatures, "Signature for new &messages:", 12, 190);
-			addLabel(signatures, "Signature for &replies:", 12, 216);
-			addLabel(signatures, "Signature for &forwards:", 12, 242);
+			addLabel(signatures, "For new &messages:", 12, 190);
+			addLabel(signatures, "For &replies:", 12, 216);
+			addLabel(signatures, "For &forwards:", 12, 242);
 			this.comboSignatureFor = new ComboBox[] { addCombo(signatures, "comboSignatureForNew", 164, 190, 264),
 				addCombo(signatures, "comboSignatureForReplies", 164, 216, 264), addCombo(signatures, "comboSignatureForForwards", 164, 242, 264) };
 
