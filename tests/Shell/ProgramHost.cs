@@ -17,6 +17,7 @@ using MailClient.Storage.Application.Mail;
 using MailClient.UI;
 using MailClient.UI.Controls;
 using MailClient.UI.Controls.ControlDataGrid;
+using MailClient.UI.Controls.ControlSidebar;
 using MailClient.UI.Forms;
 using Microsoft.ConsultingServices.HtmlEditor;
 using static MailClient.Tests.Dialogs.DialogSupport;
@@ -33,10 +34,20 @@ namespace MailClient.Tests.Shell
 		private readonly AppDomain domain;
 
 		public ProgramHost()
+			: this(null)
+		{
+		}
+
+		/// <summary>
+		/// The program, with what is to be set in its domain before it starts.
+		/// </summary>
+		internal ProgramHost(Action<ProgramDriver> beforeStart)
 		{
 			ProfilePath = Path.Combine(Path.GetTempPath(), "mailclient-shell-" + Guid.NewGuid().ToString("N"));
 			domain = AppDomain.CreateDomain("MailClient program", null, AppDomain.CurrentDomain.SetupInformation);
 			Program = (ProgramDriver)domain.CreateInstanceAndUnwrap(typeof(ProgramDriver).Assembly.FullName, typeof(ProgramDriver).FullName);
+			if (beforeStart != null)
+				beforeStart(Program);
 			Program.Start(new[] { "--profile", ProfilePath });
 		}
 
@@ -242,6 +253,100 @@ namespace MailClient.Tests.Shell
 			using (Stream stream = protocol.Start("msg://" + id + "/viewable"))
 			using (StreamReader reader = new StreamReader(stream))
 				return reader.ReadToEnd();
+		}
+
+		/// <summary>
+		/// Rests the mouse on the first row of the sidebar box of the type, once its grid has one,
+		/// and returns whether a window of the details type comes up over it.
+		/// </summary>
+		public bool RestOnSidebarRow(Type boxType, Type detailsType)
+		{
+			Point row = (Point)WaitFor(() => onUi(() =>
+			{
+				foreach (ControlSidebarBox box in ((ControlSidebar)form.Controls.Find("sidebar", true)[0]).Boxes)
+				{
+					MailClient.UI.Controls.ControlDataGrid.ControlDataGrid grid = box.GetType() == boxType ? (MailClient.UI.Controls.ControlDataGrid.ControlDataGrid)box.Controls.Find("controlDataGrid", true)[0] : null;
+					for (int y = 0; grid != null && grid.Visible && y < grid.Height; y++)
+					{
+						if (grid.GetItem(new Point(grid.Width / 2, y)) != null)
+							return (object)grid.PointToScreen(new Point(grid.Width / 2, y + 2));
+					}
+				}
+				return null;
+			}));
+			onUi(() => { Cursor.Position = new Point(row.X, row.Y - 1); Cursor.Position = row; return 0; });
+			try
+			{
+				return WaitFor(() => onUi(() =>
+				{
+					foreach (Form open in Application.OpenForms)
+					{
+						if (open.GetType() == detailsType && open.Visible)
+							return open;
+					}
+					return null;
+				})) != null;
+			}
+			catch (TimeoutException)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Turns the backups on, as their options do.
+		/// </summary>
+		public void TurnBackupsOn()
+		{
+			MailClient.Utils.RegistrySettings.SetValue("BackupIsEnabled", 1);
+		}
+
+		/// <summary>
+		/// The launch agent file that schedules the backups, or null when there is none.
+		/// </summary>
+		public string BackupLaunchAgent()
+		{
+			string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library", "LaunchAgents", MailClient.Utils.Integration.BackupBundleIdentifier + ".plist");
+			return File.Exists(path) ? path : null;
+		}
+
+		/// <summary>
+		/// Has the Facebook service give a friend of the name, imports through File, Import,
+		/// Facebook friends, and returns the names of the contacts in the local Facebook folders
+		/// once the import is done.
+		/// </summary>
+		public string[] ImportFacebookFriend(string firstName, string lastName)
+		{
+			lock (Facebook.API.FacebookAPI.Friends)
+				Facebook.API.FacebookAPI.Friends.Add(new Facebook.Entity.User { Name = firstName + " " + lastName, FirstName = firstName, LastName = lastName, Picture = new Bitmap(8, 8) });
+			form.BeginInvoke(new MethodInvoker(() =>
+			{
+				ToolStripMenuItem import = (ToolStripMenuItem)((ToolStripMenuItem)form.MainMenuStrip.Items["menuItem_File"]).DropDownItems["menuItem_Import"];
+				foreach (ToolStripItem item in import.DropDownItems)
+				{
+					if (item.Text == "&Facebook friends")
+						item.PerformClick();
+				}
+			}));
+			Form progress = WaitFor(() => onUi(() =>
+			{
+				foreach (Form open in Application.OpenForms)
+				{
+					if (open is formProgress && open.Controls.Find("buttonCancel", true)[0].Text == "Close")
+						return open;
+				}
+				return null;
+			}));
+			onUi(() => { progress.Close(); return 0; });
+
+			List<string> names = new List<string>();
+			foreach (Folder folder in MailClient.Program.AccountManager.DefaultLocalAccount.GetSpecialFolder(SpecialFolderType.DefaultContacts).Subfolders)
+			{
+				if (folder.Name == "Facebook")
+					foreach (MailClient.Storage.Application.Contact.ContactItem contact in folder.ContactItems)
+						names.Add(contact.Name.DisplayName);
+			}
+			return names.ToArray();
 		}
 
 		/// <summary>
