@@ -314,6 +314,61 @@ namespace MailClient.Tests.Shell
 			}));
 		}
 
+		/// <summary>
+		/// Opens the settings of the account of the address from the Accounts menu, types the
+		/// name and closes them with OK; returns the password characters of the incoming password
+		/// box and of the outgoing logon's, as they show.
+		/// </summary>
+		public string NameAccount(string address, string name)
+		{
+			onUi(() =>
+			{
+				((ToolStripMenuItem)form.menuItem_DataAccounts.OwnerItem).ShowDropDown();
+				form.menuItem_DataAccounts.ShowDropDown();
+				foreach (ToolStripItem item in form.menuItem_DataAccounts.DropDownItems)
+				{
+					if (item.Text == address)
+						form.BeginInvoke(new Action(item.PerformClick));
+				}
+				return 0;
+			});
+			formMailAccountDetail detail = dialog<formMailAccountDetail>();
+			char incoming = onUi(() =>
+			{
+				detail.Controls.Find("text_General_UserName", true)[0].Text = name;
+				TabControl pages = (TabControl)detail.Controls.Find("tabControl1", true)[0];
+				pages.SelectedTab = pages.TabPages["tabServers"];
+				detail.BeginInvoke(new Action(((Button)detail.Controls.Find("button_Servers_OutgoingAuthentication", true)[0]).PerformClick));
+				return ((TextBox)detail.Controls.Find("text_Servers_Password", true)[0]).PasswordChar;
+			});
+			formOutgoingAuthentication logon = dialog<formOutgoingAuthentication>();
+			char outgoing = onUi(() =>
+			{
+				logon.DialogResult = DialogResult.Cancel;
+				return ((TextBox)logon.Controls.Find("textPassword", true)[0]).PasswordChar;
+			});
+			WaitFor(() => onUi(() => logon.Visible ? null : detail));
+			onUi(() => { ((Button)detail.Controls.Find("buttonOk", true)[0]).PerformClick(); return 0; });
+			WaitFor(() => onUi(() => detail.Visible ? null : detail));
+			return new string(new[] { incoming, outgoing });
+		}
+
+		/// <summary>
+		/// The shown dialog of the type, once it shows.
+		/// </summary>
+		private T dialog<T>() where T : Form
+		{
+			return WaitFor(() => onUi(() =>
+			{
+				foreach (Form open in Application.OpenForms)
+				{
+					if (open is T && open.Visible)
+						return (T)open;
+				}
+				return null;
+			}));
+		}
+
 		private static List<formSendMail> composeWindows()
 		{
 			List<formSendMail> windows = new List<formSendMail>();

@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using MailClient.Accounts;
 using MailClient.Tests.Accounts;
+using MailClient.Tests.Storage;
 using Xunit;
 
 namespace MailClient.Tests.Shell
@@ -102,6 +104,21 @@ namespace MailClient.Tests.Shell
 
 			Assert.Contains(subject, host.Program.SentSubjects("u6@mail.test"));
 			Assert.Contains(Directory.GetFiles(sink, "*.eml"), file => File.ReadAllText(file).Contains(subject));
+		}
+
+		[Fact]
+		public void TheNameTypedInAnAccountsSettingsIsKeptAndItsPasswordsAreMasked()
+		{
+			host.Program.AddAccount("u7", "pw", 9, 9);
+
+			Assert.Equal("**", host.Program.NameAccount("u7@mail.test", "Ursula Seven"));
+			ProfileDomain.Run(host.ProfilePath + Path.DirectorySeparatorChar, FindTheName);
+		}
+
+		private static void FindTheName()
+		{
+			Assert.Contains(AccountManager.Instance.LocalAccounts, account => account is MailAccount &&
+				((MailAccount)account).MailConfiguration.Address == "u7@mail.test" && ((MailAccount)account).MailConfiguration.PersonName == "Ursula Seven");
 		}
 
 		[Fact]

@@ -258,9 +258,9 @@ namespace MailClient.UI.Forms
 		void saveData()
 		{
 			account.Configuration.AccountName = this.text_General_AccountName.Text;
-			account.MailConfiguration.PersonName = this.text_General_UserName.Text;
             account.MailConfiguration.Organization = this.text_General_Organization.Text;
 			account.MailConfiguration.EmailAddress = (MailClient.Mail.MailAddress)this.text_General_Email.Text;
+			account.MailConfiguration.PersonName = this.text_General_UserName.Text;
 	    	account.Configuration.Username = this.text_Servers_Login.Text;
             account.Configuration.Password = this.text_Servers_Password.Text;			
 			account.Configuration.PasswordIsSet = this.check_Servers_ReceivePasswordIsSet.Checked;
