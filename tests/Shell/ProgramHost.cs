@@ -242,11 +242,12 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
-		/// Adds a mail account that sends through the SMTP server on 127.0.0.1.
+		/// Adds a mail account that receives (POP3, or the receive type) from and sends through
+		/// the servers on 127.0.0.1.
 		/// </summary>
-		public void AddAccount(string user, string password, int pop3Port, int smtpPort)
+		public void AddAccount(string user, string password, int pop3Port, int smtpPort, string receiveType = "POP3")
 		{
-			XmlProvider.ProtocolXml pop3 = new XmlProvider.ProtocolXml { Type = "POP3", Server = "127.0.0.1", Port = pop3Port.ToString(), SSL = "off" };
+			XmlProvider.ProtocolXml pop3 = new XmlProvider.ProtocolXml { Type = receiveType, Server = "127.0.0.1", Port = pop3Port.ToString(), SSL = "off" };
 			XmlProvider.ProtocolXml smtp = new XmlProvider.ProtocolXml { Type = "SMTP", Server = "127.0.0.1", Port = smtpPort.ToString(), SSL = "off" };
 			IBindingAccount identity;
 			XmlProvider.TryCreateAccount("Shell " + user, new[] { pop3, smtp }, new MailAddress(user + "@mail.test"), new NetworkCredential(user, password), out identity);
@@ -280,7 +281,8 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
-		/// The subjects in the Sent folder of the account of the address, once there are any.
+		/// The subjects in the Sent folder of the account of the address (of its IMAP account, if
+		/// it has one), once there are any.
 		/// </summary>
 		public string[] SentSubjects(string address)
 		{
@@ -292,7 +294,8 @@ namespace MailClient.Tests.Shell
 					if (mailAccount == null || mailAccount.MailConfiguration.Address != address)
 						continue;
 					List<string> subjects = new List<string>();
-					foreach (MailItem mail in mailAccount.GetSpecialFolder(SpecialFolderType.Sent).MailItems)
+					IAccountWithFolder folders = mailAccount.MailConfiguration.PrimarySynchronizableAccount as IAccountWithFolder ?? mailAccount;
+					foreach (MailItem mail in folders.GetSpecialFolder(SpecialFolderType.Sent).MailItems)
 						subjects.Add(mail.Envelope.Subject);
 					return subjects.Count > 0 ? subjects.ToArray() : null;
 				}

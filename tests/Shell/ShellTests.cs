@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using MailClient.Accounts;
 using MailClient.Tests.Accounts;
+using MailClient.Tests.Imap;
 using MailClient.Tests.Storage;
 using Xunit;
 
@@ -104,6 +105,25 @@ namespace MailClient.Tests.Shell
 
 			Assert.Contains(subject, host.Program.SentSubjects("u6@mail.test"));
 			Assert.Contains(Directory.GetFiles(sink, "*.eml"), file => File.ReadAllText(file).Contains(subject));
+		}
+
+		[Fact]
+		public void AMessageSentFromAnImapIdentityIsAppendedToTheServersSent()
+		{
+			string password = TestServers.Start();
+			using (RawImap raw = new RawImap(TestServers.ImapPort, "s1", password))
+				raw.Clear();
+			host.Program.AddAccount("s1", password, TestServers.ImapPort, TestServers.SmtpPort, "IMAP");
+			string subject = "Imap sent " + Guid.NewGuid().ToString("N");
+
+			host.Program.ComposeAndSend("s1@mail.test", "u1@mail.test", subject, "Kept on the server.");
+
+			Assert.Contains(subject, host.Program.SentSubjects("s1@mail.test"));
+			using (RawImap raw = new RawImap(TestServers.ImapPort, "s1", password))
+			{
+				raw.Run("SELECT Sent");
+				Assert.True(ImapProfile.WaitFor(() => raw.Run("SEARCH SUBJECT " + RawImap.Quote(subject))[0] != "* SEARCH", 30000));
+			}
 		}
 
 		[Fact]

@@ -253,11 +253,15 @@ namespace MailClient.Accounts
 		}
 
 		/// <summary>
-		/// A sent message moves from the Outbox to Sent, unless it is not to be kept there.
+		/// A sent message moves from the Outbox to Sent, unless it is not to be kept there: the
+		/// Sent of the identity's IMAP account (its synchronizer appends it to the server), else
+		/// the identity's own.
 		/// </summary>
 		private void SentItems(object sender, ItemEventArgs<MailItem> e)
 		{
 			MailItemCollection outbox = GetSpecialFolder(SpecialFolderType.Outbox).MailItems;
+			IAccountWithFolder server = config.PrimarySynchronizableAccount as IAccountWithFolder;
+			Folder sent = (server == null ? null : server.GetSpecialFolder(SpecialFolderType.Sent)) ?? GetSpecialFolder(SpecialFolderType.Sent);
 			foreach (MailItem item in e.Items)
 			{
 				if ((item.Flags & MailFlags.DontMoveToSent) != 0)
@@ -265,7 +269,7 @@ namespace MailClient.Accounts
 					outbox.Remove(item);
 					continue;
 				}
-				outbox.Move(item, GetSpecialFolder(SpecialFolderType.Sent));
+				outbox.Move(item, sent);
 
 				// The send filters see the message in Sent; they may move it on or delete it.
 				MailFilterEventArgs filterArgs = new MailFilterEventArgs(item);
