@@ -22,7 +22,12 @@ namespace MailClient.Tests.Accounts
 	/// </summary>
 	public class AccountRulesTests
 	{
-		private const string Providers =
+		/// <summary>
+		/// Held while a test has its providers file beside the program.
+		/// </summary>
+		internal static readonly object ProvidersFile = new object();
+
+		internal const string Providers =
 			"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
 			"<Services xmlns=\"http://zaltavik.com/ns/autodiscover/2009\">\n" +
 			"  <Provider>\n" +
@@ -44,6 +49,7 @@ namespace MailClient.Tests.Accounts
 		public void TheProvidersFileTurnsAnAddressIntoAccountSettings()
 		{
 			string file = Path.Combine(Application.StartupPath, "providers.xml");
+			System.Threading.Monitor.Enter(ProvidersFile);
 			string shipped = File.Exists(file) ? File.ReadAllText(file) : null;
 			File.WriteAllText(file, Providers);
 			try
@@ -78,6 +84,7 @@ namespace MailClient.Tests.Accounts
 					File.Delete(file);
 				else
 					File.WriteAllText(file, shipped);
+				System.Threading.Monitor.Exit(ProvidersFile);
 			}
 		}
 

@@ -324,18 +324,7 @@ namespace MailClient.Tests.Shell
 		/// </summary>
 		public string NameAccount(string address, string name)
 		{
-			onUi(() =>
-			{
-				((ToolStripMenuItem)form.menuItem_DataAccounts.OwnerItem).ShowDropDown();
-				form.menuItem_DataAccounts.ShowDropDown();
-				foreach (ToolStripItem item in form.menuItem_DataAccounts.DropDownItems)
-				{
-					if (item.Text == address)
-						form.BeginInvoke(new Action(item.PerformClick));
-				}
-				return 0;
-			});
-			formMailAccountDetail detail = dialog<formMailAccountDetail>();
+			formMailAccountDetail detail = openAccountSettings(address);
 			char incoming = onUi(() =>
 			{
 				detail.Controls.Find("text_General_UserName", true)[0].Text = name;
@@ -357,15 +346,66 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
-		/// The shown dialog of the type, once it shows.
+		/// Types the address in the e-mail box of the settings of the account of the address,
+		/// leaves the box and answers Yes to each provider setting offered; returns the incoming
+		/// and the outgoing server and port then shown ("server:port|server:port"). The settings
+		/// close with Cancel.
 		/// </summary>
-		private T dialog<T>() where T : Form
+		public string TypeAddressInAccountSettings(string account, string address)
+		{
+			formMailAccountDetail detail = openAccountSettings(account);
+			onUi(() =>
+			{
+				Control email = detail.Controls.Find("text_General_Email", true)[0];
+				detail.ActiveControl = email;
+				email.Text = address;
+				detail.BeginInvoke(new Action(() => detail.ActiveControl = detail.Controls.Find("text_General_UserName", true)[0]));
+				return 0;
+			});
+			for (int i = 0; i < 2; i++)
+			{
+				Form box = dialog<Form>(open => open.GetType().Name.Contains("MessageBox"));
+				onUi(() => { box.DialogResult = DialogResult.Yes; return 0; });
+				WaitFor(() => onUi(() => box.Visible ? null : box));
+			}
+			return onUi(() =>
+			{
+				Func<string, string> text = name => detail.Controls.Find(name, true)[0].Text;
+				string servers = text("text_Servers_IncomingServer") + ":" + text("text_Advanced_IncomingPort") + "|" + text("text_Servers_OutgoingServer") + ":" + text("text_Advanced_OutgoingPort");
+				detail.DialogResult = DialogResult.Cancel;
+				return servers;
+			});
+		}
+
+		/// <summary>
+		/// Opens the settings of the account of the address from the Accounts menu.
+		/// </summary>
+		private formMailAccountDetail openAccountSettings(string address)
+		{
+			onUi(() =>
+			{
+				((ToolStripMenuItem)form.menuItem_DataAccounts.OwnerItem).ShowDropDown();
+				form.menuItem_DataAccounts.ShowDropDown();
+				foreach (ToolStripItem item in form.menuItem_DataAccounts.DropDownItems)
+				{
+					if (item.Text == address)
+						form.BeginInvoke(new Action(item.PerformClick));
+				}
+				return 0;
+			});
+			return dialog<formMailAccountDetail>();
+		}
+
+		/// <summary>
+		/// The shown dialog of the type (that matches), once it shows.
+		/// </summary>
+		private T dialog<T>(Predicate<T> match = null) where T : Form
 		{
 			return WaitFor(() => onUi(() =>
 			{
 				foreach (Form open in Application.OpenForms)
 				{
-					if (open is T && open.Visible)
+					if (open is T && open.Visible && (match == null || match((T)open)))
 						return (T)open;
 				}
 				return null;

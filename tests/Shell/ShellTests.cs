@@ -142,6 +142,30 @@ namespace MailClient.Tests.Shell
 		}
 
 		[Fact]
+		public void AnAddressOfADomainInTheProvidersFileFillsTheServers()
+		{
+			host.Program.AddAccount("u8", "pw", 9, 9);
+
+			lock (AccountRulesTests.ProvidersFile)
+			{
+				string file = Path.Combine(System.Windows.Forms.Application.StartupPath, "providers.xml");
+				string shipped = File.Exists(file) ? File.ReadAllText(file) : null;
+				File.WriteAllText(file, AccountRulesTests.Providers);
+				try
+				{
+					Assert.Equal("127.0.0.1:11110|127.0.0.1:11025", host.Program.TypeAddressInAccountSettings("u8@mail.test", "jane@isp.test"));
+				}
+				finally
+				{
+					if (shipped == null)
+						File.Delete(file);
+					else
+						File.WriteAllText(file, shipped);
+				}
+			}
+		}
+
+		[Fact]
 		public void ASecondStartWithAMailtoOpensTheComposeWindowOfTheFirst()
 		{
 			string exe = typeof(MailClient.Program).Assembly.Location;

@@ -398,7 +398,11 @@ namespace MailClient.UI.Forms
         {
             // The provider type comes from the receive account's type, not from user choice.
             AccountType accType = receiveIMAPAccount==null ? AccountType.POP3 : AccountType.Imap;
-            foreach(ProviderInfo pInfo in this.providersList)
+            // A domain the fixed list does not hold is looked up with AutoDiscover.
+            List<ProviderInfo> providers = new List<ProviderInfo>(this.providersList);
+            if (!providers.Exists(p => this.text_General_Email.Text.Contains(p.EmailKeyword)))
+                providers.AddRange(DiscoverProviders());
+            foreach(ProviderInfo pInfo in providers)
             {
                 // Substring match, so the keyword may appear anywhere in the address.
                 if (accType == pInfo.ProviderType && this.text_General_Email.Text.Contains(pInfo.EmailKeyword))
@@ -444,6 +448,36 @@ namespace MailClient.UI.Forms
                         }
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// The preset that AutoDiscover (providers.xml by domain or mail exchanger, then the
+        /// domain's autodiscover service) finds for the address in the e-mail box, if any.
+        /// </summary>
+        private IEnumerable<ProviderInfo> DiscoverProviders()
+        {
+            MailClient.Mail.MailAddress email = (MailClient.Mail.MailAddress)this.text_General_Email.Text;
+            if (email.Host.Length == 0)
+                yield break;
+            foreach (MailClient.Accounts.AutoDiscover.Provider provider in MailClient.Accounts.AutoDiscover.AutoDiscover.Providers)
+            {
+                IBindingAccount identity;
+                string note;
+                if (provider.TryCreateAccount(email, null, out identity, out note) != MailClient.Accounts.AutoDiscover.AutoDiscoverStatus.OK)
+                    continue;
+                MailAccountConfiguration found = ((MailAccount)identity).MailConfiguration;
+                MailClient.Imap.ImapAccount imap = found.PrimarySynchronizableAccount as MailClient.Imap.ImapAccount;
+                MailClient.Pop3.Pop3Account pop3 = found.PrimaryReceiveAccount as MailClient.Pop3.Pop3Account;
+                MailClient.Smtp.SmtpAccount smtp = found.PrimarySendAccount as MailClient.Smtp.SmtpAccount;
+                yield return new ProviderInfo(email.Host, "@" + email.Host, imap != null ? AccountType.Imap : AccountType.POP3,
+                    imap != null ? imap.IMAPConfiguration.Host : pop3.POP3Configuration.Host,
+                    imap != null ? imap.IMAPConfiguration.Port : pop3.POP3Configuration.Port,
+                    imap != null ? imap.IMAPConfiguration.SSL : pop3.POP3Configuration.SSL,
+                    smtp != null, smtp == null ? null : smtp.SMTPConfiguration.Host, smtp == null ? 0 : smtp.SMTPConfiguration.Port,
+                    smtp == null ? TlsType.NoTls : smtp.SMTPConfiguration.SSL,
+                    smtp != null && smtp.SMTPConfiguration.AccountCredentialsModel != CredentialsModelTypes.Anonymous, found.Username == email.Address);
+                yield break;
             }
         }
 
