@@ -304,6 +304,33 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
+		/// Waits, up to the seconds and collecting garbage meanwhile (as a busy program does),
+		/// until the status bar's action shows the text; returns the subjects then in the Outbox
+		/// of the account of the address, or null when the text did not show.
+		/// </summary>
+		public string[] OutboxOnceStatusShows(string address, string text, int seconds)
+		{
+			for (DateTime end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; Thread.Sleep(200))
+			{
+				GC.Collect();
+				if (onUi(() => ((StatusStrip)form.Controls.Find("status", true)[0]).Items["actionLabel"].Text) != text)
+					continue;
+				List<string> subjects = new List<string>();
+				foreach (IAccount account in MailClient.Program.AccountManager.LocalAccounts)
+				{
+					MailAccount mailAccount = account as MailAccount;
+					if (mailAccount != null && mailAccount.MailConfiguration.Address == address)
+					{
+						foreach (MailItem mail in mailAccount.GetSpecialFolder(SpecialFolderType.Outbox).MailItems)
+							subjects.Add(mail.Envelope.Subject);
+					}
+				}
+				return subjects.ToArray();
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// The recipients and subject of each open compose window, once one is open.
 		/// </summary>
 		public string[] ComposeWindows()

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using MailClient.Accounts;
 using MailClient.Tests.Accounts;
 using MailClient.Tests.Imap;
@@ -162,6 +164,38 @@ namespace MailClient.Tests.Shell
 					else
 						File.WriteAllText(file, shipped);
 				}
+			}
+		}
+
+		[Fact]
+		public void AWrongSmtpPasswordShowsInTheStatusBarAndTheMessageStaysInTheOutbox()
+		{
+			TestServers.Start();
+			host.Program.AddAccount("w1", "wrong", 9, TestServers.SmtpPort);
+
+			host.Program.ComposeAndSend("w1@mail.test", "u1@mail.test", "Wrong password", "Not sent.");
+
+			string refused = string.Format(MailClient.Resources.Protocols.Smtp_base.TheAuthenticationFailed3, "5.7.8 Authentication credentials invalid" + Environment.NewLine);
+			Assert.Equal(new[] { "Wrong password" }, host.Program.OutboxOnceStatusShows("w1@mail.test", refused, 20));
+		}
+
+		[Fact]
+		public void ASilentSmtpServerEndsTheSendAfterTheTimeout()
+		{
+			// The system accepts the connections; nothing ever answers them.
+			TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+			silent.Start();
+			try
+			{
+				host.Program.AddAccount("w2", "pw", 9, ((IPEndPoint)silent.LocalEndpoint).Port);
+
+				host.Program.ComposeAndSend("w2@mail.test", "u1@mail.test", "Silent server", "Not sent.");
+
+				Assert.Equal(new[] { "Silent server" }, host.Program.OutboxOnceStatusShows("w2@mail.test", MailClient.Resources.Protocols.Smtp_base.ConnectFailedWithReason6, 60));
+			}
+			finally
+			{
+				silent.Stop();
 			}
 		}
 

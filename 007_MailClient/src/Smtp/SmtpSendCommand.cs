@@ -6,6 +6,7 @@ using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Authentication;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using MailClient.Accounts;
 using MailClient.Commands;
@@ -213,7 +214,16 @@ namespace MailClient.Smtp
 
             do
             {
-                ln = rdStream.ReadLine();
+                // Mono starts a blocked socket read over, with the whole timeout, each time the
+                // runtime interrupts it (at every garbage collection), so the socket's timeout
+                // alone may never end it: the read is waited for with that timeout here.
+                Task<string> read = Task.Run(() => rdStream.ReadLine());
+                if (Task.WaitAny(new Task[] { read }, server.ReceiveTimeout) < 0)
+                {
+                    SocketException timedOut = new SocketException((int)SocketError.TimedOut);
+                    throw new IOException(timedOut.Message, timedOut);
+                }
+                ln = read.GetAwaiter().GetResult();
                 // A closed stream or a line shorter than a code is reported as the synthetic code
                 // 599, so callers treat it as a permanent failure instead of getting null.
                 if (ln == null || ln.Length < 3)

@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 """Test SMTP server for tests/Accounts: listens on 127.0.0.1, offers AUTH LOGIN and CRAM-MD5
-without TLS, and writes each message it accepts, exactly as received after the dots are
+without TLS (a wrong password gets 535), and writes each message it accepts, exactly as received after the dots are
 unstuffed, to <state>/smtp/<n>.eml (with the AUTH mechanism and user, MAIL FROM and RCPT TO
 in <n>.env)."""
 import asyncio, hmac, os, secrets, sys, time
@@ -23,19 +23,22 @@ def passwords():
 def authenticator(server, session, envelope, mechanism, auth_data):
     ok = isinstance(auth_data, LoginPassword) and passwords().get(auth_data.login) == auth_data.password
     session.auth_used = '%s %s' % (mechanism, auth_data.login.decode())
-    return AuthResult(success=ok)
+    # handled=False: aiosmtpd answers a failure with 535 itself (it sends nothing otherwise).
+    return AuthResult(success=ok, handled=False)
 
 class Handler:
     async def auth_CRAM__MD5(self, server, args):
         challenge = ('<%s.%d@127.0.0.1>' % (secrets.token_hex(8), int(time.time()))).encode()
         response = await server.challenge_auth(challenge)
-        if not isinstance(response, bytes) or b' ' not in response:
+        if not isinstance(response, bytes):  # the client cancelled; aiosmtpd has answered it
             return AuthResult(success=False)
+        if b' ' not in response:
+            return AuthResult(success=False, handled=False)
         user, digest = response.split(b' ', 1)
         password = passwords().get(user)
         ok = password is not None and hmac.compare_digest(digest, hmac.new(password, challenge, 'md5').hexdigest().encode())
         server.session.auth_used = 'CRAM-MD5 %s' % user.decode()
-        return AuthResult(success=ok)
+        return AuthResult(success=ok, handled=False)
 
     async def handle_DATA(self, server, session, envelope):
         n = len([f for f in os.listdir(outdir) if f.endswith('.eml')]) + 1
