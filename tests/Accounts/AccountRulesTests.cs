@@ -77,6 +77,11 @@ namespace MailClient.Tests.Accounts
 				Assert.Equal(AutoDiscoverStatus.NotFound, new XmlProviderServices().TryCreateAccount(
 					new MailAddress("jane@sub.isp.test"), null, out identity, out note));
 				Assert.Null(identity);
+
+				// A file without providers, as shipped.
+				File.WriteAllText(file, "<Services xmlns=\"http://zaltavik.com/ns/autodiscover/2009\">\n</Services>\n");
+				Assert.Equal(AutoDiscoverStatus.NotFound, new XmlProviderServices().TryCreateAccount(
+					new MailAddress("jane@isp.test"), null, out identity, out note));
 			}
 			finally
 			{

@@ -61,10 +61,10 @@ namespace MailClient.Accounts.AutoDiscover {
 
 		/// <inheritdoc/>
 		public override AutoDiscoverStatus TryCreateAccount(MailAddress email, ICredentials credentials, out IBindingAccount identity, out string note) {
-			// With no providers file, or with one that cannot be parsed, discovery reports
-			// NotFound instead of throwing.
+			// With no providers file, one that cannot be parsed or one without providers (the
+			// shipped one), discovery reports NotFound instead of throwing.
 			ServiceProvidersXml ispsXml = GetServiceProviders();
-			if (ispsXml == null) {
+			if (ispsXml == null || ispsXml.Provider == null) {
 				identity = null;
 				note = null;
 				return AutoDiscoverStatus.NotFound;
