@@ -350,12 +350,13 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
-		/// Adds a mail account that sends through the SMTP server on 127.0.0.1, with its Inbox (as
-		/// its first receive makes it: the mail section shows an account with its mail folders).
+		/// Adds a mail account that receives (POP3, or the receive type) from and sends through
+		/// the servers on 127.0.0.1, with its Inbox (as its first receive makes it: the mail
+		/// section shows an account with its mail folders).
 		/// </summary>
-		public void AddAccount(string user, string password, int pop3Port, int smtpPort)
+		public void AddAccount(string user, string password, int pop3Port, int smtpPort, string receiveType = "POP3")
 		{
-			XmlProvider.ProtocolXml pop3 = new XmlProvider.ProtocolXml { Type = "POP3", Server = "127.0.0.1", Port = pop3Port.ToString(), SSL = "off" };
+			XmlProvider.ProtocolXml pop3 = new XmlProvider.ProtocolXml { Type = receiveType, Server = "127.0.0.1", Port = pop3Port.ToString(), SSL = "off" };
 			XmlProvider.ProtocolXml smtp = new XmlProvider.ProtocolXml { Type = "SMTP", Server = "127.0.0.1", Port = smtpPort.ToString(), SSL = "off" };
 			IBindingAccount identity;
 			XmlProvider.TryCreateAccount("Shell " + user, new[] { pop3, smtp }, new MailAddress(user + "@mail.test"), new NetworkCredential(user, password), out identity);
@@ -390,7 +391,8 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
-		/// The subjects in the Sent folder of the account of the address, once there are any.
+		/// The subjects in the Sent folder of the account of the address (of its IMAP account, if
+		/// it has one), once there are any.
 		/// </summary>
 		public string[] SentSubjects(string address)
 		{
@@ -402,12 +404,40 @@ namespace MailClient.Tests.Shell
 					if (mailAccount == null || mailAccount.MailConfiguration.Address != address)
 						continue;
 					List<string> subjects = new List<string>();
-					foreach (MailItem mail in mailAccount.GetSpecialFolder(SpecialFolderType.Sent).MailItems)
+					IAccountWithFolder folders = mailAccount.MailConfiguration.PrimarySynchronizableAccount as IAccountWithFolder ?? mailAccount;
+					foreach (MailItem mail in folders.GetSpecialFolder(SpecialFolderType.Sent).MailItems)
 						subjects.Add(mail.Envelope.Subject);
 					return subjects.Count > 0 ? subjects.ToArray() : null;
 				}
 				return null;
 			});
+		}
+
+		/// <summary>
+		/// Waits, up to the seconds and collecting garbage meanwhile (as a busy program does),
+		/// until the status bar's action shows the text; returns the subjects then in the Outbox
+		/// of the account of the address, or null when the text did not show.
+		/// </summary>
+		public string[] OutboxOnceStatusShows(string address, string text, int seconds)
+		{
+			for (DateTime end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; Thread.Sleep(200))
+			{
+				GC.Collect();
+				if (onUi(() => ((StatusStrip)form.Controls.Find("status", true)[0]).Items["actionLabel"].Text) != text)
+					continue;
+				List<string> subjects = new List<string>();
+				foreach (IAccount account in MailClient.Program.AccountManager.LocalAccounts)
+				{
+					MailAccount mailAccount = account as MailAccount;
+					if (mailAccount != null && mailAccount.MailConfiguration.Address == address)
+					{
+						foreach (MailItem mail in mailAccount.GetSpecialFolder(SpecialFolderType.Outbox).MailItems)
+							subjects.Add(mail.Envelope.Subject);
+					}
+				}
+				return subjects.ToArray();
+			}
+			return null;
 		}
 
 		/// <summary>
@@ -633,6 +663,101 @@ namespace MailClient.Tests.Shell
 				return 0;
 			});
 			return listed.ToArray();
+		}
+
+		/// <summary>
+		/// Opens the settings of the account of the address from the Accounts menu, types the
+		/// name and closes them with OK; returns the password characters of the incoming password
+		/// box and of the outgoing logon's, as they show.
+		/// </summary>
+		public string NameAccount(string address, string name)
+		{
+			formMailAccountDetail detail = openAccountSettings(address);
+			char incoming = onUi(() =>
+			{
+				detail.Controls.Find("text_General_UserName", true)[0].Text = name;
+				TabControl pages = (TabControl)detail.Controls.Find("tabControl1", true)[0];
+				pages.SelectedTab = pages.TabPages["tabServers"];
+				detail.BeginInvoke(new Action(((Button)detail.Controls.Find("button_Servers_OutgoingAuthentication", true)[0]).PerformClick));
+				return ((TextBox)detail.Controls.Find("text_Servers_Password", true)[0]).PasswordChar;
+			});
+			formOutgoingAuthentication logon = dialog<formOutgoingAuthentication>();
+			char outgoing = onUi(() =>
+			{
+				logon.DialogResult = DialogResult.Cancel;
+				return ((TextBox)logon.Controls.Find("textPassword", true)[0]).PasswordChar;
+			});
+			WaitFor(() => onUi(() => logon.Visible ? null : detail));
+			onUi(() => { ((Button)detail.Controls.Find("buttonOk", true)[0]).PerformClick(); return 0; });
+			WaitFor(() => onUi(() => detail.Visible ? null : detail));
+			return new string(new[] { incoming, outgoing });
+		}
+
+		/// <summary>
+		/// Types the address in the e-mail box of the settings of the account of the address,
+		/// leaves the box and answers Yes to each provider setting offered; returns the incoming
+		/// and the outgoing server and port then shown ("server:port|server:port"). The settings
+		/// close with Cancel.
+		/// </summary>
+		public string TypeAddressInAccountSettings(string account, string address)
+		{
+			formMailAccountDetail detail = openAccountSettings(account);
+			onUi(() =>
+			{
+				Control email = detail.Controls.Find("text_General_Email", true)[0];
+				detail.ActiveControl = email;
+				email.Text = address;
+				detail.BeginInvoke(new Action(() => detail.ActiveControl = detail.Controls.Find("text_General_UserName", true)[0]));
+				return 0;
+			});
+			for (int i = 0; i < 2; i++)
+			{
+				Form box = dialog<Form>(open => open.GetType().Name.Contains("MessageBox"));
+				onUi(() => { box.DialogResult = DialogResult.Yes; return 0; });
+				WaitFor(() => onUi(() => box.Visible ? null : box));
+			}
+			return onUi(() =>
+			{
+				Func<string, string> text = name => detail.Controls.Find(name, true)[0].Text;
+				string servers = text("text_Servers_IncomingServer") + ":" + text("text_Advanced_IncomingPort") + "|" + text("text_Servers_OutgoingServer") + ":" + text("text_Advanced_OutgoingPort");
+				detail.DialogResult = DialogResult.Cancel;
+				return servers;
+			});
+		}
+
+		/// <summary>
+		/// Opens the settings of the account of the address from the Accounts menu.
+		/// </summary>
+		private formMailAccountDetail openAccountSettings(string address)
+		{
+			onUi(() =>
+			{
+				((ToolStripMenuItem)form.menuItem_DataAccounts.OwnerItem).ShowDropDown();
+				form.menuItem_DataAccounts.ShowDropDown();
+				foreach (ToolStripItem item in form.menuItem_DataAccounts.DropDownItems)
+				{
+					if (item.Text == address)
+						form.BeginInvoke(new Action(item.PerformClick));
+				}
+				return 0;
+			});
+			return dialog<formMailAccountDetail>();
+		}
+
+		/// <summary>
+		/// The shown dialog of the type (that matches), once it shows.
+		/// </summary>
+		private T dialog<T>(Predicate<T> match = null) where T : Form
+		{
+			return WaitFor(() => onUi(() =>
+			{
+				foreach (Form open in Application.OpenForms)
+				{
+					if (open is T && open.Visible && (match == null || match((T)open)))
+						return (T)open;
+				}
+				return null;
+			}));
 		}
 
 		private static List<formSendMail> composeWindows()

@@ -1,9 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using MailClient.Accounts;
 using MailClient.Tests.Accounts;
 using MailClient.UI.Controls.ControlSidebar;
 using MailClient.UI.Forms.SidebarForms;
+using MailClient.Tests.Imap;
+using MailClient.Tests.Storage;
 using Xunit;
 
 namespace MailClient.Tests.Shell
@@ -207,6 +212,96 @@ namespace MailClient.Tests.Shell
 
 			Assert.Contains(subject, host.Program.SentSubjects("u6@mail.test"));
 			Assert.Contains(Directory.GetFiles(sink, "*.eml"), file => File.ReadAllText(file).Contains(subject));
+		}
+
+		[Fact]
+		public void AMessageSentFromAnImapIdentityIsAppendedToTheServersSent()
+		{
+			string password = TestServers.Start();
+			using (RawImap raw = new RawImap(TestServers.ImapPort, "s1", password))
+				raw.Clear();
+			host.Program.AddAccount("s1", password, TestServers.ImapPort, TestServers.SmtpPort, "IMAP");
+			string subject = "Imap sent " + Guid.NewGuid().ToString("N");
+
+			host.Program.ComposeAndSend("s1@mail.test", "u1@mail.test", subject, "Kept on the server.");
+
+			Assert.Contains(subject, host.Program.SentSubjects("s1@mail.test"));
+			using (RawImap raw = new RawImap(TestServers.ImapPort, "s1", password))
+			{
+				raw.Run("SELECT Sent");
+				Assert.True(ImapProfile.WaitFor(() => raw.Run("SEARCH SUBJECT " + RawImap.Quote(subject))[0] != "* SEARCH", 30000));
+			}
+		}
+
+		[Fact]
+		public void TheNameTypedInAnAccountsSettingsIsKeptAndItsPasswordsAreMasked()
+		{
+			host.Program.AddAccount("u7", "pw", 9, 9);
+
+			Assert.Equal("**", host.Program.NameAccount("u7@mail.test", "Ursula Seven"));
+			ProfileDomain.Run(host.ProfilePath + Path.DirectorySeparatorChar, FindTheName);
+		}
+
+		private static void FindTheName()
+		{
+			Assert.Contains(AccountManager.Instance.LocalAccounts, account => account is MailAccount &&
+				((MailAccount)account).MailConfiguration.Address == "u7@mail.test" && ((MailAccount)account).MailConfiguration.PersonName == "Ursula Seven");
+		}
+
+		[Fact]
+		public void AnAddressOfADomainInTheProvidersFileFillsTheServers()
+		{
+			host.Program.AddAccount("u8", "pw", 9, 9);
+
+			lock (AccountRulesTests.ProvidersFile)
+			{
+				string file = Path.Combine(System.Windows.Forms.Application.StartupPath, "providers.xml");
+				string shipped = File.Exists(file) ? File.ReadAllText(file) : null;
+				File.WriteAllText(file, AccountRulesTests.Providers);
+				try
+				{
+					Assert.Equal("127.0.0.1:11110|127.0.0.1:11025", host.Program.TypeAddressInAccountSettings("u8@mail.test", "jane@isp.test"));
+				}
+				finally
+				{
+					if (shipped == null)
+						File.Delete(file);
+					else
+						File.WriteAllText(file, shipped);
+				}
+			}
+		}
+
+		[Fact]
+		public void AWrongSmtpPasswordShowsInTheStatusBarAndTheMessageStaysInTheOutbox()
+		{
+			TestServers.Start();
+			host.Program.AddAccount("w1", "wrong", 9, TestServers.SmtpPort);
+
+			host.Program.ComposeAndSend("w1@mail.test", "u1@mail.test", "Wrong password", "Not sent.");
+
+			string refused = string.Format(MailClient.Resources.Protocols.Smtp_base.TheAuthenticationFailed3, "5.7.8 Authentication credentials invalid" + Environment.NewLine);
+			Assert.Equal(new[] { "Wrong password" }, host.Program.OutboxOnceStatusShows("w1@mail.test", refused, 20));
+		}
+
+		[Fact]
+		public void ASilentSmtpServerEndsTheSendAfterTheTimeout()
+		{
+			// The system accepts the connections; nothing ever answers them.
+			TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+			silent.Start();
+			try
+			{
+				host.Program.AddAccount("w2", "pw", 9, ((IPEndPoint)silent.LocalEndpoint).Port);
+
+				host.Program.ComposeAndSend("w2@mail.test", "u1@mail.test", "Silent server", "Not sent.");
+
+				Assert.Equal(new[] { "Silent server" }, host.Program.OutboxOnceStatusShows("w2@mail.test", MailClient.Resources.Protocols.Smtp_base.ConnectFailedWithReason6, 60));
+			}
+			finally
+			{
+				silent.Stop();
+			}
 		}
 
 		[Fact]
