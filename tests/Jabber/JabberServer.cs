@@ -10,7 +10,7 @@ namespace MailClient.Tests.Jabber
 {
 	/// <summary>
 	/// The test XMPP server on 127.0.0.1 (servers/start.sh): prosody with the domain jabber.test
-	/// and the users alice and bob, who share one password made at the first start.
+	/// and the users alice, bob and christine, who share one password made at the first start.
 	/// </summary>
 	public static class JabberServer
 	{

@@ -90,6 +90,24 @@ namespace MailClient.Tests.Jabber
 			}
 		}
 
+		/// <summary>
+		/// The server's answer to christine's bind request is 128 bytes long, a read buffer's
+		/// length: the account goes online all the same (ChatProgram.Start waits for it).
+		/// </summary>
+		[Fact]
+		public void AnAccountWhoseBindAnswerFillsAReadBufferGoesOnline()
+		{
+			JabberServer.Start();
+			ProfileDomain.Run(ProfileDomain.NewProfile(), OnlineAsChristine);
+		}
+
+		private static void OnlineAsChristine()
+		{
+			using (ChatProgram.Start("christine"))
+			{
+			}
+		}
+
 		[Fact]
 		public void PresenceAndAChatMessageGoBetweenTheTwoUsers()
 		{

@@ -85,7 +85,9 @@ namespace jabber.connection
             settings.IgnoreProcessingInstructions = true;
             settings.CloseInput = false;
             settings.NameTable = this.document.NameTable;
-            this.reader = XmlReader.Create(new StreamReader(this.stream, new UTF8Encoding(false), false, 1), settings);
+            // Straight on the stream, which hands out what has arrived: a StreamReader whose read
+            // filled its buffer reads again, and waits, even when the element is complete.
+            this.reader = XmlReader.Create(this.stream, settings);
 
             while (this.reader.Read())
             {

@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts the test XMPP server of tests/Jabber on 127.0.0.1:15222 unless it already runs:
-# prosody with the domain jabber.test and the users alice and bob, who share one password made
-# at the first start and kept in <state>/password.
+# prosody with the domain jabber.test and the users alice, bob and christine (whose bind answer
+# is 128 bytes long), who share one password made at the first start and kept in <state>/password.
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
 state=${MAILCLIENT_TEST_XMPP:-/tmp/mailclient-test-xmpp}
@@ -15,7 +15,7 @@ password=$(cat "$state/password")
 listening() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 
 sed -e "s#@STATE@#$state#g" "$here/prosody.cfg.lua" > "$state/prosody.cfg.lua"
-for u in alice bob; do
+for u in alice bob christine; do
   prosodyctl --config "$state/prosody.cfg.lua" register "$u" jabber.test "$password" >/dev/null
 done
 if ! listening 15222; then
