@@ -37,6 +37,67 @@ namespace MailClient.Tests.Dialogs
         }
 
         /// <summary>
+        /// The shown window of the type that matches, once there is one.
+        /// </summary>
+        private static T shown<T>(Func<T, bool> match = null) where T : Form
+        {
+            T form = null;
+            // The windows are listed on their own thread, which opens and closes them.
+            Form main = Application.OpenForms[0];
+            Assert.True(JabberServer.WaitFor(() => (form = (T)main.Invoke(new Func<T>(() =>
+                Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (match == null || match(f)))))) != null),
+                typeof(T).Name + " was not shown");
+            return form;
+        }
+
+        [Fact]
+        public void AJabberAccountAddedInTheAccountsWindowGoesOnline()
+        {
+            JabberServer.Start();
+            ProfileDomain.Run(ProfileDomain.NewProfile(), AddJabberAccount);
+        }
+
+        private static void AddJabberAccount()
+        {
+            string password = JabberServer.Start();
+            using (ChatProgram program = ChatProgram.Open())
+            {
+                Form main = Application.OpenForms.OfType<formMain>().First();
+                // Tools > Accounts > Manage accounts..., Add..., the kind Jabber.
+                main.BeginInvoke(new MethodInvoker(() => formAccounts.ShowAccountProperties(null)));
+                formAccounts accounts = shown<formAccounts>();
+                accounts.BeginInvoke(new MethodInvoker(() => DialogSupport.Click(accounts, "buttonAdd")));
+                formNewAccount kind = shown<formNewAccount>();
+                kind.BeginInvoke(new MethodInvoker(() =>
+                {
+                    DialogSupport.Find<ComboBox>(kind, "comboType").SelectedIndex = 3;
+                    DialogSupport.Click(kind, "buttonOk");
+                }));
+
+                // The account's options panel: server, port, JID and password.
+                Form options = shown<Form>(f => f.Controls.OfType<MailClient.Jabber.OptionsControl>().Any());
+                options.BeginInvoke(new MethodInvoker(() =>
+                {
+                    MailClient.Jabber.OptionsControl panel = options.Controls.OfType<MailClient.Jabber.OptionsControl>().Single();
+                    Action<string, string> type = (field, text) => ((TextBox)typeof(MailClient.Jabber.OptionsControl).GetField(field,
+                        System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel)).Text = text;
+                    type("text_Host", JabberServer.Host);
+                    type("text_Port", JabberServer.Port.ToString());
+                    type("text_LoginName", Alice);
+                    type("text_Password", password);
+                    options.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                }));
+
+                Assert.True(JabberServer.WaitFor(() => AccountManager.Instance.LocalIMAccounts.OfType<MailClient.Jabber.JabberAccount>().Any(a => a.IsConnected())),
+                    "the account added did not go online");
+                click<FormFirstIMConnection>("No");
+                accounts.Invoke(new MethodInvoker(accounts.Close));
+                // The program closes once the accounts window is gone.
+                Assert.True(JabberServer.WaitFor(() => accounts.IsDisposed));
+            }
+        }
+
+        /// <summary>
         /// Whether the client's roster, as the server keeps it, lets it see the presence of the
         /// address.
         /// </summary>

@@ -32,6 +32,21 @@ namespace MailClient.Tests.Jabber
 		public static ChatProgram Start(string user, bool importWizard = false)
 		{
 			string password = JabberServer.Start();
+			ChatProgram program = Open();
+			program.window.Invoke(new MethodInvoker(delegate
+			{
+				program.Account = CreateAccount(user, password, importWizard);
+				AccountManager.Instance.Add(program.Account);
+			}));
+			Assert.True(JabberServer.WaitFor(() => program.Account.IsConnected()), user + "'s account did not go online");
+			return program;
+		}
+
+		/// <summary>
+		/// The program started with no Jabber account yet.
+		/// </summary>
+		public static ChatProgram Open()
+		{
 			ChatProgram program = new ChatProgram();
 			program.ui = new Thread(() => MailClient.Program.Main(new[] { "--profile", ProfileDomain.Current }));
 			program.ui.SetApartmentState(ApartmentState.STA);
@@ -45,13 +60,6 @@ namespace MailClient.Tests.Jabber
 				program.window = main;
 				return true;
 			}, 60), "the program did not start");
-
-			program.window.Invoke(new MethodInvoker(delegate
-			{
-				program.Account = CreateAccount(user, password, importWizard);
-				AccountManager.Instance.Add(program.Account);
-			}));
-			Assert.True(JabberServer.WaitFor(() => program.Account.IsConnected()), user + "'s account did not go online");
 			return program;
 		}
 

@@ -4,7 +4,9 @@ using System.Windows.Forms;
 using MailClient.Accounts;
 using MailClient.CalDav;
 using MailClient.CalDav.Db;
+using MailClient.IM;
 using MailClient.Imap.Db;
+using MailClient.Jabber.Db;
 using MailClient.Pop3.Db;
 using MailClient.Smtp.Db;
 
@@ -100,7 +102,8 @@ namespace MailClient.UI.Forms
 				type = form.SelectedAccountType;
 			}
 
-			IAccount added = type == formNewAccount.AccountType.CalDav ? addCalDavAccount() : addMailAccount(type);
+			IAccount added = type == formNewAccount.AccountType.CalDav ? addCalDavAccount() :
+				type == formNewAccount.AccountType.Jabber ? addJabberAccount() : addMailAccount(type);
 			fillList();
 			if (added != null)
 				select(added);
@@ -160,6 +163,22 @@ namespace MailClient.UI.Forms
 				remove(account);
 				return null;
 			}
+			return account;
+		}
+
+		/// <summary>
+		/// A new Jabber account (JID, password, server and port) set up in its options panel; it
+		/// is stored, and goes online, when the panel closes with OK.
+		/// </summary>
+		private IAccount addJabberAccount()
+		{
+			JabberAccountConfiguration configuration = new JabberAccountConfiguration(String.Empty, String.Empty, String.Empty, false, true,
+				String.Empty, 5222, false, true, OnlineStatus.Online, CredentialsModelTypes.UseAccountDefaults, new NotificationSettingCollection());
+			IAccount account = configuration.Account;
+			if (showOptions(account) != DialogResult.OK)
+				return null;
+
+			AccountManager.Instance.Add(account);
 			return account;
 		}
 

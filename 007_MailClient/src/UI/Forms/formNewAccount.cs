@@ -54,7 +54,8 @@ namespace MailClient.UI.Forms
         {
             POP3,
             Imap,
-            CalDav
+            CalDav,
+            Jabber
         }
 
         #endregion
@@ -87,7 +88,8 @@ namespace MailClient.UI.Forms
             this.comboType.Items.AddRange(new object[] {
             resources.GetString("comboType.Items"),
             resources.GetString("comboType.Items1"),
-            resources.GetString("comboType.Items2")});
+            resources.GetString("comboType.Items2"),
+            resources.GetString("comboType.Items3")});
             resources.ApplyResources(this.comboType, "comboType");
             this.comboType.Name = "comboType";
             // 
@@ -154,13 +156,16 @@ namespace MailClient.UI.Forms
                 case 2:
                     this.selectedAccountType = AccountType.CalDav;
                     break;
+                case 3:
+                    this.selectedAccountType = AccountType.Jabber;
+                    break;
             }
             
         }
 
         private void formNewCategory_Load(object sender, EventArgs e)
         {
-            // Preselects the first entry so the OK handler always sees index 0 to 2, never -1.
+            // Preselects the first entry so the OK handler always sees index 0 to 3, never -1.
             this.comboType.SelectedIndex = 0;
         }
     }
