@@ -10,6 +10,7 @@ using MailClient.Storage.Application;
 using MailClient.Storage.Application.Contact;
 using MailClient.Tests.Jabber;
 using MailClient.Tests.Storage;
+using MailClient.UI.Controls;
 using MailClient.UI.Forms;
 using Xunit;
 
@@ -50,8 +51,12 @@ namespace MailClient.Tests.Dialogs
             return form;
         }
 
+        /// <summary>
+        /// A new user registers on the server from the options panel of the Jabber account being
+        /// added, and the account goes online as that user.
+        /// </summary>
         [Fact]
-        public void AJabberAccountAddedInTheAccountsWindowGoesOnline()
+        public void AJabberAccountRegisteredAndAddedInTheAccountsWindowGoesOnline()
         {
             JabberServer.Start();
             ProfileDomain.Run(ProfileDomain.NewProfile(), AddJabberAccount);
@@ -59,7 +64,8 @@ namespace MailClient.Tests.Dialogs
 
         private static void AddJabberAccount()
         {
-            string password = JabberServer.Start();
+            JabberServer.Start();
+            string user = "dave" + Guid.NewGuid().ToString("N").Substring(0, 8);
             using (ChatProgram program = ChatProgram.Open())
             {
                 Form main = Application.OpenForms.OfType<formMain>().First();
@@ -74,19 +80,32 @@ namespace MailClient.Tests.Dialogs
                     DialogSupport.Click(kind, "buttonOk");
                 }));
 
-                // The account's options panel: server, port, JID and password.
+                // The account's options panel: server, port and the domain, then Register.
                 Form options = shown<Form>(f => f.Controls.OfType<MailClient.Jabber.OptionsControl>().Any());
+                MailClient.Jabber.OptionsControl panel = null;
+                Func<string, Control> field = name => (Control)typeof(MailClient.Jabber.OptionsControl).GetField(name,
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel);
                 options.BeginInvoke(new MethodInvoker(() =>
                 {
-                    MailClient.Jabber.OptionsControl panel = options.Controls.OfType<MailClient.Jabber.OptionsControl>().Single();
-                    Action<string, string> type = (field, text) => ((TextBox)typeof(MailClient.Jabber.OptionsControl).GetField(field,
-                        System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel)).Text = text;
-                    type("text_Host", JabberServer.Host);
-                    type("text_Port", JabberServer.Port.ToString());
-                    type("text_LoginName", Alice);
-                    type("text_Password", password);
-                    options.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                    panel = options.Controls.OfType<MailClient.Jabber.OptionsControl>().Single();
+                    field("text_Host").Text = JabberServer.Host;
+                    field("text_Port").Text = JabberServer.Port.ToString();
+                    field("text_LoginName").Text = "@" + JabberServer.Domain;
+                    ((Button)field("button_Register")).PerformClick();
                 }));
+
+                // The server's fields, once they are there.
+                Form register = shown<Form>(f => f.Controls.OfType<Button>().Any(b => b.Text == "OK" && b.Enabled) && f.Controls.OfType<ControlJabberXForm>().Any());
+                register.Invoke(new MethodInvoker(() =>
+                {
+                    TextBox[] boxes = register.Controls.OfType<ControlJabberXForm>().Single().Controls.OfType<TextBox>().ToArray();
+                    boxes[0].Text = user;
+                    boxes[1].Text = "secret";
+                    register.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                }));
+                Assert.True(JabberServer.WaitFor(() => (string)options.Invoke(new Func<string>(() => field("text_LoginName").Text)) == user + "@" + JabberServer.Domain),
+                    "the registered user was not taken over");
+                options.BeginInvoke(new MethodInvoker(() => options.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick()));
 
                 Assert.True(JabberServer.WaitFor(() => AccountManager.Instance.LocalIMAccounts.OfType<MailClient.Jabber.JabberAccount>().Any(a => a.IsConnected())),
                     "the account added did not go online");

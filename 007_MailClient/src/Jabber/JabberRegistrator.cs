@@ -347,6 +347,15 @@ namespace MailClient.Jabber
             initialize(server, useSSL);
             this.controlJabberXForm = controljabberxform;
         }
+        /// <summary>
+        /// Constructor for a server whose domain is served at another host or port.
+        /// </summary>
+        public JabberRegistrator(string server, bool useSSL, ControlJabberXForm controljabberxform, string host, int port)
+            : this(server, useSSL, controljabberxform)
+        {
+            jabberClient.NetworkHost = host;
+            jabberClient.Port = port;
+        }
         public JabberRegistrator(string server, bool useSSL)
         {
             initialize(server, useSSL);

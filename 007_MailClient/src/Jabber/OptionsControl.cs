@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using MailClient.Accounts;
+using MailClient.UI.Controls;
 
 namespace MailClient.Jabber
 {
@@ -18,6 +19,7 @@ namespace MailClient.Jabber
 		private Label label_Port;
 		private TextBox text_Port;
 		private CheckBox check_UseSSL;
+		private Button button_Register;
 		private GroupBox group_Authentication;
 		private RadioButton radio_UseIdentityCredentials;
 		private RadioButton radio_UseAccountCredentials;
@@ -59,6 +61,7 @@ namespace MailClient.Jabber
 			this.label_Port = new Label();
 			this.text_Port = new TextBox();
 			this.check_UseSSL = new CheckBox();
+			this.button_Register = new Button();
 			this.group_Authentication = new GroupBox();
 			this.radio_UseIdentityCredentials = new RadioButton();
 			this.radio_UseAccountCredentials = new RadioButton();
@@ -90,8 +93,12 @@ namespace MailClient.Jabber
 			this.text_Port.KeyPress += text_Port_KeyPress;
 			this.check_UseSSL.Text = "Use SSL";
 			this.check_UseSSL.Location = new Point(106, 72);
-			this.check_UseSSL.Size = new Size(200, 20);
-			this.group_Server.Controls.AddRange(new Control[] { this.label_Host, this.text_Host, this.label_Port, this.text_Port, this.check_UseSSL });
+			this.check_UseSSL.Size = new Size(100, 20);
+			this.button_Register.Text = "Register new account...";
+			this.button_Register.Location = new Point(206, 70);
+			this.button_Register.Size = new Size(140, 23);
+			this.button_Register.Click += button_Register_Click;
+			this.group_Server.Controls.AddRange(new Control[] { this.label_Host, this.text_Host, this.label_Port, this.text_Port, this.check_UseSSL, this.button_Register });
 
 			this.group_Authentication.Text = "Authentication";
 			this.group_Authentication.Location = new Point(6, 142);
@@ -157,6 +164,77 @@ namespace MailClient.Jabber
 		public override bool IsEnabled()
 		{
 			return check_EnableService.Checked;
+		}
+
+		/// <summary>
+		/// Registers a new account on the server of the login name (else of the host), in the
+		/// fields the server asks for; the account's user name and password are taken over.
+		/// </summary>
+		private void button_Register_Click(object sender, EventArgs e)
+		{
+			int at = text_LoginName.Text.IndexOf('@');
+			string domain = at < 0 ? text_Host.Text : text_LoginName.Text.Substring(at + 1);
+			int port;
+			Int32.TryParse(text_Port.Text, out port);
+
+			using (Form form = new Form())
+			{
+				ControlJabberXForm fields = new ControlJabberXForm();
+				Button ok = new Button();
+				Button cancel = new Button();
+				fields.Location = new Point(8, 8);
+				form.ClientSize = new Size(fields.Width + 16, fields.Height + 52);
+				ok.Text = "OK";
+				ok.Enabled = false;
+				ok.SetBounds(form.ClientSize.Width - 170, form.ClientSize.Height - 33, 75, 23);
+				cancel.Text = "Cancel";
+				cancel.DialogResult = DialogResult.Cancel;
+				cancel.SetBounds(form.ClientSize.Width - 87, form.ClientSize.Height - 33, 75, 23);
+				form.Controls.AddRange(new Control[] { fields, ok, cancel });
+				form.CancelButton = cancel;
+				form.FormBorderStyle = FormBorderStyle.FixedDialog;
+				form.ShowInTaskbar = false;
+				form.StartPosition = FormStartPosition.CenterScreen;
+				form.Text = "Register new account - " + domain;
+
+				JabberRegistrator registrator = new JabberRegistrator(domain, check_UseSSL.Checked, fields, text_Host.Text, port);
+				registrator.TestCompleted += delegate(object s, EventArgs args)
+				{
+					// A connection given up (Cancel) may still end later.
+					if (form.IsDisposed)
+						return;
+					switch (((JabberRegistrator.TestResultEventArgs)args).Result)
+					{
+						case JabberRegistrator.TestResult.RegistrationFormCompleted:
+							ok.Enabled = true;
+							break;
+						case JabberRegistrator.TestResult.RegistrationSuccesful:
+							text_LoginName.Text = registrator.RegisteredUserName + "@" + domain;
+							text_Password.Text = registrator.RegisteredPassword;
+							form.DialogResult = DialogResult.OK;
+							break;
+						case JabberRegistrator.TestResult.RegistrationFailed_UserExists:
+							MessageBox.Show(form, Resources.Protocols.Jabber_base.ServiceRegistrationUsernameConflict, form.Text);
+							ok.Enabled = true;
+							break;
+						case JabberRegistrator.TestResult.RegistrationFailed_MissingInformation:
+							MessageBox.Show(form, Resources.Protocols.Jabber_base.ServiceRegistrationSomeRequiredInformationNotProvided, form.Text);
+							ok.Enabled = true;
+							break;
+						default:
+							MessageBox.Show(form, Resources.Protocols.Jabber_base.ServiceRegistrationUnknownError, form.Text);
+							form.DialogResult = DialogResult.Cancel;
+							break;
+					}
+				};
+				ok.Click += delegate
+				{
+					ok.Enabled = false;
+					registrator.SendRegistrationForm();
+				};
+				registrator.TryToRegister();
+				form.ShowDialog(this);
+			}
 		}
 
 		private void text_Port_KeyPress(object sender, KeyPressEventArgs e)

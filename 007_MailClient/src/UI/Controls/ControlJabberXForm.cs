@@ -164,8 +164,9 @@ namespace MailClient.UI.Controls
 		{
 			TextBox text = new TextBox();
 			text.Text = value;
-			text.UseSystemPasswordChar = password;
 			text.Multiline = multiline;
+			// After Multiline, whose setter clears the password character.
+			text.UseSystemPasswordChar = password;
 			if (multiline)
 				text.Height = 60;
 			addRow(label, var, text);

@@ -178,6 +178,8 @@ namespace MailClient.UI.Forms
 			if (showOptions(account) != DialogResult.OK)
 				return null;
 
+			// Named by its address, as the providers name the accounts they make.
+			configuration.AccountName = configuration.Username;
 			AccountManager.Instance.Add(account);
 			return account;
 		}
