@@ -161,7 +161,7 @@ namespace MailClient.Tests.Dialogs
         }
 
         [Fact]
-        public void TheStatusMessageTypedGoesOutWithThePresence()
+        public void TheStatusPickedInTheChatMenuGoesOutWithTheMessageTyped()
         {
             JabberServer.Start();
             ProfileDomain.Run(ProfileDomain.NewProfile(), SetStatusMessage);
@@ -188,18 +188,18 @@ namespace MailClient.Tests.Dialogs
                 using (ChatProgram program = ChatProgram.Start("alice"))
                 {
 
-                    // As the status menu opens it after the user picked "Away".
+                    // The user picks "Away" in the status bar's chat menu and types the message.
                     Form main = Application.OpenForms.OfType<formMain>().First();
-                    main.Invoke(new MethodInvoker(() =>
-                    {
-                        FormIMChangeStatusMessage form = new FormIMChangeStatusMessage(program.Account, OnlineStatus.Away);
-                        form.Show();
-                        form.Controls.OfType<TextBox>().Single().Text = "In a meeting";
-                    }));
+                    ToolStripDropDownItem chat = (ToolStripDropDownItem)((StatusStrip)main.Controls.Find("status", true)[0]).Items["toolStripDropDownIM"];
+                    Assert.True(JabberServer.WaitFor(() => (string)main.Invoke(new Func<string>(() => chat.Text)) == "Online"), "the chat button does not show alice online");
+                    main.Invoke(new MethodInvoker(() => chat.DropDownItems["toolStripIMAway"].PerformClick()));
+                    FormIMChangeStatusMessage form = shown<FormIMChangeStatusMessage>();
+                    form.Invoke(new MethodInvoker(() => form.Controls.OfType<TextBox>().Single().Text = "In a meeting"));
                     click<FormIMChangeStatusMessage>("OK");
 
                     Assert.True(JabberServer.WaitFor(() => said == "In a meeting"), "bob did not see the status message");
                     Assert.Equal(OnlineStatus.Away, program.Account.Status.Status);
+                    Assert.Equal("Away", (string)main.Invoke(new Func<string>(() => chat.Text)));
                 }
             }
             finally

@@ -496,7 +496,7 @@ namespace MailClient.UI.Controls
 		{            
 			Marshaling.SafeBeginInvoke(this, new MethodInvoker(delegate {
                 if (imAccountCount == 1)
-                    this.toolStripDropDownIM.Image = StatusToImage(e.Status.Status);
+                    showStatus(e.Status.Status);
                 else
 					setStatusImage();
 
@@ -518,7 +518,19 @@ namespace MailClient.UI.Controls
 					overallStatus = accountStatus;
 			}
 
-			this.toolStripDropDownIM.Image = StatusToImage(overallStatus);
+			showStatus(overallStatus);
+		}
+
+		/// <summary>
+		/// The chat button shows the status by its image and, since the images here are blank
+		/// stand-ins, by the text of the status's menu item (Offline for any other status).
+		/// </summary>
+		private void showStatus(OnlineStatus status)
+		{
+			this.toolStripDropDownIM.Image = StatusToImage(status);
+			int index = Array.IndexOf(new OnlineStatus[] { OnlineStatus.Online, OnlineStatus.FreeForChat, OnlineStatus.Away,
+				OnlineStatus.NotAvailable, OnlineStatus.DoNotDisturb, OnlineStatus.Invisible }, status);
+			this.toolStripDropDownIM.Text = (index < 0 ? this.toolStripIMOffline : this.toolStripDropDownIM.DropDownItems[index]).Text;
 		}
 		
 		private void toolStripIMAway_Click(object sender, EventArgs e)
