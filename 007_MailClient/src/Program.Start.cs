@@ -154,7 +154,7 @@ namespace MailClient
 
 		/// <summary>
 		/// Opens the profile in the folder: its settings, its databases and its accounts, which go
-		/// online.
+		/// online; chats the user starts open in windows.
 		/// </summary>
 		private static void OpenProfile(string folder)
 		{
@@ -171,6 +171,7 @@ namespace MailClient
 			accountManager.GoOnline();
 
 			InitializeNotifications();
+			FormIMChat.Initialize();
 		}
 
 		/// <summary>

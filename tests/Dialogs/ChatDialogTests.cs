@@ -208,6 +208,64 @@ namespace MailClient.Tests.Dialogs
             }
         }
 
+        /// <summary>
+        /// A chat started with bob (as the contact boxes' chat button starts it) opens in a window:
+        /// bob's message shows there, and what alice writes, with an emoticon picked, reaches bob.
+        /// </summary>
+        [Fact]
+        public void AChatStartedOpensAWindowWhereTheMessagesGoBothWays()
+        {
+            JabberTests.Befriend(JabberServer.Start());
+            ProfileDomain.Run(ProfileDomain.NewProfile(), Chat);
+        }
+
+        private static void Chat()
+        {
+            using (ChatProgram program = ChatProgram.Start("alice"))
+            {
+                Assert.True(JabberServer.WaitFor(() => program.ContactIM(Bob) != null));
+                JabberClient bob = JabberServer.Connect("bob", JabberServer.Start());
+                try
+                {
+                    jabber.protocol.client.Message received = null;
+                    bob.OnMessage += (sender, message) => { if (message.Body != null) received = message; };
+                    bob.Presence(PresenceType.available, null, null, 0, null);
+                    Form main = Application.OpenForms.OfType<formMain>().First();
+                    main.Invoke(new MethodInvoker(() => IMManager.Instance.StartChat(program.Account, program.ContactIM(Bob))));
+                    FormIMChat chat = shown<FormIMChat>();
+
+                    jabber.protocol.client.Message hello = new jabber.protocol.client.Message(bob.Document);
+                    hello.To = Alice;
+                    hello.Type = jabber.protocol.client.MessageType.chat;
+                    hello.Body = "Hello Alice";
+                    bob.Write(hello);
+                    TextBox conversation = DialogSupport.Find<TextBox>(chat, "textConversation");
+                    Assert.True(JabberServer.WaitFor(() => ((string)chat.Invoke(new Func<string>(() => conversation.Text))).Contains("Bob: Hello Alice")),
+                        "bob's message is not shown");
+
+                    // alice writes, picks the first emoticon and sends.
+                    chat.BeginInvoke(new MethodInvoker(() =>
+                    {
+                        DialogSupport.Find<TextBox>(chat, "textInput").AppendText("Hello Bob ");
+                        DialogSupport.Click(chat, "buttonEmoticon");
+                    }));
+                    FormSelectEmoticon picker = shown<FormSelectEmoticon>();
+                    picker.Invoke(new MethodInvoker(() => typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(picker, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 3, 3, 0) })));
+                    Assert.True(JabberServer.WaitFor(() => picker.IsDisposed));
+                    chat.Invoke(new MethodInvoker(() => DialogSupport.Click(chat, "buttonSend")));
+
+                    Assert.True(JabberServer.WaitFor(() => received != null), "bob got no message");
+                    Assert.Equal("Hello Bob :)", received.Body);
+                    Assert.Contains("alice: Hello Bob :)", (string)chat.Invoke(new Func<string>(() => conversation.Text)));
+                }
+                finally
+                {
+                    bob.Close();
+                }
+            }
+        }
+
         [Fact]
         public void OnTheFirstConnectionTheContactsAreImportedIntoTheAddressBook()
         {

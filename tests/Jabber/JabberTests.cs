@@ -38,7 +38,7 @@ namespace MailClient.Tests.Jabber
 		/// alice and bob see each other's presence (bob is "Bob" on alice's roster); carol is on
 		/// nobody's.
 		/// </summary>
-		private static void Befriend(string password)
+		internal static void Befriend(string password)
 		{
 			JabberClient alice = JabberServer.Connect("alice", password);
 			JabberClient bob = JabberServer.Connect("bob", password);
