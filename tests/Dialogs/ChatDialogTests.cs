@@ -283,13 +283,49 @@ namespace MailClient.Tests.Dialogs
             using (ChatProgram program = ChatProgram.Start("alice", true))
             {
                 click<FormFirstIMConnection>("Yes");
-                click<FormIMContactImport>("Import");
+                // In the wizard: all of them created as new, Next, Finish.
+                WizardFileIMContacts wizard = shown<WizardFileIMContacts>(form => DialogSupport.Find<DataGridView>(form, "dgvContact").Rows.Count > 0);
+                wizard.Invoke(new MethodInvoker(() =>
+                {
+                    DialogSupport.Click(wizard, "buttonSelectAll");
+                    DialogSupport.Click(wizard, "buttonNext");
+                    DialogSupport.Click(wizard, "buttonFinish");
+                }));
 
                 Folder addressBook = AccountManager.Instance.FallbackMailAccount.GetSpecialFolder(SpecialFolderType.DefaultContacts);
                 Assert.True(JabberServer.WaitFor(() => addressBook.ContactItems.Cast<ContactItem>().Any(item => item.InstantMessengers.Any(im => im.SpecificUin == Bob))),
                     "bob was not imported");
                 // Offered once only.
                 Assert.True(JabberServer.WaitFor(() => !program.Account.JabberConfiguration.ShowImportWizardWhenConnected));
+            }
+        }
+
+        /// <summary>
+        /// With two accounts, the chat menu's Services lists each; an account's Privacy lists
+        /// opens the privacy lists window.
+        /// </summary>
+        [Fact]
+        public void TheChatMenuOpensThePrivacyListsFromAnAccountsServices()
+        {
+            JabberServer.Start();
+            ProfileDomain.Run(ProfileDomain.NewProfile(), OpenPrivacyLists);
+        }
+
+        private static void OpenPrivacyLists()
+        {
+            using (ChatProgram program = ChatProgram.Start("alice"))
+            {
+                program.AddAccount("christine");
+                Form main = Application.OpenForms.OfType<formMain>().First();
+                main.BeginInvoke(new MethodInvoker(() =>
+                {
+                    ToolStripDropDownItem chat = (ToolStripDropDownItem)((StatusStrip)main.Controls.Find("status", true)[0]).Items["toolStripDropDownIM"];
+                    chat.ShowDropDown();
+                    ToolStripDropDownItem services = (ToolStripDropDownItem)chat.DropDownItems["toolStripServices"];
+                    ToolStripDropDownItem account = (ToolStripDropDownItem)services.DropDownItems.Cast<ToolStripItem>().Single(item => item.Tag == program.Account);
+                    account.DropDownItems.Cast<ToolStripItem>().Single(item => item.Text == "Privacy lists").PerformClick();
+                }));
+                shown<FormIMPrivacyLists>();
             }
         }
 

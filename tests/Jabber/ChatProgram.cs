@@ -31,15 +31,25 @@ namespace MailClient.Tests.Jabber
 		/// its contacts into the address book.</param>
 		public static ChatProgram Start(string user, bool importWizard = false)
 		{
-			string password = JabberServer.Start();
 			ChatProgram program = Open();
-			program.window.Invoke(new MethodInvoker(delegate
-			{
-				program.Account = CreateAccount(user, password, importWizard);
-				AccountManager.Instance.Add(program.Account);
-			}));
-			Assert.True(JabberServer.WaitFor(() => program.Account.IsConnected()), user + "'s account did not go online");
+			program.Account = program.AddAccount(user, importWizard);
 			return program;
+		}
+
+		/// <summary>
+		/// Adds a Jabber account of the user and waits until it is online.
+		/// </summary>
+		public JabberAccount AddAccount(string user, bool importWizard = false)
+		{
+			string password = JabberServer.Start();
+			JabberAccount account = null;
+			window.Invoke(new MethodInvoker(delegate
+			{
+				account = CreateAccount(user, password, importWizard);
+				AccountManager.Instance.Add(account);
+			}));
+			Assert.True(JabberServer.WaitFor(() => account.IsConnected()), user + "'s account did not go online");
+			return account;
 		}
 
 		/// <summary>

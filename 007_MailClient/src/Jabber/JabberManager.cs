@@ -763,7 +763,7 @@ namespace MailClient.Jabber
                     }
                     if (result == DialogResult.Yes)
                     {
-                        using (FormIMContactImport form = new FormIMContactImport(this.account))
+                        using (WizardFileIMContacts form = new WizardFileIMContacts())
                         {
                             form.ShowDialog(this.invokeControl);
                         }

@@ -670,6 +670,10 @@ namespace MailClient.UI.Controls
                         serviceDiscoveryItem.Tag = acc;
                         serviceDiscoveryItem.Click += new EventHandler(serviceDiscoveryItem_Click);
                         tmpItem.DropDownItems.Add(serviceDiscoveryItem);
+
+                        ToolStripMenuItem privacyListsItem = new ToolStripMenuItem("Privacy lists");
+                        privacyListsItem.Click += delegate { FormIMPrivacyLists.ShowIMPrivacyListsForm(); };
+                        tmpItem.DropDownItems.Add(privacyListsItem);
                     }
                         
                     tmpItem.Enabled = true;

@@ -371,6 +371,8 @@ namespace MailClient.UI.Forms {
                         // A roster item is listed only when no address-book IM entry already has
                         // its bare JID.
                         List<ContactIM> results = new List<ContactIM>(ContactItem.FindContactIMBySpecificUin(i.JID.Bare));
+                        // The account's own folder mirrors its roster; only the other folders count.
+                        results.RemoveAll(im => im.parentItem.Folder == jabberAccount.AccountFolder);
                         if(results.Count == 0) {
                             // The checkbox switches the grid between showing only ignored contacts
                             // and showing only non-ignored ones. The two sets never appear
@@ -748,6 +750,7 @@ namespace MailClient.UI.Forms {
                             jabberAccount.JabberManager.ContactList.Sort(delegate(jabber.protocol.iq.Item i1, jabber.protocol.iq.Item i2) { return (i1.Nickname != null && i2.Nickname != null) ? i1.Nickname.CompareTo(i2.Nickname) : 0; });
                             foreach(Item i in jabberAccount.JabberManager.ContactList) {
                                 List<ContactIM> results = new List<ContactIM>(ContactItem.FindContactIMBySpecificUin(i.JID.Bare));
+                                results.RemoveAll(im => im.parentItem.Folder == jabberAccount.AccountFolder);
                                 if(results.Count == 0) {
                                     if( (checkedShowIgnoredContact.Checked) && IsIgnoredContact( jabberAccount, i ) ) {
                                         createVisualContact( jabberAccount, i, 0, cachedcontactitems );
@@ -774,6 +777,7 @@ namespace MailClient.UI.Forms {
                             jabberAccount.JabberManager.ContactList.Sort(delegate(jabber.protocol.iq.Item i1, jabber.protocol.iq.Item i2) { return (i1.Nickname != null && i2.Nickname != null) ? i1.Nickname.CompareTo(i2.Nickname) : 0; });
                             foreach(Item i in jabberAccount.JabberManager.ContactList) {
                                 List<ContactIM> results = new List<ContactIM>(ContactItem.FindContactIMBySpecificUin(i.JID.Bare));
+                                results.RemoveAll(im => im.parentItem.Folder == jabberAccount.AccountFolder);
                                 if(results.Count == 0) {
                                     if( (checkedShowIgnoredContact.Checked) && IsIgnoredContact( jabberAccount, i ) ) {
                                         createVisualContact( jabberAccount, i, 0, cachedcontactitems );

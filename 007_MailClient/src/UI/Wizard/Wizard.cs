@@ -199,8 +199,19 @@ namespace MailClient.UI.Wizard
 				this.ActivatePage(this.pages[index - 1], true);
 		}
 
+		/// <summary>
+		/// Finishes the wizard; on the last page, its CloseFromNext is raised first (where a wizard
+		/// does its work), and a handler that names another page keeps the wizard open.
+		/// </summary>
 		public void Finish()
 		{
+			if (this.page != null && (this.page.IsFinishPage || this.pages.IndexOf(this.page) == this.pages.Count - 1))
+			{
+				PageEventArgs e = new PageEventArgs(this.page);
+				this.page.OnCloseFromNext(e);
+				if (e.Page != this.page)
+					return;
+			}
 			this.Close(this.CloseFromFinish, DialogResult.OK);
 		}
 
