@@ -161,7 +161,7 @@ namespace MailClient
 
 		/// <summary>
 		/// Opens the profile in the folder: its settings, its databases and its accounts, which go
-		/// online, and its backups.
+		/// online; chats the user starts open in windows; its backups are scheduled.
 		/// </summary>
 		private static void OpenProfile(string folder)
 		{
@@ -178,6 +178,7 @@ namespace MailClient
 			accountManager.GoOnline();
 
 			InitializeNotifications();
+			FormIMChat.Initialize();
 			BackupManager = new BackupManager(BrandingUtils.BrandName, Application.ExecutablePath, ErrorReporterFactory);
 		}
 

@@ -10,6 +10,7 @@ using MailClient.Storage.Application;
 using MailClient.Storage.Application.Contact;
 using MailClient.Tests.Jabber;
 using MailClient.Tests.Storage;
+using MailClient.UI.Controls;
 using MailClient.UI.Forms;
 using Xunit;
 
@@ -34,6 +35,85 @@ namespace MailClient.Tests.Dialogs
             Assert.True(JabberServer.WaitFor(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => (bool)f.Invoke(new Func<bool>(() => f.Visible)))) != null),
                 typeof(T).Name + " was not shown");
             form.Invoke(new MethodInvoker(() => form.Controls.OfType<Button>().Single(b => b.Text == button).PerformClick()));
+        }
+
+        /// <summary>
+        /// The shown window of the type that matches, once there is one.
+        /// </summary>
+        private static T shown<T>(Func<T, bool> match = null) where T : Form
+        {
+            T form = null;
+            // The windows are listed on their own thread, which opens and closes them.
+            Form main = Application.OpenForms[0];
+            Assert.True(JabberServer.WaitFor(() => (form = (T)main.Invoke(new Func<T>(() =>
+                Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (match == null || match(f)))))) != null),
+                typeof(T).Name + " was not shown");
+            return form;
+        }
+
+        /// <summary>
+        /// A new user registers on the server from the options panel of the Jabber account being
+        /// added, and the account goes online as that user.
+        /// </summary>
+        [Fact]
+        public void AJabberAccountRegisteredAndAddedInTheAccountsWindowGoesOnline()
+        {
+            JabberServer.Start();
+            ProfileDomain.Run(ProfileDomain.NewProfile(), AddJabberAccount);
+        }
+
+        private static void AddJabberAccount()
+        {
+            JabberServer.Start();
+            string user = "dave" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (ChatProgram program = ChatProgram.Open())
+            {
+                Form main = Application.OpenForms.OfType<formMain>().First();
+                // Tools > Accounts > Manage accounts..., Add..., the kind Jabber.
+                main.BeginInvoke(new MethodInvoker(() => formAccounts.ShowAccountProperties(null)));
+                formAccounts accounts = shown<formAccounts>();
+                accounts.BeginInvoke(new MethodInvoker(() => DialogSupport.Click(accounts, "buttonAdd")));
+                formNewAccount kind = shown<formNewAccount>();
+                kind.BeginInvoke(new MethodInvoker(() =>
+                {
+                    DialogSupport.Find<ComboBox>(kind, "comboType").SelectedIndex = 3;
+                    DialogSupport.Click(kind, "buttonOk");
+                }));
+
+                // The account's options panel: server, port and the domain, then Register.
+                Form options = shown<Form>(f => f.Controls.OfType<MailClient.Jabber.OptionsControl>().Any());
+                MailClient.Jabber.OptionsControl panel = null;
+                Func<string, Control> field = name => (Control)typeof(MailClient.Jabber.OptionsControl).GetField(name,
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel);
+                options.BeginInvoke(new MethodInvoker(() =>
+                {
+                    panel = options.Controls.OfType<MailClient.Jabber.OptionsControl>().Single();
+                    field("text_Host").Text = JabberServer.Host;
+                    field("text_Port").Text = JabberServer.Port.ToString();
+                    field("text_LoginName").Text = "@" + JabberServer.Domain;
+                    ((Button)field("button_Register")).PerformClick();
+                }));
+
+                // The server's fields, once they are there.
+                Form register = shown<Form>(f => f.Controls.OfType<Button>().Any(b => b.Text == "OK" && b.Enabled) && f.Controls.OfType<ControlJabberXForm>().Any());
+                register.Invoke(new MethodInvoker(() =>
+                {
+                    TextBox[] boxes = register.Controls.OfType<ControlJabberXForm>().Single().Controls.OfType<TextBox>().ToArray();
+                    boxes[0].Text = user;
+                    boxes[1].Text = "secret";
+                    register.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                }));
+                Assert.True(JabberServer.WaitFor(() => (string)options.Invoke(new Func<string>(() => field("text_LoginName").Text)) == user + "@" + JabberServer.Domain),
+                    "the registered user was not taken over");
+                options.BeginInvoke(new MethodInvoker(() => options.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick()));
+
+                Assert.True(JabberServer.WaitFor(() => AccountManager.Instance.LocalIMAccounts.OfType<MailClient.Jabber.JabberAccount>().Any(a => a.IsConnected())),
+                    "the account added did not go online");
+                click<FormFirstIMConnection>("No");
+                accounts.Invoke(new MethodInvoker(accounts.Close));
+                // The program closes once the accounts window is gone.
+                Assert.True(JabberServer.WaitFor(() => accounts.IsDisposed));
+            }
         }
 
         /// <summary>
@@ -81,7 +161,7 @@ namespace MailClient.Tests.Dialogs
         }
 
         [Fact]
-        public void TheStatusMessageTypedGoesOutWithThePresence()
+        public void TheStatusPickedInTheChatMenuGoesOutWithTheMessageTyped()
         {
             JabberServer.Start();
             ProfileDomain.Run(ProfileDomain.NewProfile(), SetStatusMessage);
@@ -108,23 +188,81 @@ namespace MailClient.Tests.Dialogs
                 using (ChatProgram program = ChatProgram.Start("alice"))
                 {
 
-                    // As the status menu opens it after the user picked "Away".
+                    // The user picks "Away" in the status bar's chat menu and types the message.
                     Form main = Application.OpenForms.OfType<formMain>().First();
-                    main.Invoke(new MethodInvoker(() =>
-                    {
-                        FormIMChangeStatusMessage form = new FormIMChangeStatusMessage(program.Account, OnlineStatus.Away);
-                        form.Show();
-                        form.Controls.OfType<TextBox>().Single().Text = "In a meeting";
-                    }));
+                    ToolStripDropDownItem chat = (ToolStripDropDownItem)((StatusStrip)main.Controls.Find("status", true)[0]).Items["toolStripDropDownIM"];
+                    Assert.True(JabberServer.WaitFor(() => (string)main.Invoke(new Func<string>(() => chat.Text)) == "Online"), "the chat button does not show alice online");
+                    main.Invoke(new MethodInvoker(() => chat.DropDownItems["toolStripIMAway"].PerformClick()));
+                    FormIMChangeStatusMessage form = shown<FormIMChangeStatusMessage>();
+                    form.Invoke(new MethodInvoker(() => form.Controls.OfType<TextBox>().Single().Text = "In a meeting"));
                     click<FormIMChangeStatusMessage>("OK");
 
                     Assert.True(JabberServer.WaitFor(() => said == "In a meeting"), "bob did not see the status message");
                     Assert.Equal(OnlineStatus.Away, program.Account.Status.Status);
+                    Assert.Equal("Away", (string)main.Invoke(new Func<string>(() => chat.Text)));
                 }
             }
             finally
             {
                 bob.Close();
+            }
+        }
+
+        /// <summary>
+        /// A chat started with bob (as the contact boxes' chat button starts it) opens in a window:
+        /// bob's message shows there, and what alice writes, with an emoticon picked, reaches bob.
+        /// </summary>
+        [Fact]
+        public void AChatStartedOpensAWindowWhereTheMessagesGoBothWays()
+        {
+            JabberTests.Befriend(JabberServer.Start());
+            ProfileDomain.Run(ProfileDomain.NewProfile(), Chat);
+        }
+
+        private static void Chat()
+        {
+            using (ChatProgram program = ChatProgram.Start("alice"))
+            {
+                Assert.True(JabberServer.WaitFor(() => program.ContactIM(Bob) != null));
+                JabberClient bob = JabberServer.Connect("bob", JabberServer.Start());
+                try
+                {
+                    jabber.protocol.client.Message received = null;
+                    bob.OnMessage += (sender, message) => { if (message.Body != null) received = message; };
+                    bob.Presence(PresenceType.available, null, null, 0, null);
+                    Form main = Application.OpenForms.OfType<formMain>().First();
+                    main.Invoke(new MethodInvoker(() => IMManager.Instance.StartChat(program.Account, program.ContactIM(Bob))));
+                    FormIMChat chat = shown<FormIMChat>();
+
+                    jabber.protocol.client.Message hello = new jabber.protocol.client.Message(bob.Document);
+                    hello.To = Alice;
+                    hello.Type = jabber.protocol.client.MessageType.chat;
+                    hello.Body = "Hello Alice";
+                    bob.Write(hello);
+                    TextBox conversation = DialogSupport.Find<TextBox>(chat, "textConversation");
+                    Assert.True(JabberServer.WaitFor(() => ((string)chat.Invoke(new Func<string>(() => conversation.Text))).Contains("Bob: Hello Alice")),
+                        "bob's message is not shown");
+
+                    // alice writes, picks the first emoticon and sends.
+                    chat.BeginInvoke(new MethodInvoker(() =>
+                    {
+                        DialogSupport.Find<TextBox>(chat, "textInput").AppendText("Hello Bob ");
+                        DialogSupport.Click(chat, "buttonEmoticon");
+                    }));
+                    FormSelectEmoticon picker = shown<FormSelectEmoticon>();
+                    picker.Invoke(new MethodInvoker(() => typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(picker, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 3, 3, 0) })));
+                    Assert.True(JabberServer.WaitFor(() => picker.IsDisposed));
+                    chat.Invoke(new MethodInvoker(() => DialogSupport.Click(chat, "buttonSend")));
+
+                    Assert.True(JabberServer.WaitFor(() => received != null), "bob got no message");
+                    Assert.Equal("Hello Bob :)", received.Body);
+                    Assert.Contains("alice: Hello Bob :)", (string)chat.Invoke(new Func<string>(() => conversation.Text)));
+                }
+                finally
+                {
+                    bob.Close();
+                }
             }
         }
 
@@ -145,13 +283,49 @@ namespace MailClient.Tests.Dialogs
             using (ChatProgram program = ChatProgram.Start("alice", true))
             {
                 click<FormFirstIMConnection>("Yes");
-                click<FormIMContactImport>("Import");
+                // In the wizard: all of them created as new, Next, Finish.
+                WizardFileIMContacts wizard = shown<WizardFileIMContacts>(form => DialogSupport.Find<DataGridView>(form, "dgvContact").Rows.Count > 0);
+                wizard.Invoke(new MethodInvoker(() =>
+                {
+                    DialogSupport.Click(wizard, "buttonSelectAll");
+                    DialogSupport.Click(wizard, "buttonNext");
+                    DialogSupport.Click(wizard, "buttonFinish");
+                }));
 
                 Folder addressBook = AccountManager.Instance.FallbackMailAccount.GetSpecialFolder(SpecialFolderType.DefaultContacts);
                 Assert.True(JabberServer.WaitFor(() => addressBook.ContactItems.Cast<ContactItem>().Any(item => item.InstantMessengers.Any(im => im.SpecificUin == Bob))),
                     "bob was not imported");
                 // Offered once only.
                 Assert.True(JabberServer.WaitFor(() => !program.Account.JabberConfiguration.ShowImportWizardWhenConnected));
+            }
+        }
+
+        /// <summary>
+        /// With two accounts, the chat menu's Services lists each; an account's Privacy lists
+        /// opens the privacy lists window.
+        /// </summary>
+        [Fact]
+        public void TheChatMenuOpensThePrivacyListsFromAnAccountsServices()
+        {
+            JabberServer.Start();
+            ProfileDomain.Run(ProfileDomain.NewProfile(), OpenPrivacyLists);
+        }
+
+        private static void OpenPrivacyLists()
+        {
+            using (ChatProgram program = ChatProgram.Start("alice"))
+            {
+                program.AddAccount("christine");
+                Form main = Application.OpenForms.OfType<formMain>().First();
+                main.BeginInvoke(new MethodInvoker(() =>
+                {
+                    ToolStripDropDownItem chat = (ToolStripDropDownItem)((StatusStrip)main.Controls.Find("status", true)[0]).Items["toolStripDropDownIM"];
+                    chat.ShowDropDown();
+                    ToolStripDropDownItem services = (ToolStripDropDownItem)chat.DropDownItems["toolStripServices"];
+                    ToolStripDropDownItem account = (ToolStripDropDownItem)services.DropDownItems.Cast<ToolStripItem>().Single(item => item.Tag == program.Account);
+                    account.DropDownItems.Cast<ToolStripItem>().Single(item => item.Text == "Privacy lists").PerformClick();
+                }));
+                shown<FormIMPrivacyLists>();
             }
         }
 

@@ -38,7 +38,7 @@ namespace MailClient.Tests.Jabber
 		/// alice and bob see each other's presence (bob is "Bob" on alice's roster); carol is on
 		/// nobody's.
 		/// </summary>
-		private static void Befriend(string password)
+		internal static void Befriend(string password)
 		{
 			JabberClient alice = JabberServer.Connect("alice", password);
 			JabberClient bob = JabberServer.Connect("bob", password);
@@ -87,6 +87,24 @@ namespace MailClient.Tests.Jabber
 				Assert.Equal("Bob", program.Contact(Bob).FileAs);
 				Assert.Equal(IMType.Jabber, program.ContactIM(Bob).IMType);
 				Assert.Null(program.Contact(Carol));
+			}
+		}
+
+		/// <summary>
+		/// The server's answer to christine's bind request is 128 bytes long, a read buffer's
+		/// length: the account goes online all the same (ChatProgram.Start waits for it).
+		/// </summary>
+		[Fact]
+		public void AnAccountWhoseBindAnswerFillsAReadBufferGoesOnline()
+		{
+			JabberServer.Start();
+			ProfileDomain.Run(ProfileDomain.NewProfile(), OnlineAsChristine);
+		}
+
+		private static void OnlineAsChristine()
+		{
+			using (ChatProgram.Start("christine"))
+			{
 			}
 		}
 
