@@ -242,6 +242,28 @@ namespace MailClient.Tests.Shell
 		}
 
 		/// <summary>
+		/// Opens the message file as the start and File > Open message file do, and returns the
+		/// text of the message box that comes up, which it closes.
+		/// </summary>
+		public string OpenMessageFile(string file)
+		{
+			form.BeginInvoke(new MethodInvoker(() => form.OpenMessage(file)));
+			return WaitFor(() => onUi(() =>
+			{
+				foreach (Form open in Application.OpenForms)
+				{
+					if (open.GetType().Name != "MessageBoxForm")
+						continue;
+					// Mono's message box keeps its text in a field of its own.
+					string text = (string)open.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(open);
+					open.DialogResult = DialogResult.OK;
+					return text;
+				}
+				return null;
+			}));
+		}
+
+		/// <summary>
 		/// Adds a mail account that sends through the SMTP server on 127.0.0.1.
 		/// </summary>
 		public void AddAccount(string user, string password, int pop3Port, int smtpPort)

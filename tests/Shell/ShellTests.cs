@@ -61,6 +61,18 @@ namespace MailClient.Tests.Shell
 		}
 
 		[Fact]
+		public void AMessageFileThatCannotBeOpenedIsReportedAndTheProgramRunsOn()
+		{
+			string missing = Path.Combine(host.ProfilePath, "missing.eml"), notAMessage = Path.Combine(host.ProfilePath, "notes.eml");
+			File.WriteAllText(notAMessage, "not a message\r\n");
+
+			Assert.Contains(missing, host.Program.OpenMessageFile(missing));
+			Assert.Contains(notAMessage, host.Program.OpenMessageFile(notAMessage));
+			string localAccount, localInbox;
+			Assert.NotEmpty(host.Program.FolderTree(out localAccount, out localInbox));
+		}
+
+		[Fact]
 		public void AnEncryptedMessageShowsDecryptedInTheMessagePane()
 		{
 			// A personal certificate made now, imported as the certificate manager does, and a

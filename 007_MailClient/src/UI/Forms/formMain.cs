@@ -322,13 +322,23 @@ namespace MailClient.UI.Forms
 		}
 
 		/// <summary>
-		/// Opens a message file (.eml) in a window of its own.
+		/// Opens a message file (.eml) in a window of its own. A file that cannot be read or is
+		/// not a message is reported, and the user is told so.
 		/// </summary>
 		public void OpenMessage(string file)
 		{
 			IMail mail;
-			using (FileStream stream = File.OpenRead(file))
-				mail = new MailParser(stream);
+			try
+			{
+				using (FileStream stream = File.OpenRead(file))
+					mail = new MailParser(stream);
+			}
+			catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is FormatException)
+			{
+				Program.ErrorReporterFactory.Create().ReportException(ex, ErrorReporter.ReporterMode.Safe);
+				MessageBox.Show(this, String.Format("The message file {0} cannot be opened: {1}", file, ex.Message), Resources.UI.Forms.ErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
+			}
 			ShowMailWindow(mail);
 		}
 
