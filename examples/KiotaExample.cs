@@ -22,14 +22,7 @@ namespace Examples
     {
         public static void Run()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(url + "/");
-            listener.Start();
+            HttpListener listener = StartLoopbackListener(out string url);
             List<string> stored = new List<string>();
             Task.Run(() => Serve(listener, stored));
 
@@ -51,6 +44,22 @@ namespace Examples
                 Console.WriteLine("listed filter " + each.Id + ": remove labels " + string.Join(",", each.Action.RemoveLabelIds));
             }
             listener.Stop();
+        }
+
+        /// <summary>
+        /// A listener on a free port of 127.0.0.1, at the url given back.
+        /// </summary>
+        internal static HttpListener StartLoopbackListener(out string url)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(url + "/");
+            listener.Start();
+            return listener;
         }
 
         private static async Task Serve(HttpListener listener, List<string> stored)

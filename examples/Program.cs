@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Examples
 {
@@ -8,24 +9,31 @@ namespace Examples
     /// </summary>
     internal static class Program
     {
-        private static readonly Dictionary<string, Action> examples = new Dictionary<string, Action>(StringComparer.OrdinalIgnoreCase)
+        private static readonly Dictionary<string, Action<string[]>> examples = new Dictionary<string, Action<string[]>>(StringComparer.OrdinalIgnoreCase)
         {
-            { "kiota", KiotaExample.Run },
-            { "sync-crypto", SyncCryptoExample.Run },
-            { "licensing", LicensingExample.Run },
-            { "prompting", PromptingExample.Run },
-            { "html-editor", HtmlEditorExample.Run },
+            { "kiota", input => KiotaExample.Run() },
+            { "sync-crypto", input => SyncCryptoExample.Run() },
+            { "licensing", input => LicensingExample.Run() },
+            { "prompting", input => PromptingExample.Run() },
+            { "html-editor", input => HtmlEditorExample.Run() },
+            { "theme-editor", ThemeEditorExample.Run },
+            { "calendar", CalendarExample.Run },
+            { "drive", DriveExample.Run },
+            { "sync-models", SyncModelsExample.Run },
         };
 
+        /// <summary>
+        /// The arguments after the example's name are its input.
+        /// </summary>
         private static int Main(string[] args)
         {
-            Action example;
+            Action<string[]> example;
             if (args.Length == 0 || !examples.TryGetValue(args[0], out example))
             {
-                Console.WriteLine("usage: mono Examples.exe <" + string.Join("|", examples.Keys) + ">");
+                Console.WriteLine("usage: mono Examples.exe <" + string.Join("|", examples.Keys) + "> [input...]");
                 return 1;
             }
-            example();
+            example(args.Skip(1).ToArray());
             return 0;
         }
     }
