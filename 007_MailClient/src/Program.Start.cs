@@ -9,6 +9,8 @@ using System.Text;
 using System.Windows.Forms;
 using MailClient.Accounts;
 using MailClient.Db;
+using MailClient.Interop.MailClientApplication;
+using MailClient.Mac.Ipc;
 using MailClient.Storage.Data;
 using MailClient.UI;
 using MailClient.UI.Forms;
@@ -23,6 +25,17 @@ namespace MailClient
 		private const string instanceObjectUri = "RemoteObject.rem";
 
 		private static AccountManager accountManager;
+
+		private static readonly IMailClientApplication sharedInstance = new LocalMailClientApplication();
+
+		/// <summary>
+		/// The program's side of the calls that other processes and the macOS application
+		/// delegate make.
+		/// </summary>
+		public static IMailClientApplication SharedInstance
+		{
+			get { return sharedInstance; }
+		}
 
 		/// <summary>
 		/// The accounts of the profile.
@@ -75,6 +88,10 @@ namespace MailClient
 				Marshaling.Initialize();
 
 				OpenProfile(startup.ProfilePath ?? DefaultProfilePath);
+				// The macOS start layer: the application delegate's files, links and notification
+				// answers, and the requests of other processes to this profile.
+				Application.AddMessageFilter(new AppDelegateMessageFilter(SharedInstance));
+				NotificationReceiver.Initialize(SharedInstance, DbLocation);
 
 				formMain mainForm = new formMain();
 				mainForm.FormClosing += Context_LastFormClosing;
@@ -92,6 +109,7 @@ namespace MailClient
 			finally
 			{
 				ShuttingDown = true;
+				NotificationReceiver.Uninitialize();
 				CloseProfile();
 				ChannelServices.UnregisterChannel(channel);
 			}

@@ -10,7 +10,6 @@ namespace MailClient.AddressFormats.String { }
 namespace MailClient.AI.Services { }
 namespace MailClient.AI.Tools { }
 namespace MailClient.Alias { }
-namespace MailClient.AppLinks { }
 namespace MailClient.CalDav.Db { }
 namespace MailClient.Cloud { }
 namespace MailClient.Collections.Generic { }

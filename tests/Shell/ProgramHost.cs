@@ -6,9 +6,11 @@ using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
+using AppKit;
 using InternetProtocol;
 using MailClient.Accounts;
 using MailClient.Accounts.AutoDiscover;
+using MailClient.Interop.MailClientApplication;
 using MailClient.Mail;
 using MailClient.Storage;
 using MailClient.Storage.Application;
@@ -261,6 +263,19 @@ namespace MailClient.Tests.Shell
 				}
 				return null;
 			}));
+		}
+
+		/// <summary>
+		/// Asks the program for a new message as another process does on macOS (a notification to
+		/// the program's bundle for its profile) and as the system hands it a link (a web
+		/// browsing activity).
+		/// </summary>
+		public void NewMessageThroughMacOS(string notified, string linked)
+		{
+			using (IMailClientApplication client = MailClientApplicationClient.ConnectToPreviousInstance(MailClient.Program.DbLocation))
+				client.NewMessage(notified);
+			NSApplication application = NSApplication.SharedApplication;
+			application.ContinueUserActivity(application, new global::Foundation.NSUserActivity((string)global::Foundation.NSUserActivityType.BrowsingWeb) { WebPageUrl = new global::Foundation.NSUrl(linked) }, null);
 		}
 
 		/// <summary>

@@ -117,9 +117,19 @@ namespace MailClient.Tests.Shell
 		}
 
 		[Fact]
+		public void AMacOSNotificationAndAMailtoLinkOpenTheComposeWindow()
+		{
+			host.Program.NewMessageThroughMacOS("mailto:carol@example.org?subject=From%20a%20notification", "mailto:dan@example.org?subject=From%20a%20link");
+
+			Assert.Contains("carol@example.org|From a notification", host.Program.ComposeWindows());
+			Assert.Contains("dan@example.org|From a link", host.Program.ComposeWindows());
+		}
+
+		[Fact]
 		public void ASecondStartWithAMailtoOpensTheComposeWindowOfTheFirst()
 		{
-			string exe = typeof(MailClient.Program).Assembly.Location;
+			// The program's own folder: the test run's shadow copy of it lacks the assemblies not loaded yet.
+			string exe = new Uri(typeof(MailClient.Program).Assembly.CodeBase).LocalPath;
 			using (Process second = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --profile \"" + host.ProfilePath + "\" \"mailto:bob@example.org?subject=From%20the%20second%20start\"") { UseShellExecute = false }))
 			{
 				Assert.True(second.WaitForExit(60000));
