@@ -81,6 +81,12 @@ namespace MailClient.Tests.AI
             ProfileDomain.Run(ProfileDomain.NewProfile(), DisabledAndError);
         }
 
+        [Fact]
+        public void ParameterDescriptionsNameToolsInSnakeCaseAndACallSaysWhatItLacks()
+        {
+            ProfileDomain.Run(ProfileDomain.NewProfile(), DescriptionsAndMissingArgument);
+        }
+
         private static void StoreMessage()
         {
             Folder inbox = Local.Root.CreateFolder(new Folder(FolderType.Mail, "Inbox"));
@@ -103,6 +109,22 @@ namespace MailClient.Tests.AI
                 string text = result.GetProperty("content")[0].GetProperty("text").GetString();
                 Assert.Contains("list_email_folders", text);
                 Assert.DoesNotContain("ListEmailFolders", text);
+            }
+        }
+
+        private static void DescriptionsAndMissingArgument()
+        {
+            using (var connection = new Connection())
+            {
+                Client client = connection.Client;
+                client.Call("initialize", "{\"protocolVersion\":\"2025-06-18\",\"capabilities\":{},\"clientInfo\":{\"name\":\"test\",\"version\":\"1\"}}");
+                client.Notify("notifications/initialized");
+                JsonElement search = client.Call("tools/list").GetProperty("tools").EnumerateArray().Single(t => t.GetProperty("name").GetString() == "search_emails");
+                Assert.Contains("list_email_folders", search.GetProperty("inputSchema").GetProperty("properties").GetProperty("folderId").GetProperty("description").GetString());
+
+                JsonElement result = client.Call("tools/call", "{\"name\":\"search_emails\",\"arguments\":{}}");
+                Assert.True(result.GetProperty("isError").GetBoolean());
+                Assert.Contains("'query'", result.GetProperty("content")[0].GetProperty("text").GetString());
             }
         }
 

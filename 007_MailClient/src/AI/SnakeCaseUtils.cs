@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -78,8 +79,8 @@ static class SnakeCaseUtils
     }
 
     /// <summary>
-    /// Wraps each tool so that its protocol name, and the tool names its description mentions,
-    /// are snake_case. The wrapped tools keep their own names.
+    /// Wraps each tool so that its protocol name, and the tool names its description and its
+    /// parameters' descriptions mention, are snake_case. The wrapped tools keep their own names.
     /// </summary>
     public static IEnumerable<McpServerTool> ConvertToolsToSnakeCase(McpServerTool[] tools, IReadOnlyList<string> pascalCaseToolNames)
     {
@@ -106,7 +107,7 @@ static class SnakeCaseUtils
                 Name = ConvertPascalCaseToSnakeCase(inner.Name),
                 Title = inner.Title,
                 Description = inner.Description == null ? null : ReplaceKnownNames(inner.Description, mappings),
-                InputSchema = inner.InputSchema,
+                InputSchema = JsonSerializer.Deserialize<JsonElement>(ReplaceKnownNames(inner.InputSchema.GetRawText(), mappings)),
                 OutputSchema = inner.OutputSchema,
                 Annotations = inner.Annotations,
                 Icons = inner.Icons,

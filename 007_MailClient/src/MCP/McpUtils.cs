@@ -89,8 +89,9 @@ internal static partial class McpUtils
 	public static bool IsExpectedToolException(Exception exception)
 	{
 		// Any other exception type is treated as unexpected and is not converted into a
-		// client-visible error.
-		return exception is McpException || exception is MailExceptions.OperationException || exception is JsonException;
+		// client-visible error. An argument a call lacks (the tool's "arguments" are short of a
+		// required parameter) is the client's to mend, as a malformed one (JsonException) is.
+		return exception is McpException || exception is MailExceptions.OperationException || exception is JsonException || exception is ArgumentException { ParamName: "arguments" };
 	}
 
 	/// <summary>
