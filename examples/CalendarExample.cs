@@ -16,11 +16,7 @@ namespace Examples
     {
         public static void Run(string[] args)
         {
-            ApiClientBuilder.RegisterDefaultSerializer<JsonSerializationWriterFactory>();
-            ApiClientBuilder.RegisterDefaultDeserializer<JsonParseNodeFactory>();
-            CalendarList list;
-            using (FileStream file = File.OpenRead(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "calendar-list.json")))
-                list = KiotaJsonSerializer.DeserializeAsync(file, CalendarList.CreateFromDiscriminatorValue).GetAwaiter().GetResult();
+            CalendarList list = ReadModel(args, "calendar-list.json", CalendarList.CreateFromDiscriminatorValue);
             foreach (CalendarListEntry entry in list.Items)
                 Console.WriteLine(entry.Id + ": " + entry.Summary + ", " + entry.AccessRole + (entry.Primary == true ? ", primary" : "") + ", " + (entry.DefaultReminders?.Count ?? 0) + " default reminder(s)");
             Console.WriteLine("next sync token: " + list.NextSyncToken);
@@ -28,6 +24,27 @@ namespace Examples
             CalendarListEntry first = list.Items[0];
             first.SummaryOverride = "My " + first.Summary;
             Console.WriteLine("written back: " + KiotaJsonSerializer.SerializeAsString(first));
+        }
+
+        /// <summary>
+        /// Reads a model from the file named by the first argument, or from the sample file of
+        /// that name in data/.
+        /// </summary>
+        internal static T ReadModel<T>(string[] args, string sample, ParsableFactory<T> factory) where T : IParsable
+        {
+            RegisterJson();
+            using (FileStream file = File.OpenRead(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", sample)))
+                return KiotaJsonSerializer.DeserializeAsync(file, factory).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Kiota's JSON reading and writing, which a part without a client class of its own
+        /// does not register.
+        /// </summary>
+        internal static void RegisterJson()
+        {
+            ApiClientBuilder.RegisterDefaultSerializer<JsonSerializationWriterFactory>();
+            ApiClientBuilder.RegisterDefaultDeserializer<JsonParseNodeFactory>();
         }
     }
 }

@@ -8,11 +8,9 @@ using System.Text;
 using System.Threading.Tasks;
 using Google.Apis.Kiota.Drive.Files.Item.ApprovalsStart;
 using Google.Apis.Kiota.Drive.Models;
-using Microsoft.Kiota.Abstractions;
 using Microsoft.Kiota.Abstractions.Authentication;
 using Microsoft.Kiota.Abstractions.Serialization;
 using Microsoft.Kiota.Http.HttpClientLibrary;
-using Microsoft.Kiota.Serialization.Json;
 
 namespace Examples
 {
@@ -27,8 +25,7 @@ namespace Examples
         {
             string fileId = args.Length > 0 ? args[0] : "report-2025";
             List<string> reviewers = args.Length > 1 ? args.Skip(1).ToList() : new List<string> { "bob@example.org" };
-            ApiClientBuilder.RegisterDefaultSerializer<JsonSerializationWriterFactory>();
-            ApiClientBuilder.RegisterDefaultDeserializer<JsonParseNodeFactory>();
+            CalendarExample.RegisterJson();
 
             HttpListener listener = KiotaExample.StartLoopbackListener(out string url);
             Task<string> served = Task.Run(() =>

@@ -1,9 +1,6 @@
 using System;
-using System.IO;
 using MailClient.Sync.Client.Generated.Models;
-using Microsoft.Kiota.Abstractions;
 using Microsoft.Kiota.Abstractions.Serialization;
-using Microsoft.Kiota.Serialization.Json;
 
 namespace Examples
 {
@@ -16,11 +13,7 @@ namespace Examples
     {
         public static void Run(string[] args)
         {
-            ApiClientBuilder.RegisterDefaultSerializer<JsonSerializationWriterFactory>();
-            ApiClientBuilder.RegisterDefaultDeserializer<JsonParseNodeFactory>();
-            ScopeSyncResult result;
-            using (FileStream file = File.OpenRead(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "scope-sync-result.json")))
-                result = KiotaJsonSerializer.DeserializeAsync(file, ScopeSyncResult.CreateFromDiscriminatorValue).GetAwaiter().GetResult();
+            ScopeSyncResult result = CalendarExample.ReadModel(args, "scope-sync-result.json", ScopeSyncResult.CreateFromDiscriminatorValue);
             Console.WriteLine("version " + result.GlobalVersion + (result.More == true ? ", more to come" : ""));
             foreach (EntityChangeConfirmation accepted in result.Accepted)
                 Console.WriteLine("accepted: " + accepted.AdditionalData["id"]);
