@@ -7,9 +7,11 @@ using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
+using AppKit;
 using InternetProtocol;
 using MailClient.Accounts;
 using MailClient.Accounts.AutoDiscover;
+using MailClient.Interop.MailClientApplication;
 using MailClient.Mail;
 using MailClient.Storage;
 using MailClient.Storage.Application;
@@ -253,6 +255,41 @@ namespace MailClient.Tests.Shell
 			using (Stream stream = protocol.Start("msg://" + id + "/viewable"))
 			using (StreamReader reader = new StreamReader(stream))
 				return reader.ReadToEnd();
+		}
+
+		/// <summary>
+		/// Opens the message file as the start and File > Open message file do, and returns the
+		/// text of the message box that comes up, which it closes.
+		/// </summary>
+		public string OpenMessageFile(string file)
+		{
+			form.BeginInvoke(new MethodInvoker(() => form.OpenMessage(file)));
+			return WaitFor(() => onUi(() =>
+			{
+				foreach (Form open in Application.OpenForms)
+				{
+					if (open.GetType().Name != "MessageBoxForm")
+						continue;
+					// Mono's message box keeps its text in a field of its own.
+					string text = (string)open.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(open);
+					open.DialogResult = DialogResult.OK;
+					return text;
+				}
+				return null;
+			}));
+		}
+
+		/// <summary>
+		/// Asks the program for a new message as another process does on macOS (a notification to
+		/// the program's bundle for its profile) and as the system hands it a link (a web
+		/// browsing activity).
+		/// </summary>
+		public void NewMessageThroughMacOS(string notified, string linked)
+		{
+			using (IMailClientApplication client = MailClientApplicationClient.ConnectToPreviousInstance(MailClient.Program.DbLocation))
+				client.NewMessage(notified);
+			NSApplication application = NSApplication.SharedApplication;
+			application.ContinueUserActivity(application, new global::Foundation.NSUserActivity((string)global::Foundation.NSUserActivityType.BrowsingWeb) { WebPageUrl = new global::Foundation.NSUrl(linked) }, null);
 		}
 
 		/// <summary>
