@@ -119,6 +119,16 @@ namespace MailClient.CalDav
 			}
 		}
 
+		/// <summary>
+		/// Uploads the local changes of each calendar and reads it from the server (Send and
+		/// receive); nothing happens while the account is offline.
+		/// </summary>
+		public void Synchronize()
+		{
+			foreach (Folder folder in this.rootFolder.Subfolders)
+				this.synchronizer.Synchronize(folder, null);
+		}
+
 		public string ReadableAccountType
 		{
 			get { return "CalDAV"; }

@@ -505,6 +505,12 @@ namespace MailClient.CalDav
 			{
 				info.Actions |= SynchronizeActions.UploadItems;
 			}
+			// A change made on the queue itself (the upload of a new item stores the UID its
+			// calendar got) goes with that upload; run inline, it uploaded the item a second time.
+			lock (this.instanceLock)
+			{
+				if (this.queue != null && SynchronizationQueue.Current == this.queue) return;
+			}
 			this.Enqueue(new UploadCommand(this, info));
 		}
 

@@ -74,8 +74,9 @@ namespace MailClient.CalDav
 
                         case UploadItemState.AskUser:
                         {
-                            // The Create option is offered only while includeCreate is false.
-                            AskUserResult result = this.AskUser(!includeCreate, selectPath, item, putResponse);
+                            // The Create option is offered only while includeCreate is false,
+                            // and only when the server says the calendar is gone.
+                            AskUserResult result = this.AskUser(!includeCreate && this.FolderIsGone(), selectPath, item, putResponse);
                             if (result == AskUserResult.SkipItem)
                             {
                                 uploadItem = UploadItemState.Done;
@@ -139,6 +140,16 @@ namespace MailClient.CalDav
                 dialog.DefaultButton = (int)AskUserResult.SkipItem;
             }
             return (UploadCommand.AskUserResult) dialog.Show();
+        }
+
+        /// <summary>
+        /// Whether the server answers that the folder's calendar collection does not exist.
+        /// </summary>
+        private bool FolderIsGone()
+        {
+            PropfindCommand command = new PropfindCommand(Synchronizer.GetFullPath(this.synchronizer.Account, this.folderInfo.Folder), 0,
+                new KeyValuePair<string, string>[] { new KeyValuePair<string, string>("DAV:", "resourcetype") });
+            return this.synchronizer.Account.Connector.RunCommand(this.synchronizer, command).StatusCode == System.Net.HttpStatusCode.NotFound;
         }
 
         private MailClient.CalDav.ProtocolCommands.PutResponse DoUpload(string selectPath, IScheduleRepositoryItem item)

@@ -362,8 +362,8 @@ namespace MailClient.UI.Forms
 		}
 
 		/// <summary>
-		/// Sends what waits in the Outboxes and receives new mail, for each account that takes
-		/// part in operations on all accounts.
+		/// Sends what waits in the Outboxes and receives new mail, and synchronizes the calendars
+		/// of the CalDAV accounts, for each account that takes part in operations on all accounts.
 		/// </summary>
 		public void SendAndReceive()
 		{
@@ -376,6 +376,15 @@ namespace MailClient.UI.Forms
 					account.SendAsync();
 				if (account.CanReceive)
 					account.ReceiveAsync();
+			}
+			foreach (IAccount account in Program.AccountManager.LocalAccounts)
+			{
+				CalDav.CalDavAccount calDavAccount = account as CalDav.CalDavAccount;
+				if (calDavAccount == null || !calDavAccount.Enabled)
+					continue;
+				MailAccount binding = calDavAccount.BindingAccount as MailAccount;
+				if (binding == null || binding.MailConfiguration.IncludeInGlobalOperations)
+					calDavAccount.Synchronize();
 			}
 		}
 
