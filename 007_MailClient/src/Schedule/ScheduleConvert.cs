@@ -625,6 +625,15 @@ namespace MailClient.Schedule
 		}
 
 		/// <summary>
+		/// UTC, or a zone named UTC (the local zone of a system set to UTC): its times are written
+		/// in UTC form, with no TZID (RFC 5545 3.3.5).
+		/// </summary>
+		private static bool IsUtc(TimeZoneInfo timeZone)
+		{
+			return timeZone == TimeZoneInfo.Utc || timeZone.TimeZoneName == "UTC";
+		}
+
+		/// <summary>
 		/// Writes the app object into the component, creating the component (and the calendar) when
 		/// either is null. Returns true when start, end, time zones, location or recurrence
 		/// changed, or when a component was created. Other property changes do not set the flag.
@@ -655,7 +664,7 @@ namespace MailClient.Schedule
 
 					DateTime recurrenceId;
 
-					if (updatingObject.RecurrenceIdTimeZone == TimeZoneInfo.Utc) {
+					if (IsUtc(updatingObject.RecurrenceIdTimeZone)) {
 						recurrenceId = DateTime.SpecifyKind(updatingObject.RecurrenceId, DateTimeKind.Utc);
 						component.RecurrenceIdTzId = null;
 					}
@@ -821,13 +830,13 @@ namespace MailClient.Schedule
 				string tzid = "";
 				// EXDATE gets a TZID only for a named zone. UTC and floating exceptions are told
 				// apart by DateTimeKind instead.
-				if (updatingObject.StartTimeZone != TimeZoneInfo.Utc && updatingObject.StartTimeZone != TimeZoneInfo.Floating) {
+				if (!IsUtc(updatingObject.StartTimeZone) && updatingObject.StartTimeZone != TimeZoneInfo.Floating) {
 					tzid = updatingObject.StartTimeZone.TimeZoneName;
 				}
 
 				foreach (DateTime dt in updatingObject.Recurrence.ExceptionRecurrenceIds) {
 					exdates.Add(new KeyValuePair<DateTime, string>(
-						updatingObject.StartTimeZone == TimeZoneInfo.Utc ? DateTime.SpecifyKind(dt, DateTimeKind.Utc) : DateTime.SpecifyKind(dt, DateTimeKind.Unspecified),
+						IsUtc(updatingObject.StartTimeZone) ? DateTime.SpecifyKind(dt, DateTimeKind.Utc) : DateTime.SpecifyKind(dt, DateTimeKind.Unspecified),
 						tzid));
 				}
 
@@ -872,7 +881,7 @@ namespace MailClient.Schedule
 			}
 
 			// Set the start time zone info.
-			if (updatingObject.StartTimeZone == TimeZoneInfo.Utc) {
+			if (IsUtc(updatingObject.StartTimeZone)) {
 				dt_start = DateTime.SpecifyKind(dt_start, DateTimeKind.Utc);
 			}
 			else if (updatingObject.StartTimeZone == TimeZoneInfo.Floating) {
@@ -888,7 +897,7 @@ namespace MailClient.Schedule
 			component.Properties.Remove("DURATION");
 
 			// Set the end time zone info.
-			if (updatingObject.EndTimeZone == TimeZoneInfo.Utc) {
+			if (IsUtc(updatingObject.EndTimeZone)) {
 				dt_end = DateTime.SpecifyKind(dt_end, DateTimeKind.Utc);
 				tz_end = null;
 			}
@@ -958,7 +967,7 @@ namespace MailClient.Schedule
 			}
 
 			// Set the start time zone info.
-			if (updatingObject.StartTimeZone == TimeZoneInfo.Utc) {
+			if (IsUtc(updatingObject.StartTimeZone)) {
 				dt_start = DateTime.SpecifyKind(dt_start, DateTimeKind.Utc);
 			}
 			else if (updatingObject.StartTimeZone == TimeZoneInfo.Floating) {
@@ -971,7 +980,7 @@ namespace MailClient.Schedule
 			}
 
 			// Set the end time zone info.
-			if (updatingObject.EndTimeZone == TimeZoneInfo.Utc) {
+			if (IsUtc(updatingObject.EndTimeZone)) {
 				dt_due = DateTime.SpecifyKind(dt_due, DateTimeKind.Utc);
 				tz_end = null;
 			}
