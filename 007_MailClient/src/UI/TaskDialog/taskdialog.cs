@@ -197,13 +197,12 @@ namespace MailClient.UI.TaskDialog
                     verificationBox.Size = verificationBox.GetPreferredSize(new Size(int.MaxValue, int.MaxValue));
                     x = verificationBox.Right + 10;
                     bool breakDone = false;
-                    Button testButton = new Button();
                     // This is a trial pass that sums each button's measured text plus 35 for
                     // padding and gaps. If the row beside the checkbox would pass maxWidth, the
                     // buttons start on a new line below the checkbox instead.
                     foreach (KeyValuePair<string, DialogResult> pair1 in resultButtons)
                     {
-                        x += 35 + TextRenderer.MeasureText(pair1.Key, testButton.Font,
+                        x += 35 + TextRenderer.MeasureText(pair1.Key, SystemFonts.MessageBoxFont,
                                                              new Size(int.MaxValue, int.MaxValue),
                                                              TextFormatFlags.NoPrefix).Width;
 
@@ -228,7 +227,8 @@ namespace MailClient.UI.TaskDialog
                 {
                     Button button = new Button();
                     button.Location = new Point(x, maxY);
-                    button.ClientSize = new Size(25 + TextRenderer.MeasureText(pair.Key, button.Font,
+                    // Measured in the dialog's font, which the button takes from the form.
+                    button.ClientSize = new Size(25 + TextRenderer.MeasureText(pair.Key, SystemFonts.MessageBoxFont,
                       new Size(int.MaxValue, int.MaxValue), TextFormatFlags.NoPrefix).Width, button.ClientSize.Height);
                     // maxX tracks the right edge of the widest row. It is read before x wraps, so
                     // a button that overflows still counts toward the width.
