@@ -250,6 +250,8 @@ namespace MailClient.Accounts
 					GetSpecialFolder(SpecialFolderType.Trash).MailItems.Add(item);
 			}
 			GetSpecialFolder(SpecialFolderType.Inbox).MailItems.AddRange(kept);
+			foreach (MailItem item in kept)
+				ProcessReplies(item);
 		}
 
 		/// <summary>

@@ -695,7 +695,7 @@ namespace MailClient.UI.Controls
                 {
                     this.iTipMessages = new System.Collections.Generic.Dictionary<string, MailClient.Schedule.Itip.ItipMessage>();
 
-                    foreach (IMimePart imipPart in this.FindImipParts(mailItem.MimeStructure))
+                    foreach (IMimePart imipPart in FindImipParts(mailItem.MimeStructure))
                     {
                         // process IMIP
                         System.Collections.Generic.IEnumerable<MailClient.Schedule.Itip.ItipMessage> itipMessages = MailClient.Schedule.Imip.ImipProcessor.ProcessMessage(imipPart, mailItem, this.iMipMessageAccount);
@@ -740,7 +740,7 @@ namespace MailClient.UI.Controls
             }
         }
 
-        private System.Collections.Generic.IEnumerable<IMimePart> FindImipParts(IMimePart rootPart)
+        internal static System.Collections.Generic.IEnumerable<IMimePart> FindImipParts(IMimePart rootPart)
         {
             // This walks multipart trees depth-first. It yields only text/calendar parts that
             // carry a method parameter.
@@ -748,7 +748,7 @@ namespace MailClient.UI.Controls
             {
                 foreach (IMimePart part in rootPart.Subparts)
                 {
-                    foreach (IMimePart imipPart in this.FindImipParts(part))
+                    foreach (IMimePart imipPart in FindImipParts(part))
                         yield return imipPart;
                 }
             }

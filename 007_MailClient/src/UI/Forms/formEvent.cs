@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
+using MailClient.Accounts;
+using MailClient.Mail;
 using MailClient.Schedule;
+using MailClient.Schedule.Attendee;
 using MailClient.Schedule.Event;
 using MailClient.Schedule.Recurrence;
 using MailClient.Storage.Application;
@@ -12,8 +17,10 @@ namespace MailClient.UI.Forms
 {
 	/// <summary>
 	/// The window of an event: subject, location, start and end (or whole days), a reminder, a
-	/// simple repetition (every day, week, month or year, until a date) and a description. Save
-	/// stores a new event in its folder, or writes the changes of an existing one in one update.
+	/// simple repetition (every day, week, month or year, until a date) and a description; on its
+	/// attendees page the people invited, and the user's response when invited. Save stores a new
+	/// event in its folder, or writes the changes of an existing one in one update; the
+	/// invitations, updates and replies that calls for are sent as the event's scheduling has it.
 	/// Times are shown and entered in the local time zone.
 	/// </summary>
 	public class formEvent : Form
@@ -32,6 +39,10 @@ namespace MailClient.UI.Forms
 
 		private readonly Folder folder;
 		private readonly EventItem item;
+		/// <summary>
+		/// The user's own attendee when the event is an invitation to the user, else null.
+		/// </summary>
+		private readonly IAttendee myAttendee;
 
 		private Label labelSubject;
 		private TextBox textSubject;
@@ -53,6 +64,12 @@ namespace MailClient.UI.Forms
 		private TextBox textDescription;
 		private Button buttonSave;
 		private Button buttonCancel;
+		private TabControl tabs;
+		private TabPage pageEvent;
+		private TabPage pageAttendees;
+		private Controls.controlFreebusy.controlFreebusy freebusy;
+		private Label labelResponse;
+		private Controls.ComboBoxParticipationStatus comboResponse;
 
 		/// <summary>
 		/// A new event in the folder, starting at start (an hour long, or the day when allDay).
@@ -71,6 +88,7 @@ namespace MailClient.UI.Forms
 			selectReminder(15);
 			comboRepeat.SelectedIndex = 0;
 			dateUntil.Value = start.Date.AddMonths(1);
+			labelResponse.Visible = comboResponse.Visible = false;
 			refreshEnabled();
 		}
 
@@ -106,6 +124,16 @@ namespace MailClient.UI.Forms
 
 			checkReminder.Checked = item.ReminderAdvance.Ticks >= 0;
 			selectReminder(checkReminder.Checked ? (int)item.ReminderAdvance.TotalMinutes : 15);
+
+			freebusy.SetAttendees(item.Attendees);
+			MailAccount account;
+			if (item.GetScheduleUserRole(out account, out myAttendee) == ScheduleUserRole.Attendee)
+				comboResponse.Status = myAttendee.PartStatus.PartStatus;
+			else
+			{
+				myAttendee = null;
+				labelResponse.Visible = comboResponse.Visible = false;
+			}
 			refreshEnabled();
 		}
 
@@ -221,6 +249,11 @@ namespace MailClient.UI.Forms
 				MessageBox.Show(this, "The event must end after it starts.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
 			}
+			if (freebusy.Attendees.Count > 0 && String.IsNullOrEmpty(item == null ? null : item.OrganizerAddress) && organizerAddress() == null)
+			{
+				MessageBox.Show(this, "No account with an address can send the invitations.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				return;
+			}
 
 			try
 			{
@@ -228,7 +261,16 @@ namespace MailClient.UI.Forms
 				{
 					EventItem newItem = createEvent(start, end);
 					apply(newItem, start, end);
+					// Reading an event's calendar the first time gives it its UID. An event with
+					// attendees gets it before it is stored: later, the upload to a CalDAV calendar
+					// and the invitation could each make one.
+					bool invites = newItem.Attendees.Count > 0;
+					if (invites)
+						GC.KeepAlive(newItem.Calendar);
 					folder.EventItems.Add(newItem);
+					// The organizer of an event with attendees invites them.
+					if (invites)
+						newItem.PerformInitialScheduling();
 				}
 				else
 				{
@@ -236,6 +278,7 @@ namespace MailClient.UI.Forms
 					try
 					{
 						apply(item, start, end);
+						applyAttendees(item);
 					}
 					finally
 					{
@@ -256,13 +299,77 @@ namespace MailClient.UI.Forms
 		private EventItem createEvent(DateTime start, DateTime end)
 		{
 			TimeZoneInfo zone = TimeZoneInfo.Local;
+			List<IAttendee> attendees = new List<IAttendee>();
+			foreach (MailAddress address in freebusy.Attendees)
+				attendees.Add(newAttendee(address));
+			MailAddress organizer = attendees.Count > 0 ? organizerAddress() : null;
 			EventComposer composer = new EventComposer(null, null, DateTime.UtcNow,
 				start, zone.ConvertTimeToUtc(start), zone, end, zone.ConvertTimeToUtc(end), zone,
 				textSubject.Text, textDescription.Text, textLocation.Text, null, null,
-				null, String.Empty, String.Empty, new ScheduleClass(StandardScheduleClass.Public),
+				attendees, organizer == null ? String.Empty : organizer.Name, organizer == null ? String.Empty : organizer.Address,
+				new ScheduleClass(StandardScheduleClass.Public),
 				ScheduleTransparency.Opaque, reminderAdvance(), default(DateTime), DateTime.MinValue, DateTime.MinValue,
 				zone, null);
 			return new EventItem(composer);
+		}
+
+		/// <summary>
+		/// The address of the account that sends the invitations: the mail account of the
+		/// event's folder, else the first that can send (as a new message's account is chosen);
+		/// null when no account with an address can send.
+		/// </summary>
+		private MailAddress organizerAddress()
+		{
+			Folder target = item == null ? folder : item.Folder;
+			List<MailAccount> accounts = new List<MailAccount>();
+			if (target.Account != null)
+				accounts.Add(Utils.Accounts.GetBindingMailAccount(target.Account));
+			foreach (IAccount candidate in Program.AccountManager.LocalAccounts)
+				accounts.Add(candidate as MailAccount);
+			foreach (MailAccount account in accounts)
+			{
+				if (account != null && account.CanSend && !String.IsNullOrEmpty(account.MailConfiguration.Address))
+					return account.MailConfiguration.EmailAddress;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// A new attendee of the address, asked to respond.
+		/// </summary>
+		private static IAttendee newAttendee(MailAddress address)
+		{
+			return new AttendeeComposer(null, address.Name, address.Address, new AttendeeType(StandardAttendeeType.Individual),
+				new AttendeeRole(StandardAttendeeRole.RequiredParticipant), new AttendeePartStatus(StandardAttendeePartStatus.NeedsAction),
+				true, null, null, null, 0, DateTime.MinValue);
+		}
+
+		/// <summary>
+		/// Writes the attendees page to an existing event: an address new in the list becomes an
+		/// attendee, an attendee gone from it is removed; an event that gets its first attendees
+		/// gets an organizer. The user's changed response is the user's attendee's status.
+		/// </summary>
+		private void applyAttendees(EventItem target)
+		{
+			MailAddressCollection addresses = freebusy.Attendees;
+			MailAddress organizer;
+			if (addresses.Count > 0 && String.IsNullOrEmpty(target.OrganizerAddress) && (organizer = organizerAddress()) != null)
+			{
+				target.OrganizerDisplayName = organizer.Name;
+				target.OrganizerAddress = organizer.Address;
+			}
+			foreach (IAttendee attendee in target.Attendees.ToList())
+			{
+				if (!addresses.Any(address => String.Equals(address.Address, attendee.AttendeeAddress, StringComparison.OrdinalIgnoreCase)))
+					target.Attendees.Remove(attendee);
+			}
+			foreach (MailAddress address in addresses)
+			{
+				if (!target.Attendees.Any(attendee => String.Equals(address.Address, attendee.AttendeeAddress, StringComparison.OrdinalIgnoreCase)))
+					target.Attendees.Add(newAttendee(address));
+			}
+			if (myAttendee != null && myAttendee.PartStatus.PartStatus != comboResponse.Status)
+				myAttendee.PartStatus = new AttendeePartStatus(comboResponse.Status);
 		}
 
 		private TimeSpan reminderAdvance()
@@ -354,6 +461,12 @@ namespace MailClient.UI.Forms
 			this.textDescription = new TextBox();
 			this.buttonSave = new Button();
 			this.buttonCancel = new Button();
+			this.tabs = new TabControl();
+			this.pageEvent = new TabPage();
+			this.pageAttendees = new TabPage();
+			this.freebusy = new Controls.controlFreebusy.controlFreebusy();
+			this.labelResponse = new Label();
+			this.comboResponse = new Controls.ComboBoxParticipationStatus();
 			this.SuspendLayout();
 
 			this.labelSubject.AutoSize = true;
@@ -458,8 +571,38 @@ namespace MailClient.UI.Forms
 			this.textDescription.Size = new Size(496, 170);
 			this.textDescription.Name = "textDescription";
 
+			// The fields above lie on the event page, the attendees below on the attendees page.
+			this.freebusy.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right | AnchorStyles.Bottom;
+			this.freebusy.Location = new Point(12, 12);
+			this.freebusy.Size = new Size(496, 308);
+			this.freebusy.Name = "freebusy";
+
+			this.labelResponse.Anchor = AnchorStyles.Left | AnchorStyles.Bottom;
+			this.labelResponse.AutoSize = true;
+			this.labelResponse.Location = new Point(12, 333);
+			this.labelResponse.Name = "labelResponse";
+			this.labelResponse.Text = "Your &response:";
+
+			this.comboResponse.Anchor = AnchorStyles.Left | AnchorStyles.Bottom;
+			this.comboResponse.Location = new Point(120, 330);
+			this.comboResponse.Size = new Size(186, 21);
+			this.comboResponse.Name = "comboResponse";
+
+			this.tabs.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right | AnchorStyles.Bottom;
+			this.tabs.Location = new Point(6, 6);
+			this.tabs.Size = new Size(520, 388);
+			this.tabs.Name = "tabs";
+			// The pages are laid out at this size and join the tabs once filled, which then fit
+			// them (and what is anchored on them) to their room.
+			this.pageEvent.Name = "pageEvent";
+			this.pageEvent.Text = "Event";
+			this.pageEvent.Size = new Size(520, 362);
+			this.pageAttendees.Name = "pageAttendees";
+			this.pageAttendees.Text = "Attendees";
+			this.pageAttendees.Size = new Size(520, 362);
+
 			this.buttonSave.Anchor = AnchorStyles.Right | AnchorStyles.Bottom;
-			this.buttonSave.Location = new Point(352, 364);
+			this.buttonSave.Location = new Point(364, 400);
 			this.buttonSave.Size = new Size(75, 23);
 			this.buttonSave.Name = "buttonSave";
 			this.buttonSave.Text = "&Save";
@@ -467,35 +610,41 @@ namespace MailClient.UI.Forms
 
 			this.buttonCancel.Anchor = AnchorStyles.Right | AnchorStyles.Bottom;
 			this.buttonCancel.DialogResult = DialogResult.Cancel;
-			this.buttonCancel.Location = new Point(433, 364);
+			this.buttonCancel.Location = new Point(445, 400);
 			this.buttonCancel.Size = new Size(75, 23);
 			this.buttonCancel.Name = "buttonCancel";
 			this.buttonCancel.Text = "Cancel";
 			this.buttonCancel.Click += delegate { Close(); };
 
 			this.CancelButton = this.buttonCancel;
-			this.ClientSize = new Size(520, 399);
-			this.Controls.Add(this.labelSubject);
-			this.Controls.Add(this.textSubject);
-			this.Controls.Add(this.labelLocation);
-			this.Controls.Add(this.textLocation);
-			this.Controls.Add(this.labelStart);
-			this.Controls.Add(this.dateStart);
-			this.Controls.Add(this.timeStart);
-			this.Controls.Add(this.checkAllDay);
-			this.Controls.Add(this.labelEnd);
-			this.Controls.Add(this.dateEnd);
-			this.Controls.Add(this.timeEnd);
-			this.Controls.Add(this.checkReminder);
-			this.Controls.Add(this.comboReminder);
-			this.Controls.Add(this.labelRepeat);
-			this.Controls.Add(this.comboRepeat);
-			this.Controls.Add(this.checkUntil);
-			this.Controls.Add(this.dateUntil);
-			this.Controls.Add(this.textDescription);
+			this.ClientSize = new Size(532, 435);
+			this.pageEvent.Controls.Add(this.labelSubject);
+			this.pageEvent.Controls.Add(this.textSubject);
+			this.pageEvent.Controls.Add(this.labelLocation);
+			this.pageEvent.Controls.Add(this.textLocation);
+			this.pageEvent.Controls.Add(this.labelStart);
+			this.pageEvent.Controls.Add(this.dateStart);
+			this.pageEvent.Controls.Add(this.timeStart);
+			this.pageEvent.Controls.Add(this.checkAllDay);
+			this.pageEvent.Controls.Add(this.labelEnd);
+			this.pageEvent.Controls.Add(this.dateEnd);
+			this.pageEvent.Controls.Add(this.timeEnd);
+			this.pageEvent.Controls.Add(this.checkReminder);
+			this.pageEvent.Controls.Add(this.comboReminder);
+			this.pageEvent.Controls.Add(this.labelRepeat);
+			this.pageEvent.Controls.Add(this.comboRepeat);
+			this.pageEvent.Controls.Add(this.checkUntil);
+			this.pageEvent.Controls.Add(this.dateUntil);
+			this.pageEvent.Controls.Add(this.textDescription);
+			this.pageAttendees.Controls.Add(this.freebusy);
+			this.pageAttendees.Controls.Add(this.labelResponse);
+			this.pageAttendees.Controls.Add(this.comboResponse);
+			this.tabs.TabPages.Add(this.pageEvent);
+			this.tabs.TabPages.Add(this.pageAttendees);
+			this.Controls.Add(this.tabs);
 			this.Controls.Add(this.buttonSave);
 			this.Controls.Add(this.buttonCancel);
-			this.MinimumSize = new Size(460, 360);
+			this.MinimumSize = new Size(472, 396);
 			this.StartPosition = FormStartPosition.CenterScreen;
 			this.Name = "formEvent";
 			this.ResumeLayout(false);

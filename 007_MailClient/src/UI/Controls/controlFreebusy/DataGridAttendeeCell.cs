@@ -12,10 +12,12 @@ namespace MailClient.UI.Controls.controlFreebusy
     {
         public override void InitializeEditingControl(int rowIndex, Object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
         {
-            base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
             // The editing control is the type named by EditType, so the cast relies on EditType
-            // and this line naming the same class.
+            // and this line naming the same class. It is set up here and not by the text box cell,
+            // which under Mono puts a plain text box of its own in its place.
             controlDataGridContactTextBox ctl = DataGridView.EditingControl as controlDataGridContactTextBox;
+            ctl.EditingControlDataGridView = DataGridView;
+            ctl.ApplyCellStyleToEditingControl(dataGridViewCellStyle);
             // The cell value must be a string or null, matching ValueType.
             ctl.Text = (String)this.Value;  
         }
