@@ -364,14 +364,16 @@ namespace MailClient.CalDav
 		}
 
 		/// <summary>
-		/// Creates the calendar of a folder on the server (MKCALENDAR) and keeps its path.
+		/// Creates the calendar of a folder on the server (MKCALENDAR) and keeps its path; a
+		/// folder the server has a path for is made only when marked CreateFolder (its calendar
+		/// is gone there).
 		/// </summary>
 		internal void CreateFolder(Folder folder)
 		{
 			FolderInfo info = this.GetFolderInfo(folder);
 			lock (info.folderLock)
 			{
-				if (folder.dataObject.UniqueId != null) return;
+				if (folder.dataObject.UniqueId != null && (info.Actions & SynchronizeActions.CreateFolder) == 0) return;
 
 				MkCalendarCommand command = new MkCalendarCommand(GetFullPath(this.account, folder), folder.Name,
 					new string[] { (folder.Type & FolderType.Event) != 0 ? "VEVENT" : "VTODO" });

@@ -96,6 +96,11 @@ namespace MailClient.CalDav
                         }
                         case UploadItemState.CreateFolder:
                             includeCreate = true;
+                            // The calendar gone from the server is made again at its path.
+                            lock (this.folderInfo.folderLock)
+                            {
+                                this.folderInfo.Actions |= SynchronizeActions.CreateFolder;
+                            }
                             this.synchronizer.CreateFolder(this.folderInfo.Folder);
                             uploadItem = UploadItemState.UploadItem;
                             break;
