@@ -4,6 +4,7 @@ using MailClient.Filters;
 using MailClient.Storage;
 using MailClient.Storage.Application;
 using MailClient.Storage.Application.Mail;
+using MailClient.UI.Notifications;
 
 namespace MailClient.Accounts
 {
@@ -235,7 +236,8 @@ namespace MailClient.Accounts
 
 		/// <summary>
 		/// Mail handed on by a receive account that keeps no folders of its own (POP3) goes
-		/// through the receive filters and is stored in the Inbox unless they moved or deleted it.
+		/// through the receive filters and is stored in the Inbox unless they moved or deleted it;
+		/// the mail kept there is announced.
 		/// </summary>
 		private void ReceivedItems(object sender, ItemEventArgs<MailItem> e)
 		{
@@ -250,6 +252,8 @@ namespace MailClient.Accounts
 					GetSpecialFolder(SpecialFolderType.Trash).MailItems.Add(item);
 			}
 			GetSpecialFolder(SpecialFolderType.Inbox).MailItems.AddRange(kept);
+			if (kept.Count > 0)
+				Notifier.Instance.AddGroupedNotification(kept, kept[0].Account, null);
 		}
 
 		/// <summary>

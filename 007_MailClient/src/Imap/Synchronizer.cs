@@ -1409,6 +1409,7 @@ namespace MailClient.Imap
 
 				if (matched.Count > 0) RepositoryFactory.MailRepository.Modify(matched, new string[] { "uniqueId", "versionId", "syncFlags", "flags" });
 				if (added.Count > 0) RepositoryFactory.MailRepository.Add(added);
+				if (added.Count > 0) MailClient.UI.Notifications.Notifier.Instance.AddGroupedNotification(added.ConvertAll(item => new MailClient.Storage.Application.Mail.MailItem(folder, item)), this.account, null);
 				status.Progress = start + batch.Count;
 			}
 		}
