@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using MailClient.Schedule;
 
@@ -5,10 +6,21 @@ namespace MailClient.UI.Notifications
 {
 	/// <summary>
 	/// Events and tasks whose reminder is due. The popup shows even when popups are off, names the
-	/// item and its start; clicking it dismisses the reminder and brings the program to the front.
+	/// item and its start, and offers Snooze, which puts the reminder off, and Dismiss; clicking
+	/// it dismisses the reminder too. Both bring the program to the front.
 	/// </summary>
 	public class ScheduleObjectReminderNotificationHandler : NotificationHandler
 	{
+		/// <summary>
+		/// The action of the Snooze button.
+		/// </summary>
+		private const string SnoozeAction = "snooze";
+
+		/// <summary>
+		/// How long Snooze puts the reminder off: the advance a new reminder gets.
+		/// </summary>
+		private static readonly TimeSpan SnoozeTime = new TimeSpan(0, 5, 0);
+
 		public override NotificationPriorty Priority
 		{
 			get { return NotificationPriorty.Highest; }
@@ -32,12 +44,17 @@ namespace MailClient.UI.Notifications
 			visual.Caption = item.Summary;
 			visual.Text = item.Start.ToString("g");
 			visual.AdditionalText = item.Location;
+			visual.Buttons.Add(new NotificationButton { Text = Resources.UI.Notifications.Snooze, Action = SnoozeAction });
+			visual.Buttons.Add(new NotificationButton { Text = Resources.UI.Notifications.Dismiss });
 			return new NotificationVisual[] { visual };
 		}
 
 		public override void PerformAction(Notification notification, string action, string data, string itemId = null, string text = null)
 		{
-			((IScheduleObject)notification.Item).DismissReminder();
+			if (action == SnoozeAction)
+				((IScheduleObject)notification.Item).SnoozeReminder(SnoozeTime);
+			else
+				((IScheduleObject)notification.Item).DismissReminder();
 			GUITrayIcon.Instance.ActivateApplication();
 			base.PerformAction(notification, action, data, itemId, text);
 		}
