@@ -4,12 +4,16 @@ using System.Windows.Forms;
 namespace MailClient.UI
 {
     /// <summary>
-    /// The program's presence outside its windows: brings the program to the front when another
-    /// start, the dock or a notification asks for it.
+    /// The program's presence outside its windows: its icon in the tray, which shows the
+    /// notifier's state, and brings the program to the front when another start, the tray icon
+    /// or a notification asks for it.
     /// </summary>
     public class GUITrayIcon
     {
         private static readonly GUITrayIcon instance = new GUITrayIcon();
+
+        private NotifyIcon notifyIcon;
+        private MailClient.UI.Notifications.TrayIconShowInfo info;
 
         public static GUITrayIcon Instance
         {
@@ -18,6 +22,48 @@ namespace MailClient.UI
 
         private GUITrayIcon()
         {
+        }
+
+        /// <summary>
+        /// Shows the icon in the tray: the icon and text of the notifier's state (info) while one
+        /// is to show, else the program's. Runs on the window's thread.
+        /// </summary>
+        public void ShowInfo(MailClient.UI.Notifications.TrayIconShowInfo info)
+        {
+            if (notifyIcon == null)
+            {
+                notifyIcon = new NotifyIcon();
+                notifyIcon.Click += notifyIcon_Click;
+            }
+            this.info = info;
+            bool shown = info != null && info.ShowIcon && info.Icon != null;
+            notifyIcon.Icon = shown ? info.Icon : BrandingUtils.ApplicationIcon;
+            notifyIcon.Text = shown ? info.Text : Application.ProductName;
+            notifyIcon.Visible = true;
+        }
+
+        /// <summary>
+        /// Takes the icon out of the tray.
+        /// </summary>
+        public void Hide()
+        {
+            if (notifyIcon != null)
+            {
+                notifyIcon.Dispose();
+                notifyIcon = null;
+            }
+        }
+
+        /// <summary>
+        /// A click on the icon goes to the state shown, and brings the program to the front.
+        /// </summary>
+        private void notifyIcon_Click(object sender, EventArgs e)
+        {
+            if (info != null)
+            {
+                info.OnIconClick(e);
+            }
+            ActivateApplication();
         }
 
         /// <summary>

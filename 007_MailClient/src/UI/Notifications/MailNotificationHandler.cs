@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Text;
 using MailClient.Mail;
 
@@ -17,6 +18,11 @@ namespace MailClient.UI.Notifications
 		private const int MaxListedMails = 5;
 
 		private readonly GUITrayIcon guiTrayIcon;
+
+		/// <summary>
+		/// The tray icon while new messages wait.
+		/// </summary>
+		private static readonly Icon trayIcon = Icon.FromHandle(Properties.Resources.email.GetHicon());
 
 		public MailNotificationHandler(GUITrayIcon guiTrayIcon)
 		{
@@ -62,6 +68,22 @@ namespace MailClient.UI.Notifications
 			}
 
 			return Visual(Resources.UI.Controls_base.NewMail + " (" + mails.Count + ")", text.ToString());
+		}
+
+		/// <summary>
+		/// The tray counts the messages whose notifications wait there; a click on it deals with
+		/// them (the tray icon brings the program to the front).
+		/// </summary>
+		public override TrayIconShowInfo SetTrayIcon(IList<Notification> notifications)
+		{
+			List<Notification> waiting = new List<Notification>(notifications);
+			int count = 0;
+			foreach (Notification notification in waiting)
+				count += new List<Notification>(NotificationUtils.GetContainedNotifications(notification)).Count;
+
+			TrayIconShowInfo info = new TrayIconShowInfo(true, false, trayIcon, Resources.UI.Controls_base.NewMail + " (" + count + ")");
+			info.IconClick += delegate { waiting.ForEach(OnNotificationHandled); };
+			return info;
 		}
 
 		public override void PerformAction(Notification notification, string action, string data, string itemId = null, string text = null)

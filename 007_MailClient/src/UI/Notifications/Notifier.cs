@@ -514,6 +514,8 @@ namespace MailClient.UI.Notifications
 				}
 			}
 
+			GUITrayIcon.Instance.ShowInfo(greatestTrayInfo);
+
 			// The overlay is hidden only if it was shown earlier.
 			if (greatestTaskbarInfo == null && taskbarOverlayIconShown)
 			{
