@@ -57,7 +57,7 @@ namespace MailClient.Tests.Shell
 	/// Runs Program.Main on a thread of its own and does on its main window what a user does;
 	/// lives in the program's domain.
 	/// </summary>
-	public class ProgramDriver : MarshalByRefObject
+	public partial class ProgramDriver : MarshalByRefObject
 	{
 		private Thread thread;
 		private formMain form;

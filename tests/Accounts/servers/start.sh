@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts the test mail servers of tests/Accounts on 127.0.0.1 unless they already run:
 # dovecot (POP3 11110, IMAP 11143) and an aiosmtpd sink (SMTP 11025). Users u1..u6 (i1..i10
-# for tests/Imap, f1..f4 for tests/Filters) share one password, made at the first start and kept in <state>/password.
+# for tests/Imap, f1..f4 for tests/Filters, n1..n2 for tests/Notifications) share one password, made at the first start and kept in <state>/password.
 # Run as root (dovecot).
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
@@ -13,7 +13,7 @@ if [ ! -s "$state/password" ]; then
 fi
 password=$(cat "$state/password")
 : > "$state/passwd"
-users="u1 u2 u3 u4 u5 u6 i1 i2 i3 i4 i5 i6 i7 i8 i9 i10 f1 f2 f3 f4"
+users="u1 u2 u3 u4 u5 u6 i1 i2 i3 i4 i5 i6 i7 i8 i9 i10 f1 f2 f3 f4 n1 n2"
 for u in $users; do echo "$u:{PLAIN}$password" >> "$state/passwd"; done
 
 # Dovecot refuses to run mail processes as root: the mail then belongs to "nobody".

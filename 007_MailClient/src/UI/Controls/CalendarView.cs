@@ -327,6 +327,18 @@ namespace MailClient.UI.Controls
         }
 
         /// <summary>
+        /// The day at location; false when location is on no day.
+        /// </summary>
+        public bool GetDayAtLocation(Point location, out DateTime day)
+        {
+            DateTime end;
+            bool allDay;
+            bool found = SlotAtLocation(location, out day, out end, out allDay);
+            day = day.Date;
+            return found;
+        }
+
+        /// <summary>
         /// The slot at location as a selection: a time range in the hour grid, or whole days.
         /// Returns false when location is on no day.
         /// </summary>

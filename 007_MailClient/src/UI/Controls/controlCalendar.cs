@@ -495,6 +495,7 @@ namespace MailClient.UI.Controls
             activeViewType = ViewType.Week;
 
             MouseWheel += new MouseEventHandler(controlCalendar_MouseWheel);
+            MouseHover += new EventHandler(controlCalendar_MouseHover);
 
             SelectedDate = DateTime.Now;
 
@@ -638,6 +639,8 @@ namespace MailClient.UI.Controls
                 activeView.MouseMove(null, e);
 
                 lastMouseMoveLocation = e.Location;
+                // The pointer coming to rest again is another hover.
+                ResetMouseEventArgs();
             }
         }
 
@@ -1032,6 +1035,40 @@ namespace MailClient.UI.Controls
             BalloonManager.Instance.HideBalloon();
 
             activeView.MouseLeave(sender, e);
+        }
+
+        FormBalloonEventDetail eventBalloon;
+        FormBalloonWeatherDetail weatherBalloon;
+
+        /// <summary>
+        /// The pointer resting on an event shows the event's balloon beside it, on a day with a
+        /// forecast the forecast's; resting elsewhere hides the balloon.
+        /// </summary>
+        private void controlCalendar_MouseHover(object sender, EventArgs e)
+        {
+            Point location = PointToClient(Cursor.Position);
+            EventItem item = activeView.GetEventAtLocation(location);
+            DateTime day;
+            AccuWeatherProvider.DayForecast forecast;
+            FormBalloonDetail balloon = null;
+
+            if (item != null)
+            {
+                eventBalloon = eventBalloon ?? new FormBalloonEventDetail();
+                if (eventBalloon.SetValue(item))
+                    balloon = eventBalloon;
+            }
+            else if (activeView.GetDayAtLocation(location, out day) && DayForecasts.TryGetValue(day, out forecast))
+            {
+                weatherBalloon = weatherBalloon ?? new FormBalloonWeatherDetail();
+                if (weatherBalloon.SetValue(forecast))
+                    balloon = weatherBalloon;
+            }
+
+            if (balloon != null)
+                BalloonManager.Instance.ShowBalloon(balloon, Cursor.Position + new Size(16, 16));
+            else
+                BalloonManager.Instance.HideBalloon();
         }
 
         /// <summary>
