@@ -38,8 +38,15 @@ namespace MailClient.Utils {
 		/// executable.
 		/// </summary>
 		public void PlaySound() {
+			this.PlaySound(Settings.Settings.Instance.GetValue("NotifySoundFilename", Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + @"\sound\new_mail.wav"));
+		}
+
+		/// <summary>
+		/// Plays the file (a notification's sound) unless the "Play sounds" option is off.
+		/// </summary>
+		public void PlaySound(string filename) {
 			if (Settings.Settings.Instance.GetBoolValue("PlaySound", true))
-				this.playSound(Settings.Settings.Instance.GetValue("NotifySoundFilename", Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + @"\sound\new_mail.wav"));
+				this.playSound(filename);
 		}
 		
 		void playSound(string filename)

@@ -8,20 +8,12 @@ namespace MailClient.UI.Notifications
 	public static class SoundPlayer
 	{
 		/// <summary>
-		/// Starts playing a wave file and returns at once. A machine without a sound device plays
-		/// nothing.
+		/// Starts playing a wave file and returns at once, through the program's SoundManager:
+		/// nothing plays while the "Play sounds" option is off.
 		/// </summary>
 		public static void Play(string path)
 		{
-			try
-			{
-				new System.Media.SoundPlayer(path).Play();
-			}
-			catch (Exception)
-			{
-				// No sound device, or a file that is not a wave file: the notification goes on
-				// without its sound.
-			}
+			Utils.SoundManager.Instance.PlaySound(path);
 		}
 	}
 }
