@@ -158,6 +158,7 @@ namespace MailClient.UI.Notifications
 			AddNotificationHandler(new IMAwayStatusNotificationHandler());
 			AddNotificationHandler(new IMDoNotDisturbStatusNotificationHandler());
 			AddNotificationHandler(new IMFreeForChatStatusNotificationHandler());
+			AddNotificationHandler(new IMInvisibleStatusNotificationHandler());
 			AddNotificationHandler(new IMNotAvailableStatusNotificationHandler());
 			AddNotificationHandler(new IMOfflineStatusNotificationHandler());
 			AddNotificationHandler(new IMOnlineStatusNotificationHandler());
