@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using MailClient.Storage.Data;
 using MailClient.Storage.Query;
@@ -18,10 +19,9 @@ namespace MailClient
 		private static Timer reminderTimer;
 
 		/// <summary>
-		/// The reminders due up to this time (UTC) are handed on. It starts just after
-		/// DateTime.MinValue, which marks a reminder not worked out yet.
+		/// The reminders handed on, each as its store, item and due time: each once.
 		/// </summary>
-		private static DateTime remindersCheckedUntil = new DateTime(1, DateTimeKind.Utc);
+		private static readonly HashSet<(IScheduleRepository, ulong, DateTime)> remindersHandedOn = new HashSet<(IScheduleRepository, ulong, DateTime)>();
 
 		static partial void InitializeNotifications()
 		{
@@ -45,21 +45,20 @@ namespace MailClient
 		}
 
 		/// <summary>
-		/// Hands each event and task whose reminder fell due since the last check (at the first
-		/// check, each one due) to the Notifier, unless its folder does not process reminders.
+		/// Hands each event and task whose reminder is due, and was not handed on for that time
+		/// before, to the Notifier, unless its folder does not process reminders.
 		/// </summary>
 		private static void CheckReminders()
 		{
-			DateTime now = DateTime.UtcNow;
-			QueryDefinition due = new QueryDefinition(new DateQuery("nextReminder", remindersCheckedUntil, now));
-			remindersCheckedUntil = now.AddTicks(1);
+			// From just after DateTime.MinValue, which marks a reminder not worked out yet.
+			QueryDefinition due = new QueryDefinition(new DateQuery("nextReminder", new DateTime(1), DateTime.UtcNow));
 
 			foreach (IScheduleRepository repository in new IScheduleRepository[] { RepositoryFactory.EventRepository, RepositoryFactory.TaskRepository })
 			{
 				foreach (IScheduleRepositoryItem item in repository.Find(due))
 				{
 					Folder folder = Folder.GetFolderObjectByOid(item.FolderId);
-					if (folder != null && folder.ProcessReminders)
+					if (folder != null && folder.ProcessReminders && remindersHandedOn.Add((repository, item.Oid, item.NextReminder)))
 						Notifier.Instance.AddNotification(repository == RepositoryFactory.EventRepository ? (object)folder.EventItems.CreateItemObject(item) : folder.TaskItems.CreateItemObject(item));
 				}
 			}

@@ -36,10 +36,13 @@ namespace MailClient.Tests.Notifications
 		[Fact]
 		public void ADueReminderShowsANotificationWhoseSnoozePutsItOff()
 		{
-			// Starting in a minute with a reminder five minutes ahead: due at once.
+			// Starting in a minute with a reminder five minutes ahead: due at once, also when saved
+			// after the reminders were checked.
 			host.Program.StoreEvent("Budget meeting", DateTime.Now.AddMinutes(1), TimeSpan.FromMinutes(5));
-
 			Assert.Contains("Snooze", host.Program.NotificationShowing("Budget meeting"));
+			host.Program.StoreEvent("Board meeting", DateTime.Now.AddMinutes(1), TimeSpan.FromMinutes(5));
+			Assert.Contains("Snooze", host.Program.NotificationShowing("Board meeting"));
+
 			host.Program.ClickNotificationButton("Budget meeting", "Snooze");
 
 			Assert.InRange(host.Program.NextReminderOf("Budget meeting"), DateTime.Now.AddMinutes(4), DateTime.Now.AddMinutes(6));
