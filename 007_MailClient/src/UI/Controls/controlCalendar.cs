@@ -495,7 +495,8 @@ namespace MailClient.UI.Controls
             activeViewType = ViewType.Week;
 
             MouseWheel += new MouseEventHandler(controlCalendar_MouseWheel);
-            MouseHover += new EventHandler(controlCalendar_MouseHover);
+            balloonTimer.Interval = SystemInformation.MouseHoverTime;
+            balloonTimer.Tick += new EventHandler(balloonTimer_Tick);
 
             SelectedDate = DateTime.Now;
 
@@ -639,8 +640,9 @@ namespace MailClient.UI.Controls
                 activeView.MouseMove(null, e);
 
                 lastMouseMoveLocation = e.Location;
-                // The pointer coming to rest again is another hover.
-                ResetMouseEventArgs();
+                // Where the pointer comes to rest, a balloon shows (balloonTimer_Tick).
+                balloonTimer.Stop();
+                balloonTimer.Start();
             }
         }
 
@@ -1032,11 +1034,17 @@ namespace MailClient.UI.Controls
 
         private void controlCalendar_MouseLeave(object sender, EventArgs e)
         {
+            balloonTimer.Stop();
             BalloonManager.Instance.HideBalloon();
 
             activeView.MouseLeave(sender, e);
         }
 
+        /// <summary>
+        /// Started again by each move of the pointer; it ticks once the pointer rests. (Mono
+        /// raises MouseHover only once after the pointer enters.)
+        /// </summary>
+        readonly System.Windows.Forms.Timer balloonTimer = new System.Windows.Forms.Timer();
         FormBalloonEventDetail eventBalloon;
         FormBalloonWeatherDetail weatherBalloon;
 
@@ -1044,8 +1052,9 @@ namespace MailClient.UI.Controls
         /// The pointer resting on an event shows the event's balloon beside it, on a day with a
         /// forecast the forecast's; resting elsewhere hides the balloon.
         /// </summary>
-        private void controlCalendar_MouseHover(object sender, EventArgs e)
+        private void balloonTimer_Tick(object sender, EventArgs e)
         {
+            balloonTimer.Stop();
             Point location = PointToClient(Cursor.Position);
             EventItem item = activeView.GetEventAtLocation(location);
             DateTime day;
