@@ -497,6 +497,7 @@ namespace MailClient.UI.Controls
             MouseWheel += new MouseEventHandler(controlCalendar_MouseWheel);
             balloonTimer.Interval = SystemInformation.MouseHoverTime;
             balloonTimer.Tick += new EventHandler(balloonTimer_Tick);
+            Disposed += delegate { balloonTimer.Dispose(); };
 
             SelectedDate = DateTime.Now;
 
@@ -1055,7 +1056,7 @@ namespace MailClient.UI.Controls
         private void balloonTimer_Tick(object sender, EventArgs e)
         {
             balloonTimer.Stop();
-            Point location = PointToClient(Cursor.Position);
+            Point location = lastMouseMoveLocation;
             EventItem item = activeView.GetEventAtLocation(location);
             DateTime day;
             AccuWeatherProvider.DayForecast forecast;
@@ -1075,7 +1076,7 @@ namespace MailClient.UI.Controls
             }
 
             if (balloon != null)
-                BalloonManager.Instance.ShowBalloon(balloon, Cursor.Position + new Size(16, 16));
+                BalloonManager.Instance.ShowBalloon(balloon, PointToScreen(location) + new Size(16, 16));
             else
                 BalloonManager.Instance.HideBalloon();
         }
