@@ -495,6 +495,9 @@ namespace MailClient.UI.Controls
             activeViewType = ViewType.Week;
 
             MouseWheel += new MouseEventHandler(controlCalendar_MouseWheel);
+            balloonTimer.Interval = SystemInformation.MouseHoverTime;
+            balloonTimer.Tick += new EventHandler(balloonTimer_Tick);
+            Disposed += delegate { balloonTimer.Dispose(); };
 
             SelectedDate = DateTime.Now;
 
@@ -638,6 +641,9 @@ namespace MailClient.UI.Controls
                 activeView.MouseMove(null, e);
 
                 lastMouseMoveLocation = e.Location;
+                // Where the pointer comes to rest, a balloon shows (balloonTimer_Tick).
+                balloonTimer.Stop();
+                balloonTimer.Start();
             }
         }
 
@@ -1029,9 +1035,50 @@ namespace MailClient.UI.Controls
 
         private void controlCalendar_MouseLeave(object sender, EventArgs e)
         {
+            balloonTimer.Stop();
             BalloonManager.Instance.HideBalloon();
 
             activeView.MouseLeave(sender, e);
+        }
+
+        /// <summary>
+        /// Started again by each move of the pointer; it ticks once the pointer rests. (Mono
+        /// raises MouseHover only once after the pointer enters.)
+        /// </summary>
+        readonly System.Windows.Forms.Timer balloonTimer = new System.Windows.Forms.Timer();
+        FormBalloonEventDetail eventBalloon;
+        FormBalloonWeatherDetail weatherBalloon;
+
+        /// <summary>
+        /// The pointer resting on an event shows the event's balloon beside it, on a day with a
+        /// forecast the forecast's; resting elsewhere hides the balloon.
+        /// </summary>
+        private void balloonTimer_Tick(object sender, EventArgs e)
+        {
+            balloonTimer.Stop();
+            Point location = lastMouseMoveLocation;
+            EventItem item = activeView.GetEventAtLocation(location);
+            DateTime day;
+            AccuWeatherProvider.DayForecast forecast;
+            FormBalloonDetail balloon = null;
+
+            if (item != null)
+            {
+                eventBalloon = eventBalloon ?? new FormBalloonEventDetail();
+                if (eventBalloon.SetValue(item))
+                    balloon = eventBalloon;
+            }
+            else if (activeView.GetDayAtLocation(location, out day) && DayForecasts.TryGetValue(day, out forecast))
+            {
+                weatherBalloon = weatherBalloon ?? new FormBalloonWeatherDetail();
+                if (weatherBalloon.SetValue(forecast))
+                    balloon = weatherBalloon;
+            }
+
+            if (balloon != null)
+                BalloonManager.Instance.ShowBalloon(balloon, PointToScreen(location) + new Size(16, 16));
+            else
+                BalloonManager.Instance.HideBalloon();
         }
 
         /// <summary>

@@ -158,6 +158,7 @@ namespace MailClient.UI.Notifications
 			AddNotificationHandler(new IMAwayStatusNotificationHandler());
 			AddNotificationHandler(new IMDoNotDisturbStatusNotificationHandler());
 			AddNotificationHandler(new IMFreeForChatStatusNotificationHandler());
+			AddNotificationHandler(new IMInvisibleStatusNotificationHandler());
 			AddNotificationHandler(new IMNotAvailableStatusNotificationHandler());
 			AddNotificationHandler(new IMOfflineStatusNotificationHandler());
 			AddNotificationHandler(new IMOnlineStatusNotificationHandler());
@@ -513,6 +514,8 @@ namespace MailClient.UI.Notifications
 					}
 				}
 			}
+
+			GUITrayIcon.Instance.ShowInfo(greatestTrayInfo);
 
 			// The overlay is hidden only if it was shown earlier.
 			if (greatestTaskbarInfo == null && taskbarOverlayIconShown)
