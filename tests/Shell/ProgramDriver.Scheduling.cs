@@ -79,11 +79,6 @@ namespace MailClient.Tests.Shell
 			}
 		}
 
-		public void SendAndReceive()
-		{
-			onUi(() => { form.SendAndReceive(); return 0; });
-		}
-
 		/// <summary>
 		/// The events of the folder on the day.
 		/// </summary>
