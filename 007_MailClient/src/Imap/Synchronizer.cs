@@ -1412,7 +1412,9 @@ namespace MailClient.Imap
 
 				if (matched.Count > 0) RepositoryFactory.MailRepository.Modify(matched, new string[] { "uniqueId", "versionId", "syncFlags", "flags" });
 				if (added.Count > 0) RepositoryFactory.MailRepository.Add(added);
-				if (added.Count > 0) MailClient.UI.Notifications.Notifier.Instance.AddGroupedNotification(added.ConvertAll(item => new MailClient.Storage.Application.Mail.MailItem(folder, item)), this.account, null);
+				// Unread messages new in the Inbox are announced, as POP3 mail received there is.
+				List<IMailRepositoryItem> arrived = added.FindAll(item => (item.Flags & MailFlags.HasBeenRead) == 0);
+				if (arrived.Count > 0 && this.account.GetSpecialFolderType(folder) == SpecialFolderType.Inbox) MailClient.UI.Notifications.Notifier.Instance.AddGroupedNotification(arrived.ConvertAll(item => new MailClient.Storage.Application.Mail.MailItem(folder, item)), this.account, null);
 				status.Progress = start + batch.Count;
 			}
 		}
