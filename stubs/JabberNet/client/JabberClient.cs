@@ -160,9 +160,11 @@ namespace jabber.client
 
         public void Write(XmlElement element)
         {
+            // Between connections (a dropped one waits for its reconnect) the stanza is lost, as it
+            // would be on the closed connection; the program asks again once it is online.
             StanzaStream current = this.stream;
             if (current == null)
-                throw new InvalidOperationException("Not connected");
+                return;
             Presence presence = element as Presence;
             if (presence != null && this.Caps != null)
                 this.Caps.Stamp(presence);
