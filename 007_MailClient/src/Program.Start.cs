@@ -95,6 +95,11 @@ namespace MailClient
 				Marshaling.Initialize();
 
 				OpenProfile(startup.ProfilePath ?? DefaultProfilePath);
+				// What shows windows or icons belongs to the windowed start: the notifications and
+				// the tray icon, the reminders, the chat windows; and the backup schedule.
+				InitializeNotifications();
+				FormIMChat.Initialize();
+				BackupManager = new BackupManager(BrandingUtils.BrandName, Application.ExecutablePath, ErrorReporterFactory);
 				// The macOS start layer: the application delegate's files, links and notification
 				// answers, and the requests of other processes to this profile.
 				Application.AddMessageFilter(new AppDelegateMessageFilter(SharedInstance));
@@ -179,7 +184,7 @@ namespace MailClient
 
 		/// <summary>
 		/// Opens the profile in the folder: its settings, its databases and its accounts, which go
-		/// online; chats the user starts open in windows; its backups are scheduled.
+		/// online.
 		/// </summary>
 		private static void OpenProfile(string folder)
 		{
@@ -194,10 +199,6 @@ namespace MailClient
 
 			accountManager = AccountManager.Instance;
 			accountManager.GoOnline();
-
-			InitializeNotifications();
-			FormIMChat.Initialize();
-			BackupManager = new BackupManager(BrandingUtils.BrandName, Application.ExecutablePath, ErrorReporterFactory);
 		}
 
 		/// <summary>

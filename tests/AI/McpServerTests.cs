@@ -29,7 +29,7 @@ namespace MailClient.Tests.AI
             "The turnover rose.\r\n";
 
         [Fact]
-        public void ProgramServesMcpOnStandardIOListsToolsAndSearchesTheStore()
+        public void ProgramServesMcpOnStandardIOWithoutADisplayListsFoldersAndSearchesTheStore()
         {
             string profile = ProfileDomain.NewProfile();
             ProfileDomain.Run(profile, StoreMessage);
@@ -42,6 +42,8 @@ namespace MailClient.Tests.AI
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
+            // An MCP client starts the server as a child, often where no display is.
+            start.EnvironmentVariables.Remove("DISPLAY");
             using (Process program = Process.Start(start))
             {
                 try
@@ -52,6 +54,9 @@ namespace MailClient.Tests.AI
                     client.Notify("notifications/initialized");
 
                     Assert.Equal(new[] { "list_email_folders", "search_emails" }, client.ToolNames());
+
+                    JsonElement folders = client.Call("tools/call", "{\"name\":\"list_email_folders\",\"arguments\":{}}");
+                    Assert.Contains("/Inbox", folders.GetProperty("content")[0].GetProperty("text").GetString());
 
                     JsonElement result = client.Call("tools/call", "{\"name\":\"search_emails\",\"arguments\":{\"query\":\"Quarterly\"}}");
                     Assert.False(result.TryGetProperty("isError", out JsonElement isError) && isError.GetBoolean());

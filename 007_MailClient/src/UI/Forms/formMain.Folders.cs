@@ -44,6 +44,17 @@ namespace MailClient.UI.Forms
 		}
 
 		/// <summary>
+		/// Opens the section of the kind, as a click on its closed header does. Setting Expanded
+		/// raises no Click, so this does not call ActivateFolders again.
+		/// </summary>
+		partial void OpenSpineSection(DisplayItemType type)
+		{
+			ToolStripExpandableButton section = (ToolStripExpandableButton)((ToolStrip)leftSpine.Controls[0]).Items[(int)type];
+			if (!section.Expanded)
+				section.Expanded = true;
+		}
+
+		/// <summary>
 		/// Selects the folder in the tree of its kind; a folder that tree already has selected, or
 		/// of no kind, is not selected again. No folder clears the trees' selection.
 		/// </summary>

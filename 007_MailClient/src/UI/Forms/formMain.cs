@@ -302,9 +302,9 @@ namespace MailClient.UI.Forms
 		}
 
 		/// <summary>
-		/// Shows the section of the kind of item: the default folder of that kind of the local
-		/// account is selected, unless keepSelection is set and a folder of that kind already is.
-		/// The widgets show in their own pane.
+		/// Shows the section of the kind of item, opened in the left spine: the default folder of
+		/// that kind of the local account is selected, unless keepSelection is set and a folder of
+		/// that kind already is. The widgets show in their own pane.
 		/// </summary>
 		public void ActivateFolders(DisplayItemType type, bool keepSelection)
 		{
@@ -333,6 +333,7 @@ namespace MailClient.UI.Forms
 					folderType = FolderType.Mail;
 					break;
 			}
+			OpenSpineSection(type);
 			if (keepSelection && selectedFolder != null && (selectedFolder.Type & folderType) != 0)
 				return;
 			Folder folder = Program.AccountManager.DefaultLocalAccount.GetSpecialFolder(special);
@@ -442,6 +443,8 @@ namespace MailClient.UI.Forms
 		partial void InitializeFolders();
 
 		partial void SelectInTree(Folder folder, ref bool selected);
+
+		partial void OpenSpineSection(DisplayItemType type);
 
 		partial void InitializeMessagePane();
 
