@@ -10,13 +10,21 @@ namespace MailClient.Tests.Notifications
 	/// Notifications and balloons in the program started through Program.Main (ProgramHost).
 	/// </summary>
 	[Collection("Program")]
-	public class ProgramNotificationTests : IClassFixture<ProgramHost>
+	public class ProgramNotificationTests : IClassFixture<ProgramHost>, IDisposable
 	{
 		private readonly ProgramHost host;
 
 		public ProgramNotificationTests(ProgramHost host)
 		{
 			this.host = host;
+		}
+
+		/// <summary>
+		/// A dialog that a failed test left open does not fail the tests after it.
+		/// </summary>
+		public void Dispose()
+		{
+			host.Program.CloseDialogs();
 		}
 
 		[Fact]

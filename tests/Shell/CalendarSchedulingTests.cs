@@ -14,7 +14,7 @@ namespace MailClient.Tests.Shell
 	/// event window's questions.
 	/// </summary>
 	[Collection("Program")]
-	public class CalendarSchedulingTests : IClassFixture<ProgramHost>, IClassFixture<CalDavProfile>
+	public class CalendarSchedulingTests : IClassFixture<ProgramHost>, IClassFixture<CalDavProfile>, IDisposable
 	{
 		private static readonly DateTime day = new DateTime(2026, 6, 10);
 		private readonly ProgramHost host;
@@ -24,6 +24,14 @@ namespace MailClient.Tests.Shell
 		{
 			this.host = host;
 			this.calDav = calDav;
+		}
+
+		/// <summary>
+		/// A dialog that a failed test left open does not fail the tests after it.
+		/// </summary>
+		public void Dispose()
+		{
+			host.Program.CloseDialogs();
 		}
 
 		private string calendarOf(string user, out RawDav raw)

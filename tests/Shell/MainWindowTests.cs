@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Windows.Forms;
 using MailClient.Storage.Application;
@@ -11,13 +12,21 @@ namespace MailClient.Tests.Shell
 	/// Program.Main on a temporary profile (ProgramHost), once for the class.
 	/// </summary>
 	[Collection("Program")]
-	public class MainWindowTests : IClassFixture<ProgramHost>
+	public class MainWindowTests : IClassFixture<ProgramHost>, IDisposable
 	{
 		private readonly ProgramHost host;
 
 		public MainWindowTests(ProgramHost host)
 		{
 			this.host = host;
+		}
+
+		/// <summary>
+		/// A dialog that a failed test left open does not fail the tests after it.
+		/// </summary>
+		public void Dispose()
+		{
+			host.Program.CloseDialogs();
 		}
 
 		private void put(string subject)

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
@@ -20,6 +22,7 @@ using MailClient.UI;
 using MailClient.UI.Controls;
 using MailClient.UI.Controls.ControlDataGrid;
 using MailClient.UI.Controls.ControlSidebar;
+using MailClient.UI.Controls.ToolStripControls;
 using MailClient.UI.Forms;
 using Microsoft.ConsultingServices.HtmlEditor;
 using static MailClient.Tests.Dialogs.DialogSupport;
@@ -29,12 +32,12 @@ namespace MailClient.Tests.Shell
 	/// <summary>
 	/// The program started through Program.Main with a temporary profile, in an application
 	/// domain of its own: the profile's settings, database and accounts are statics of the
-	/// program, and the other tests of this process keep theirs.
+	/// program, and the other tests of this process keep theirs. The domain is kept when the
+	/// program ends (as ProfileDomain keeps its own): under Mono, the next domain's program
+	/// crashed in shared generic code of mscorlib after one was unloaded.
 	/// </summary>
 	public sealed class ProgramHost : IDisposable
 	{
-		private readonly AppDomain domain;
-
 		public ProgramHost()
 			: this(null)
 		{
@@ -46,7 +49,7 @@ namespace MailClient.Tests.Shell
 		internal ProgramHost(Action<ProgramDriver> beforeStart)
 		{
 			ProfilePath = Path.Combine(Path.GetTempPath(), "mailclient-shell-" + Guid.NewGuid().ToString("N"));
-			domain = AppDomain.CreateDomain("MailClient program", null, AppDomain.CurrentDomain.SetupInformation);
+			AppDomain domain = AppDomain.CreateDomain("MailClient program", null, AppDomain.CurrentDomain.SetupInformation);
 			Program = (ProgramDriver)domain.CreateInstanceAndUnwrap(typeof(ProgramDriver).Assembly.FullName, typeof(ProgramDriver).FullName);
 			if (beforeStart != null)
 				beforeStart(Program);
@@ -63,8 +66,6 @@ namespace MailClient.Tests.Shell
 		public void Dispose()
 		{
 			Program.Stop();
-			AppDomain.Unload(domain);
-			MailClient.Tests.Storage.ProfileDomain.RestoreDisplayErrorHandler();
 			Directory.Delete(ProfilePath, true);
 		}
 	}
@@ -85,6 +86,9 @@ namespace MailClient.Tests.Shell
 
 		public void Start(string[] args)
 		{
+			// The program's class is set up here, before its thread runs: Mono sets up a class that
+			// two threads ask for at once as a "recursive type definition", for good.
+			RuntimeHelpers.RunClassConstructor(typeof(MailClient.Program).TypeHandle);
 			thread = new Thread(() => MailClient.Program.Main(args));
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.IsBackground = true;
@@ -100,6 +104,19 @@ namespace MailClient.Tests.Shell
 		{
 			onUi(() => { form.Close(); return 0; });
 			thread.Join(TimeSpan.FromSeconds(30));
+		}
+
+		/// <summary>
+		/// Ends the dialogs that a test left open over the main window, the last opened first:
+		/// a modal dialog keeps the main window disabled for the tests after it.
+		/// </summary>
+		public void CloseDialogs()
+		{
+			for (Form open; (open = onUi(() => Application.OpenForms.Cast<Form>().LastOrDefault(each => each.Visible && each.Modal))) != null;)
+			{
+				onUi(() => open.DialogResult = DialogResult.Cancel);
+				WaitFor(() => onUi(() => open.Visible ? null : open));
+			}
 		}
 
 		private static T WaitFor<T>(Func<T> probe) where T : class
@@ -543,6 +560,34 @@ namespace MailClient.Tests.Shell
 				return 0;
 			});
 			return ShownPane();
+		}
+
+		/// <summary>
+		/// Whether each section of the left spine is open, in the order of its headers.
+		/// </summary>
+		public bool[] SpineSectionsOpen()
+		{
+			return onUi(() =>
+			{
+				ToolStrip sections = (ToolStrip)form.Controls.Find("toolStrip1", true)[0];
+				bool[] open = new bool[sections.Items.Count];
+				for (int i = 0; i < open.Length; i++)
+					open[i] = ((ToolStripExpandableButton)sections.Items[i]).Expanded;
+				return open;
+			});
+		}
+
+		/// <summary>
+		/// Closes the sections after the mail section with a click on each open one's header, as
+		/// the window opens with them.
+		/// </summary>
+		public void CloseSpineSectionsAfterMail()
+		{
+			for (int section = 1; section < SpineSectionsOpen().Length; section++)
+			{
+				if (SpineSectionsOpen()[section])
+					ClickSpineSection(section);
+			}
 		}
 
 		/// <summary>

@@ -18,13 +18,21 @@ namespace MailClient.Tests.Shell
 	/// profile (ProgramHost), once for the class.
 	/// </summary>
 	[Collection("Program")]
-	public class ShellTests : IClassFixture<ProgramHost>
+	public class ShellTests : IClassFixture<ProgramHost>, IDisposable
 	{
 		private readonly ProgramHost host;
 
 		public ShellTests(ProgramHost host)
 		{
 			this.host = host;
+		}
+
+		/// <summary>
+		/// A dialog that a failed test left open does not fail the tests after it.
+		/// </summary>
+		public void Dispose()
+		{
+			host.Program.CloseDialogs();
 		}
 
 		[Fact]
@@ -59,12 +67,22 @@ namespace MailClient.Tests.Shell
 		[Fact]
 		public void TheLeftSpinesSectionsShowTheirKindOfItem()
 		{
+			host.Program.CloseSpineSectionsAfterMail();
 			Assert.Equal("calendarPanel", host.Program.ClickSpineSection(1));
 			Assert.Equal("tasks", host.Program.ClickSpineSection(2));
 			Assert.Equal("contacts", host.Program.ClickSpineSection(3));
 			// The mail section is open: the first click closes it, the second opens it again.
 			Assert.Equal("contacts", host.Program.ClickSpineSection(0));
 			Assert.Equal("splitMail", host.Program.ClickSpineSection(0));
+		}
+
+		[Fact]
+		public void TheGoMenuOpensTheSpinesSectionOfThePaneItShows()
+		{
+			host.Program.CloseSpineSectionsAfterMail();
+			Assert.True(host.Program.ClickMenu("Go", "Calendar"));
+			Assert.Equal("calendarPanel", host.Program.ShownPane());
+			Assert.True(host.Program.SpineSectionsOpen()[1]);
 		}
 
 		[Fact]

@@ -53,21 +53,6 @@ namespace MailClient.Tests.Storage
         }
 
         /// <summary>
-        /// Each domain's WinForms points the process's one X error handler at its own code. Once such a
-        /// domain is unloaded, the handler is gone and the next X error aborts the process; so the test
-        /// run's own domain takes it back (opening its display first if it has none yet).
-        /// </summary>
-        internal static void RestoreDisplayErrorHandler()
-        {
-            System.Windows.Forms.Application.DoEvents();
-            Type x11 = typeof(System.Windows.Forms.Form).Assembly.GetType("System.Windows.Forms.XplatUIX11");
-            System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
-            object handler = x11?.GetField("ErrorHandler", flags)?.GetValue(null);
-            if (handler != null)
-                x11.GetMethod("XSetErrorHandler", flags).Invoke(null, new[] { handler });
-        }
-
-        /// <summary>
         /// Runs the step; a failure is passed back as text, which crosses domains whatever the
         /// exception type.
         /// </summary>
