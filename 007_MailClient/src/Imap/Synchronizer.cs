@@ -1036,8 +1036,10 @@ namespace MailClient.Imap
 			HashSet<uint> kept = new HashSet<uint>();
 			foreach (IMailRepositoryItem item in FindItems(new FieldQuery("folder", source.dataObject.Oid.ToString(CultureInfo.InvariantCulture))))
 			{
+				// A message whose move is still being stored has its new folder here before the
+				// store has it: it is leaving.
 				uint? uid = ToUid(item.UniqueId);
-				if (uid != null) kept.Add(uid.Value);
+				if (uid != null && item.FolderId == source.dataObject.Oid) kept.Add(uid.Value);
 			}
 			List<uint> moved = uids.FindAll(uid => !kept.Contains(uid));
 
