@@ -498,7 +498,7 @@ public static class AccessibilityExtensions
 		{ 50018, NSAccessibilityRoles.TabGroupRole },
 		{ 50019, NSAccessibilityRoles.GroupRole },
 		{ 50036, NSAccessibilityRoles.TableRole },
-		{ 50020, NSAccessibilityRoles.TextFieldRole },
+		{ 50020, NSAccessibilityRoles.StaticTextRole },
 		{ 50027, NSAccessibilityRoles.HandleRole },
 		{ 50037, NSAccessibilityRoles.WindowRole },
 		{ 50021, NSAccessibilityRoles.ToolbarRole },
@@ -680,6 +680,9 @@ public static class AccessibilityExtensions
 		public virtual void AccessibilityPerformAction(string name)
 		{
 			switch (name) {
+				case NSAccessibilityActions.AXPress:
+					fragment.AccessibilityGetInvokeProvider()?.Invoke();
+					break;
 				case NSAccessibilityActions.AXExpand:
 					fragment.AccessibilityGetExpandCollapseProvider()?.Expand();
 					break;
