@@ -480,7 +480,7 @@ namespace Xilium.CefGlue
                 var navigationType = e.GetNavigationType();
                 cefRequest.TransitionType = navigationType.ToCefTransitionType();
 
-                var isRedirect = ((NSObject)e.ActionInformation["WebActionOriginalURLKey"]) as NSUrl != e.Request?.Url;
+                var isRedirect = !Equals(((NSObject)e.ActionInformation["WebActionOriginalURLKey"]) as NSUrl, e.Request?.Url);
 
                 var eventFlags = NSEventModifierMask.DeviceIndependentModifierFlagsMask;
 
