@@ -196,7 +196,7 @@ namespace Xilium.CefGlue
             var result = browser.webView?.StringByEvaluatingJavaScriptFromString(script);
             if (!string.IsNullOrEmpty(result))
             {
-                if (double.TryParse(result, out var zoom))
+                if (double.TryParse(result, NumberStyles.Float, CultureInfo.InvariantCulture, out var zoom))
                 {
                     if (zoom > 0)
                     {
@@ -733,6 +733,11 @@ namespace Xilium.CefGlue
 
                 browser.webView.CheckSpelling(browser.webView);
                 var range = browser.webView.SelectedDomRange;
+                if (range == null)
+                {
+                    completionHandler?.Invoke();
+                    return;
+                }
                 if (firstRange == null)
                 {
                     firstRange = range;
@@ -1069,9 +1074,9 @@ namespace Xilium.CefGlue
                 get
                 {
 
-                    // This getter defaults to false, while the checkbox and DrawHeaderAndFooter
-                    // default to true when the key is missing.
-                    return d.GetBool(PrintKeys.PrintHeadersAndFooters, false);
+                    // This getter defaults to true, like the checkbox and DrawHeaderAndFooter
+                    // when the key is missing.
+                    return d.GetBool(PrintKeys.PrintHeadersAndFooters, true);
                 }
                 set
                 {
