@@ -24,7 +24,7 @@ namespace Xilium.CefGlue
             var nl = Environment.NewLine;
             var urlCache = NSUrlCache.SharedCache;
             return string.Format(
-                "Url cache disk capacity: {0}{1}Url cache current disk usage: {2}{1}Url cache memory capacity: {3}{1}Url cache current memory usage: {4}{1}",
+                "Url cache disk capacity: {0}{1}Url cache current disk usage: {2}{1}Url cache memory capacity: {4}{1}Url cache current memory usage: {6}{1}",
                  urlCache.DiskCapacity, nl,
                  urlCache.CurrentDiskUsage, nl,
                  urlCache.MemoryCapacity, nl,
