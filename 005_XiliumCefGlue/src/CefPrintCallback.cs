@@ -18,7 +18,7 @@ namespace Xilium.CefGlue
         /// </summary>
         internal void BeginInvoke(bool ok)
         {
-            NSApplication.SharedApplication.BeginInvokeOnMainThread(() => HandlePrintFinished(true));
+            NSApplication.SharedApplication.BeginInvokeOnMainThread(() => HandlePrintFinished(ok));
 
         }
     }
