@@ -63,13 +63,13 @@ namespace Xilium.CefGlue
         /// </summary>
         internal CefReturnValue HandleBeforeResourceLoad(CefBrowser browser, CefFrame frame, CefRequest request, CefCallback callback)
         {
-            CefUtility.WriteLine($"CefRequestHandler.OnBeforeResourceLoad({frame.Identifier},{request.Url})");
+            CefUtility.WriteLine($"CefRequestHandler.OnBeforeResourceLoad({frame?.Identifier},{request.Url})");
             bool disable = false;
             return GetResourceRequestHandler(browser, frame, request, false,false,null,ref disable)?.OnBeforeResourceLoad(browser,frame,request,callback) ?? CefReturnValue.Continue;
         }
 
         /// <summary>
-        /// Unlike the other resource forwarders, this log line tolerates a null frame.
+        /// Like the other resource forwarders, this log line tolerates a null frame.
         /// </summary>
         internal virtual void HandleResourceLoadComplete(CefBrowser browser, CefFrame frame, CefRequest request, CefResponse response, CefUrlRequestStatus status, long receivedContentLength)
         {
@@ -92,7 +92,7 @@ namespace Xilium.CefGlue
         /// </summary>
         internal void HandleResourceRedirect(CefBrowser browser, CefFrame frame, CefRequest request, CefResponse response, ref string newUrl)
         {
-            CefUtility.WriteLine($"CefRequestHandler.OnResourceRedirect({browser.Identifier},{frame.Identifier},{request.Url},{newUrl})");
+            CefUtility.WriteLine($"CefRequestHandler.OnResourceRedirect({browser.Identifier},{frame?.Identifier},{request.Url},{newUrl})");
 
             bool disable = false;
             GetResourceRequestHandler(browser,frame,request,false,false,null, ref disable)?.OnResourceRedirect(browser,frame,request,response,ref newUrl);
@@ -103,7 +103,7 @@ namespace Xilium.CefGlue
         /// </summary>
         internal bool HandleResourceResponse(CefBrowser browser, CefFrame frame, CefRequest request, CefResponse response)
         {
-            CefUtility.WriteLine($"CefRequestHandler.OnResourceResponse({browser.Identifier},{frame.Identifier},{request.Url})");
+            CefUtility.WriteLine($"CefRequestHandler.OnResourceResponse({browser.Identifier},{frame?.Identifier},{request.Url})");
             bool disable = false;
             return GetResourceRequestHandler(browser, frame, request, false, false, null, ref disable)?.OnResourceResponse(browser, frame, request, response) ?? false;
         }
