@@ -136,7 +136,13 @@ namespace Xilium.CefGlue
                             callback.Continue();
                             return;
                         }
+                        else if (open)
+                        {
+                            // The handler decides later through the callback.
+                            return;
+                        }
 
+                        Interlocked.Exchange(ref completionReported, 1);
                         callback.Cancel();
                     }
                 }
@@ -235,6 +241,7 @@ namespace Xilium.CefGlue
             if (handler != null)
                 handler.Cancel();
 
+            ReportCompletion(ToError(0, "Request cancelled by the handler"));
             Stop();
         }
 
@@ -333,15 +340,20 @@ namespace Xilium.CefGlue
                                     }
                                 }
                             }
-                            // This waits for readCallback to continue, or for Stop, before reading
-                            // the next chunk.
-                            dataReady?.WaitOne();
+                            // When no bytes were delivered, this waits for readCallback to continue,
+                            // or for Stop, before reading the next chunk.
+                            if (bytesRead == 0)
+                                dataReady?.WaitOne();
                             if (!stopped)
                             {
                                 ThreadPool.QueueUserWorkItem(ReadResponse);
                                 return;
                             }
                         }
+                    }
+                    else if (bytesRead < 0 && completionError == null)
+                    {
+                        completionError = ToError(bytesRead, "Failed to read resource");
                     }
                 }
 
