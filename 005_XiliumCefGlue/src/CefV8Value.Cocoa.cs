@@ -652,7 +652,7 @@ namespace Xilium.CefGlue
                 return true;
             } else if (type == V8ValueType.Object) {
                 string error; 
-                bool accepted = ((CefV8Accessor)this.value).InvokeSet(functionName, this, value, out error);
+                bool accepted = ((CefV8Accessor)this.value).InvokeSet(key, this, value, out error);
                 if (accepted) { 
                     return true; 
                 }
