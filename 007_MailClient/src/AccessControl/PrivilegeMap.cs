@@ -65,6 +65,8 @@ namespace MailClient.AccessControl
         {
             foreach (Privilege rootPrivilege in this.privileges)
             {
+                if (!rootPrivilege.IsAggregated)
+                    continue;
                 foreach (Privilege aggregatedPrivilege in rootPrivilege.AggregatedPrivileges)
                 {
                     if (aggregatedPrivilege.Equals(searchedPrivilege))
