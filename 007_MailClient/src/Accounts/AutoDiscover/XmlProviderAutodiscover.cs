@@ -180,6 +180,11 @@ namespace MailClient.Accounts.AutoDiscover
                 else
                     return AutoDiscoverStatus.NotFound;
             }
+            catch (InvalidOperationException)
+            {
+                responseXml = null;
+                return AutoDiscoverStatus.NotFound;
+            }
         }
 
         /// <summary>
