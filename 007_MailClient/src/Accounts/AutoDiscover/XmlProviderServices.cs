@@ -43,9 +43,9 @@ namespace MailClient.Accounts.AutoDiscover {
 			bool startsWith = pattern.StartsWith("*", StringComparison.Ordinal);
 			bool endsWith = pattern.EndsWith("*", StringComparison.Ordinal);
 
-			if (startsWith && endsWith) {
+			if (startsWith && endsWith && pattern.Length > 1) {
 				// Contains is ordinal, so matching is case-sensitive in every branch. A pattern of
-				// just "*" has length 1, so Substring(1, -1) throws here.
+				// just "*" falls through to the next branch and matches any text.
 				return text.Contains(pattern.Substring(1, pattern.Length - 2));
 			}
 			else if (startsWith) {
@@ -193,14 +193,15 @@ namespace MailClient.Accounts.AutoDiscover {
 				settings.DtdProcessing = DtdProcessing.Prohibit;
 				settings.XmlResolver = null;
 				using (XmlReader xmlReader = XmlReader.Create(reader, settings)) {
-					// Only XmlException is caught. A root element or namespace that does not match
-					// makes Deserialize throw InvalidOperationException, which still reaches the
-					// caller.
+					// A root element or namespace that does not match makes Deserialize throw
+					// InvalidOperationException, which is caught below like XmlException.
 					return s.Deserialize(xmlReader) as ServiceProvidersXml;
 				}
 			}
 			#region Exceptions
 			catch (XmlException) {
+			}
+			catch (InvalidOperationException) {
 			}
 			#endregion
 			return null;
