@@ -162,6 +162,9 @@ namespace MailClient {
 
             if (response != null && completionHandler != null) {
                 EnqueueNotification(response, completionHandler);
+                if (Program.Initialized) {
+                    DeliverDelayedNotifications();
+                }
             }
 
 			// Always consumed, even when the payload could not be used.
@@ -180,6 +183,7 @@ namespace MailClient {
 				foreach (var item in delayedNotifications) {
 					currentDelegate.DidReceiveNotificationResponse(item.userNotificationCenter, item.response, item.completionHandler);
 				}
+				delayedNotifications.Clear();
 			}
 
 			// Call the consumer handler (if registered)
