@@ -49,6 +49,7 @@ namespace MailClient.Attachments
 		public AttachmentComposer(IAttachment attachment)
 			: this(attachment.AttachmentType, attachment.Filename, attachment.Description, attachment.ContentStream, attachment.ParentItem)
 		{
+			this.referenceUri = attachment.ReferenceUri;
 		}
 
 		#endregion constructors
