@@ -242,6 +242,9 @@ namespace MailClient.CalDav.AccessControl
                 case PrincipalReferenceType.Unauthenticated:
                     writer.WriteElementString("unauthenticated", "DAV:", string.Empty);
                     break;
+                case PrincipalReferenceType.Self:
+                    writer.WriteElementString("self", "DAV:", string.Empty);
+                    break;
                 case PrincipalReferenceType.Owner:
                     writer.WriteStartElement("property", "DAV:");
                     writer.WriteElementString("owner", "DAV:", string.Empty);
