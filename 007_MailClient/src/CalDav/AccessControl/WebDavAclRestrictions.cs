@@ -62,6 +62,10 @@ namespace MailClient.CalDav.AccessControl
                 reader.Skip();
             }
 
+            // Other elements after the flags, such as required-principal, are passed over.
+            while (reader.IsStartElement())
+                reader.Skip();
+
             // Self-closing or empty content can leave the reader at end of input, where
             // ReadEndElement would throw.
             if (!reader.EOF)
