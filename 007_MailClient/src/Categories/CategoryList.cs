@@ -20,14 +20,16 @@ namespace MailClient.Categories
 
 		/// <summary>
 		/// Ids are read back as int and widened to ulong for the lookup; GetCategory's result is
-		/// added as returned.
+		/// added only when it is not null.
 		/// </summary>
 		public CategoryList(SerializationInfo info, StreamingContext context) : base(new CategoryComparer())
 		{
 			int[] ids = (int[])info.GetValue("category_ids", (new int[0]).GetType());
 			foreach ( int id in ids )
 			{
-				this.Add(CategoriesManager.Instance.GetCategory((ulong)id));
+				ICategory category = CategoriesManager.Instance.GetCategory((ulong)id);
+				if ( category != null )
+					this.Add(category);
 			}
 		}
 
