@@ -542,7 +542,7 @@ namespace MailClient.Contact
 
 		/// <summary>
 		/// Multi-value components are joined with newlines. The first two components are joined
-		/// into the mailing name with a space. Index 6 is passed as the country and index 5 as the
+		/// into the mailing name with a space, unless the first is empty. Index 6 is passed as the country and index 5 as the
 		/// zip, matching the constructor's argument order. Missing components become empty strings.
 		/// </summary>
 		private static bool TryParseAddress(string[][] parts, out ContactAddress address)
@@ -556,7 +556,7 @@ namespace MailClient.Contact
 				values[i] = string.Join("\n", parts[i]);
 			}
 			address = new ContactAddress(
-				values[0] + " " + (values.Length > 1 ? values[1] : string.Empty),
+				(values[0].Length > 0 ? values[0] + " " : string.Empty) + (values.Length > 1 ? values[1] : string.Empty),
 				values.Length > 2 ? values[2] : string.Empty,
 				values.Length > 3 ? values[3] : string.Empty,
 				values.Length > 4 ? values[4] : string.Empty,
