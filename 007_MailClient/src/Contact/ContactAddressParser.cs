@@ -81,7 +81,7 @@ namespace MailClient.Contact
                             break;
                     }
                     // parse forward line-by-line
-                    data = data.Replace("\n", "\r\n");
+                    data = (data ?? String.Empty).Replace("\n", "\r\n");
                     if (!String.IsNullOrEmpty(data))
                     {
                         if (!String.IsNullOrEmpty(lastData))
