@@ -136,7 +136,7 @@ namespace MailClient
                             new DatabaseParameter("languageList",languageList),
                             new DatabaseParameter("pGPBin",contact.PGPBin)
                             ,
-                            new DatabaseParameter("image",new byte[]{})
+                            new DatabaseParameter("image",contact.ImageData ?? new byte[]{})
                             });
 
                             foreach (Contact.ContactEmail em in contact.Emails)
@@ -415,9 +415,9 @@ namespace MailClient
                                 List<string> languageList;
                                 if (!contacts.IsDBNull(21))
                                 {
-                                    // The trailing terminator leaves a final empty element, and a
-                                    // stored "" gives a single empty element.
-                                    languageList = new List<string>(contacts.GetString(21).Split(new char[] { '\0' }));
+                                    // Empty elements from the trailing terminator or a stored ""
+                                    // are dropped.
+                                    languageList = new List<string>(contacts.GetString(21).Split(new char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries));
                                 }
                                 else
                                 {
@@ -575,9 +575,8 @@ namespace MailClient
                         }
                         else
                         {
-                            // No matching e-mail gives no SQL text, yet the condition is still
-                            // reported as handled.
-                            processedQuery = null;
+                            // No matching e-mail gives a condition that matches no contact.
+                            processedQuery = "1=0";
                         }
                         return true;
                     }
