@@ -62,6 +62,7 @@ namespace MailClient.Event {
 		/// Constructs a clone of a scheduled event.
 		/// </summary>
 		public EventComposer(IEvent ev) {
+			parentEvent = ev.ParentItem as IEvent;
 			recurrence = ev.Recurrence;
 			created = ev.Created;
 			start = ev.Start;

@@ -450,8 +450,8 @@ namespace MailClient.Schedule.Event
 
         public DateTime NextReminderLocal
         {
-            get { return StartTimeZone.ConvertTimeFromUtc(NextReminder); }
-            set { NextReminder = StartTimeZone.ConvertTimeToUtc(value); }
+            get { return MailClient.TimeZone.TimeZoneInfo.Local.ConvertTimeFromUtc(NextReminder); }
+            set { NextReminder = MailClient.TimeZone.TimeZoneInfo.Local.ConvertTimeToUtc(value); }
         }
 
         public DateTime RemindedStart
