@@ -260,23 +260,24 @@ namespace MailClient.Filters.Sieve
 				// identifier.
 				if (ch == ':')
 				{
+					this.SkipChar();
 					builder.Remove(0, builder.Length);
 					// Skips spaces and a hash comment on the opening line before the body starts.
 					this.SkipWhitespace(true, false, false);
+					this.ReadLine();
 					string str;
 
 					while (true)
 					{
 						str = this.ReadLine();
 						// The body ends at a line holding a single dot; a leading dot on other
-						// lines is removed as dot-stuffing, and lines are joined with no line
-						// breaks.
+						// lines is removed as dot-stuffing, and each line ends with CRLF.
 						if (str != null && str != ".")
 						{
 							if (str.StartsWith("."))
-								builder.Append(str.Substring(1));
+								builder.Append(str.Substring(1)).Append("\r\n");
 							else
-								builder.Append(str);
+								builder.Append(str).Append("\r\n");
 							continue;
 						}
 						break;
