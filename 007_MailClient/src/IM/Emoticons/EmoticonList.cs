@@ -41,6 +41,8 @@ namespace MailClient.IM.Emoticons
 
             foreach (Emoticon e in emoticonList)
             {
+                if (e.Image == null || e.StringRepresentations.Count == 0)
+                    continue;
                 // Each of the emoticon images will be appended to the MIME
                 MemoryStream ms = new MemoryStream();
                 e.Image.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
