@@ -88,7 +88,7 @@ namespace MailClient.IM
 		{
 			// doneEvent is set once the worker has finished, so Stop does nothing on a finished
 			// transfer.
-			if (!doneEvent.WaitOne(0, false))
+			if (worker != null && worker.IsBusy && !doneEvent.WaitOne(0, false))
 			{
 				// Set before CancelAsync so the completion handler reports Canceled instead of
 				// Completed.
