@@ -57,14 +57,8 @@ namespace MailClient.Imap.Base
         {
             this.callback = callback;
 
-            // This overload disposes every disposable parameter right away and suppresses
-            // finalization.
-            foreach (object parameter in this.parameters)
-            {
-                IDisposable disposable = parameter as IDisposable;
-                if (disposable != null)
-                    disposable.Dispose();
-            }
+            // This overload disposes every disposable parameter once the command finishes and
+            // suppresses finalization.
             GC.SuppressFinalize(this);
         }
 
@@ -93,6 +87,16 @@ namespace MailClient.Imap.Base
             {
                 // Set in finally so waiters are released even if the callback throws.
                 completionEvent.Set();
+
+                if (callback != null)
+                {
+                    foreach (object parameter in this.parameters)
+                    {
+                        IDisposable disposable = parameter as IDisposable;
+                        if (disposable != null)
+                            disposable.Dispose();
+                    }
+                }
             }
         }
     }
