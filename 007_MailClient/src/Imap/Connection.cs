@@ -300,11 +300,11 @@ namespace MailClient.Imap
 					}
 				}
 
-				// On failure activeFolder is restored, but BeforeSelect has already run and is not
-				// paired with AfterSelect.
+				// On failure activeFolder is cleared, because the server then has no mailbox
+				// selected; BeforeSelect has already run and is not paired with AfterSelect.
 				if (response.Status != "OK")
 				{
-					activeFolder = oldActiveFolder;
+					activeFolder = null;
 					throw new FolderOpenException(account, response.Message);
 				}
 

@@ -298,7 +298,10 @@ namespace MailClient.Imap.Base
                 result = RunCommand(startTlsCommand);
                 // Waits for the old receive thread to end, so the TLS handshake below is the only
                 // reader of the stream.
-                receiveThread.Join();
+                if (result.Status == "OK")
+                {
+                    receiveThread.Join();
+                }
             }
 
             // Builds new reader and writer over the TLS stream and starts a fresh receive thread.
