@@ -66,8 +66,8 @@ namespace MailClient.Imap.Base
       if (!string.IsNullOrEmpty(search))
       {
         string[] tokens = search.Split(new char[] { ' ' });
-        Array.Sort(tokens, delegate(string x, string y) { return Convert.ToInt32(x, CultureInfo.InvariantCulture) - 
-          Convert.ToInt32(y, CultureInfo.InvariantCulture); });
+        Array.Sort(tokens, delegate(string x, string y) { return Convert.ToUInt32(x, CultureInfo.InvariantCulture).CompareTo(
+          Convert.ToUInt32(y, CultureInfo.InvariantCulture)); });
 
         sequenceSet = new SequenceSet(tokens);
       }
