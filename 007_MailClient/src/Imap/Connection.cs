@@ -366,7 +366,7 @@ namespace MailClient.Imap
 					}
 				}
 			}
-			catch (MailExceptions.Exception)
+			catch (System.Exception)
 			{
 			}
 		}
@@ -377,10 +377,16 @@ namespace MailClient.Imap
 		/// <param name="state">The connection itself.</param>
 		private void IdleTimeout(object state)
 		{
-			Connection connection = (Connection)state;
-			if (Interlocked.CompareExchange(ref connection.usageCount, 0, 0) != 0)
+			try
 			{
-				connection.Idle();
+				Connection connection = (Connection)state;
+				if (Interlocked.CompareExchange(ref connection.usageCount, 0, 0) != 0)
+				{
+					connection.Idle();
+				}
+			}
+			catch (System.Exception)
+			{
 			}
 		}
 
