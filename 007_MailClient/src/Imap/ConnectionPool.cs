@@ -165,7 +165,11 @@ namespace MailClient.Imap
                 // sole pooled entry; otherwise it is closed.
                 if (connection.Release(idle) == 0)
                 {
-                    this.connectionPool.Remove(mailFolder);
+                    ConnectionPoolEntry pooled;
+                    if (this.connectionPool.TryGetValue(mailFolder, out pooled) && pooled == connection)
+                    {
+                        this.connectionPool.Remove(mailFolder);
+                    }
                     if (!connection.IsDead && this.connectionPool.Count == 0)
                     {
                         this.connectionPool.Add(mailFolder, connection);
@@ -199,8 +203,14 @@ namespace MailClient.Imap
         public void ReleaseIdleConnection(Folder mailFolder)
         {
             ConnectionPoolEntry connection;
+            bool found;
 
-            if (this.connectionPool.TryGetValue(mailFolder, out connection))
+            lock (this.connectionPoolLock)
+            {
+                found = this.connectionPool.TryGetValue(mailFolder, out connection);
+            }
+
+            if (found)
             {
                 this.ReleaseConnection(mailFolder, connection, true);
             }
