@@ -216,7 +216,8 @@ namespace MailClient.Imap
 			synchronizer.BeforeSelect(value);
 
 			// activeFolder is set before SELECT so that notifications the server sends during the
-			// select are tagged with the new folder. It is restored on failure.
+			// select are tagged with the new folder. It is cleared on failure, because the server
+			// then has no mailbox selected.
 			activeFolder = value;
 
 			String selectPath = Synchronizer.GetSelectPath(account, value);
@@ -244,7 +245,11 @@ namespace MailClient.Imap
 
 			if (response.Status != "OK")
 			{
-				activeFolder = oldValue;
+				activeFolder = null;
+				if (oldValue != null)
+				{
+					synchronizer.AfterClose(oldValue, false);
+				}
 
 				// A BYE status means the session ended and is reported as a connection failure.
 				// Any other non-OK status is reported as a folder-open failure.
@@ -259,7 +264,7 @@ namespace MailClient.Imap
 				}
 			}
 
-			// The old folder's close is reported only after the new select has succeeded.
+			// On success, the old folder's close is reported after the new select.
 			if (oldValue != null)
 			{
 				synchronizer.AfterClose(oldValue, false);
