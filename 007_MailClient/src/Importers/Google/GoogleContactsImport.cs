@@ -140,8 +140,15 @@ namespace MailClient.Importers.Google
 						if (!entry.PhotoUri.AbsoluteUri.EndsWith("/0"))
 						{
 							var request = cs.RequestFactory.CreateRequest(GDataRequestType.Query, entry.PhotoUri);
-							request.Execute();
-							composer.Avatar = new Bitmap(request.GetResponseStream());
+							using (request as IDisposable)
+							{
+								request.Execute();
+								using (var stream = request.GetResponseStream())
+								using (var photo = new Bitmap(stream))
+								{
+									composer.Avatar = new Bitmap(photo);
+								}
+							}
 						}
 					}
 					catch { }
