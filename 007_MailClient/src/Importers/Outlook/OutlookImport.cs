@@ -237,8 +237,8 @@ namespace MailClient.Importers.Outlook
         }
 
         /// <summary>
-        /// Builds the selection tree recursively. A COMException on one child returns from the
-        /// whole loop, so later sibling folders are dropped too.
+        /// Builds the selection tree recursively. A COMException on one child skips only that
+        /// child, so later sibling folders are still listed.
         /// </summary>
         private void retrieveSubfolders(MAPIFolder mapifolder, OutlookImportFolder parentfolder)
         {
@@ -265,7 +265,7 @@ namespace MailClient.Importers.Outlook
                 catch (COMException)
                 {
                     // skip non-existing folder
-                    return;
+                    continue;
                 }
             }
         }
@@ -1130,7 +1130,7 @@ namespace MailClient.Importers.Outlook
                                             import.Recurrence.Interval = recurrence.Interval;
                                             if (recurrence.DayOfWeekMask != 0)
                                             {
-                                                import.Recurrence.ByDay = GetDaysFromMask(recurrence.DayOfWeekMask, recurrence.Instance);
+                                                import.Recurrence.ByDay = GetDaysFromMask(recurrence.DayOfWeekMask, recurrence.Instance == 5 ? -1 : recurrence.Instance);
                                             }
                                             break;
                                         case OlRecurrenceType.olRecursYearly:
@@ -1144,7 +1144,7 @@ namespace MailClient.Importers.Outlook
                                             import.Recurrence.Interval = recurrence.Interval;
                                             if (recurrence.DayOfWeekMask != 0)
                                             {
-                                                import.Recurrence.ByDay = GetDaysFromMask(recurrence.DayOfWeekMask, recurrence.Instance);
+                                                import.Recurrence.ByDay = GetDaysFromMask(recurrence.DayOfWeekMask, recurrence.Instance == 5 ? -1 : recurrence.Instance);
                                             }
                                             import.Recurrence.ByMonth = new int[] { recurrence.MonthOfYear };
                                             break;
@@ -1426,7 +1426,7 @@ namespace MailClient.Importers.Outlook
 
         /// <summary>
         /// Turns a day-of-week bit mask into one WeekDayNum per set day, each carrying orderWeek;
-        /// weekly rules pass 0, and the "Nth" rules pass the pattern's Instance.
+        /// weekly rules pass 0, and the "Nth" rules pass the pattern's Instance, with 5 (last) as -1.
         /// </summary>
         WeekDayNum[] GetDaysFromMask(OlDaysOfWeek daysMask, int orderWeek)
         {
