@@ -531,13 +531,14 @@ namespace MailClient.Jabber
                             MailClient.Jabber.VCard vcard = new MailClient.Jabber.VCard(icv.OwnerDocument);
                             vcard.InnerXml = icv.InnerXml;                                     
 
+                            string contactAvatarHash;
                             if (vcard.Photo != null && vcard.Photo.Bitmap != null)
                             {
-                                this.avatarHash = SHA1HexaHash(vcard.Photo.RawData);
+                                contactAvatarHash = SHA1HexaHash(vcard.Photo.RawData);
                             }
                             else
                             {
-                                this.avatarHash = string.Empty;
+                                contactAvatarHash = string.Empty;
                             }
 
                             List<ContactIM> imItems = new List<ContactIM>(ContactItem.FindContactIMBySpecificUin(iq.From.Bare));
@@ -545,7 +546,7 @@ namespace MailClient.Jabber
                             {
                                 if (im.BoundAccount != null && im.BoundAccount == account)
                                 {                                                                        
-                                    im.AvatarHash = this.avatarHash;
+                                    im.AvatarHash = contactAvatarHash;
 
                                     if (vcard.Photo != null )
                                     {                                        
