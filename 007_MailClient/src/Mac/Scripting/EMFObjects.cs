@@ -414,7 +414,7 @@ namespace MailClient.Mac.Scripting
 			var formAttachments = new HashSet<Attachment>(owner.form.AllAttachments);
 
 			// Going from the end backwards keeps the lower indexes valid while items are removed.
-			for (nint i = attachments.Count - 1; i >= 0; --i)
+			for (nint i = (nint) attachments.Count - 1; i >= 0; --i)
 			{
 				var aemAttachment = attachments.GetItem<RENRILIOAttachment>((nuint) i);
 				// Entries with no original are never removed here.
