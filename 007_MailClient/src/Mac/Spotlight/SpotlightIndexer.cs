@@ -372,8 +372,8 @@ public class SpotlightIndexer
 				return;
 			}
 
-			// On an unrecoverable error IndexBatch has left newMaxOid equal to maxOid, so nothing
-			// is written below and the batch is not skipped by this code.
+			// On an unrecoverable error IndexBatch has already moved newMaxOid past the failed
+			// batch, so the write below skips it.
 			if (error != null)
 				// There is no point in trying another indexing attempt,
 				// so we leave it out (report and skip.)
@@ -645,6 +645,7 @@ public class SpotlightIndexer
 	/// </summary>
 	protected SpotlightIndexer(string dbLocation, AccountManager accountManager, bool disabled, bool reindex, bool wipeout) {
 		System.ArgumentNullException.ThrowIfNull(dbLocation);
+		this.disabled = disabled;
 
 		Log("Initializing");
 		Log("Version: " + BrandingUtils.LongVersion);
@@ -660,7 +661,7 @@ public class SpotlightIndexer
 
 		if( !CSSearchableIndex.IsIndexingAvailable ) {
 			// No point in going further.
-			disabled = true;
+			this.disabled = true;
 			Log("Indexing is not available on this system, disabling Spotlight indexer.");
 			return;
 		}
@@ -1568,7 +1569,8 @@ public class SpotlightIndexer
 		}
 
 		/// <summary>
-		/// Takes up to BatchSize items with oid below maxOid, newest first. On success it reports
+		/// Takes up to BatchSize items with oid below maxOid, newest first. On success or an
+		/// unrecoverable error it reports
 		/// the smallest oid taken, which becomes the next exclusive bound. Example: bound 101 takes
 		/// 100..81 and reports 81. An empty result reports maxOid unchanged with no error.
 		/// </summary>
@@ -1582,7 +1584,7 @@ public class SpotlightIndexer
 
 			if (repositoryItems.Count > 0) {
 				IndexItems(repositoryItems, context, error => {
-					if (error == null)
+					if (error == null || !indexer.IsRecoverableError(error))
 						maxOid = repositoryItems.Min(x => x.Oid);
 
 					completionHandler(this, maxOid, error);
