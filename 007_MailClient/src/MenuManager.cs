@@ -403,6 +403,10 @@ namespace MailClient
 				// tree with the layout for the new value.
 				if (value != this.showAllItemsInAppMenu)
 				{
+					if (this.showAllItemsInAppMenu)
+						this.appMenuItemFull = null!;
+					else
+						this.appMenuItemBasic = null!;
 					this.showAllItemsInAppMenu = value;
 					this.menuItem_App?.Dispose();
 					this.menuItem_App = null;
@@ -1406,6 +1410,11 @@ namespace MailClient
 					// The submenu is cleared and rebuilt from the tool-strip tree each time it
 					// opens. DropDownOpening is raised first so the owner can fill or adjust its
 					// children before they are mirrored.
+					if (menu == menuManager.AppMenuItem.Submenu)
+					{
+						menuManager.DisposeMenuItem(ref menuManager.dataFilesItem);
+						menuManager.DisposeMenuItem(ref menuManager.profilesItem);
+					}
 					menuManager.DisposeItems(menu);
 					target?.Raise("DropDownOpening", EventArgs.Empty);
 					if (menu == menuManager.AppMenuItem.Submenu)
