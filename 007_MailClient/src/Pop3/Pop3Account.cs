@@ -99,7 +99,18 @@ namespace MailClient.Pop3
 
 					this.receiveCommand.Completed += receiveCommand_Completed;
 
-					this.synchronizationQueue.AddCommand(this.receiveCommand);
+					Pop3ReceiveCommand command = this.receiveCommand;
+					try
+					{
+						queue.AddCommand(command);
+					}
+					catch (ObjectDisposedException)
+					{
+						// The command was never queued, so it will not complete and clear itself.
+						Interlocked.CompareExchange(
+							ref this.receiveCommand,
+							null, command);
+					}
 				}
 			}
 			catch (ObjectDisposedException)
