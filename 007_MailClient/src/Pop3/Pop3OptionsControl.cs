@@ -398,7 +398,7 @@ namespace MailClient.Pop3
                               (account.POP3Configuration.RemoveWhenDeleted != check_RemoveWhenDeleted.Checked) ||
                               (account.POP3Configuration.DeleteMessageInDays == 0 && check_RemoveFromServer.Checked) ||
                               (account.POP3Configuration.DeleteMessageInDays > 0 && !check_RemoveFromServer.Checked) ||
-                              (account.POP3Configuration.DeleteMessageInDays != (int)numeric_RemoveFromServer.Value) ||
+                              (check_RemoveFromServer.Checked && account.POP3Configuration.DeleteMessageInDays != (int)numeric_RemoveFromServer.Value) ||
                               (account.POP3Configuration.AccountCredentialsModel != credentialsMode) ||
                               (account.POP3Configuration.Username != text_LoginName.Text) ||
                               (account.POP3Configuration.Password != text_Password.Text) ||
