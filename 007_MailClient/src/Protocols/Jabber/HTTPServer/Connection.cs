@@ -197,7 +197,11 @@ namespace MailClient.Protocols.Jabber.HTTPServer
             // The null check makes a second Close do nothing, so Closed is raised only once.
             if (currentSocket != null)
             {
-                currentSocket.Shutdown(SocketShutdown.Both);
+                try
+                {
+                    currentSocket.Shutdown(SocketShutdown.Both);
+                }
+                catch (SocketException) { }
                 currentSocket.Close();
                 currentSocket = null;
                 if (internalClosed != null)
@@ -365,9 +369,9 @@ namespace MailClient.Protocols.Jabber.HTTPServer
                                 this.server.OnConnectionSendCanceled(new HTTPServerSendCanceledEventArgs(requestFileName, sourceFilePath, this));
                                 return false;
                             }
-                            // Sends from the start of the buffer each time, so partial sends are
-                            // counted but not resent from their offset.
-                            int sent = CurrentSocket.Send(byReply, lengthToRead, SocketFlags.None);
+                            // Sends the rest of the chunk from the current offset, so partial
+                            // sends continue where they stopped.
+                            int sent = CurrentSocket.Send(byReply, sentCurrent, lengthToRead - sentCurrent, SocketFlags.None);
                             totalsent += sent;
                             sentCurrent += sent;
                             // Progress is reported at most every 300 ms, and once more when the
