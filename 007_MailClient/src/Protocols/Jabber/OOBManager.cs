@@ -88,6 +88,16 @@ namespace MailClient.Protocols.Jabber {
 						}
 					};
 
+					server.OnError += delegate(object sender3, HTTPServerErrorEventArgs er) {
+						lock (callbackLocker) {
+							if (worker.IsBusy) {
+								if (string.Equals(e.Filename, er.Filename, StringComparison.OrdinalIgnoreCase)) {
+									evnt.Set();
+								}
+							}
+						}
+					};
+
 					evnt.WaitOne();
 					if (exception != null)
 						throw exception;
