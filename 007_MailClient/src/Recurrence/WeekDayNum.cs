@@ -39,10 +39,10 @@ namespace MailClient.Recurrence
 			string	stringRep
 			)
 		{
-			// The text is expected as order and day number separated by ';'. A missing part throws
+			// The text is expected as order and day number separated by ';' or ','. A missing part throws
 			// IndexOutOfRangeException, and a part that is not a number throws FormatException.
 			string[] parts	=
-				stringRep.Split(new char[] { ';' });
+				stringRep.Split(new char[] { ';', ',' });
 
 			this.OrderWeek	= int.Parse(parts[0]);
 			// The number is cast without a range check, so a value outside 0 to 6 gives an
