@@ -314,12 +314,17 @@ public class RealPosition : Component, IExtenderProvider, ISupportInitialize
             // have AutoSize off meanwhile. Layout resumes without a pass before the form's own
             // bounds and state are set.
             formProperties.SuspendLayoutAll();
-            foreach (var c in properties.Values)
+            try
             {
-                c.Load(settingsPath);
+                foreach (var c in properties.Values)
+                {
+                    c.Load(settingsPath);
+                }
             }
-
-            formProperties.ResumeLayoutAll(performLayout: false);
+            finally
+            {
+                formProperties.ResumeLayoutAll(performLayout: false);
+            }
             formProperties.SetState();
         }
         catch (Exception)
@@ -859,12 +864,13 @@ public class RealPosition : Component, IExtenderProvider, ISupportInitialize
             Settings.Settings settings = Program.Settings;
             // Size is applied before location, and each needs both of its keys; missing keys leave
             // the control unchanged.
-            if (settings.TryGetDynamicKeyIntValue(prefix + "Width", out width) && settings.TryGetDynamicKeyIntValue(prefix + "Height", out height))
+            if (restoreLocation && settings.TryGetDynamicKeyIntValue(prefix + "Width", out width) && settings.TryGetDynamicKeyIntValue(prefix + "Height", out height))
             {
                 control.Size = new Size(width, height);
             }
 
-            if (settings.TryGetDynamicKeyIntValue(prefix + "Left", out left)
+            if (restoreLocation
+                && settings.TryGetDynamicKeyIntValue(prefix + "Left", out left)
                 && settings.TryGetDynamicKeyIntValue(prefix + "Top", out top))
             {
                 if (control.Parent is ToolStripPanel panel
@@ -912,13 +918,13 @@ public class RealPosition : Component, IExtenderProvider, ISupportInitialize
 
             // Untouched bounds leave the stored values as they were. The splitter distance and
             // orientation are written whenever restoreSplitter is set.
-            if (wasMoved)
+            if (restoreLocation && wasMoved)
             {
                 settings.SetDynamicKeyIntValue(prefix + "Left", control.Bounds.Left);
                 settings.SetDynamicKeyIntValue(prefix + "Top", control.Bounds.Top);
             }
 
-            if (wasResized)
+            if (restoreLocation && wasResized)
             {
                 settings.SetDynamicKeyIntValue(prefix + "Width", control.Bounds.Width);
                 settings.SetDynamicKeyIntValue(prefix + "Height", control.Bounds.Height);
