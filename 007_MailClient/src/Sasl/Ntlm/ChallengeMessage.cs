@@ -177,11 +177,11 @@ namespace Sasl.Ntlm
 		public override byte[] GetBytes()
 		{
 			ushort targetNameByteCount = 0;
-			uint targetNameOffset = 40;
+			uint targetNameOffset = 48;
 			byte[] targetNameBytes = null;
 
 			ushort targetInformationByteCount = 0;
-			uint targetInformationOffset = 40;
+			uint targetInformationOffset = 48;
 
 			//remove unsupported flags.
 			Flags &= ~( NtlmFlags.RequestTarget | NtlmFlags.NegotiateTargetInfo | NtlmFlags.NegotiateVersion );
@@ -207,10 +207,11 @@ namespace Sasl.Ntlm
 
 			if(targetInformation!=null)
 			{
+				Flags |= NtlmFlags.NegotiateTargetInfo;
 				targetInformationByteCount += NtlmMessage.GetTargetInformationLength(targetInformation);
 			}
 
-			byte[] message = PrepareMessage(40+targetNameByteCount+targetInformationByteCount);
+			byte[] message = PrepareMessage(48+targetNameByteCount+targetInformationByteCount);
 
 			// Writes the length twice, as length and as maximum length, both little-endian.
 			message[12] = message[14] = (byte)targetNameByteCount;
@@ -236,7 +237,7 @@ namespace Sasl.Ntlm
 			message[44] = (byte)targetInformationOffset;
 			message[45] = (byte)(targetInformationOffset >> 8);
 			message[46] = (byte)(targetInformationOffset >> 16);
-			message[46] = (byte)(targetInformationOffset >> 24);
+			message[47] = (byte)(targetInformationOffset >> 24);
 
 			if(targetName!=null)
 			{
