@@ -344,9 +344,9 @@ namespace MailClient.Schedule.Event
             get { return End - Start; }
             set
             {
-                // Only end is moved here; endUtc is not recomputed, so it lags until End or
-                // EndTimeZone is set again.
+                // Only the end is moved here; endUtc is recomputed from it.
                 end = Start + value;
+                endUtc = endTimeZone.ConvertTimeToUtc(end);
                 OnRefresh();
             }
         }
@@ -477,7 +477,10 @@ namespace MailClient.Schedule.Event
                     if (value)
                         this.ReminderAdvance = new TimeSpan(0, 5, 0);
                     else
+                    {
                         this.ReminderAdvance = new TimeSpan(-1);
+                        this.NextReminder = DateTime.MaxValue;
+                    }
                 }
             }
         }
@@ -505,11 +508,11 @@ namespace MailClient.Schedule.Event
         public void SnoozeReminder(TimeSpan snoozeTime)
         {
             if (Type == RecurringItemType.Recurring)
-                nextReminder = StartTimeZone.ConvertTimeToUtc(DateTime.Now + snoozeTime);
+                nextReminder = DateTime.UtcNow + snoozeTime;
             else if (Type == RecurringItemType.Occurrence)
                 parentEvent.SnoozeReminder(snoozeTime);
             else
-                nextReminder = StartTimeZone.ConvertTimeToUtc(DateTime.Now + snoozeTime);
+                nextReminder = DateTime.UtcNow + snoozeTime;
         }
 
         public bool IsSnoozed()
@@ -525,7 +528,7 @@ namespace MailClient.Schedule.Event
                     // An occurrence counts as snoozed only when it is the parent's next reminded
                     // occurrence and the parent itself is snoozed.
                     RecurrenceRuleComposer parentRecurrence = this.parentEvent.Recurrence as RecurrenceRuleComposer;
-                    return parentRecurrence != null && this.RecurrenceIdTimeZone.ConvertTimeToUtc(this.RecurrenceId) == parentRecurrence.NextRemindedOccurrence && this.parentEvent.IsSnoozed();
+                    return parentRecurrence != null && this.RecurrenceIdTimeZone.ConvertTimeToTimeZone(this.RecurrenceId, this.parentEvent.StartTimeZone) == parentRecurrence.NextRemindedOccurrence && this.parentEvent.IsSnoozed();
                 }
             }
             return false;
