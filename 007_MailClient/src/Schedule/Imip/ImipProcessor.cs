@@ -120,7 +120,7 @@ namespace MailClient.Schedule.Imip
             var prodId = calendar.Properties.Find("PRODID");
             // Outlook is detected only when PRODID has exactly one value containing this text;
             // results are then flagged as Outlook-originated.
-            bool isOutlook = prodId.Values.Count == 1 && prodId.Values[0].Data.Contains("-//Microsoft Corporation//Outlook");
+            bool isOutlook = prodId != null && prodId.Values.Count == 1 && prodId.Values[0].Data.Contains("-//Microsoft Corporation//Outlook");
 
             foreach (string uid in uids)
             {
