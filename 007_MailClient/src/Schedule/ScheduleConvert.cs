@@ -375,7 +375,7 @@ namespace MailClient.Schedule
 				duration = updatingComponent.Duration;
 				if (duration != TimeSpan.Zero) {
 					scheduleObject.EndTimeZone = scheduleObject.StartTimeZone;
-					end = scheduleObject.Start + duration;
+					end = updatingComponent.Start + duration;
 				}
 				else {
 					// Events with no duration (ending time) and having DTSTART with DATE valueType have to last 1 day.
@@ -383,11 +383,11 @@ namespace MailClient.Schedule
 					// An event with neither DTEND nor DURATION lasts one day when DTSTART is a
 					// date, and zero length otherwise.
 					if (updatingComponent.StartIsDate) {
-						end = scheduleObject.Start;
+						end = updatingComponent.Start;
 						end = end.AddDays(1);
 					}
 					else {
-						end = scheduleObject.Start;
+						end = updatingComponent.Start;
 					}
 				}
 			}
@@ -451,7 +451,7 @@ namespace MailClient.Schedule
 				duration = updatingComponent.Duration;
 				if (duration != TimeSpan.Zero) {
 					scheduleObject.EndTimeZone = scheduleObject.StartTimeZone;
-					due = scheduleObject.Start + duration;
+					due = updatingComponent.Start + duration;
 				}
 				else {
 					scheduleObject.EndTimeZone = scheduleObject.StartTimeZone;
@@ -460,15 +460,15 @@ namespace MailClient.Schedule
 					IProperty i = updatingComponent.Properties.Find("DTSTART");
 					if (i != null && i.Values.Count > 0) {
 						if (i.Values[0] is DateTimeValue) {
-							due = scheduleObject.Start;
+							due = updatingComponent.Start;
 						}
 						else {
-							due = scheduleObject.Start;
+							due = updatingComponent.Start;
 							due = due.AddDays(1);
 						}
 					}
 					else {
-						due = scheduleObject.Start;
+						due = updatingComponent.Start;
 					}
 				}
 			}
