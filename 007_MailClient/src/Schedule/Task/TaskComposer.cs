@@ -617,7 +617,8 @@ namespace MailClient.Schedule.Task
 				// time.
 				if (parentTask != null)
 				{
-					if (this.recurrence.NextRemindedOccurrence == recurrenceId)
+					RecurrenceRuleComposer parentRecurrence = this.parentTask.Recurrence as RecurrenceRuleComposer;
+					if (parentRecurrence != null && parentRecurrence.NextRemindedOccurrence == recurrenceId)
 					{
 						return this.parentTask.NextReminder;
 					}
@@ -648,10 +649,9 @@ namespace MailClient.Schedule.Task
         /// </summary>
         public DateTime NextReminderLocal
         {
-            // The conversion goes through StartTimeZone, so the value is wall time in the start
-            // zone.
-            get { return StartTimeZone.ConvertTimeFromUtc(NextReminder); }
-            set { NextReminder = StartTimeZone.ConvertTimeToUtc(value); }
+            // The conversion goes through the local time zone, so the value is local wall time.
+            get { return TimeZoneInfo.Local.ConvertTimeFromUtc(NextReminder); }
+            set { NextReminder = TimeZoneInfo.Local.ConvertTimeToUtc(value); }
         }
 		
 		/// <summary>
@@ -701,6 +701,7 @@ namespace MailClient.Schedule.Task
 					else
 					{
 						this.ReminderAdvance = new TimeSpan(-1L);
+						this.NextReminder = DateTime.MaxValue;
 					}
 				}
 			}
@@ -744,10 +745,10 @@ namespace MailClient.Schedule.Task
 		public void SnoozeReminder(TimeSpan snoozeTime)
 		{
 			// Unlike DismissReminder, this does not check HasReminder. DateTime.Now plus the
-			// snooze is read as wall time in the start zone before conversion to UTC.
+			// snooze is read as local wall time before conversion to UTC.
 			if (Type == RecurringItemType.Recurring)
 			{
-                this.nextReminder = StartTimeZone.ConvertTimeToUtc(DateTime.Now + snoozeTime);
+                this.nextReminder = TimeZoneInfo.Local.ConvertTimeToUtc(DateTime.Now + snoozeTime);
 			}
 			else if (Type == RecurringItemType.Occurrence)
 			{
@@ -755,7 +756,7 @@ namespace MailClient.Schedule.Task
 			}
 			else
 			{
-                this.nextReminder = StartTimeZone.ConvertTimeToUtc(DateTime.Now + snoozeTime);
+                this.nextReminder = TimeZoneInfo.Local.ConvertTimeToUtc(DateTime.Now + snoozeTime);
 			}
 		}
 
@@ -787,7 +788,7 @@ namespace MailClient.Schedule.Task
 					RecurrenceRuleComposer composer = parentTask.Recurrence as RecurrenceRuleComposer;
 					if (composer != null)
 					{
-						return RecurrenceIdTimeZone.ConvertTimeToUtc(RecurrenceId) == composer.NextRemindedOccurrence &&
+						return RecurrenceIdTimeZone.ConvertTimeToTimeZone(RecurrenceId, parentTask.StartTimeZone) == composer.NextRemindedOccurrence &&
 							parentTask.IsSnoozed();
 					}
 				}
