@@ -42,13 +42,13 @@ namespace MailClient.Storage.Application.Attachment
 
         }
         /// <summary>
-        /// Only attachments already enumerated are in the cache, so this removes just those rows,
-        /// not every row the repository holds for the parent.
+        /// Every attachment the repository holds for the parent is listed first and then removed.
         /// </summary>
         public virtual void Clear()
         {
+            List<IAttachment> allItems = new List<IAttachment>(this);
             parentItem.BeginUpdate();
-            foreach (RepositoryItem item in items.Keys)
+            foreach (IAttachment item in allItems)
             {
                 parentItem.UpdateRemove(item);
             }
