@@ -254,7 +254,7 @@ namespace MailClient.Storage.Application.Certificate
             Mono.Security.X509.X509Certificate mCert = new Mono.Security.X509.X509Certificate(cert.RawData);
             Mono.Security.X509.X509Certificate mParent = new Mono.Security.X509.X509Certificate(parent.RawData);
 
-            return mCert.VerifySignature(mParent.RSA);
+            return mParent.RSA != null && mCert.VerifySignature(mParent.RSA);
         }
 
         public bool ValidateSignature(ICertificate parentCertificate)
@@ -452,6 +452,10 @@ namespace MailClient.Storage.Application.Certificate
                 if (dataPair != null)
                 {
                     result.Add(dataPair.DataObject);
+                }
+                else if (emailPair is MailClient.Storage.Data.CertificateEmailPair)
+                {
+                    result.Add((MailClient.Storage.Data.CertificateEmailPair)emailPair);
                 }
             }
             return result;
