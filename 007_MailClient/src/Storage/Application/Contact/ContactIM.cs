@@ -173,8 +173,8 @@ namespace MailClient.Storage.Application.Contact
                     parentItem.BeginUpdate();
 
                     // A null value passes the ReferenceEquals test whenever an account is bound,
-                    // and then throws here.
-                    dataObject.BoundAccountId = value.Configuration.ConfigurationUID;
+                    // and then clears the stored id.
+                    dataObject.BoundAccountId = value == null ? null : value.Configuration.ConfigurationUID;
                     parentItem.UpdateField(this, "boundAccount");
 
                     parentItem.EndUpdate();
