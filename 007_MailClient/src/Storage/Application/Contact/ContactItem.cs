@@ -488,7 +488,7 @@ namespace MailClient.Storage.Application.Contact
             {
                 lock (avatarLocker)
                 {
-                    if (Avatar != value)
+                    if (dataObject.Avatar != value)
                     {
                         dataObject.Avatar = value;
                     }
