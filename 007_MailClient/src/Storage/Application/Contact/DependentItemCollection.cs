@@ -34,10 +34,11 @@ namespace MailClient.Storage.Application.Contact {
     }
 
     public void Clear() {
+      List<TDependentItem> allItems = new List<TDependentItem>(this);
       parentItem.BeginUpdate();
       // Only removals are requested here; the dictionary is not changed in this loop.
-      foreach (RepositoryItem repositoryItem in items.Keys) {
-        parentItem.UpdateRemove(repositoryItem);        
+      foreach (TDependentItem item in allItems) {
+        parentItem.UpdateRemove(item);
       }
       parentItem.EndUpdate();
     }
