@@ -332,8 +332,8 @@ namespace MailClient.Storage.Application
 
                 if (collectionChanged != null)
                 {
-                  //If we have a start index that is not the same as the current index or one index below it
-                  if (startRemoveIndex != -1 && startRemoveIndex != index - 1 && startRemoveIndex != index)
+                  //If we have a start index that is not the same as the current index or one index above it
+                  if (startRemoveIndex != -1 && startRemoveIndex != index + 1 && startRemoveIndex != index)
                   {
                     //Notify about removal
                     collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Remove, pendingChangeItems, startRemoveIndex));
