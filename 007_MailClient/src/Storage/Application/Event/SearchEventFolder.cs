@@ -314,7 +314,10 @@ namespace MailClient.Storage.Application.Event
 
 		public override string ToString()
 		{
-			return this.activeFolder.ToString();
+			if (this.activeFolder != null)
+				return this.activeFolder.ToString();
+
+			return base.ToString();
 		}
 
 		public override long ColumnConfigId
