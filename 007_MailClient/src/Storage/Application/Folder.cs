@@ -462,7 +462,11 @@ namespace MailClient.Storage.Application {
                         // A matching row that is still marked deleted is recreated on the server
                         // when a synchronizer is present.
                         if ((foundFolder.Flags & FolderFlags.Deleted) != 0 && folderSynchronizer != null) {
+                            existingFolder.dataObject.Flags &= ~FolderFlags.Deleted;
                             folderSynchronizer.Create(existingFolder);
+                            if (existingFolder.dataObject != ghostFolderDataObject) {
+                                RepositoryFactory.FolderRepository.ModifyItem(senderScope, existingFolder.dataObject, "flags");
+                            }
                         }
                         return existingFolder;
                     }
@@ -674,7 +678,7 @@ namespace MailClient.Storage.Application {
         /// </summary>
         public void MoveToTrash() {
             // Falls back to the default mail account when the account folder has no account.
-            Folder trash = ((IAccountWithFolder)AccountFolder.Account ?? AccountManager.Instance.FallbackMailAccount).GetSpecialFolder(SpecialFolderType.Trash);
+            Folder trash = (AccountFolder.Account as IAccountWithFolder ?? AccountManager.Instance.FallbackMailAccount).GetSpecialFolder(SpecialFolderType.Trash);
             // A folder that is already in trash, or has no trash to go to, is deleted instead of
             // moved.
             if (trash == null || (Path + dataObject.Delimiter).StartsWith(trash.Path + trash.Delimiter)) {
@@ -1353,7 +1357,9 @@ namespace MailClient.Storage.Application {
                 }
                 // The cache entry is dropped only after invalidation, so a later lookup by this
                 // Oid reloads from the repository or returns null.
-                oidFolders.Remove(data.Oid);
+                lock (staticLock) {
+                    oidFolders.Remove(data.Oid);
+                }
             }
         }
         private static void FolderRepository_ModifyingItems(object sender, ItemPropertyChangedEventArgs<IFolder> e) {
