@@ -25,9 +25,9 @@ namespace MailClient.Storage.Application
 		/// <returns>Localized folder friendly name</returns>
 		public static IComparable LocalizeFolder(IComparable id)
 		{
-			// The double cast is required: a boxed long must be unboxed as long before converting
-			// to ulong, or the cast throws. An unknown Oid sorts as an empty name.
-			Folder f = Folder.GetFolderObjectByOid((ulong)(long)id);
+			// Convert rather than unbox, so a boxed ulong or long key both yield the ulong Oid.
+			// An unknown Oid sorts as an empty name.
+			Folder f = Folder.GetFolderObjectByOid(Convert.ToUInt64(id));
 			if (f != null)
 				return f.DisplayName;
 			else
