@@ -32,11 +32,14 @@ namespace MailClient.Storage.Application
 				{
 				IComparable cfirst = x.Value as IComparable;
 				int cmp = 0;
-				// A null or non-comparable value leaves cmp at 0, so only the oid decides.
+				// A null first value is ordered against a comparable second value by that value;
+				// otherwise cmp stays at 0, so only the oid decides.
 				if (cfirst is string)
 					cmp = String.CompareOrdinal(y.Value as string, (cfirst as string));
 				else if (cfirst != null)
 					cmp = -cfirst.CompareTo(y.Value);
+				else if (y.Value is IComparable)
+					cmp = (y.Value as IComparable).CompareTo(x.Value);
 				if (cmp == 0)
 					cmp = (int)(y.Key - x.Key);
 				return cmp;
@@ -56,6 +59,8 @@ namespace MailClient.Storage.Application
 					cmp = String.CompareOrdinal(cfirst as string, y.Value as string);
 				else if (cfirst != null)
 					cmp = cfirst.CompareTo(y.Value);
+				else if (y.Value is IComparable)
+					cmp = -(y.Value as IComparable).CompareTo(x.Value);
 				if (cmp == 0)
 					cmp = (int)(x.Key - y.Key);
 				return cmp;
