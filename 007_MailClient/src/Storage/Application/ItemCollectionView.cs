@@ -278,7 +278,7 @@ namespace MailClient.Storage.Application
 									this.sortedIds.RemoveAt(num6);
 									if (this.collectionChanged != null)
 									{
-										if (num5 != -1 && num5 != num6 - 1 && num5 != num6)
+										if (num5 != -1 && num5 != num6 + 1 && num5 != num6)
 										{
 											this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Remove, list2, num5));
 											list2.Clear();
@@ -529,7 +529,10 @@ namespace MailClient.Storage.Application
 				sortedIdsCopy = sortedIds.ToArray();
 
 			foreach (SortKey sortKey in sortedIdsCopy)
-				yield return items.CreateItemObject(this.Repository.FindByOid(sortKey.Oid));
+			{
+				TStorageItem tStorageItem = this.Repository.FindByOid(sortKey.Oid);
+				yield return (tStorageItem != null) ? items.CreateItemObject(tStorageItem) : this.ghostItem;
+			}
 		}
 
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -580,7 +583,10 @@ namespace MailClient.Storage.Application
 				SortField sortField = array[i];
 				if (sortField.LocalizationCallback != null)
 				{
-					this.sortedIds.Sort(this.comparer);
+					lock (this.listLock)
+					{
+						this.sortedIds.Sort(this.comparer);
+					}
 					if (this.collectionChanged != null)
 					{
 						this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Move));
