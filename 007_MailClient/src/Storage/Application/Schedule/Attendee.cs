@@ -69,16 +69,8 @@ namespace MailClient.Storage.Application.Schedule
                 {
                     parentItem.BeginUpdate();
 
-                    // Setting the contact that is already linked clears the link to 0 instead of
-                    // keeping it, so assigning the same contact twice toggles it off and on.
-                    if (this.dataObject.ContactId != dataItem.DataObject.Oid)
-                    {
-                        this.dataObject.ContactId = dataItem.DataObject.Oid;
-                    }
-                    else
-                    {
-                        this.dataObject.ContactId = 0;
-                    }
+                    // Setting the contact that is already linked keeps the link as it is.
+                    this.dataObject.ContactId = dataItem.DataObject.Oid;
 
                     // The field name passed here must match the stored column name; the same
                     // pattern repeats for every setter below.
