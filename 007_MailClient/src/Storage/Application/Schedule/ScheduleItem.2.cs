@@ -422,7 +422,7 @@ namespace MailClient.Storage.Application.Schedule
         {
             get
             {
-                return this.StartTimeZone.ConvertTimeFromUtc(this.NextReminder);
+                return TimeZoneRegistry.Instance.LocalTimeZone.ConvertTimeFromUtc(this.NextReminder);
             }
         }
 
@@ -524,9 +524,9 @@ namespace MailClient.Storage.Application.Schedule
 
             if (this.Type == RecurringItemType.Recurring)
             {
-                // The snoozed time is taken from local now and converted with the start time zone,
-                // in the same way as reminders are computed elsewhere.
-                this.dataObject.NextReminder = this.StartTimeZone.ConvertTimeToUtc(DateTime.Now.Add(snoozeTime));
+                // The snoozed time is taken from the current UTC time, as reminders are stored
+                // in UTC.
+                this.dataObject.NextReminder = DateTime.UtcNow.Add(snoozeTime);
                 this.UpdateField("nextReminder");
             }
             else if (this.Type == RecurringItemType.Occurrence)
@@ -535,7 +535,7 @@ namespace MailClient.Storage.Application.Schedule
             }
             else
             {
-                this.dataObject.NextReminder = this.StartTimeZone.ConvertTimeToUtc(DateTime.Now.Add(snoozeTime));
+                this.dataObject.NextReminder = DateTime.UtcNow.Add(snoozeTime);
                 this.UpdateField("nextReminder");
             }
 
@@ -1003,7 +1003,7 @@ namespace MailClient.Storage.Application.Schedule
         {
             // An occurrence hashes on its parent's oid, so every occurrence of a series shares one
             // hash code.
-            return (int) (this.dataObject ?? this.parentItem.dataObject).Oid;
+            return (int) (this.parentItem != null ? this.parentItem.dataObject : this.dataObject).Oid;
         }
 
         /// <summary>
@@ -1226,9 +1226,12 @@ namespace MailClient.Storage.Application.Schedule
 
             set
             {
-                // The setter ignores the value passed to it. Both true and false make the item
-                // span whole days, from midnight on its start date to midnight after its end date.
-                this.SetStartAndEnd(this.Start.Date, this.End.Date.AddDays(1));
+                // Setting true on an item that is not all day makes it span whole days, from
+                // midnight on its start date to midnight after its end date.
+                if (value && !this.IsAllDay)
+                {
+                    this.SetStartAndEnd(this.Start.Date, this.End.Date.AddDays(1));
+                }
             }
         }
 
@@ -1521,8 +1524,8 @@ namespace MailClient.Storage.Application.Schedule
                     Array.Sort(newOverridens);
                     this.parentItem.Recurrence.OverriddenRecurrenceIds = newOverridens;
 
-                    // The nextRemindedOccurrence is always stored in UTC
-                    this.parentItem.UpdateNextReminder(this.parentItem.StartTimeZone.ConvertTimeToUtc(this.parentItem.Recurrence.NextRemindedOccurrence), true);
+                    // The range is passed in local time, as the other callers do
+                    this.parentItem.UpdateNextReminder(this.parentItem.StartTimeZone.ConvertTimeToLocalTimeZone(this.parentItem.Recurrence.NextRemindedOccurrence), true);
 
                     // Summary, description, location, category and reminder advance are left null
                     // or zero. The getters then fall back to the parent's values until they are
