@@ -712,11 +712,11 @@ namespace MailClient.Storage.Application.Schedule
         {
             get
             {
-                return StartTimeZone.ConvertTimeFromUtc(NextReminder);
+                return TimeZoneInfo.Local.ConvertTimeFromUtc(NextReminder);
             }
             set
             {
-                NextReminder = StartTimeZone.ConvertTimeToUtc(value);
+                NextReminder = TimeZoneInfo.Local.ConvertTimeToUtc(value);
             }
         }
 
@@ -760,6 +760,7 @@ namespace MailClient.Storage.Application.Schedule
                     else
                     {
                         ReminderAdvance = new TimeSpan(-1);
+                        NextReminder = DateTime.MaxValue;
                     }
 
                     EndUpdate();
@@ -800,8 +801,8 @@ namespace MailClient.Storage.Application.Schedule
         }
 
         /// <summary>
-        /// Snooze stores now plus the delay, turned into UTC through the start time zone.
-        /// Occurrences snooze through their parent.
+        /// Snooze stores the current UTC time plus the delay. Occurrences snooze through their
+        /// parent.
         /// </summary>
         public void SnoozeReminder(TimeSpan snoozeTime)
         {
@@ -809,7 +810,7 @@ namespace MailClient.Storage.Application.Schedule
 
             if (Type == RecurringItemType.Recurring)
             {
-                dataObject.NextReminder = StartTimeZone.ConvertTimeToUtc(DateTime.Now + snoozeTime);
+                dataObject.NextReminder = DateTime.UtcNow + snoozeTime;
                 UpdateField(this, "nextReminder");
             }
             else if (Type == RecurringItemType.Occurrence)
@@ -818,7 +819,7 @@ namespace MailClient.Storage.Application.Schedule
             }
             else
             {
-                dataObject.NextReminder = StartTimeZone.ConvertTimeToUtc(DateTime.Now + snoozeTime);
+                dataObject.NextReminder = DateTime.UtcNow + snoozeTime;
                 UpdateField(this, "nextReminder");
             }
 
@@ -843,7 +844,7 @@ namespace MailClient.Storage.Application.Schedule
                     return StartTimeZone.ConvertTimeFromUtc(NextReminder + ReminderAdvance) != Recurrence.NextRemindedOccurrence;
                 }
 
-                return RecurrenceIdTimeZone.ConvertTimeToUtc(RecurrenceId) == parentItem.Recurrence.NextRemindedOccurrence && parentItem.IsSnoozed();
+                return RecurrenceIdTimeZone.ConvertTimeToTimeZone(RecurrenceId, parentItem.StartTimeZone) == parentItem.Recurrence.NextRemindedOccurrence && parentItem.IsSnoozed();
             }
 
             return false;
@@ -1508,8 +1509,8 @@ namespace MailClient.Storage.Application.Schedule
 
         /// <summary>
         /// Orders occurrences and overrides ahead of plain items. Occurrences of the same series
-        /// are ordered by recurrence id, others by parent Oid. The differences are cast to int, so
-        /// large tick or Oid gaps can wrap around and flip the sign.
+        /// are ordered by recurrence id, others by parent Oid. The Oid differences are cast to int,
+        /// so large Oid gaps can wrap around and flip the sign.
         /// </summary>
         public override int CompareTo(TItem other)
         {
@@ -1517,7 +1518,7 @@ namespace MailClient.Storage.Application.Schedule
             {
                 if (other.parentItem.dataObject.Oid == parentItem.dataObject.Oid)
                 {
-                    return (int)(other.RecurrenceIdUtc - RecurrenceIdUtc).Ticks;
+                    return other.RecurrenceIdUtc.CompareTo(RecurrenceIdUtc);
                 }
 
                 return (int)(other.parentItem.dataObject.Oid - parentItem.dataObject.Oid);
@@ -1549,12 +1550,12 @@ namespace MailClient.Storage.Application.Schedule
         }
 
         /// <summary>
-        /// Virtual occurrences have no dataObject, so they hash by the parent's Oid. That keeps
-        /// them consistent with Equals across one series.
+        /// Occurrences and overrides hash by the parent's Oid. That keeps them consistent with
+        /// Equals across one series.
         /// </summary>
         public override int GetHashCode()
         {
-            return (int)(dataObject ?? parentItem.dataObject).Oid;
+            return (int)(parentItem != null ? parentItem.dataObject : dataObject).Oid;
         }
 
         public override string ToString()
@@ -1648,7 +1649,7 @@ namespace MailClient.Storage.Application.Schedule
                 // A change to the rule shape or time zones changes which dates exist. Stored
                 // overrides and exception dates no longer line up with them, so they are cleared
                 // and the rule boundaries are recomputed.
-                if (IsRecurrenceInvalidatingChange(action.Fields))
+                if (parentItem == null && IsRecurrenceInvalidatingChange(action.Fields))
                 {
                     if (Recurrence.OverriddenRecurrenceIds.Length > 0)
                     {
@@ -2387,7 +2388,7 @@ namespace MailClient.Storage.Application.Schedule
 
                         // Adding an override can change which occurrence is reminded next, so the
                         // parent's reminder is recomputed from its current reminded occurrence.
-                        parentItem.UpdateNextReminder(parentItem.StartTimeZone.ConvertTimeToUtc(parentItem.Recurrence.NextRemindedOccurrence));
+                        parentItem.UpdateNextReminder(parentItem.StartTimeZone.ConvertTimeToLocalTimeZone(parentItem.Recurrence.NextRemindedOccurrence));
                     }
 
                     // Content fields are null, transparency is Default, reminder advance is zero
