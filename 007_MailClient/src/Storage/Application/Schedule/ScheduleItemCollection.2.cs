@@ -539,7 +539,7 @@ namespace MailClient.Storage.Application.Schedule
                 if (itemRecurrences == null)
                     return new List<TItem>();
 
-                List<DateTime> occurrenceTimeList = item.Recurrence.GenerateOccurrences(Boundaries, item.Recurrence.OverriddenRecurrenceIds, OccurrenceCount, true);
+                List<DateTime> occurrenceTimeList = item.Recurrence.GenerateOccurrences(boundaries, item.Recurrence.OverriddenRecurrenceIds, maxElements, true);
                 foreach (DateTime occurrenceTime in occurrenceTimeList)
                 {
                     if (itemRecurrences.ContainsKey(occurrenceTime))
@@ -578,7 +578,9 @@ namespace MailClient.Storage.Application.Schedule
             lock (recurringItemsList)
             {
                 if (recurringItemsList.ContainsKey(parentItem)
-                    && recurringItemsList[parentItem].ContainsKey(recurrenceId))
+                    && recurringItemsList[parentItem] != null
+                    && recurringItemsList[parentItem].ContainsKey(recurrenceId)
+                    && recurringItemsList[parentItem][recurrenceId] != null)
                     return recurringItemsList[parentItem][recurrenceId].Target as TItem;
 
                 return null;
