@@ -780,10 +780,8 @@ namespace MailClient.Storage.Application.Schedule
 					return new List<TItem>();
 				}
 
-				// OccurrenceCount is passed here rather than maxElements, so the maxElements
-				// argument has no effect on how many occurrences are generated.
 				List<DateTime> occurrenceList = item.Recurrence.GenerateOccurrences(boundaries,
-				item.Recurrence.OverriddenRecurrenceIds, OccurrenceCount, true);
+				item.Recurrence.OverriddenRecurrenceIds, maxElements, true);
 
 				foreach (DateTime recurrenceId in occurrenceList)
 				{
@@ -824,9 +822,10 @@ namespace MailClient.Storage.Application.Schedule
 			lock (recurringItemsList)
 			{
 				if ((recurringItemsList.ContainsKey(parentItem)) &&
-					(recurringItemsList[parentItem].ContainsKey(recurrenceId)))
+					(recurringItemsList[parentItem] != null) &&
+					(recurringItemsList[parentItem].ContainsKey(recurrenceId)) &&
+					(recurringItemsList[parentItem][recurrenceId] != null))
 				{
-					// A key that maps to null makes this line throw instead of returning null.
 					return (recurringItemsList[parentItem][recurrenceId].Target as TItem);
 				}
 				else
@@ -1278,25 +1277,33 @@ namespace MailClient.Storage.Application.Schedule
 
 		public IScheduleObject FindScheduleObject(string uid)
 		{
-			// Setting the boundaries to an empty array changes this collection's shared state, and
-			// it turns off expansion for every later enumeration as well.
+			// Setting the boundaries to an empty array changes this collection's shared state
+			// during the lookup; the previous boundaries are put back afterwards.
+			TimeInterval[] savedBoundaries = Boundaries;
 			Boundaries = new TimeInterval[] { };
 
-			using (IEnumerator<TItem> enumerator = GetEnumerator(
-													new QueryDefinition(
-														new BooleanQuery(true, new QueryCondition[] {
-															new FieldQuery("componentUid", uid),
-															new BooleanQuery(false, new QueryCondition[] {
-																new FieldQuery("type", (uint) RecurringItemType.Single),
-																new FieldQuery("type", (uint) RecurringItemType.Recurring) }),
-															new NotQuery(new FieldQuery("flags", Convert.ToString(65536L, CultureInfo.InvariantCulture),
-																FieldQuery.QueryMatchType.BitAnd))
-														}))))
+			try
 			{
-				while (enumerator.MoveNext())
+				using (IEnumerator<TItem> enumerator = GetEnumerator(
+														new QueryDefinition(
+															new BooleanQuery(true, new QueryCondition[] {
+																new FieldQuery("componentUid", uid),
+																new BooleanQuery(false, new QueryCondition[] {
+																	new FieldQuery("type", (uint) RecurringItemType.Single),
+																	new FieldQuery("type", (uint) RecurringItemType.Recurring) }),
+																new NotQuery(new FieldQuery("flags", Convert.ToString(65536L, CultureInfo.InvariantCulture),
+																	FieldQuery.QueryMatchType.BitAnd))
+															}))))
 				{
-					return enumerator.Current;
+					while (enumerator.MoveNext())
+					{
+						return enumerator.Current;
+					}
 				}
+			}
+			finally
+			{
+				Boundaries = savedBoundaries;
 			}
 
 			return null;
@@ -1304,21 +1311,29 @@ namespace MailClient.Storage.Application.Schedule
 
 		public IScheduleObject FindScheduleObject(string uid, DateTime recurrenceIdUtc)
 		{
+			TimeInterval[] savedBoundaries = Boundaries;
 			Boundaries = new TimeInterval[] { };
 
-			using (IEnumerator<TItem> enumerator = GetEnumerator(
-													new QueryDefinition(
-													new BooleanQuery(true, new QueryCondition[] {
-														new FieldQuery("componentUid", uid), new DateQuery("recurrenceIdUtc", recurrenceIdUtc),
-														new NotQuery(
-															new FieldQuery("flags", Convert.ToString(65536L, CultureInfo.InvariantCulture),
-															FieldQuery.QueryMatchType.BitAnd)
-															)}))))
+			try
 			{
-				while (enumerator.MoveNext())
+				using (IEnumerator<TItem> enumerator = GetEnumerator(
+														new QueryDefinition(
+														new BooleanQuery(true, new QueryCondition[] {
+															new FieldQuery("componentUid", uid), new DateQuery("recurrenceIdUtc", recurrenceIdUtc),
+															new NotQuery(
+																new FieldQuery("flags", Convert.ToString(65536L, CultureInfo.InvariantCulture),
+																FieldQuery.QueryMatchType.BitAnd)
+																)}))))
 				{
-					return enumerator.Current;
+					while (enumerator.MoveNext())
+					{
+						return enumerator.Current;
+					}
 				}
+			}
+			finally
+			{
+				Boundaries = savedBoundaries;
 			}
 
 			TItem parentItem;
