@@ -184,8 +184,9 @@ namespace MailClient.Storage.Application.Schedule
 
 							KeyValuePair<object, TItem> objItem = new KeyValuePair<object, TItem>(folder.GetKeyFromObject(item, sortField), item);
 							int i = sortedIds.BinarySearch(objItem, comparer);
-							// After the removal this entry is no longer in the list, so
-							// BinarySearch returns a negative value and ~i is the insertion point.
+							// After the removal this entry is no longer in the list, but an equal
+							// entry may be found; either way ~i is made the insertion point.
+							if (i >= 0) i = ~i;
 							sortedIds.Insert(~i, objItem);
 
 							if (NotifyCollectionChanged != null && sortField != null)
