@@ -145,18 +145,17 @@ namespace MailClient.Storage.Application.Task
         public bool IsCompleted
         {
             get { return Status == TaskStatus.Completed; }
-            // The assigned value is ignored: each set toggles completion, so setting true on a
-            // completed task reopens it.
+            // Setting the state the task already has writes nothing.
             set
             {
-                if (Status != TaskStatus.Completed)
+                if (value && Status != TaskStatus.Completed)
                 {
                     Status = TaskStatus.Completed;
                     // Status is set first, then percent, giving two separate updates; completing
                     // means 100 percent, reopening resets to 50.
                     PercentComplete = 100;
                 }
-                else
+                else if (!value && Status == TaskStatus.Completed)
                 {
                     Status = TaskStatus.InProcess;
                     PercentComplete = 50;
