@@ -30,7 +30,14 @@ namespace MailClient.Storage.Application
                     // stays signalled, so an item queued at that moment is still picked up.
                     while (queue.TryDequeue(out action))
                     {
-                        action();
+                        try
+                        {
+                            action();
+                        }
+                        catch (Exception)
+                        {
+                            // A failing action must not end the worker thread or stop later actions.
+                        }
                     }
 
                     wakeupEvent.WaitOne();
