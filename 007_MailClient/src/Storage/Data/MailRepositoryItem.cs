@@ -375,8 +375,10 @@ namespace MailClient.Storage.Data
         /// <param name="items"></param>
         public virtual IEnumerable<CategoryRelation> AddCategoryRelation(IEnumerable<CategoryRelation> items)
         {
-            // categoryRelations may be null from the constructor argument, in which case this
-            // throws.
+            // categoryRelations may be null from the constructor argument, in which case an
+            // empty list is created first.
+            if (categoryRelations == null)
+                categoryRelations = new CategoryRelationList();
             categoryRelations.AddRange(items);
             // The given items are returned unchanged.
             return items;
