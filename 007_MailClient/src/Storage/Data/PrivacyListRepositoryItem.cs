@@ -11,7 +11,7 @@ namespace MailClient.Storage.Data
     /// </summary>
     public class PrivacyListRepositoryItem : RepositoryItem, IPrivacyListRepositoryItem
     {
-        protected List<PrivacyItemRepositoryItem> items;
+        protected List<PrivacyItemRepositoryItem> items = new List<PrivacyItemRepositoryItem>();
 
         private string accountId;
         private PrivacyListFlags flags;
@@ -73,8 +73,9 @@ namespace MailClient.Storage.Data
         /// </summary>
         public override IRepositoryItem Copy()
         {
-            List<PrivacyItemRepositoryItem> templist = new List<PrivacyItemRepositoryItem>(items);
+            List<PrivacyItemRepositoryItem> templist = new List<PrivacyItemRepositoryItem>(Items);
             PrivacyListRepositoryItem newpl = new PrivacyListRepositoryItem(0, AccountId, name, flags);
+            newpl.items = templist;
             return newpl;
         }
 
