@@ -206,7 +206,7 @@ namespace MailClient.Storage.Data
 					if (folder == null)
 						throw new InvalidOperationException();
 						
-					backingDictionary = new Dictionary<string, object>(backingDictionary);
+					backingDictionary = new Dictionary<string, object>(folder.properties);
 					// The clone must be stored back on the folder before any write lands,
 					// otherwise the change would touch only a private copy and never reach
 					// Folder.Properties.
@@ -1084,7 +1084,7 @@ namespace MailClient.Storage.Data
 				this.avatar == null ? null : this.avatar.Clone() as System.Drawing.Image, null, this.assistantsName, this.assistantsPhone, this.managersName, this.managersPhone,
 				this.referredBy, this.spouse, this.children, this.anniversary, this.hobbies, this.department,
 				this.created, this.updated, this.profession, this.office, this.bankAccount, this.accountId,
-				this.folderId, this.uniqueId, this.versionId, this.synchronizationFlags, this.oldFolderId, MailClient.Schedule.ScheduleClass.None, categoryRelationsCopy);
+				this.folderId, this.uniqueId, this.versionId, this.synchronizationFlags, this.oldFolderId, this.privacyClass, categoryRelationsCopy);
 		}
 
 		/// <summary>
