@@ -136,8 +136,9 @@ namespace MailClient.Storage.Data.SQLite
 		/// </returns>
 		public override IRepositoryItem Copy()
 		{
-			// The copy takes the field as it stands, without loading, so content not yet loaded
-			// stays null in the copy, which has no store to load it from.
+			// Content not yet loaded is loaded first, since the copy has no store to load it from.
+			if (content == null)
+				this.store.LoadAttachmentContent(this);
 			return new AttachmentRepositoryItem(0,
 				AttachmentsItemOid,
 				Type,
