@@ -63,11 +63,14 @@ namespace MailClient.Storage.Data.SQLite
         {
             get
             {
-                // Without a store there is nothing to load from, so an empty read-only list is
-                // returned.
+                // Without a store there is nothing to load from, so the held pairs are returned as
+                // a read-only list.
                 if (store == null)
                 {
-                    return (new List<CertificateEmailPair>()).AsReadOnly();
+                    lock (instanceLock)
+                    {
+                        return (new List<CertificateEmailPair>(emails ?? new List<CertificateEmailPair>())).AsReadOnly();
+                    }
                 }
 
                 ICollection<CertificateEmailPair> ret;
@@ -119,7 +122,7 @@ namespace MailClient.Storage.Data.SQLite
                 // same lock.
                 foreach (CertificateEmailPair toRemove in items)
                 {
-                    if (!emails.Remove(toRemove))
+                    if (emails == null || !emails.Remove(toRemove))
                     {
                         ret = true;
                     }
