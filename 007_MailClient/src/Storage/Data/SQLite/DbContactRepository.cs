@@ -1032,6 +1032,8 @@ namespace MailClient.Storage.Data.SQLite
 			Database.AddParameter(addIMCommand, "@avatarHash", im.AvatarHash);
 
 
+			long id = (long)addIMCommand.ExecuteScalar();
+
 			if (im.Avatar != null)
 			{
 				MemoryStream stream = new MemoryStream();
@@ -1039,11 +1041,8 @@ namespace MailClient.Storage.Data.SQLite
 				// The IM avatar is stored as PNG bytes under the contact's oid, the name
 				// "avatarIM" and the IM entry's Oid as text. RemoveIM deletes rows by this same
 				// key, so changing either side means changing both.
-				StoreProperty(parentItem.Oid, "avatarIM", im.Oid.ToString(), stream.GetBuffer());
+				StoreProperty(parentItem.Oid, "avatarIM", ((ulong)id).ToString(), stream.GetBuffer());
 			}
-
-
-			long id = (long)addIMCommand.ExecuteScalar();
 			return new DbContactIM((ulong)id, parentItem, im);
 		}
 		#endregion
@@ -1224,7 +1223,7 @@ namespace MailClient.Storage.Data.SQLite
 							case "office": Database.AddParameter(command, pn, contact.Office); break;
 							case "bankAccount": Database.AddParameter(command, pn, contact.BankAccount); break;
 
-							case "class": Database.AddParameter(command, pn, contact.Class == null ? null : contact.Class.ToString()); break;
+							case "class": Database.AddParameter(command, pn, contact.Class == null ? "" : contact.Class.ToString()); break;
 
 							// An unknown property name throws before the command for this contact
 							// runs. Contacts earlier in the list have already been updated.
@@ -1692,7 +1691,7 @@ namespace MailClient.Storage.Data.SQLite
 				{
 					// This key must match the one StoreIM writes: the contact's oid, the name
 					// "avatarIM" and the IM entry's oid.
-					deleteAvatarQuery.AppendFormat("DELETE FROM contact_data.ContactItemContents WHERE oid = {0} AND propertyName = \"avatarIM\" AND propertyId = {1};\n", im.parentItem.Oid, im.Oid);
+					deleteAvatarQuery.AppendFormat("DELETE FROM contact_data.ContactItemContents WHERE id = {0} AND propertyName = \"avatarIM\" AND propertyId = {1};\n", im.parentItem.Oid, im.Oid);
 				}
 
 				// With no IM entries the builder stays empty, and no command is sent.
