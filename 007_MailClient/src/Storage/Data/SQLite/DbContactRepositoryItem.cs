@@ -177,7 +177,7 @@ namespace MailClient.Storage.Data.SQLite
 					bool not_removed = false;
 					foreach (CategoryRelation item in items)
 					{
-						if (!categoryRelations.Remove(item))
+						if (categoryRelations == null || !categoryRelations.Remove(item))
 							not_removed = true;
 					}
 					if (store != null)
@@ -279,7 +279,7 @@ namespace MailClient.Storage.Data.SQLite
 					bool not_removed = false;
 					foreach (ContactEmail item in items)
 					{
-						if (!emails.Remove(item))
+						if (emails == null || !emails.Remove(item))
 							not_removed = true;
 					}
 					if (store != null)
@@ -307,7 +307,7 @@ namespace MailClient.Storage.Data.SQLite
 					bool not_removed = false;
 					foreach (ContactHomepage item in items)
 					{
-						if (!homePages.Remove(item))
+						if (homePages == null || !homePages.Remove(item))
 							not_removed = true;
 					}
 					if (store != null)
@@ -335,7 +335,7 @@ namespace MailClient.Storage.Data.SQLite
 					bool not_removed = false;
 					foreach (ContactTelephone item in items)
 					{
-						if (!telephones.Remove(item))
+						if (telephones == null || !telephones.Remove(item))
 							not_removed = true;
 					}
 					if (store != null)
@@ -363,7 +363,7 @@ namespace MailClient.Storage.Data.SQLite
 					bool not_removed = false;
 					foreach (ContactAddress item in items)
 					{
-						if (!addresses.Remove(item))
+						if (addresses == null || !addresses.Remove(item))
 							not_removed = true;
 					}
 					if (store != null)
@@ -391,7 +391,7 @@ namespace MailClient.Storage.Data.SQLite
 					bool not_removed = false;
 					foreach (ContactIM item in items)
 					{
-						if (!instantMessengers.Remove(item))
+						if (instantMessengers == null || !instantMessengers.Remove(item))
 							not_removed = true;
 					}
 					if (store != null)
