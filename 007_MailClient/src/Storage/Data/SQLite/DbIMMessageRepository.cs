@@ -144,7 +144,7 @@ namespace MailClient.Storage.Data.SQLite
 					else if(name == "account") {
 						modifyAccountCommand.Parameters.Clear();
 						Database.AddParameter(modifyAccountCommand, "@id", mes.Oid);
-						Database.AddParameter(modifyAccountCommand, "@account", mes.AccountId);
+						Database.AddParameter(modifyAccountCommand, "@account", mes.AccountId ?? "");
 						modifyAccountCommand.ExecuteNonQuery();
 					}
 					else {
