@@ -292,7 +292,7 @@ namespace MailClient.Storage.Data.SQLite
             {
                 // ContentStream and EncodedStream call each other only on different branches: an
                 // encoded leaf never reaches the decoding step in EncodedStream.
-                if (this.contentIsEncoded && !this.contentType.Type.Equals("multipart", StringComparison.OrdinalIgnoreCase))
+                if (this.contentIsEncoded && !this.ContentType.Type.Equals("multipart", StringComparison.OrdinalIgnoreCase))
                 {
                     Stream encoded = this.EncodedStream;
                     if (encoded == Stream.Null) return Stream.Null;
