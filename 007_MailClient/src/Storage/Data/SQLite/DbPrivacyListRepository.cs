@@ -117,10 +117,13 @@ namespace MailClient.Storage.Data.SQLite
                 {
                     if (propertyName == "flags")
                     {
-                        modifyCommand.Parameters.Clear();
-                        Database.AddParameter(modifyCommand, "@id", privacyList.Oid);
-                        Database.AddParameter(modifyCommand, "@flags", privacyList.Flags);
-                        modifyCommand.ExecuteNonQuery();
+                        using (IDbCommand modifyFlagsCommand = databaseConnection.CreateCommand())
+                        {
+                            modifyFlagsCommand.CommandText = "UPDATE privacylists.privacyLists SET flags=@flags WHERE id=@id";
+                            Database.AddParameter(modifyFlagsCommand, "@id", privacyList.Oid);
+                            Database.AddParameter(modifyFlagsCommand, "@flags", (long)(int)privacyList.Flags);
+                            modifyFlagsCommand.ExecuteNonQuery();
+                        }
                     }
                     else if (propertyName == "name")
                     {
