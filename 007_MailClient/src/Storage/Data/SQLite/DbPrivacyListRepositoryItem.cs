@@ -18,12 +18,15 @@ namespace MailClient.Storage.Data.SQLite
             : base(oid, accountId, name, flags)
         {
             this.store = store;
+            // Left null so the first read of Items loads the list from the store.
+            items = null;
         }
 
         public DbPrivacyListRepositoryItem(ulong oid, DbPrivacyListRepository store, IPrivacyListRepositoryItem privacyList)
             : base(oid, privacyList.AccountId, privacyList.Name, privacyList.Flags)
         {
             this.store = store;
+            items = null;
         }
 
         /// <summary>
@@ -31,9 +34,8 @@ namespace MailClient.Storage.Data.SQLite
         /// </summary>
         public override IRepositoryItem Copy()
         {
-            List<PrivacyItemRepositoryItem> templist = new List<PrivacyItemRepositoryItem>(items);
-            PrivacyListRepositoryItem newpl = new PrivacyListRepositoryItem(0, AccountId, Name, Flags);
-            return newpl;
+            // The base copy takes its items from Items, so they are loaded from the store first.
+            return base.Copy();
         }
 
         public override ICollection<PrivacyItemRepositoryItem> Items
