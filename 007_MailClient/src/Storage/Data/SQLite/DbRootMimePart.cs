@@ -256,6 +256,11 @@ namespace MailClient.Storage.Data.SQLite
 		/// </summary>
 		public override bool Equals ( object obj )
 		{
+			DbRootMimePart other = obj as DbRootMimePart;
+			if ( other != null )
+			{
+				obj = other.Load ();
+			}
 			return Load ().Equals ( obj );
 		}
 
