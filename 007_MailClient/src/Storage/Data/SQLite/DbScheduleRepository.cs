@@ -1143,30 +1143,21 @@ namespace MailClient.Storage.Data.SQLite
 			bool hasEscape = false;
 			for (int i = 0; i < data.Length; i++)
 			{
-				if (data[i] == '\\')
+				if (data[i] == '\\' && !hasEscape)
+					hasEscape = true;
+				else if (data[i] == ',' && !hasEscape)
 				{
-					if (hasEscape)
-					{
-						current.Append('\\');
-						hasEscape = false;
-					}
-					else
-						hasEscape = true;
+					result.Add(current.ToString());
+					current.Length = 0;
 				}
-				else if (data[i] == '"')
+				else
 				{
-					if (hasEscape)
-						current.Append('"');
-					else
-					{
-						result.Add(current.ToString());
-						current.Length = 0;
-						i = data.IndexOf('"');
-						if (i == -1)
-							break;
-					}
+					current.Append(data[i]);
+					hasEscape = false;
 				}
 			}
+			if (data.Length > 0)
+				result.Add(current.ToString());
 
 			return result.ToArray();
 		}
