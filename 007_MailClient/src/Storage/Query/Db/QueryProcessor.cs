@@ -133,6 +133,9 @@ namespace MailClient.Storage.Query.Db
                     // unconvertible. Narrowing silently would return wrong rows.
                     if (components.Count < query.Queries.Count)
                         return null;
+                    // An empty AND matches everything, hence the always-true comparison.
+                    if (components.Count == 0)
+                        return "'1' = '1'";
 
                     StringBuilder andQuery = new StringBuilder("(");
                     foreach (String comp in components)
@@ -140,8 +143,8 @@ namespace MailClient.Storage.Query.Db
                         andQuery.AppendFormat("{0} AND ", comp);
                     }
                     // Removes "AND " and then overwrites the leftover space with ')'. For example,
-                    // "(a AND b AND " becomes "(a AND b)". An AND with no children would make this
-                    // throw.
+                    // "(a AND b AND " becomes "(a AND b)". An AND with no children is handled
+                    // above.
                     andQuery.Remove(andQuery.Length - 4, 4);
                     andQuery[andQuery.Length - 1] = ')';
                     return andQuery.ToString();
@@ -149,7 +152,9 @@ namespace MailClient.Storage.Query.Db
                 else
                 {
                     // An empty OR matches nothing, hence the always-false comparison.
-                    // Unconvertible children are dropped from an OR.
+                    // Any unconvertible child makes the whole OR unconvertible.
+                    if (components.Count < query.Queries.Count)
+                        return null;
                     if (components.Count == 0)
                         return "'1' = '0'";
                     if (components.Count == 1)
