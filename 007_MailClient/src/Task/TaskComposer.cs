@@ -75,7 +75,17 @@ namespace MailClient.Task
 			ITask ev
 			)
 		{
-			this.recurrence	= ev.Recurrence;
+			this.parentTask	= (ev is IRecurringItem) ? ((IRecurringItem)ev).ParentItem as ITask : null;
+			if (ev.Recurrence == null)
+			{
+				this.recurrence	= new RecurrenceRuleComposer(this);
+			}
+			else
+			{
+				this.recurrence	= new RecurrenceRuleComposer(this, ev.Recurrence);
+			}
+			this.recurrence.BoundariesChanged	+=
+				recurrence_BoundariesChanged;
 			this.created		= ev.Created;
 			this.start			= ev.Start;
 			this.end			= ev.End;
@@ -85,7 +95,8 @@ namespace MailClient.Task
 			this.summary		= ev.Summary;
 			this.description	= ev.Description;
 			// The calendar is cloned so that the two items do not share one iCalendar object.
-			// Recurrence, text and the other fields are taken as the source returns them.
+			// The recurrence rule is wrapped in a new composer; text and the other fields are taken
+			// as the source returns them.
 			this.calendar		= ev.Calendar == null ? null : ev.Calendar.Clone() as MailClient.iCalendar.Calendar;
 			this.location		= ev.Location;
 			this.category		= ev.Category;
