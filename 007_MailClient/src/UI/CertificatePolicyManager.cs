@@ -56,10 +56,10 @@ namespace MailClient.UI
 			X509Certificate certificate, WebRequest request, int certificateProblem)
 		{
 			// With no certificate there is no hash to key a decision on, so the connection is
-			// allowed without asking.
+			// allowed only when no problem is reported.
 			if (certificate == null)
 			{
-				return true;
+				return certificateProblem == 0;
 			}
 
 			X509Certificate2 cert2 = certificate as X509Certificate2;
