@@ -16,7 +16,7 @@ namespace MailClient.UI
             int A = a.ToArgb();
             int B = b.ToArgb();
 
-            return Color.FromArgb((((A & unchecked((int)0xfefefefe)) >> 1) + ((B & unchecked((int)0xfefefefe)) >> 1) + (A & B & 0x01010101)));
+            return Color.FromArgb(unchecked((int)(((uint)A & 0xfefefefeu) >> 1) + (int)(((uint)B & 0xfefefefeu) >> 1) + (A & B & 0x01010101)));
         }
 
         /// <summary>
