@@ -78,9 +78,10 @@ namespace MailClient.UI.Controls.Calendar {
                         // Category entries are appended last and in category order, so a running
                         // index matches the k-th category icon to its category.
                         ICategory category = cachedCategories[num++];
-                        LinearGradientBrush gradientBrush = new LinearGradientBrush(rect, category.ColorPreset.ActiveBackgroundLeft, category.ColorPreset.ActiveBackgroundRight, LinearGradientMode.Horizontal);
-                        graphics.DrawRectangle(Pens.Black, rect);
-                        graphics.FillRectangle(gradientBrush, rect);
+                        using (LinearGradientBrush gradientBrush = new LinearGradientBrush(rect, category.ColorPreset.ActiveBackgroundLeft, category.ColorPreset.ActiveBackgroundRight, LinearGradientMode.Horizontal)) {
+                            graphics.DrawRectangle(Pens.Black, rect);
+                            graphics.FillRectangle(gradientBrush, rect);
+                        }
 						break;
 					default:
                         break;
