@@ -946,7 +946,7 @@ namespace MailClient.UI.Controls
             {
                 // Delete is marked handled so the grid does not act on it as well. The copy, paste
                 // and cut keys are left unhandled.
-                if (e.KeyCode == Keys.Delete)
+                if (e.KeyCode == Keys.Delete && !e.Shift)
                 {
                     parentControl.Delete();
                     e.Handled = true;
