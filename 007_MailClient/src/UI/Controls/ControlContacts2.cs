@@ -643,7 +643,9 @@ namespace MailClient.UI.Controls {
 										this.selectedContacts.Clear();
 									}
 									focusedContact = this.listContacts[iContact - 1];
-									this.selectedContacts.Add(focusedContact);
+									if (!this.selectedContacts.Contains(focusedContact)) {
+										this.selectedContacts.Add(focusedContact);
+									}
 
 									if (!isItemVisible(focusedContact)) {
 										// This scrolls by one row stride, which is enough because
@@ -669,7 +671,9 @@ namespace MailClient.UI.Controls {
 										this.selectedContacts.Clear();
 									}
 									focusedContact = this.listContacts[iContact + 1];
-									this.selectedContacts.Add(focusedContact);
+									if (!this.selectedContacts.Contains(focusedContact)) {
+										this.selectedContacts.Add(focusedContact);
+									}
 
 									if (!isItemVisible(focusedContact)) {
 										vScrollBar.Value = Math.Max(0, vScrollBar.Value + (rowSize + rowMargin));
@@ -710,7 +714,9 @@ namespace MailClient.UI.Controls {
 									}
 
 									focusedContact = this.listContacts[iPageHomeContact];
-									this.selectedContacts.Add(focusedContact);
+									if (!this.selectedContacts.Contains(focusedContact)) {
+										this.selectedContacts.Add(focusedContact);
+									}
 
 									if (!isItemVisible(focusedContact)) {
 										vScrollBar.Value = Math.Max(0, vScrollBar.Value - (contactsPerPage - 1) * (rowSize + rowMargin));
@@ -750,7 +756,9 @@ namespace MailClient.UI.Controls {
 									}
 
 									focusedContact = this.listContacts[iPageBottomContact];
-									this.selectedContacts.Add(focusedContact);
+									if (!this.selectedContacts.Contains(focusedContact)) {
+										this.selectedContacts.Add(focusedContact);
+									}
 
 									if (!isItemVisible(focusedContact)) {
 										vScrollBar.Value = Math.Min(vScrollBar.Maximum - vScrollBar.LargeChange, vScrollBar.Value + (contactsPerPage - 1) * (rowSize + rowMargin));
@@ -783,7 +791,9 @@ namespace MailClient.UI.Controls {
 								}
 
 								focusedContact = this.listContacts[index];
-								this.selectedContacts.Add(focusedContact);
+								if (!this.selectedContacts.Contains(focusedContact)) {
+									this.selectedContacts.Add(focusedContact);
+								}
 								if (!isItemVisible(focusedContact)) {
 									vScrollBar.Value = 0;
 								}
@@ -813,7 +823,9 @@ namespace MailClient.UI.Controls {
 								}
 
 								focusedContact = this.listContacts[intermediateIndex];
-								this.selectedContacts.Add(focusedContact);
+								if (!this.selectedContacts.Contains(focusedContact)) {
+									this.selectedContacts.Add(focusedContact);
+								}
 								if (!isItemVisible(focusedContact)) {
 									vScrollBar.Value = vScrollBar.Maximum - vScrollBar.LargeChange;
 								}
@@ -960,7 +972,7 @@ namespace MailClient.UI.Controls {
 				string caption;
 
 				if (selectedContacts.Count == 1) {
-					message = string.Format(Controls_base.AreYouSureYouWantToDeleteContact, focusedContact.Name.DisplayName);
+					message = string.Format(Controls_base.AreYouSureYouWantToDeleteContact, selectedContacts[0].Name.DisplayName);
 					caption = Controls_base.DeleteContact;
 				}
 				else {
@@ -976,9 +988,10 @@ namespace MailClient.UI.Controls {
 							// the same index names the following row, or the previous one when the
 							// last row was deleted. For example, deleting row 4 of 10 focuses the
 							// new row 4; deleting row 9 focuses the new row 8.
-							focusedIndex = this.FocusedIndex;
+							ContactItem selectedContact = selectedContacts[0];
+							focusedIndex = GetContactIndex(selectedContact);
 							
-							folder.Items.Remove(focusedContact);
+							folder.Items.Remove(selectedContact);
 							if (listContacts.Count > 0) {
 								if (focusedIndex < this.listContacts.Count) {
 									focusedContact = this.listContacts[focusedIndex];
@@ -1015,7 +1028,7 @@ namespace MailClient.UI.Controls {
 						foreach (IContactIM im2 in contact.InstantMessengers) {
 							if (im2 == (IContactIM)((ToolStripMenuItem)sender).Tag) {
 								IMManager.Instance.StartChat(account, im2);
-								break;
+								return;
 							}
 						}
 					}
@@ -1111,7 +1124,7 @@ namespace MailClient.UI.Controls {
 					this.menuItem_Context_FindAddressInGoogleMaps.Enabled = false;
 					focusedContact = null;
 					selectedContacts.Clear();
-					Refresh();
+					Invalidate();
 				}
 				
 				menuContext.Show(this, new Point(e.X, e.Y));
