@@ -2558,9 +2558,9 @@ namespace MailClient.UI.Controls.ControlDataGrid
 
                     if (e.Action == MailClient.Storage.NotifyCollectionChangedAction.Add)
                     {
-                        for (Int32 i = e.NewStartingIndex; i < e.NewStartingIndex + e.NewItems.Count; i++)
+                        for (Int32 i = Math.Max(e.NewStartingIndex, vScrollBar.Value); i <= vScrollBar.Value + VisibleRowsCount; i++)
                         {
-                            // Only added rows that are on screen are invalidated.
+                            // Added rows and the rows shifted below them are invalidated while on screen.
                             if (i >= vScrollBar.Value && i <= vScrollBar.Value + VisibleRowsCount)
                             {
                                 Invalidate(getRowBounds(i));
@@ -3752,7 +3752,11 @@ namespace MailClient.UI.Controls.ControlDataGrid
         public void SelectFirst()
         {
             selectedIndices.Clear();
-            // Adds index 0 even when the grid is empty.
+            if (RowCount == 0)
+            {
+                return;
+            }
+            // Adds index 0, the first row.
             selectedIndices.Add(0);
             focusedIndex = 0;
             selectionMark = 0;
@@ -6302,6 +6306,10 @@ namespace MailClient.UI.Controls.ControlDataGrid
             if (bindingFontSelectionPropertyInfo != null)
             {
                 // The bound property must be a bool; true selects the highlight font.
+                if (fontHighlight == null)
+                {
+                    fontHighlight = new Font(Font, highlightedFontStyle);
+                }
                 return (bool)bindingFontSelectionPropertyInfo.GetValue(boundObject, null) ? fontHighlight : Font;
             }
             return Font;
@@ -6370,9 +6378,9 @@ namespace MailClient.UI.Controls.ControlDataGrid
             if (multiLine)
             {
                 TextFormatFlags flags = TextFormatFlags.NoPrefix | TextFormatFlags.VerticalCenter | TextFormatFlags.WordEllipsis;
-                // A multiline header shows one caption, naming the sort column and order. This
-                // reads sortColumn.Text, so it expects a sort column to be set.
-                String displayString = String.Format(MailClient.Resources.UI.Controls_base.MultilineSortedBy, sortColumn.Text, (sortOrder == SortOrder.Ascending) ? MailClient.Resources.UI.Controls_base.SortOrderAscending : MailClient.Resources.UI.Controls_base.SortOrderDescending);
+                // A multiline header shows one caption, naming the sort column and order. With no
+                // sort column set, the column name is left empty.
+                String displayString = String.Format(MailClient.Resources.UI.Controls_base.MultilineSortedBy, sortColumn != null ? sortColumn.Text : String.Empty, (sortOrder == SortOrder.Ascending) ? MailClient.Resources.UI.Controls_base.SortOrderAscending : MailClient.Resources.UI.Controls_base.SortOrderDescending);
 
                 // Half the width of a space pads each side of the header text.
                 Size textSize = TextRenderer.MeasureText(" ", Font, new Size(Int32.MaxValue, Int32.MaxValue), TextFormatFlags.NoPrefix);
