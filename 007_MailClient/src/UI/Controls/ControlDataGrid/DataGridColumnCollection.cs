@@ -33,8 +33,14 @@ namespace MailClient.UI.Controls.ControlDataGrid
             // Columns get their owner here, so items must not be shared between grids.
             item.OwnerDataGrid = this.owner;
 
-            item.Index = this.columns.Count - 1;
-            item.DisplayIndexInternal = this.columns.Count - 1;
+            item.Index = index;
+            item.DisplayIndexInternal = index;
+
+            for (int i = index + 1; i < this.columns.Count; i++)
+            {
+                this.columns[i].Index++;
+                this.columns[i].DisplayIndexInternal++;
+            }
 
             // The cached header image is dropped and flagged for rebuild, because column layout
             // changed.
@@ -191,7 +197,17 @@ namespace MailClient.UI.Controls.ControlDataGrid
             this.owner.OnColumnsBeforeChange();
 
             // Notifications and the redraw happen even when item was not in the list.
+            int index = this.columns.IndexOf(item);
             bool result = this.columns.Remove(item);
+
+            if (result)
+            {
+                for (int i = index; i < this.columns.Count; i++)
+                {
+                    this.columns[i].Index--;
+                    this.columns[i].DisplayIndexInternal--;
+                }
+            }
 
             this.owner.DisposeColumnHeaderBackBuffer();
             this.owner.refreshColumnHeaderBackBuffer = true;
