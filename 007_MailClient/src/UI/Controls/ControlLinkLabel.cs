@@ -265,6 +265,7 @@ namespace MailClient.UI.Controls
                             Text.Substring(linkbegin), MultiLine, ForeColor, true, out auxpoint, out aux);
                     startloc = auxpoint;
                 }
+                gi.Dispose();
                 // If the last block ended exactly at the start of a new line, that empty line is
                 // not counted.
                 if (auxpoint.X == 0)
@@ -335,6 +336,7 @@ namespace MailClient.UI.Controls
                     Text.Substring(linkbegin), MultiLine, ForeColor, true, out auxpoint, out aux);
                 startloc = auxpoint;
             }
+            gi.Dispose();
             // If the last block ended exactly at the start of a new line, that empty line is not
             // counted.
             if (auxpoint.X == 0)
