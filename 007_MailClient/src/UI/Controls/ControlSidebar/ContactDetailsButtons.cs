@@ -388,7 +388,7 @@ namespace MailClient.UI.Controls.ControlSidebar
 				// The loop ends once everything fits or no visible button has text left; each pass
 				// turns at most one button into icon-only, so with four buttons it runs at most
 				// five times.
-				if((lastbutton.Right + lastbutton.Margin.Right >= this.Right)
+				if((lastbutton.Right + lastbutton.Margin.Right >= this.ClientSize.Width)
 				   && nextButtonToChangeStyle != null
 				   && nextButtonToChangeStyle.Style == ToolStripLookButton.DisplayStyle.ImageAndText){
 					// if the last button is outside our control and the next button to change is not null, 
