@@ -210,9 +210,12 @@ namespace MailClient.UI.Controls.ControlSidebar
 
         private void textFilter_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
         {
-            // Marking every key as an input key lets Escape reach the KeyDown handler instead of
-            // being taken as a dialog key by the hosting form.
-            e.IsInputKey = true;
+            // Marking every key but Tab as an input key lets Escape reach the KeyDown handler instead of
+            // being taken as a dialog key by the hosting form, while Tab still moves the focus.
+            if (e.KeyCode != Keys.Tab)
+            {
+                e.IsInputKey = true;
+            }
         }
 
         private class CloseButton : Control
