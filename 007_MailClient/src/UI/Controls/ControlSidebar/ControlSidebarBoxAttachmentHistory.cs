@@ -309,8 +309,8 @@ namespace MailClient.UI.Controls.ControlSidebar
 			if(controlDataGrid.SelectedItemsCount == 1
 				|| (!controlDataGrid.IsFocusedItemSelected))
 			{
-				// FocusedItem is not checked for null here, unlike in the Return key handler.
-				Attachment attachment = ((AttachmentHistoryItem)controlDataGrid.FocusedItem).Attachment;
+				// FocusedItem may be null here when no row has focus.
+				Attachment attachment = controlDataGrid.FocusedItem != null ? ((AttachmentHistoryItem)controlDataGrid.FocusedItem).Attachment : null;
 
 				if (attachment != null)
 					CommonOperations.OpenAttachment(attachment);
@@ -331,7 +331,7 @@ namespace MailClient.UI.Controls.ControlSidebar
 				|| (!controlDataGrid.IsFocusedItemSelected))
 			{
 				// when we have only one
-				Attachment attachment = ((AttachmentHistoryItem)controlDataGrid.FocusedItem).Attachment;
+				Attachment attachment = controlDataGrid.FocusedItem != null ? ((AttachmentHistoryItem)controlDataGrid.FocusedItem).Attachment : null;
 				if(attachment != null)
 					CommonOperations.SaveAttachment(ParentForm, attachment);
 			}
