@@ -152,7 +152,7 @@ namespace MailClient.UI.Controls.ControlSidebar {
             // keep the last contact folder.
             if ((comboSelectFolder.SelectedFolder.Type & FolderType.Contact) != 0) {
 				activeFolder = comboSelectFolder.SelectedFolder;
-				controlContactRoster.ActiveFolder = comboSelectFolder.SelectedFolder;
+				controlContactRoster.ActiveFolder = createFolder(comboSelectFolder.SelectedFolder);
 
 				Settings.Settings.Instance.SetValue("ContactRosterFolder", activeFolder.Path);
                 Invalidate();
