@@ -192,7 +192,7 @@ public partial class ControlSidebarBoxAIChat : ControlSidebarBox, AI.Chat.IAICha
 	document.body.style.setProperty('--action3-text', `'${CSS.escape('{{JsUtils.JavaScriptStringEncode(Resources.UI.AIAssistant.AIChatGenericAction3)}}')}'`);
 	document.body.style.setProperty('--action4-text', `'${CSS.escape('{{JsUtils.JavaScriptStringEncode(Resources.UI.AIAssistant.AIChatGenericAction4)}}')}'`);
 	document.body.style.setProperty('--footer-link-text', `'${CSS.escape('{{JsUtils.JavaScriptStringEncode(Resources.UI.AIAssistant.AIChatFooterLink)}}')}'`);
-	document.body.style.setProperty('--hero-text', `'${CSS.escape('{{JsUtils.JavaScriptStringEncode(Resources.UI.AIAssistant.AIChatGenericGreeting.Replace("\n", "\\A").Replace("\r", ""))}}')}'`);
+	document.body.style.setProperty('--hero-text', `'${CSS.escape('{{JsUtils.JavaScriptStringEncode(Resources.UI.AIAssistant.AIChatGenericGreeting.Replace("\r", ""))}}')}'`);
 }
 """;
 
