@@ -420,10 +420,11 @@ namespace MailClient.UI.Controls
                 }   
             }
 
-            int endSize = result < Text.Length - 1 ? TextRenderer.MeasureText(Text.Substring(0, result + 1), Font, this.Size, flags).Width : result;
+            int startSize = TextRenderer.MeasureText(Text.Substring(0, result), Font, this.Size, flags).Width;
+            int endSize = TextRenderer.MeasureText(Text.Substring(0, result + 1), Font, this.Size, flags).Width;
 
             // Take index where distance is shorter
-            if(pos - result > endSize - pos)
+            if(pos - startSize > endSize - pos)
                 result++;
 
             return result;
