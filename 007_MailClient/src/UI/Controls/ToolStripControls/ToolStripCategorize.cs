@@ -138,13 +138,13 @@ namespace MailClient.UI.Controls.ToolStripControls
             }
 
             // Whatever is left was not among the known categories. Removing a match from later
-            // lists keeps each leftover category to one entry; it is ticked only when every later
-            // item also had it.
+            // lists keeps each leftover category to one entry; it is ticked only when every item
+            // had it.
             for (int i = 0; i < checkedItems.Count; i++)
             {
                 foreach (var category in checkedItems[i])
                 {
-                    bool all = true;
+                    bool all = i == 0;
                     for (int j = i + 1; j < checkedItems.Count; j++)
                     {
                         if (!checkedItems[j].Remove(category))
