@@ -216,9 +216,10 @@ namespace MailClient.UI.Controls.ToolStripControls
                         }
                     }
                 }
-                // The header is refreshed after every menu item click, but SelectionChanged is not
-                // raised here.
+                // The header is refreshed and SelectionChanged is raised after every menu item
+                // click.
                 refreshHeader();
+                OnSelectionChanged(EventArgs.Empty);
             }
             base.OnDropDownItemClicked(e);
         }
