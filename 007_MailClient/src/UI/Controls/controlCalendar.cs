@@ -896,11 +896,11 @@ namespace MailClient.UI.Controls
                 CacheSortKey o = (CacheSortKey)obj;
                 int a = 0;
 
-                // a is +1 when only this key belongs to the active folder and -1 when only the
+                // a is -1 when only this key belongs to the active folder and +1 when only the
                 // other does, so active-folder items sort ahead in ascending order. When both or
                 // neither belong to it, a is 0 and the next field decides.
-                a += isActiveFolder ? 1 : 0;
-                a += o.isActiveFolder ? -1 : 0;
+                a += isActiveFolder ? -1 : 0;
+                a += o.isActiveFolder ? 1 : 0;
 
                 if (a != 0)
                     return a;
@@ -1089,9 +1089,9 @@ namespace MailClient.UI.Controls
         {
             // An event that is already selected is moved to the front without a repaint, because
             // the set of highlighted events does not change. An event that is new to the selection
-            // is inserted at the front and triggers a repaint. When the list holds exactly one
-            // item that equals item, the else branch inserts it a second time.
-            if (this.SelectedEventsContainsItem(item) && (this.selectedEvents.Count > 1))
+            // is inserted at the front and triggers a repaint. An event that is already the only
+            // selection stays the only entry.
+            if (this.SelectedEventsContainsItem(item))
             {
                 //Move the selected event to the top of the list
                 EventItem foundEvent = null;
@@ -1278,6 +1278,7 @@ namespace MailClient.UI.Controls
 
                 if (!UIUtils.AllowDelete(UIUtils.ItemTypes.Calednar, itemName))
                 {
+                    ResetUndo();
                     return;
                 }
 
