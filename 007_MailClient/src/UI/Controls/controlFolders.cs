@@ -189,7 +189,7 @@ namespace MailClient.UI.Controls
 							ImageIndex = SelectedImageIndex = 7;
 							NodeFont = control.fontAccount;
 						}
-						else if (t == SpecialFolderType.Undefined || t == SpecialFolderType.SharedAccountRoot)
+						else if (t == SpecialFolderType.SharedAccountRoot)
 							ImageIndex = SelectedImageIndex = 7;
 						else if ((flags & FolderType.Contact) != 0)
 							ImageIndex = SelectedImageIndex = 9;
@@ -2076,6 +2076,7 @@ namespace MailClient.UI.Controls
 
 		private void AccountFolder_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
+      lock (notificationLock)
       lock (treeViewLock)
       {
         Folder f = sender as Folder;
@@ -2344,7 +2345,7 @@ namespace MailClient.UI.Controls
 			// A node still holding a placeholder has only a plain TreeNode below it, which is not
 			// in the map, so there is nothing to recurse into.
 			if (!node.hasDummyChildren)
-				foreach (FolderTreeNode n in node.Nodes)
+				foreach (FolderTreeNode n in new ArrayList(node.Nodes))
 					RemoveNode(n);
 
 			node.Folder.PropertyChanged -= new PropertyChangedEventHandler(folder_PropertyChanged);
@@ -2655,9 +2656,9 @@ namespace MailClient.UI.Controls
 		{
 			Folder target = null;
 
-			// Acts on SelectedFolder, which the right-click in treeView_MouseUp set to the clicked
-			// node. The chosen target is limited to the same folder type.
-			using (formSelectFolder f = new formSelectFolder(SelectedFolder, SelectedFolder.Type, false, false))
+			// Acts on contextMenuFolder, which OpenContextMenu set to the clicked node's folder.
+			// The chosen target is limited to the same folder type.
+			using (formSelectFolder f = new formSelectFolder(contextMenuFolder, contextMenuFolder.Type, false, false))
 			{
         if (f.ShowDialog(this) == DialogResult.OK)
         {
@@ -2669,7 +2670,7 @@ namespace MailClient.UI.Controls
 			{      
 				try
 				{
-					SelectedFolder.Copy(target);
+					contextMenuFolder.Copy(target);
 				}
         catch (MailExceptions.OperationException MOE)
         {
@@ -2682,7 +2683,7 @@ namespace MailClient.UI.Controls
 		{
 			Folder target = null;
 
-			using (formSelectFolder f = new formSelectFolder(SelectedFolder, SelectedFolder.Type, false, false))
+			using (formSelectFolder f = new formSelectFolder(contextMenuFolder, contextMenuFolder.Type, false, false))
 			{
         if (f.ShowDialog(this) == DialogResult.OK)
         {
@@ -2694,7 +2695,7 @@ namespace MailClient.UI.Controls
 			{
 				try
 				{
-					SelectedFolder.Move(target);
+					contextMenuFolder.Move(target);
 				}
 				catch (MailExceptions.OperationException MOE)
         {
