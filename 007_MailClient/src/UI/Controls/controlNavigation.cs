@@ -101,9 +101,9 @@ namespace MailClient.UI.Controls
 					break;
 					
 				case controlCalendar.ViewType.Month:
-					// Month view steps five weeks (35 days), which keeps the weekday of the
-					// selected date.
-					calendar.SelectedDate += new TimeSpan(35, 0, 0, 0);
+					// Month view steps one calendar month, which keeps the day of the
+					// month where possible.
+					calendar.SelectedDate = calendar.SelectedDate.AddMonths(1);
 					break;
 			}
 		}
@@ -124,7 +124,7 @@ namespace MailClient.UI.Controls
 					break;
 					
 				case controlCalendar.ViewType.Month:
-					calendar.SelectedDate -= new TimeSpan(35, 0, 0, 0);
+					calendar.SelectedDate = calendar.SelectedDate.AddMonths(-1);
 					break;
 			}
 		}
