@@ -475,7 +475,7 @@ namespace MailClient.UI.Controls
 
 			public override void OnKeyDown(object sender, KeyEventArgs e)
 			{
-				if (e.KeyCode == Keys.Delete)
+				if (e.KeyCode == Keys.Delete && !e.Shift)
 				{
 					parentControl.Delete();
 					e.Handled = true;
