@@ -128,7 +128,7 @@ namespace MailClient.UI.Forms
 
             // The panel itself is invisible, so the logo image has to be painted here.
             e.Graphics.DrawImage(panel_Logo.BackgroundImage, panel_Logo.Bounds);
-            DayForecast dist = (DayForecast)this.Value;
+            DayForecast dist = this.Value as DayForecast;
             if (dist != null)
             {
                 // Day and night temperatures are the last two rows added in SetValue, so the day
