@@ -434,18 +434,8 @@ namespace MailClient.UI.Forms
 
         private void controlDataGridCertificates_MouseClick(object sender, MouseEventArgs e)
         {
-            switch (e.Button)
-            {
-                case MouseButtons.Left:
-                    // A second click of the left button opens the action menu at the mouse
-                    // position. The DoubleClick event of the grid also views the focused
-                    // certificate.
-                    if (e.Clicks == 2)
-                    {
-                        this.displayCertificateToolStrip(activeControlDatagrid, e);
-                    }
-                    break;
-            }
+            // The grid opens its action menu (its ContextMenuStrip) itself on a right click, and
+            // its DoubleClick event views the focused certificate, so a click needs nothing here.
         }
 
 
