@@ -150,6 +150,7 @@ namespace MailClient.UI.Forms
 		private List<UIPrivacyItem> listPrivacyItems;
 		private List<UIPrivacyItem> listManuallyAddedItems;
 		private IPrivacyList lastPrivacyList;
+		private bool restoringFocus;
 		
 		#endregion
 		
@@ -198,8 +199,9 @@ namespace MailClient.UI.Forms
 
 			this.controlDataGridPrivacyLists.SetDataSource<UIPrivacyList>(this.listPrivacyLists);
 			// Selecting index 0 fires comboAccounts_SelectedIndexChanged, which fills the lists;
-			// this throws if no IM accounts were loaded.
-			this.comboAccounts.SelectedIndex = 0;
+			// it is skipped if no IM accounts were loaded.
+			if (this.comboAccounts.Items.Count > 0)
+				this.comboAccounts.SelectedIndex = 0;
 			this.comboPreset.SelectedIndex = 0;
 		}
 
@@ -447,15 +449,33 @@ namespace MailClient.UI.Forms
 		/// </summary>
 		private void controlDataGridPrivacyLists_FocusedIndexChanged(object sender, System.EventArgs e)
 		{
+			if (this.restoringFocus)
+				return;
+
 			if (this.isAnythingChanged())
 			{
 				DialogResult choice = this.askForSaving();
 
-				// Choosing No or Cancel both discard the edits here, since the new list is loaded
-				// regardless.
+				// Choosing No discards the edits; Cancel refocuses the previous list and keeps them.
 				if (choice == DialogResult.Yes)
 				{
 					this.saveItems();
+				}
+				else if (choice == DialogResult.Cancel)
+				{
+					int index = 0;
+					foreach (UIPrivacyList uiList in this.listPrivacyLists)
+					{
+						if (uiList.List == this.lastPrivacyList)
+						{
+							this.restoringFocus = true;
+							try { this.controlDataGridPrivacyLists.FocusedIndex = index; }
+							finally { this.restoringFocus = false; }
+							break;
+						}
+						index++;
+					}
+					return;
 				}
 			}
 
