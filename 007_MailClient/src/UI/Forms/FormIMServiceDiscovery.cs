@@ -547,6 +547,11 @@ namespace MailClient.UI.Forms
 			
 			((JabberService)sender).RegistrationFinished -= JabberService_RegistrationFinished;
 			
+			if (IsDisposed)
+			{
+				return;
+			}
+			
 			MessageBoxIcon icon;
 			string registrationMessage;
 			
@@ -603,6 +608,11 @@ namespace MailClient.UI.Forms
 			
 			((JabberService)sender).UnregistrationFinished -= JabberService_UnregistrationFinished;
 			
+			if (IsDisposed)
+			{
+				return;
+			}
+			
 			MessageBoxIcon icon;
 			string unregisterMessage;
 			
@@ -612,14 +622,11 @@ namespace MailClient.UI.Forms
 				unregisterMessage = Resources.Protocols.Jabber_base.ServiceUnregistrationSuccess;
 				
 				ServiceTreeNode node = findServiceRecursively(treeViewServices.Nodes, (JabberService)sender);
-				if (node == null)
+				if (node != null)
 				{
-					// After a successful unregistration the service's node is expected to still be
-					// in the tree.
-					throw new InvalidOperationException("Service node cannot be null");
+					// The service's node is refreshed only when it is still found in the tree.
+					refreshServicesNode(node);
 				}
-				
-				refreshServicesNode(node);
 			}
 			else
 			{
