@@ -254,13 +254,13 @@ namespace MailClient.UI.Forms
 						queryCondition2 = new DateQuery("date", DateTime.Now.Date.AddDays(-(int)DateTime.Now.DayOfWeek - 7), DateTime.Now.Date.AddDays(-(int)DateTime.Now.DayOfWeek));
 						break;
 					case 6:
-						// Subtracting Day lands on the last day of the previous month. On 15 May,
-						// that gives 30 April.
-						queryCondition2 = new DateQuery("date", DateTime.Now.Date.AddDays(-DateTime.Now.Day), DateTime.MaxValue);
+						// Subtracting Day less one lands on the first day of this month. On 15 May,
+						// that gives 1 May.
+						queryCondition2 = new DateQuery("date", DateTime.Now.Date.AddDays(1 - DateTime.Now.Day), DateTime.MaxValue);
 						break;
 					case 7:
-						// On 15 May, this runs from 30 March to 30 April.
-						queryCondition2 = new DateQuery("date", DateTime.Now.Date.AddDays(-DateTime.Now.Day).AddMonths(-1), DateTime.Now.Date.AddDays(-DateTime.Now.Day));
+						// On 15 May, this runs from 1 April up to 1 May.
+						queryCondition2 = new DateQuery("date", DateTime.Now.Date.AddDays(1 - DateTime.Now.Day).AddMonths(-1), DateTime.Now.Date.AddDays(1 - DateTime.Now.Day));
 						break;
 					}
 					if (queryCondition != null)
