@@ -371,13 +371,13 @@ namespace MailClient.UI.Forms.SidebarForms
 		}
 
 		/// <summary>
-		/// Outside the client rectangle only the base handling runs; inside it, the window under
+		/// Inside the client rectangle only the base handling runs; outside it, the window under
 		/// the cursor decides.
 		/// </summary>
 		protected override void OnMouseLeave(EventArgs e)
 		{
 			// Check that the mouse is really out of the form
-			if (!ClientRectangle.Contains(PointToClient(Control.MousePosition))) {
+			if (ClientRectangle.Contains(PointToClient(Control.MousePosition))) {
 				base.OnMouseLeave(e);
 				return;
 			}
