@@ -188,7 +188,7 @@ namespace MailClient.UI.Forms {
             resources.ApplyResources(this.cmbShowProfile, "cmbShowProfile");
             this.cmbShowProfile.Name = "cmbShowProfile";
             this.cmbShowProfile.Resizable = System.Windows.Forms.DataGridViewTriState.False;
-            this.cmbShowProfile.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.Automatic;
+            this.cmbShowProfile.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
             // 
             // txtNickName
             // 
@@ -197,6 +197,7 @@ namespace MailClient.UI.Forms {
             resources.ApplyResources(this.txtNickName, "txtNickName");
             this.txtNickName.Name = "txtNickName";
             this.txtNickName.ReadOnly = true;
+            this.txtNickName.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
             // 
             // cmbAction
             // 
@@ -204,7 +205,7 @@ namespace MailClient.UI.Forms {
             resources.ApplyResources(this.cmbAction, "cmbAction");
             this.cmbAction.Name = "cmbAction";
             this.cmbAction.Resizable = System.Windows.Forms.DataGridViewTriState.False;
-            this.cmbAction.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.Automatic;
+            this.cmbAction.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
             // 
             // cmbPairedList
             // 
@@ -213,7 +214,7 @@ namespace MailClient.UI.Forms {
             resources.ApplyResources(this.cmbPairedList, "cmbPairedList");
             this.cmbPairedList.Name = "cmbPairedList";
             this.cmbPairedList.Resizable = System.Windows.Forms.DataGridViewTriState.True;
-            this.cmbPairedList.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.Automatic;
+            this.cmbPairedList.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
             // 
             // labelProfile
             // 
@@ -356,10 +357,6 @@ namespace MailClient.UI.Forms {
             comboProfiles.Items.Add(Resources.UI.Forms.ShowAll);
             int order = 0;
             foreach(MailClient.Accounts.IIMAccount imaccount in MailClient.Accounts.AccountManager.Instance.LocalIMAccounts) {
-                // Clearing on every pass means only the rows of the last account in
-                // LocalIMAccounts stay in the grid.
-                dgvContact.Rows.Clear();
-                guiContacts.Clear();
                 comboProfiles.Items.Add(imaccount.IMConfiguration.AccountName);
                 comboProfiles.SelectedIndex = 0;
                 if (imaccount is MailClient.Jabber.JabberAccount) {
@@ -499,30 +496,29 @@ namespace MailClient.UI.Forms {
 
         /// <summary>
         /// If "Show all" is selected, FindIIMAccount matches no name, so this falls back to
-        /// Items[1], the first account added by loadContacts. The whole merged ignore list is
-        /// written to that one account, even for rows from other accounts.
+        /// Items[1], the first account added by loadContacts. Each row's ignore entry is written
+        /// to the row's own account.
         /// </summary>
         private void wizardFinishPage_CloseFromNext(object sender, Wizard.PageEventArgs e) {
             MailClient.Jabber.JabberAccount jabberaccount = null;
-            List<Jid> ignoringcontacts = new List<Jid>();
             jabberaccount = FindIIMAccount() as MailClient.Jabber.JabberAccount;
             if (jabberaccount == null && comboProfiles.Items.Count > 1) {
                 jabberaccount = FindIIMAccountByAccountName(comboProfiles.Items[1].ToString()) as MailClient.Jabber.JabberAccount;
             }
-            // The existing ignore list is loaded first, so that rows marked ignored add to it and
-            // other rows remove their entries from it.
-            if(jabberaccount != null && jabberaccount.IMConfiguration.IgnoredContacts != null)
-                foreach(string contact in jabberaccount.IMConfiguration.IgnoredContacts) {
-                    ignoringcontacts.Add( (Jid) contact );
-                }
+            // Each account's existing ignore list is loaded first, so that rows marked ignored add
+            // to it and other rows remove their entries from it.
+            Dictionary<MailClient.Jabber.JabberAccount, List<Jid>> ignoringlists = new Dictionary<MailClient.Jabber.JabberAccount, List<Jid>>();
+            if(jabberaccount != null)
+                GetIgnoringContacts( ignoringlists, jabberaccount );
             foreach(WizardGUIContact wizardguicontact in this.guiContacts) {
+                List<Jid> accountignoring = GetIgnoringContacts( ignoringlists, wizardguicontact.JabberAccount );
                 if(wizardguicontact.IsIgnore) {
-                    ignoringcontacts.Add( wizardguicontact.JabberContact.JID );
+                    if(!accountignoring.Contains( wizardguicontact.JabberContact.JID ))
+                        accountignoring.Add( wizardguicontact.JabberContact.JID );
                 }
                 else {
-                    // List.Remove drops only the first equal Jid. An address listed twice stays
-                    // ignored once.
-                    ignoringcontacts.Remove( wizardguicontact.JabberContact.JID ); // just in case
+                    // Every equal Jid is removed, so an address listed twice is no longer ignored.
+                    while(accountignoring.Remove( wizardguicontact.JabberContact.JID )) { } // just in case
                     // При создании Icq контакта убираем из JID @
                     string imid;
                     // For a bare JID whose guessed type is neither Jabber nor Unknown, only the
@@ -562,15 +558,28 @@ namespace MailClient.UI.Forms {
 					}
                 }
             }
-            // The stored ignore list is replaced entirely with bare JID strings. Entries already
-            // present and marked ignored again are appended again.
-            if(jabberaccount != null) {
-                List<string> ignoringcontactsstring = new List<string>(ignoringcontacts.Count);
-                foreach(Jid remjid in ignoringcontacts) {
+            // Each stored ignore list is replaced entirely with bare JID strings. An entry marked
+            // ignored again is kept once.
+            foreach(KeyValuePair<MailClient.Jabber.JabberAccount, List<Jid>> pair in ignoringlists) {
+                List<string> ignoringcontactsstring = new List<string>(pair.Value.Count);
+                foreach(Jid remjid in pair.Value) {
                     ignoringcontactsstring.Add( remjid.Bare );
                 }
-                jabberaccount.IMConfiguration.IgnoredContacts = ignoringcontactsstring;
+                pair.Key.IMConfiguration.IgnoredContacts = ignoringcontactsstring;
             }
+        }
+
+        private List<Jid> GetIgnoringContacts(Dictionary<MailClient.Jabber.JabberAccount, List<Jid>> lists, MailClient.Jabber.JabberAccount account) {
+            List<Jid> list;
+            if(!lists.TryGetValue( account, out list )) {
+                list = new List<Jid>();
+                if(account.IMConfiguration.IgnoredContacts != null)
+                    foreach(string contact in account.IMConfiguration.IgnoredContacts) {
+                        list.Add( (Jid) contact );
+                    }
+                lists.Add( account, list );
+            }
+            return list;
         }
 
         private void buttonSelectAll_Click(object sender, EventArgs e) {
@@ -628,10 +637,9 @@ namespace MailClient.UI.Forms {
             if(e.ColumnIndex == 0 && e.RowIndex >= 0) {                
                 e.Paint(e.CellBounds, DataGridViewPaintParts.All);
                 
-                Bitmap bmap = MailClient.Properties.Resources.createcontact;
-                IntPtr icon_handle = bmap.GetHicon();
-                Icon createcontact = Icon.FromHandle(icon_handle);
-                e.Graphics.DrawIcon(createcontact, e.CellBounds.Left + 4, e.CellBounds.Top + 4);
+                using (Bitmap bmap = MailClient.Properties.Resources.createcontact) {
+                    e.Graphics.DrawImage(bmap, e.CellBounds.Left + 4, e.CellBounds.Top + 4, bmap.Width, bmap.Height);
+                }
                 e.Handled = true;                
             }
             
@@ -663,12 +671,14 @@ namespace MailClient.UI.Forms {
 			if (e != null) {
 				if (e.ColumnIndex == 2 && e.RowIndex >= 0) {
 					guiContacts[e.RowIndex].IsPairWith = dgvContact[2, e.RowIndex].Value.Equals(Resources.UI.Forms.PairWith);
-					// Picking PairWith resets the contact cell to the placeholder. The page stays
-					// invalid until a real contact is chosen.
+					// Newly picking PairWith resets the contact cell to the placeholder. The page
+					// stays invalid until a real contact is chosen.
 					if (dgvContact[2, e.RowIndex].Value.Equals(Resources.UI.Forms.PairWith)) {
 						DataGridViewComboBoxCell comboboxcell = dgvContact[3, e.RowIndex] as DataGridViewComboBoxCell;
-						comboboxcell.ReadOnly = false;
-						dgvContact[3, e.RowIndex].Value = comboboxcell.Items[0];
+						if (comboboxcell.ReadOnly) {
+							comboboxcell.ReadOnly = false;
+							dgvContact[3, e.RowIndex].Value = comboboxcell.Items[0];
+						}
 					}
 					else if (dgvContact[2, e.RowIndex].Value.Equals(Resources.UI.Forms.Ignore)) {
 						guiContacts[e.RowIndex].IsIgnore = true;
@@ -681,10 +691,13 @@ namespace MailClient.UI.Forms {
 						guiContacts[e.RowIndex].IsIgnore = false;
 					}
 				}
-				// The paired cell's value is turned into text and matched by caption suffix. If
-				// nothing matches, CBPairWith is null and finish skips this row.
+				// The paired cell's value is used directly when it is a contact; otherwise its text
+				// is matched by caption suffix. If nothing matches, CBPairWith is null and finish
+				// skips this row.
 				if ((e.RowIndex >= 0) && (guiContacts.Count > e.RowIndex) && guiContacts[e.RowIndex].IsPairWith && dgvContact[3, e.RowIndex].Value != null) {
-					ContactItem citem = FindContact(dgvContact[3, e.RowIndex].Value.ToString());
+					ContactItem citem = dgvContact[3, e.RowIndex].Value as ContactItem;
+					if (citem == null)
+						citem = FindContact(dgvContact[3, e.RowIndex].Value.ToString());
 					guiContacts[e.RowIndex].CBPairWith = citem;
 					guiContacts[e.RowIndex].IsIgnore = false;
 					guiContacts[e.RowIndex].IsPairWith = true;
@@ -765,12 +778,12 @@ namespace MailClient.UI.Forms {
                     }
                 }
                 else {
+                    // Cleared once before listing every account, so "Show all" shows each Jabber
+                    // account's rows once.
+                    dgvContact.Rows.Clear();
+                    guiContacts.Clear();
                     foreach (MailClient.Accounts.IIMAccount account in MailClient.Accounts.AccountManager.Instance.LocalIMAccounts)
                     {
-                        // Cleared on every pass, so "Show all" leaves only the last Jabber
-                        // account's rows.
-                        dgvContact.Rows.Clear();
-                        guiContacts.Clear();
                         if (account is MailClient.Jabber.JabberAccount)
                         {
                             MailClient.Jabber.JabberAccount jabberAccount = account as MailClient.Jabber.JabberAccount;
