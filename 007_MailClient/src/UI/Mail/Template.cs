@@ -46,7 +46,7 @@ namespace MailClient.UI.Mail
 			get { return id; }
 			set 
 			{ 
-				if(value == 0) 
+				if(id == 0) 
 					id = value; 
 			}
 		}
