@@ -28,6 +28,7 @@ namespace MailClient.UI.Notifications
         const string ItemIdKey = "ItemId";
         const string ContentTypeKey = "ContentType";
         const string ProfilePathKey = "ProfilePath";
+        const string RequestIdKey = "RequestId";
         /// <summary>
         /// Each native action ID is stored in userInfo under this prefix, mapping to the handler's
         /// action string, e.g. "ActionMap:renrilio.Action0" -&gt; the first regular button's Action.
@@ -145,7 +146,9 @@ namespace MailClient.UI.Notifications
             }
 
             // Store handler, item, and action map in userInfo so response handler can route events back
-            content.UserInfo = BuildUserInfo(handler, notification, visual, actionMap, actionDataMap);
+            var userInfo = BuildUserInfo(handler, notification, visual, actionMap, actionDataMap);
+            userInfo[(NSString)RequestIdKey] = (NSString)identifier;
+            content.UserInfo = userInfo;
 
             if (soundPath != null)
             {
@@ -165,7 +168,7 @@ namespace MailClient.UI.Notifications
             {
                 // Remove any existing (delivered or pending) forced-popup notifications for the
                 // same handler, content type and item before adding the new one.
-                RemoveDuplicateForcedNotificationsForHandler(handler, notification, visual);
+                RemoveDuplicateForcedNotificationsForHandler(handler, notification, visual, identifier);
             }
 
             // The one-second, non-repeating trigger delivers the notification almost at once; the
@@ -315,6 +318,19 @@ namespace MailClient.UI.Notifications
                 (string.IsNullOrEmpty(itemId) || ReadUserInfoString(ui, ItemIdKey) == itemId));
         }
 
+        void RemoveDuplicateForcedNotificationsForHandler(INotificationHandler handler, Notification notification, NotificationVisual visual, string keepIdentifier)
+        {
+            string handlerName = handler.GetType().Name;
+            string contentType = notification.ContentType.FullName ?? notification.ContentType.Name;
+            string itemId = visual.ItemId;
+
+            ScanDeliveredAndRemove(ui =>
+                ReadUserInfoString(ui, RequestIdKey) != keepIdentifier &&
+                ReadUserInfoString(ui, HandlerKey) == handlerName &&
+                ReadUserInfoString(ui, ContentTypeKey) == contentType &&
+                (string.IsNullOrEmpty(itemId) || ReadUserInfoString(ui, ItemIdKey) == itemId));
+        }
+
         INotificationHandler FindHandlerByName(string handlerName)
         {
             if (handlerName == null) return null;
@@ -328,14 +344,20 @@ namespace MailClient.UI.Notifications
         /// </summary>
         static string BuildCategoryId(INotificationHandler handler, Notification notification, NotificationVisual visual, string soundName)
         {
-            // Example result: "renrilio-mailhandler-mailitem-sdefault-a2-nosound" for a mail handler
-            // with two buttons and no sound.
+            // Example result: "renrilio-mailhandler-mailitem-sdefault-a2-nosound-h&lt;hash&gt;" for a mail
+            // handler with two buttons and no sound; the hash covers the button labels and kinds.
             string scenario = NormalizeCategoryToken(visual.Scenario.ToString());
             int buttonCount = visual.Buttons.Count;
             string handlerName = NormalizeCategoryToken(handler.GetType().Name);
             string contentType = NormalizeCategoryToken(notification.ContentType.Name);
             string sound = NormalizeCategoryToken(soundName);
-            return $"renrilio-{handlerName}-{contentType}-s{scenario}-a{buttonCount}-{sound}";
+            string signature = string.Join("\u001f", visual.Buttons.Select(b =>
+                (b.IsReplyButton ? "r" : "b") + ":" + GetOptionsFromAction(b.Action ?? DefaultActionName) + ":" + (b.Text ?? string.Empty)))
+                + "\u001f" + (visual.TextBoxDefaultText ?? string.Empty);
+            string actionsHash;
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+                actionsHash = BitConverter.ToString(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(signature)), 0, 8).Replace("-", "").ToLowerInvariant();
+            return $"renrilio-{handlerName}-{contentType}-s{scenario}-a{buttonCount}-{sound}-h{actionsHash}";
         }
 
         static string NormalizeCategoryToken(string value)
