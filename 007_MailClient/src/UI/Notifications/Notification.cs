@@ -61,9 +61,9 @@ namespace MailClient.UI.Notifications
         {
             if (Item == null) return false;
 
-            // This checks whether the given type derives from the item's type, not whether the
-            // item is an instance of the given type.
-            return Item.GetType().IsAssignableFrom(type);
+            // This checks whether the item is an instance of the given type, including its base
+            // classes and implemented interfaces.
+            return type.IsAssignableFrom(Item.GetType());
         }
 
         /// <inheritdoc cref="ToString"/>
