@@ -316,11 +316,18 @@ namespace MailClient.UI.Notifications
 		}
 
 		/// <summary>
-		/// Reads notificationTags without taking locker.
+		/// Takes a copy of notificationTags under locker and removes matches from that copy.
 		/// </summary>
 		public void RemoveNotificationForItem(object item)
 		{
-			foreach (var n in notificationTags)
+			KeyValuePair<string, Notification>[] snapshot;
+
+			lock (locker)
+			{
+				snapshot = notificationTags.ToArray();
+			}
+
+			foreach (var n in snapshot)
 			{
 				if (n.Value.Item is ReminderItem ri && ri.Item.Equals(item))
 				{
