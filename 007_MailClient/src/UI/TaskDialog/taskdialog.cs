@@ -377,13 +377,13 @@ namespace MailClient.UI.TaskDialog
 
                 using (taskForm)
                 {
+                    this.customResult = 0;
                     taskForm.ShowDialog(owner);
                     verificationFlagChecked = this.verificationFlagChecked;
 
                     // A custom button leaves its id in customResult and closes the form without
-                    // setting DialogResult, so a nonzero customResult wins. customResult is never
-                    // reset, so a second Show on the same instance returns the earlier custom id
-                    // unless another custom button is pressed.
+                    // setting DialogResult, so a nonzero customResult wins. customResult is reset
+                    // before each showing, so only a custom button pressed this time counts.
                     int result = (int)(this.customResult != 0 ? (DialogResult)this.customResult : taskForm.DialogResult);
                     return result;
                 }
