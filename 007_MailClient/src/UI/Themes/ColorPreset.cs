@@ -308,11 +308,11 @@ namespace MailClient.UI.Themes
             if (size < 4)
                 throw new ArgumentOutOfRangeException("Size cannot be smaller than 4");
 
-            Bitmap img = new Bitmap(16, 16);
+            Bitmap img = new Bitmap(size, size);
             Graphics g = Graphics.FromImage(img);
 
-            // The fill covers pixels 1..13. DrawRectangle also paints the Right and Bottom edges,
-            // so the outline spans 1..14 and leaves a one-pixel margin on every side.
+            // The fill covers pixels 1..size-3. DrawRectangle also paints the Right and Bottom edges,
+            // so the outline spans 1..size-2 and leaves a one-pixel margin on every side.
             Rectangle rc = new Rectangle(1, 1, img.Width - 3, img.Height - 3);
 
             using (System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(rc, ActiveBackgroundLeft, ActiveBackgroundRight, 45.0f))
