@@ -78,7 +78,7 @@ namespace MailClient.UI.Themes
         public Color SidebarBackgroundStart{get{return sidebarBackgroundStart;}}
 
         private Color sidebarBackgroundEnd;
-        public Color SidebarBackgroundEnd { get { return sidebarBackgroundStart; } }
+        public Color SidebarBackgroundEnd { get { return sidebarBackgroundEnd; } }
         
 
         private Color sidebarGridBackground;
