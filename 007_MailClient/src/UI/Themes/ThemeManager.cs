@@ -82,6 +82,7 @@ namespace MailClient.UI.Themes
         {
             // The theme is stored as given and is what ActiveTheme returns from then on.
             this.activeColorTheme = theme;
+            this.OnThemeChanged(EventArgs.Empty);
         }
     }
 }
