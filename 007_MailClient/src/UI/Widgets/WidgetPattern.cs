@@ -111,7 +111,7 @@ namespace MailClient.UI.Widgets {
 		public static WidgetType StringToWidgetType(string t) {
 			if (t == "Mail") return WidgetType.Mail;
 			if (t == "Calendar") return WidgetType.Calendar;
-			if (t == "Tasks") return WidgetType.Tasks;
+			if (t == "Tasks" || t == "Task") return WidgetType.Tasks;
 			if (t == "Contacts") return WidgetType.Contacts;
 			if (t == "RSS") return WidgetType.RSS;
 			return WidgetType.HTML;
