@@ -75,11 +75,10 @@ namespace MailClient.Utils
 
 		#region Fields
 		/// <summary>
-		/// Created once in the constructor and returned by every GetEnumerator call. All loops over
-		/// one GenericEnumerable therefore share a single position, and a foreach that completes
-		/// disposes it for everyone.
+		/// The wrapped enumerable. Every GetEnumerator call wraps a new enumerator of it, so each
+		/// loop keeps its own position.
 		/// </summary>
-		private IEnumerator<S> enumerator;
+		private IEnumerable<T> enumerable;
         #endregion
 
         #region Constructors
@@ -89,7 +88,7 @@ namespace MailClient.Utils
         /// <param name="enumerable">The wrapped enumerable.</param>
         public GenericEnumerable(IEnumerable<T> enumerable)
 		{
-			this.enumerator = new GenericEnumerable<T, S>.GenericEnumerator(enumerable.GetEnumerator());
+			this.enumerable = enumerable;
 		}
 		#endregion
 
@@ -97,7 +96,7 @@ namespace MailClient.Utils
 
 		public IEnumerator<S> GetEnumerator()
 		{
-			return this.enumerator;
+			return new GenericEnumerable<T, S>.GenericEnumerator(this.enumerable.GetEnumerator());
 		}
 
 		#endregion
@@ -106,7 +105,7 @@ namespace MailClient.Utils
 
 		IEnumerator IEnumerable.GetEnumerator()
 		{
-			return this.enumerator;
+			return this.GetEnumerator();
 		}
 		#endregion
 	}
