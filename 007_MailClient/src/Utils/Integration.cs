@@ -116,6 +116,7 @@ namespace MailClient.Utils
 			if (x != LSResult.Success)
 			{
 				if (Debugger.IsAttached) return;
+				throw new IntegrationException($"Failed setting the default mail client: {x}");
 			}
 		}
 
@@ -816,18 +817,18 @@ namespace MailClient.Utils
 				return true;
 			});
 
-			foreach (var path in paths)
-			{
-				TryDeleteFile(path);	
-			}
-			// Unloading happens after deletion, and launchctl is given the paths of files that
-			// were already removed.
+			// Unloading happens before deletion, so launchctl can still read each file by its
+			// path.
 			if (unload)
 			{
 				foreach (var path in paths)
 				{
 					UnloadLaunchAgent(path);
 				}
+			}
+			foreach (var path in paths)
+			{
+				TryDeleteFile(path);	
 			}
 
 		}
