@@ -300,9 +300,8 @@ public static partial class RegistrySettings
 		List<string> subKeys = new List<string>();
 		lock (mainLock)
 		{
-			// Only the top level of the defaults is looked up here, so a multi-part path is not
-			// followed through nested dictionaries.
-			var node = string.IsNullOrEmpty(subKey) ? defaults.ToDictionary() : defaults.DictionaryForKey(subKey);
+			// A multi-part path is followed through nested dictionaries.
+			var node = string.IsNullOrEmpty(subKey) ? defaults.ToDictionary() : GetNode(subKey) as NSDictionary;
 			if (node != null)
 			{
 				foreach (var nsKey in node.Keys)
@@ -321,7 +320,7 @@ public static partial class RegistrySettings
 	{
 		lock (mainLock)
 		{
-			var node = string.IsNullOrEmpty(subKey) ? defaults.ToDictionary() : defaults.DictionaryForKey(subKey);
+			var node = string.IsNullOrEmpty(subKey) ? defaults.ToDictionary() : GetNode(subKey) as NSDictionary;
 			if (node != null)
 			{
 				return node.Keys.Select(x => x.ToString()!).ToArray();
