@@ -86,9 +86,9 @@ namespace gifanimation
                 // draw the same frame.
                 ImageAnimator.UpdateFrames();
 
-                // Position comes from the parent's size and a fixed 32 by 32 image, which matches
+                // Position comes from the control's own size and a fixed 32 by 32 image, which matches
                 // the control's designer size.
-                e.Graphics.DrawImage(bmp, new Point(this.Parent.Left + (this.Parent.Width - 32) / 2, (this.Parent.Height - 32) / 2));
+                e.Graphics.DrawImage(bmp, new Point((this.ClientSize.Width - 32) / 2, (this.ClientSize.Height - 32) / 2));
 
             }
         }
