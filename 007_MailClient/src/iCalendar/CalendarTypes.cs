@@ -151,8 +151,8 @@ namespace MailClient.iCalendar
 		
 		#region Constructors
 		/// <summary>
-		/// Setting FloatData writes data with the "f" format, which keeps two decimals, so 1.005 is
-		/// stored as text near "1.00" while the cache keeps the full double.
+		/// Setting FloatData writes data in round-trip form with the invariant culture, so the text
+		/// keeps the full double, as does the cache.
 		/// </summary>
 		public FloatValue(double data) {
 			FloatData = data;
@@ -168,7 +168,7 @@ namespace MailClient.iCalendar
 				return cachedValue;
 			}
 			set {
-				data = value.ToString("f");
+				data = value.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
 				cachedValue = value;
 			}
 		}
@@ -176,7 +176,7 @@ namespace MailClient.iCalendar
 		
 		#region Overrides
 		protected override void CacheValue() {
-			cachedValue = Convert.ToDouble(data);
+			cachedValue = Convert.ToDouble(data, System.Globalization.CultureInfo.InvariantCulture);
 		}
 		#endregion
 		
