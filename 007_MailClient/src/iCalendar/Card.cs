@@ -505,9 +505,9 @@ namespace MailClient.iCalendar
                     // TEL lines whose value count is not exactly one are skipped silently.
                     if (p.Values.Count == 1)
                     {
-                        // The value is cast to URIValue, so a TEL value parsed as any other type
-                        // throws here.
-                        string tel = ((URIValue)p.Values[0]).URIData;
+                        // The value is read as URIValue or TextValue, so a TEL value parsed as any
+                        // other type throws here.
+                        string tel = p.Values[0] is URIValue ? ((URIValue)p.Values[0]).URIData : ((TextValue)p.Values[0]).TextData;
                         bool pref = false;
                         bool typed = false;
 
@@ -814,8 +814,8 @@ namespace MailClient.iCalendar
                 {
                     if (p.Values.Count == 1)
                     {
-                        // Cast to URIValue, so a MEMBER value of any other type throws here.
-                        string uri = ((URIValue)p.Values[0]).URIData;
+                        // Read as URIValue or TextValue, so a MEMBER value of any other type throws here.
+                        string uri = p.Values[0] is URIValue ? ((URIValue)p.Values[0]).URIData : ((TextValue)p.Values[0]).TextData;
                         string name = null;
                         foreach (IParameter par in p.Parameters)
                         {
