@@ -39,7 +39,7 @@ namespace MailClient.iCalendar
 			{
 				// Always written in basic form with seconds, e.g. 20240305T091500, with Z added
 				// only for UTC values.
-				this.data = value.ToString ("yyyyMMdd") + "T" + value.ToString ("HHmmss");
+				this.data = value.ToString ("yyyyMMdd", CultureInfo.InvariantCulture) + "T" + value.ToString ("HHmmss", CultureInfo.InvariantCulture);
 				if (value.Kind == DateTimeKind.Utc)
 					this.data += "Z";
 
