@@ -32,7 +32,7 @@ namespace MailClient.iCalendar
 			ScheduleComponent baseComponent, ScheduleComponent newComponent, IList<String> ignoredPropertyList, IList<String> ignoredParameters )
 		{
 			List<IcalendarComponentDifference> differences = new List<IcalendarComponentDifference>();
-			// Base properties left in this list once the loop ends are reported as removed.
+			// Base properties left in this list once the loop ends are reported as removed unless ignored.
 			List<IProperty> remProperties = new List<IProperty>( baseComponent.Properties );
 			foreach ( IProperty property in newComponent.Properties )
 			{
@@ -97,9 +97,13 @@ namespace MailClient.iCalendar
 				}
 
 			}
-			// look for remaining properties - they are all removed
+			// look for remaining properties - those not ignored are removed
 			foreach ( IProperty property in remProperties )
 			{
+				if ( ignoredPropertyList.Contains( property.CapitalizedName ) )
+				{
+					continue;
+				}
 				differences.Add( new IcalendarComponentDifference(
 					IcalendarComponentDifferenceType.PropertyRemoved, null, property, null, null ) );
 			}
@@ -156,6 +160,10 @@ namespace MailClient.iCalendar
 			}
 			foreach ( IParameter parameter in remParameters )
 			{
+				if ( ignoredParameters.Contains( parameter.CapitalizedName ) )
+				{
+					continue;
+				}
 				Dictionary<String, String> propertyDefaults;
 				String paramDefaultValue;
 				// Defaults are looked up under the new property's name; the same rule drops the
