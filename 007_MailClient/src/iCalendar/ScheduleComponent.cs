@@ -334,18 +334,19 @@ namespace MailClient.iCalendar
 					IParameter delegatedToParameter;
 					if ((delegatedToParameter = property.Parameters.Find("DELEGATED-TO")) != null)
 					{
-						foreach (CalAddressValue delegatedToValue in delegatedToParameter.Values)
+						// Parsed values are CalAddressValue; the setter writes quoted ParameterValue.
+						foreach (IValue delegatedToValue in delegatedToParameter.Values)
 						{
-							delegatedTo.Add(delegatedToValue.CalAddressData.Address);
+							delegatedTo.Add(delegatedToValue is CalAddressValue ? ((CalAddressValue)delegatedToValue).CalAddressData.Address : ((ParameterValue)delegatedToValue).ParameterData);
 						}
 					}
 					List<String> delegatedFrom = new List<String>();
 					IParameter delegatedFromParameter;
 					if ((delegatedFromParameter = property.Parameters.Find("DELEGATED-FROM")) != null)
 					{
-						foreach (CalAddressValue delegatedFromValue in delegatedFromParameter.Values)
+						foreach (IValue delegatedFromValue in delegatedFromParameter.Values)
 						{
-							delegatedFrom.Add(delegatedFromValue.CalAddressData.Address);
+							delegatedFrom.Add(delegatedFromValue is CalAddressValue ? ((CalAddressValue)delegatedFromValue).CalAddressData.Address : ((ParameterValue)delegatedFromValue).ParameterData);
 						}
 					}
 
