@@ -173,7 +173,7 @@ namespace MailClient.iCalendar
 
         public override object Clone()
         {
-            return new TextValue(this.data, true);
+            return new StructuredTextValue(this.data);
         }
     }
 }
