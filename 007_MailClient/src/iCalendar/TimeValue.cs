@@ -39,7 +39,7 @@ namespace MailClient.iCalendar
 				if (value.Kind == DateTimeKind.Utc)
 					data += "Z";
 
-				cachedValue = value;
+				CacheValue();
 			}
 		}
 
