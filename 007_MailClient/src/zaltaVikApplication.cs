@@ -31,7 +31,12 @@ namespace MailClient
 			// Does nothing when no main form is open.
 			formMain mainForm = UIUtils.FindMainForm();
 			if (mainForm != null)
-				mainForm.ShowNewMessage(mailto);
+			{
+				if (mainForm.InvokeRequired)
+					mainForm.Invoke((MethodInvoker)delegate { mainForm.ShowNewMessage(mailto); });
+				else
+					mainForm.ShowNewMessage(mailto);
+			}
 		}
 
 		public void Activate()
