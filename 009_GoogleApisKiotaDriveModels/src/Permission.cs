@@ -20,10 +20,10 @@ namespace Google.Apis.Kiota.Drive.Models {
 #nullable enable
         /// <summary>The display name of the grantee of this permission.</summary>
         public string? DisplayName { get; set; }
-        /// <summary>The domain to which this permission refers. This is an output-only field.</summary>
-        public string? Domain { get; private set; }
-        /// <summary>The email address of the user or group to which this permission refers. This is an output-only field.</summary>
-        public string? EmailAddress { get; private set; }
+        /// <summary>The domain to which this permission refers.</summary>
+        public string? Domain { get; set; }
+        /// <summary>The email address of the user or group to which this permission refers.</summary>
+        public string? EmailAddress { get; set; }
 #nullable restore
         /// <summary>The time at which this permission will expire.</summary>
         public DateTimeOffset? ExpirationTime { get; set; }
@@ -48,7 +48,7 @@ namespace Google.Apis.Kiota.Drive.Models {
 #nullable enable
 #pragma warning disable CS1591
         /// <summary>
-        /// Read from JSON but never written by Serialize, like Domain, EmailAddress and
+        /// Read from JSON but never written by Serialize, like
         /// PermissionDetails, so these values are lost when the model is sent back.
         /// </summary>
         [Obsolete("")]
@@ -117,13 +117,15 @@ namespace Google.Apis.Kiota.Drive.Models {
         /// <param name="writer">Serialization writer to use to serialize this model</param>
         public virtual void Serialize(ISerializationWriter writer)
         {
-            // Fields with private setters (domain, emailAddress, permissionDetails,
+            // Fields with private setters (permissionDetails,
             // teamDrivePermissionDetails) are left out, so they are only ever read from responses.
             // A null property is passed to the writer like any other value.
             _ = writer ?? throw new ArgumentNullException(nameof(writer));
             writer.WriteBoolValue("allowFileDiscovery", AllowFileDiscovery);
             writer.WriteBoolValue("deleted", Deleted);
             writer.WriteStringValue("displayName", DisplayName);
+            writer.WriteStringValue("domain", Domain);
+            writer.WriteStringValue("emailAddress", EmailAddress);
             writer.WriteDateTimeOffsetValue("expirationTime", ExpirationTime);
             writer.WriteStringValue("id", Id);
             writer.WriteBoolValue("inheritedPermissionsDisabled", InheritedPermissionsDisabled);
