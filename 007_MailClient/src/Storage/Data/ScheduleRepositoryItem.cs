@@ -446,8 +446,9 @@ namespace MailClient.Storage.Data
 
 		public virtual IEnumerable<CategoryRelation> AddCategoryRelation(IEnumerable<CategoryRelation> items)
 		{
-			// No null guard here: this throws if the item was built with null category relations,
-			// even though CategoryRelations reads as empty in that case.
+			// An item built with null category relations gets an empty list first.
+			if (categoryRelations == null)
+				categoryRelations = new CategoryRelationList();
 			categoryRelations.AddRange(items);
 			return items;
 		}
