@@ -914,7 +914,7 @@ namespace MailClient.UI.Controls
 				return;
 			}
 
-			if (e.KeyCode == Keys.Delete)
+			if (e.KeyCode == Keys.Delete && !e.Shift)
 			{
 				DeleteSelected();
 			}
