@@ -153,9 +153,8 @@ namespace MailClient.UI.Controls
                         Color colorOuterRight = active ? category.ColorPreset.ActiveBackgroundRight : category.ColorPreset.NonActiveFolderBackgroundRight;
                         
                         
-                        LinearGradientBrush	singleBrush1 = new LinearGradientBrush(rect, colorOuterLeft, colorOuterRight, LinearGradientMode.Horizontal);
-                        
-                        graphics.FillRectangle((Brush)singleBrush1, rect);
+                        using (LinearGradientBrush	singleBrush1 = new LinearGradientBrush(rect, colorOuterLeft, colorOuterRight, LinearGradientMode.Horizontal))
+                            graphics.FillRectangle((Brush)singleBrush1, rect);
                         graphics.DrawRectangle(active ? activePen : nonActivePen, rect);
                         break;
                 }
