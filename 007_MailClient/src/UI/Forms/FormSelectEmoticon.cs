@@ -29,6 +29,8 @@ namespace MailClient.UI.Forms {
         public FormSelectEmoticon() {
             InitializeComponent();
             emoticonList = new EmoticonList(typeof(Emoticons));
+            // Only emoticons with an image and a text can be drawn and picked.
+            emoticonList.Emoticons.RemoveAll(emoticon => emoticon.Image == null || emoticon.StringRepresentations.Count == 0);
             if (emoticonList.Emoticons.Count > 0) {
                 // Cell size comes from the first image, so every image is drawn square at this
                 // width.
