@@ -52,7 +52,7 @@ namespace MailClient.UI.Widgets
 			}
 			set
 			{
-				if (value == 0)
+				if (this.id == 0)
 				{
 					this.id = value;
 				}
