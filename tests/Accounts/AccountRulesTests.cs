@@ -94,6 +94,31 @@ namespace MailClient.Tests.Accounts
 		}
 
 		[Fact]
+		public void AProvidersFileOfAnotherKindFindsNoProvider()
+		{
+			string file = Path.Combine(Application.StartupPath, "providers.xml");
+			System.Threading.Monitor.Enter(ProvidersFile);
+			string shipped = File.Exists(file) ? File.ReadAllText(file) : null;
+			File.WriteAllText(file, "<Providers xmlns=\"http://zaltavik.com/ns/autodiscover/2009\">\n</Providers>\n");
+			try
+			{
+				IBindingAccount identity;
+				string note;
+				Assert.Equal(AutoDiscoverStatus.NotFound, new XmlProviderServices().TryCreateAccount(
+					new MailAddress("jane@isp.test"), null, out identity, out note));
+				Assert.Null(identity);
+			}
+			finally
+			{
+				if (shipped == null)
+					File.Delete(file);
+				else
+					File.WriteAllText(file, shipped);
+				System.Threading.Monitor.Exit(ProvidersFile);
+			}
+		}
+
+		[Fact]
 		public void ProtocolSettingsFallBackToTheDefaultPortsAndEncryption()
 		{
 			IBindingAccount identity;

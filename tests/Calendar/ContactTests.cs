@@ -75,5 +75,40 @@ namespace MailClient.Tests.Calendar
             Assert.Equal("4.0", new Card(reader).Properties.GetTextValueProperty("VERSION"));
             Assert.Throws<FormatException>(() => Read("N:Doe;Jane\r\n"));
         }
+
+        [Fact]
+        public void TheMailingNameOfAnAddressIsReadAsWritten()
+        {
+            IContact contact = ContactConvert.ToContact(Read(Card30.Replace(":;;Main Street 1", ":;Flat 2;Main Street 1")));
+
+            Assert.Equal("Flat 2", contact.Addresses.Single().MailingName);
+        }
+
+        [Fact]
+        public void AnImportedCardKeepsTheLinkOfALinkedAttachment()
+        {
+            ContactComposer contact = new ContactComposer(Read(Card30.Replace("END:VCARD", "ATTACH:http://example.org/map.png\r\nEND:VCARD")));
+
+            Assert.Equal("http://example.org/map.png", contact.Attachments.Single().ReferenceUri);
+        }
+
+        [Fact]
+        public void TelephonesAndMembersSetOnACardAreReadBack()
+        {
+            Card card = new Card();
+            card.Telephones = new IContactTelephone[] { new ContactTelephone("", "+420 123 456 789", "", "WORK_1", "", false) };
+            card.Members = new[] { new Member("mailto:bob@example.org", "Bob") };
+
+            Assert.Equal("+420 123 456 789", card.Telephones.Single().Telephone);
+            Assert.Equal("mailto:bob@example.org", card.Members.Single().Uri);
+        }
+
+        [Fact]
+        public void ACopiedCardKeepsItsStructuredValues()
+        {
+            Card copy = (Card)Read(Card30).Clone();
+
+            Assert.Equal(new[] { new[] { "Example Ltd" }, new[] { "Research" } }, copy.Organization);
+        }
     }
 }

@@ -154,5 +154,33 @@ namespace MailClient.Tests.Calendar
             Assert.Equal(new DateTime(2024, 1, 1, 14, 30, 0), periods[1].EndUtc);
             Assert.Equal(MailClient.Schedule.Freebusy.StandardFreebusyType.BusyTentative, periods[1].Type.Type);
         }
+
+        [Fact]
+        public void AnAttendeeDelegationIsReadAgainAfterTheAttendeesAreWritten()
+        {
+            Event ev = Parse("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nBEGIN:VEVENT\r\nUID:a\r\nATTENDEE;CN=Bob:mailto:bob@example.org\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n").GetFirstEvent();
+            ev.Properties.Find("ATTENDEE").Parameters.Add(new Parameter("DELEGATED-TO", new CalAddressValue("mailto:carol@example.org")));
+
+            ev.Attendees = ev.Attendees.ToList();
+
+            Assert.Equal(new[] { "carol@example.org" }, ev.Attendees.Single().DelegatedTo);
+        }
+
+        [Fact]
+        public void AWeeklyEventWithADurationKeepsItsLengthWhenAnUpdateMovesIt()
+        {
+            const string weekly =
+                "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//Test//Test//EN\r\n" +
+                "BEGIN:VEVENT\r\nUID:standup@example.org\r\nDTSTAMP:20240301T080000Z\r\n" +
+                "DTSTART:20240305T090000Z\r\nDURATION:PT1H\r\nRRULE:FREQ=WEEKLY;COUNT=4\r\nSUMMARY:Stand-up\r\n" +
+                "END:VEVENT\r\nEND:VCALENDAR\r\n";
+            MailClient.iCalendar.Calendar first = Parse(weekly);
+            MailClient.Schedule.Event.EventComposer item = new MailClient.Schedule.Event.EventComposer(first, first.GetFirstEvent(), null);
+            MailClient.iCalendar.Calendar moved = Parse(weekly.Replace("20240305T090000Z", "20240306T090000Z"));
+
+            item.UpdateObject(moved, moved.GetFirstEvent());
+
+            Assert.Equal(TimeSpan.FromHours(1), item.Recurrence.RecurrenceDuration);
+        }
     }
 }

@@ -284,5 +284,18 @@ namespace MailClient.Tests.CalendarViews
             Assert.Equal(new DateTime(2024, 4, 1), calendar.VisiblePartStart);
             Assert.Equal(new DateTime(2024, 5, 5), calendar.VisiblePartEnd);
         }
+
+        [Fact]
+        public void TheNavigationButtonsStepTheMonthViewByOneMonth()
+        {
+            Show(new DateTime(2024, 1, 31), controlCalendar.ViewType.Month);
+
+            // From the last day of January, next shows February (its last day), not March.
+            Raise(panel.Controls.Find("buttonNext", true)[0], "OnClick", EventArgs.Empty);
+            Assert.Equal(new DateTime(2024, 2, 29), calendar.SelectedDate);
+
+            Raise(panel.Controls.Find("buttonPrevious", true)[0], "OnClick", EventArgs.Empty);
+            Assert.Equal(new DateTime(2024, 1, 29), calendar.SelectedDate);
+        }
     }
 }

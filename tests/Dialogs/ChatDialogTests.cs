@@ -329,6 +329,23 @@ namespace MailClient.Tests.Dialogs
             }
         }
 
+        /// <summary>
+        /// Without a chat account the privacy lists window still opens, with no account to pick.
+        /// </summary>
+        [Fact]
+        public void ThePrivacyListsWindowOpensWithoutAChatAccount()
+        {
+            ProfileDomain.Run(ProfileDomain.NewProfile(), OpenPrivacyListsWithoutAccount);
+        }
+
+        private static void OpenPrivacyListsWithoutAccount()
+        {
+            using (FormIMPrivacyLists form = new FormIMPrivacyLists())
+            {
+                Assert.Empty(DialogSupport.Find<ComboBox>(form, "comboAccounts").Items);
+            }
+        }
+
         [Fact]
         public void ServiceDiscoveryShowsTheServerOfTheAccount()
         {

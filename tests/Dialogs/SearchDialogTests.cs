@@ -1,5 +1,10 @@
+using System;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
+using MailClient.Mail;
 using MailClient.Storage.Application;
 using MailClient.Storage.Application.Mail;
 using MailClient.UI.Forms;
@@ -52,6 +57,33 @@ namespace MailClient.Tests.Dialogs
                 Assert.Equal("Quarterly figures", found.Envelope.Subject);
                 Assert.Equal("alice@example.org", found.Envelope.From.Address);
             }
+        }
+
+        /// <summary>
+        /// "This month" finds the messages from the first of the month on, not those of the day
+        /// before.
+        /// </summary>
+        [Fact]
+        public void ThisMonthFindsOnlyTheMessagesOfThisMonth()
+        {
+            DateTime first = DateTime.Now.Date.AddDays(1 - DateTime.Now.Day);
+            Folder folder = NewFolder(FolderType.Mail);
+            addMail(folder, "Last month", first.AddHours(-12));
+            addMail(folder, "This month", first.AddHours(12));
+
+            using (formSearch form = new formSearch())
+            {
+                Find<ComboBox>(form, "combo_Advanced_Standard_Time").SelectedIndex = 6;
+                MailItem found = folder.CreateFilteredFolder(form.AdvancedQuery).MailItems.Single();
+                Assert.Equal("This month", found.Envelope.Subject);
+            }
+        }
+
+        private static void addMail(Folder folder, string subject, DateTime date)
+        {
+            string sent = date.ToString("ddd, d MMM yyyy HH:mm:ss ", CultureInfo.InvariantCulture) + date.ToString("zzz", CultureInfo.InvariantCulture).Replace(":", "");
+            folder.MailItems.Add(new MailItem(new MailParser(new MemoryStream(Encoding.ASCII.GetBytes(
+                "From: alice@example.org\r\nTo: bob@example.org\r\nSubject: " + subject + "\r\nDate: " + sent + "\r\n\r\nText\r\n")))));
         }
 
         private static System.Collections.Generic.IEnumerable<TreeNode> all(TreeNodeCollection nodes)

@@ -184,5 +184,13 @@ namespace MailClient.Tests.Filters
 		{
 			Assert.Throws<SieveException>(() => Run(script, Lunch));
 		}
+
+		[Fact]
+		public void AMultiLineStringKeepsItsLinesAndLeavesOutItsOpeningLine()
+		{
+			SieveToken token = new SieveTokenizer("text: # greeting\r\nHello\r\n..and bye\r\n.\r\n;").ReadToken();
+			Assert.Equal(SieveToken.TokenType.MultiLineString, token.Type);
+			Assert.Equal("Hello\r\n.and bye\r\n", token.Value);
+		}
 	}
 }

@@ -109,5 +109,39 @@ namespace MailClient.Tests.Importers
 
             Assert.Equal("File the report", ImportRun.Sub(store, "Tasks").TaskItems.Single().Summary);
         }
+
+        [Fact]
+        public void AMonthlySeriesOnTheLastFridayFallsOnTheLastFridayOfEveryMonth()
+        {
+            ProfileDomain.Run(ProfileDomain.NewProfile(), ImportLastFriday);
+        }
+
+        private static void ImportLastFriday()
+        {
+            // Outlook's Instance 5 is the last one: June 2021 has four Fridays, July five.
+            MAPIFolder calendar = ApplicationClass.Profile.Folders.Add("Personal Folders").Folders.Add("Calendar", OlDefaultFolders.olFolderCalendar);
+            AppointmentItem review = (AppointmentItem)calendar.Items.Add(OlItemType.olAppointmentItem);
+            review.Subject = "Review";
+            review.Start = new DateTime(2021, 5, 28, 10, 0, 0);
+            review.End = new DateTime(2021, 5, 28, 11, 0, 0);
+            RecurrencePattern pattern = review.GetRecurrencePattern();
+            pattern.RecurrenceType = OlRecurrenceType.olRecursMonthNth;
+            pattern.DayOfWeekMask = OlDaysOfWeek.olFriday;
+            pattern.Instance = 5;
+
+            IImporterJob job = ImportRun.Create("MailClient.Importers.Outlook.OutlookImport");
+            foreach (OutlookImportFolder store in (List<OutlookImportFolder>)job.GetType().GetProperty("RootFolders").GetValue(job))
+            {
+                store.Import = true;
+                foreach (OutlookImportFolder subfolder in store.SubFolders)
+                    subfolder.Import = true;
+            }
+            ImportRun.Run(job);
+
+            Folder personal = ImportRun.Sub(ImportRun.Sub(AccountManager.Instance.FallbackMailAccount.AccountFolder, "Outlook import"), "Personal Folders");
+            EventItemCollection events = ImportRun.Sub(personal, "Calendar").EventItems;
+            events.Boundaries = new[] { new TimeInterval(new DateTime(2021, 6, 1, 0, 0, 0, DateTimeKind.Utc), new DateTime(2021, 8, 1, 0, 0, 0, DateTimeKind.Utc)) };
+            Assert.Equal(new[] { "06-25", "07-30" }, events.Select(e => e.StartUtc.ToLocalTime().ToString("MM-dd")).OrderBy(d => d).ToArray());
+        }
     }
 }

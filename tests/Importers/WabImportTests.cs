@@ -37,6 +37,25 @@ namespace MailClient.Tests.Importers
             Assert.Equal("CELL_1", mobile.Purpose);
             Assert.Equal("Springfield", ann.Addresses.Single().City);
         }
+
+        [Fact]
+        public void TheHomePagesOfAContactAreImportedAndItsNicknameIsNot()
+        {
+            ProfileDomain.Run(ProfileDomain.NewProfile(), ImportHomePages);
+        }
+
+        private static void ImportHomePages()
+        {
+            string file = ProfileDomain.Current + "contacts.wab";
+            WabWriter.Write(file);
+            Folder folder = Local.Root.CreateFolder(new Folder(FolderType.Contact, "Address book"));
+
+            ImportRun.Run(ImportRun.Create("MailClient.Importers.Wab.WABImporter", file, folder));
+
+            ContactItem ann = folder.ContactItems.Single();
+            Assert.Equal(new[] { "URL_1=http://ann.example.org/", "URL_2=http://work.example.org/" },
+                ann.URIs.Select(u => u.Purpose + "=" + u.Url).OrderBy(u => u).ToArray());
+        }
     }
 
     /// <summary>
@@ -58,7 +77,9 @@ namespace MailClient.Tests.Importers
                     Property(0x0FFE0003, BitConverter.GetBytes(6)),
                     MultiValued(0x8028101F, "ann@example.org", "ann.lee@example.org"),
                     Property(0x3003001E, Encoding.ASCII.GetBytes("ann@example.org\0")),
-                    Unicode(0x3A1C001F, "+1 555 0100"), Unicode(0x3A59001F, "Springfield")),
+                    Unicode(0x3A1C001F, "+1 555 0100"), Unicode(0x3A59001F, "Springfield"),
+                    // PR_NICKNAME, PR_PERSONAL_HOME_PAGE and PR_BUSINESS_HOME_PAGE.
+                    Unicode(0x3A4F001F, "Annie"), Unicode(0x3A50001F, "http://ann.example.org/"), Unicode(0x3A51001F, "http://work.example.org/")),
                 Record(0, 2, Unicode(0x3001001F, "Deleted Person"))
             };
 

@@ -101,6 +101,16 @@ namespace MailClient.Tests.Mac
             Assert.Equal(640, RegistrySettings.GetValue("Width", 0, @"MacTests\Main"));
         }
 
+        [Fact]
+        public void TheSubkeysAndValuesOfANestedKeyAreListed()
+        {
+            RegistrySettings.SetValue("Width", 640, @"MacTestsNested\Main\Pane");
+            RegistrySettings.SetValue("Title", "Inbox", @"MacTestsNested\Main");
+
+            Assert.Equal(new[] { "Pane" }, RegistrySettings.GetSubkeys(@"MacTestsNested\Main"));
+            Assert.Equal(new[] { "Pane", "Title" }, RegistrySettings.GetSubkeyValues(@"MacTestsNested\Main").OrderBy(k => k));
+        }
+
         private static string WriteWave(string folder, string name, int seconds, byte fill = 0x80)
         {
             const int rate = 8000;

@@ -30,6 +30,21 @@ namespace MailClient.Tests.Storage
             ProfileDomain.Run(profile, Check);
         }
 
+        [Fact]
+        public void AnEmptyAndConditionMatchesEveryMessage()
+        {
+            string profile = ProfileDomain.NewProfile();
+            ProfileDomain.Run(profile, StoreAndFindWithEmptyAnd);
+        }
+
+        private static void StoreAndFindWithEmptyAnd()
+        {
+            Folder inbox = Local.Root.CreateFolder(new Folder(FolderType.Mail, "Inbox"));
+            inbox.MailItems.Add(new MailItem(new MailParser(new MemoryStream(Encoding.ASCII.GetBytes(Message)))));
+
+            Assert.Equal("Quarterly figures", Find(inbox, new BooleanQuery(true)).Single().Envelope.Subject);
+        }
+
         private static MailItem[] Find(Folder folder, QueryCondition condition)
         {
             return folder.CreateFilteredFolder(new QueryDefinition(condition)).MailItems.ToArray();

@@ -41,5 +41,24 @@ namespace MailClient.Tests.Storage
             Assert.Equal(new DateTime(2021, 6, 1, 9, 0, 0), task.Start);
             Assert.Equal(new DateTime(2021, 6, 30, 17, 0, 0), task.End);
         }
+
+        [Fact]
+        public void MarkingADoneTaskDoneAgainKeepsItDone()
+        {
+            string profile = ProfileDomain.NewProfile();
+            ProfileDomain.Run(profile, CompleteTwice);
+        }
+
+        private static void CompleteTwice()
+        {
+            TaskItem task = new TaskItem();
+            task.Summary = "Pay the rent";
+
+            task.IsCompleted = true;
+            task.IsCompleted = true;
+
+            Assert.True(task.IsCompleted);
+            Assert.Equal(100, task.PercentComplete);
+        }
     }
 }

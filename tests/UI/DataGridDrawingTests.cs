@@ -20,6 +20,12 @@ namespace MailClient.Tests.UI
 			public int Size { get; set; }
 		}
 
+		public class MailRow
+		{
+			public string Subject { get; set; }
+			public bool Unread { get; set; }
+		}
+
 		/// <summary>
 		/// The x positions between left and right where the row has dark (text) pixels.
 		/// </summary>
@@ -74,6 +80,50 @@ namespace MailClient.Tests.UI
 					Assert.InRange(sizeInk[1], 300, 319);
 					Assert.True(sizeInk[0] > 290, "only the number is drawn, at the right");
 				}
+			}
+		}
+
+		[Fact]
+		public void ARowBoundToTheHighlightFontIsDrawn()
+		{
+			using (ControlDataGrid grid = new ControlDataGrid())
+			{
+				grid.Size = new Size(320, 120);
+				grid.ShowGrid = false;
+				DataGridColumn subject = new DataGridColumn("Subject", "Subject", 320);
+				subject.Binding = "Subject";
+				grid.Columns.Add(subject);
+				// Unread rows take the highlight font; neither Font nor HighlightedFontStyle is set.
+				grid.BindingFontSelectionProperty = "Unread";
+				grid.SetDataSource(new BindableList<MailRow>(new[] { new MailRow { Subject = "WWWW", Unread = true } }));
+
+				using (Bitmap bitmap = new Bitmap(320, grid.CurrentRowHeight))
+				using (Graphics g = Graphics.FromImage(bitmap))
+				{
+					g.Clear(Color.White);
+					grid.DrawRowToGraphics(g, 0, 0, 0);
+
+					int[] subjectInk = inkRange(bitmap, 0, 320);
+					Assert.True(subjectInk[1] - subjectInk[0] > 15, "the subject is drawn");
+				}
+			}
+		}
+
+		[Fact]
+		public void SelectingTheFirstRowOfAnEmptyGridSelectsNothing()
+		{
+			using (ControlDataGrid grid = new ControlDataGrid())
+			{
+				grid.Size = new Size(320, 120);
+				DataGridColumn name = new DataGridColumn("Name", "Name", 160);
+				name.Binding = "Name";
+				grid.Columns.Add(name);
+				grid.SetDataSource(new BindableList<Row>());
+
+				grid.SelectFirst();
+
+				Assert.Equal(0L, grid.SelectedItemsCount);
+				Assert.Empty(grid.SelectedItems);
 			}
 		}
 	}
