@@ -217,11 +217,12 @@ namespace MailClient.Tests.Jabber
 			{
 				Assert.True(JabberServer.WaitFor(() => program.ContactIM(Bob) != null));
 				program.Account.RefreshCachedProfileData(program.ContactIM(Bob));
-				Assert.True(JabberServer.WaitFor(() => program.Contact(Bob).Name.DisplayName == "Bob Builder"), "bob's profile was not read");
+				// The description is stored after the names and the organization.
+				Assert.True(JabberServer.WaitFor(() => program.Contact(Bob).Description == "Can we fix it?"), "bob's profile was not read");
 				ContactItem bob = program.Contact(Bob);
+				Assert.Equal("Bob Builder", bob.Name.DisplayName);
 				Assert.Equal("bob", bob.Name.NickName);
 				Assert.Equal("Builders Ltd", bob.Organization);
-				Assert.Equal("Can we fix it?", bob.Description);
 			}
 		}
 	}
