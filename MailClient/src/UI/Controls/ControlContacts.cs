@@ -1854,7 +1854,7 @@ namespace MailClient.UI.Controls
             if (this.FocusedContact != null)
             {
                 if (SelectedContactChanged != null)
-                    SelectedContactChanged((object)this, EventArgs.Empty);
+                    SelectedContactChanged(this, EventArgs.Empty);
             }
         }
     }

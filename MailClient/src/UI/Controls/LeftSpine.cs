@@ -70,23 +70,23 @@ namespace MailClient.UI.Controls
             this.imageListFolders.Images.SetKeyName(5, "");
             this.imageListFolders.Images.SetKeyName(6, "");
             this.toolStrip1.AllowMerge = false;
-            componentResourceManager.ApplyResources((object)this.toolStrip1, "toolStrip1");
+            componentResourceManager.ApplyResources(this.toolStrip1, "toolStrip1");
             this.toolStrip1.CanOverflow = false;
             this.toolStrip1.GripMargin = new Padding(0);
             this.toolStrip1.GripStyle = ToolStripGripStyle.Hidden;
             this.toolStrip1.Items.AddRange(new ToolStripItem[4]
             {
-                (ToolStripItem) this.toolStripMailFolders1,
-                (ToolStripItem) this.toolStripEventFolders1,
-                (ToolStripItem) this.toolStripTaskFolders1,
-                (ToolStripItem) this.toolStripContacts1
+                this.toolStripMailFolders1,
+                this.toolStripEventFolders1,
+                this.toolStripTaskFolders1,
+                this.toolStripContacts1
             });
             this.toolStrip1.LayoutStyle = ToolStripLayoutStyle.VerticalStackWithOverflow;
             this.toolStrip1.Name = "toolStrip1";
             this.toolStripMailFolders1.BackColor = Color.Transparent;
             this.toolStripMailFolders1.ControlAlign = ContentAlignment.BottomCenter;
             this.toolStripMailFolders1.Expanded = true;
-            componentResourceManager.ApplyResources((object)this.toolStripMailFolders1, "toolStripMailFolders1");
+            componentResourceManager.ApplyResources(this.toolStripMailFolders1, "toolStripMailFolders1");
             this.toolStripMailFolders1.Margin = new Padding(0, 0, 0, 2);
             this.toolStripMailFolders1.Name = "toolStripMailFolders1";
             this.toolStripMailFolders1.Overflow = ToolStripItemOverflow.Never;
@@ -94,7 +94,7 @@ namespace MailClient.UI.Controls
             this.toolStripEventFolders1.BackColor = Color.Transparent;
             this.toolStripEventFolders1.ControlAlign = ContentAlignment.BottomCenter;
             this.toolStripEventFolders1.Expanded = false;
-            componentResourceManager.ApplyResources((object)this.toolStripEventFolders1, "toolStripEventFolders1");
+            componentResourceManager.ApplyResources(this.toolStripEventFolders1, "toolStripEventFolders1");
             this.toolStripEventFolders1.Margin = new Padding(0, 2, 0, 2);
             this.toolStripEventFolders1.Name = "toolStripEventFolders1";
             this.toolStripEventFolders1.Overflow = ToolStripItemOverflow.Never;
@@ -102,7 +102,7 @@ namespace MailClient.UI.Controls
             this.toolStripTaskFolders1.BackColor = Color.Transparent;
             this.toolStripTaskFolders1.ControlAlign = ContentAlignment.BottomCenter;
             this.toolStripTaskFolders1.Expanded = false;
-            componentResourceManager.ApplyResources((object)this.toolStripTaskFolders1, "toolStripTaskFolders1");
+            componentResourceManager.ApplyResources(this.toolStripTaskFolders1, "toolStripTaskFolders1");
             this.toolStripTaskFolders1.Margin = new Padding(0, 2, 0, 2);
             this.toolStripTaskFolders1.Name = "toolStripTaskFolders1";
             this.toolStripTaskFolders1.Overflow = ToolStripItemOverflow.Never;
@@ -110,15 +110,15 @@ namespace MailClient.UI.Controls
             this.toolStripContacts1.BackColor = Color.Transparent;
             this.toolStripContacts1.ControlAlign = ContentAlignment.BottomCenter;
             this.toolStripContacts1.Expanded = false;
-            componentResourceManager.ApplyResources((object)this.toolStripContacts1, "toolStripContacts1");
+            componentResourceManager.ApplyResources(this.toolStripContacts1, "toolStripContacts1");
             this.toolStripContacts1.Margin = new Padding(0, 2, 0, 0);
             this.toolStripContacts1.Name = "toolStripContacts1";
             this.toolStripContacts1.Overflow = ToolStripItemOverflow.Never;
             this.toolStripContacts1.Padding = new Padding(1, 29, 1, 1);
-            componentResourceManager.ApplyResources((object)this, "$this");
+            componentResourceManager.ApplyResources(this, "$this");
             this.AutoScaleMode = AutoScaleMode.Dpi;
             this.BackColor = Color.Transparent;
-            this.Controls.Add((Control)this.toolStrip1);
+            this.Controls.Add(this.toolStrip1);
             this.DoubleBuffered = true;
             this.ForeColor = SystemColors.ControlText;
             this.Name = "LeftSpine";

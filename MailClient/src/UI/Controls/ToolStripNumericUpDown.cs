@@ -4,7 +4,7 @@ namespace MailClient.UI.Controls {
  public class ToolStripNumericUpDown : ToolStripControlHost {
   // Methods
   public ToolStripNumericUpDown()
-   : base((Control)new NumericUpDown()) {
+   : base(new NumericUpDown()) {
 
   }
 
@@ -24,13 +24,13 @@ namespace MailClient.UI.Controls {
 
   protected override void OnSubscribeControlEvents(Control control) {
    base.OnSubscribeControlEvents(control);
-   NumericUpDown n = (NumericUpDown)(object)control;
+   NumericUpDown n = (NumericUpDown)control;
    n.ValueChanged += new System.EventHandler(OnValueChanged);
   }
 
   protected override void OnUnsubscribeControlEvents(Control control) {
    base.OnUnsubscribeControlEvents(control);
-   NumericUpDown n = (NumericUpDown)(object)control;
+   NumericUpDown n = (NumericUpDown)control;
    n.ValueChanged -= new System.EventHandler(OnValueChanged);
   }
 

@@ -258,15 +258,15 @@ namespace MailClient.UI.TaskDialog
                     // such as DialogResult.Yes or a custom ButtonId. When two buttons share that
                     // value, the later one becomes AcceptButton.
                     if ((int)pair.Value == this.defaultButton)
-                        taskForm.AcceptButton = (IButtonControl)button;
+                        taskForm.AcceptButton = button;
                     if (button.DialogResult == DialogResult.Cancel)
-                        taskForm.CancelButton = (IButtonControl)button;
+                        taskForm.CancelButton = button;
 
-                    taskForm.Controls.Add((Control)button);
+                    taskForm.Controls.Add(button);
                 }
 
                 if (this.verificationText != null)
-                    taskForm.Controls.Add((Control)verificationBox);
+                    taskForm.Controls.Add(verificationBox);
 
                 // A narrow button row is pushed right so its right edge meets horSpacing, leaving
                 // the buttons right-aligned. For example, with horSpacing 343 and maxX 200, each
@@ -290,22 +290,22 @@ namespace MailClient.UI.TaskDialog
                     switch (this.mainIcon)
                     {
                         case MessageBoxIcon.Hand:
-                            pictureBox.Image = (Image)SystemIcons.Error.ToBitmap();
+                            pictureBox.Image = SystemIcons.Error.ToBitmap();
                             break;
                         case MessageBoxIcon.Asterisk:
-                            pictureBox.Image = (Image)SystemIcons.Information.ToBitmap();
+                            pictureBox.Image = SystemIcons.Information.ToBitmap();
                             break;
                         case MessageBoxIcon.Question:
-                            pictureBox.Image = (Image)SystemIcons.Question.ToBitmap();
+                            pictureBox.Image = SystemIcons.Question.ToBitmap();
                             break;
                         case MessageBoxIcon.Exclamation:
-                            pictureBox.Image = (Image)SystemIcons.Warning.ToBitmap();
+                            pictureBox.Image = SystemIcons.Warning.ToBitmap();
                             break;
                         default:
                             // This branch is reached when mainIcon holds a value not listed above,
                             // or when it is None and only CustomMainIcon is set. With such an icon
                             // and no CustomMainIcon, ToBitmap is called on null.
-                            pictureBox.Image = (Image)this.CustomMainIcon.ToBitmap();
+                            pictureBox.Image = this.CustomMainIcon.ToBitmap();
                             break;
                     }
 
