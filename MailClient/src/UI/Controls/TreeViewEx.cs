@@ -11,7 +11,7 @@ namespace MailClient.UI.Controls
 
 		internal static class NativeMethods
 		{
-			public const int TVM_SETITEM = 0x1100 + 63;
+			public const int TVM_SETITEM = TV_FIRST + 63;
 			public const int TV_FIRST = 0x1100;
 			public const int TVM_SETEXTENDEDSTYLE = TV_FIRST + 44;
 			public const int TVS_EX_DOUBLEBUFFER = 0x0004;
