@@ -78,9 +78,8 @@ internal sealed class PromptCatalogDefinitionLoader
     private PromptCatalogActionDefinition LoadAction(
         string manifestId,
         string manifestContractId,
-        string definitionPath)
+        string actionPath)
     {
-        var actionPath = definitionPath;
         // Fragment, schema and output paths are resolved against the directory of the definition
         // file. For example, "summarize/v2/action.json" gives "summarize/v2". A definition file at
         // the catalog root gives an empty string.
@@ -158,7 +157,7 @@ internal sealed class PromptCatalogDefinitionLoader
         return new PromptCatalogActionDefinition(
             manifestId,
             manifestContractId,
-            definitionPath.Replace('\\', '/'),
+            actionPath.Replace('\\', '/'),
             actionRevision,
             actionSchema,
             selectors,

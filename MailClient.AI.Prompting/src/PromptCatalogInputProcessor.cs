@@ -141,11 +141,10 @@ internal sealed class PromptCatalogInputProcessor(TimeProvider timeProvider)
                 continue;
             }
             if (item is not JsonValue value ||
-                !value.TryGetValue(out string? rawCandidate))
+                !value.TryGetValue(out string? candidate))
             {
                 return false;
             }
-            string candidate = rawCandidate;
             // Limits apply to the raw length before trimming. Whitespace that trimming would
             // remove still counts.
             if (candidate.Length > settings.MaximumSourceCharactersPerEmail)
