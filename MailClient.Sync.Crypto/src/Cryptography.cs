@@ -151,11 +151,10 @@ namespace MailClient.Sync.Crypto
 				// A null salt makes HKDF use a zero-filled salt of hash length, so the result
 				// depends only on the master key.
 				prk = HKDF.Extract(HashAlgorithmName.SHA256, masterKeyBytes, null);
-				Byte[] contextInfo = MasterKeyExpansionAd;
 				// 64 bytes are expanded so StretchedMasterKey can split them into two 32-byte
 				// keys; changing the length or the info bytes changes every stretched key and
 				// makes stored protected keys undecryptable.
-				stretchedBytes = HKDF.Expand(HashAlgorithmName.SHA256, prk, 64, contextInfo);
+				stretchedBytes = HKDF.Expand(HashAlgorithmName.SHA256, prk, 64, MasterKeyExpansionAd);
 				return new StretchedMasterKey(stretchedBytes);
 			}
 			finally
@@ -290,14 +289,13 @@ namespace MailClient.Sync.Crypto
 
 		public ProtectedSymmetricKey GetProtectedSymmetricKey(UserSymmetricKey key, StretchedMasterKey stretchedMasterKey)
 		{
-			Byte[] associatedData = ProtectedMasterKeyAd;
 			// The serialized key lives only on the stack and is zeroed in finally, even when
 			// encryption fails.
 			Span<Byte> keySerialBytes = stackalloc Byte[SymmetricKeySerializer.GetSerializedKeyLength(key)];
 			SymmetricKeySerializer.Serialize(key, keySerialBytes);
 			try
 			{
-				Byte[] encryptedKey = this.EncryptWithAesGcm(keySerialBytes, stretchedMasterKey.EncryptionKey, associatedData);
+				Byte[] encryptedKey = this.EncryptWithAesGcm(keySerialBytes, stretchedMasterKey.EncryptionKey, ProtectedMasterKeyAd);
 				// Note: current version has empty MasterKeyHMAC, we just seperated the wireformats to have place for that in the future.
 				Byte[] masterKeyHMAC = Array.Empty<Byte>();
 				return new ProtectedSymmetricKey(encryptedKey, masterKeyHMAC);
@@ -309,12 +307,11 @@ namespace MailClient.Sync.Crypto
 		}
 		public UserSymmetricKey DecryptSymmetricKey(ProtectedSymmetricKey protectedSymmetricKey, StretchedMasterKey stretchedMasterKey)
 		{
-			Byte[] associatedData = ProtectedMasterKeyAd;
 			Byte[] encryptedKey = protectedSymmetricKey.Key.RevealToArray();
 			Byte[] key = Array.Empty<Byte>();
 			try
 			{
-				key = this.DecryptWithAesGcm(encryptedKey, stretchedMasterKey.EncryptionKey, associatedData);
+				key = this.DecryptWithAesGcm(encryptedKey, stretchedMasterKey.EncryptionKey, ProtectedMasterKeyAd);
 				return SymmetricKeySerializer.Deserialize(key);
 			}
 			finally
@@ -379,13 +376,12 @@ namespace MailClient.Sync.Crypto
 
 		public ProtectedAsymmetricKey GetProtectedAsymmetricKey(UserAsymmetricKey asymmetricKey, UserSymmetricKey key)
 		{
-			Byte[] associatedData = EncryptedRsaPrivateKeyAd;
 			Span<Byte> serializedAsymmetricKeyBytes = stackalloc Byte[UserAsymmetricKeySerializer.GetSerializedKeyLength(asymmetricKey)];
 			UserAsymmetricKeySerializer.Serialize(asymmetricKey, serializedAsymmetricKeyBytes);
 			Byte[] publicKeyBytes = Array.Empty<Byte>();
 			try
 			{
-				Byte[] encryptedAsymmetricKey = this.EncryptWithAesGcm(serializedAsymmetricKeyBytes, key, associatedData);
+				Byte[] encryptedAsymmetricKey = this.EncryptWithAesGcm(serializedAsymmetricKeyBytes, key, EncryptedRsaPrivateKeyAd);
 				publicKeyBytes = asymmetricKey.PublicKey.RevealToArray();
 				return new ProtectedAsymmetricKey(encryptedAsymmetricKey, publicKeyBytes);
 			}
@@ -398,7 +394,6 @@ namespace MailClient.Sync.Crypto
 
 		public UserAsymmetricKey DecryptAsymmetricKey(ProtectedAsymmetricKey protectedAsymmetricKey, UserSymmetricKey key)
 		{
-			Byte[] associatedData = EncryptedRsaPrivateKeyAd;
 			Byte[] encryptedAsymmetricKey = protectedAsymmetricKey.EncryptedAsymmetricKey.RevealToArray();
 			Byte[] claimedPublicKey = protectedAsymmetricKey.PublicKey.RevealToArray();
 			Byte[] decryptedPublicKey = Array.Empty<Byte>();
@@ -408,7 +403,7 @@ namespace MailClient.Sync.Crypto
 				// The key is passed as key.Key, so an AesGcmUserSymmetricKey is decrypted with its
 				// whole Key secret rather than with its AesGcm part, unlike Encrypt and Decrypt; a
 				// change to either path must keep the two agreeing on the same key bytes.
-				serializedAsymmetricKey = this.DecryptWithAesGcm(encryptedAsymmetricKey, key.Key, associatedData);
+				serializedAsymmetricKey = this.DecryptWithAesGcm(encryptedAsymmetricKey, key.Key, EncryptedRsaPrivateKeyAd);
 				UserAsymmetricKey userAsymmetricKey = UserAsymmetricKeySerializer.Deserialize(serializedAsymmetricKey) ?? throw new InvalidOperationException("Failed to deserialize decrypted asymmetric key.");
 				// A payload that deserializes but lacks either key is rejected here so callers
 				// never get a half-empty key pair.
