@@ -8,7 +8,7 @@ using Microsoft.Kiota.Serialization.Json;
 namespace Examples
 {
     /// <summary>
-    /// 008: reads a Google Calendar list (the file named by the first argument, or
+    /// Reads a Google Calendar list (the file named by the first argument, or
     /// data/calendar-list.json), shows its calendars and writes one back with a name of the
     /// user's own, as the service takes it.
     /// </summary>

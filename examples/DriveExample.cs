@@ -15,7 +15,7 @@ using Microsoft.Kiota.Http.HttpClientLibrary;
 namespace Examples
 {
     /// <summary>
-    /// 009: asks the reviewers (the arguments after the file id) to approve a Drive file (the first
+    /// Asks the reviewers (the arguments after the file id) to approve a Drive file (the first
     /// argument) through the file-approval request builder, against a listener on 127.0.0.1 that
     /// answers as the service does, and reads the approval it answers with.
     /// </summary>

@@ -5,7 +5,7 @@ using Microsoft.ConsultingServices.HtmlEditor;
 namespace Examples
 {
     /// <summary>
-    /// 003: puts a plain text into the editor as HTML, reads its text back, and shows two of the
+    /// Puts a plain text into the editor as HTML, reads its text back, and shows two of the
     /// editor's strings from its embedded resources.
     /// </summary>
     internal static class HtmlEditorExample

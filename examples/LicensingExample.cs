@@ -5,7 +5,7 @@ using Licensing.Encryption;
 namespace Examples
 {
     /// <summary>
-    /// 012: issues a licence token in each format with keys made here and now, and verifies it the
+    /// Issues a licence token in each format with keys made here and now, and verifies it the
     /// way the client does. No key is stored anywhere.
     /// </summary>
     internal static class LicensingExample

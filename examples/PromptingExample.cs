@@ -6,7 +6,7 @@ using MailClient.AI.Prompting;
 namespace Examples
 {
     /// <summary>
-    /// 013: writes a one-action prompt catalog into a temporary folder, loads it, composes a prompt
+    /// Writes a one-action prompt catalog into a temporary folder, loads it, composes a prompt
     /// from input the schema accepts, builds the request body and checks a model answer.
     /// </summary>
     internal static class PromptingExample

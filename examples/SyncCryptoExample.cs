@@ -5,7 +5,7 @@ using MailClient.Sync.Crypto;
 namespace Examples
 {
     /// <summary>
-    /// 011: derives the master key from a password and e-mail, creates the user's keys, protects
+    /// Derives the master key from a password and e-mail, creates the user's keys, protects
     /// them for the server and unprotects them again.
     /// </summary>
     internal static class SyncCryptoExample

@@ -5,7 +5,7 @@ using Microsoft.Kiota.Abstractions.Serialization;
 namespace Examples
 {
     /// <summary>
-    /// 014: reads the sync service's answer for one scope (the file named by the first argument,
+    /// Reads the sync service's answer for one scope (the file named by the first argument,
     /// or data/scope-sync-result.json), shows what it accepted, refused and changed, and writes
     /// the request for the next round from its version.
     /// </summary>

@@ -4,7 +4,7 @@ using MailClient.Interop;
 namespace Examples
 {
     /// <summary>
-    /// 006: the theme editor's side of its channel to the running program: finds the program of a
+    /// The theme editor's side of its channel to the running program: finds the program of a
     /// profile folder (the first argument), pings it, and marks a change as the editor's
     /// monitoring handler does.
     /// </summary>
