@@ -35,12 +35,12 @@ namespace MailClient.Pop3
 		public override void Execute(WorkerStatus status)
 		{
 			try {
-				int num = 0;
-				long num2 = 0L;
-				long num3 = 0L;
-				Dictionary<string, long> dictionary = new Dictionary<string, long>();
-				Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
-				Dictionary<string, UIDWithReceived> dictionary3 = new Dictionary<string, UIDWithReceived>();
+				int newMessageCount = 0;
+				long newMessagesSize = 0L;
+				long downloadedBytes = 0L;
+				Dictionary<string, long> messageSizes = new Dictionary<string, long>();
+				Dictionary<string, string> messageUids = new Dictionary<string, string>();
+				Dictionary<string, UIDWithReceived> knownMessages = new Dictionary<string, UIDWithReceived>();
 				Connect(status);
 				try {
 					this.wrStream.WriteLine("LIST");
@@ -54,12 +54,12 @@ namespace MailClient.Pop3
 						if (text.Length == 0 || text[0] == '.') {
 							break;
 						}
-						int num4 = text.IndexOf(' ');
+						int spaceIndex = text.IndexOf(' ');
 						long value;
-						if (!long.TryParse(text.Substring(num4 + 1), out value)) {
+						if (!long.TryParse(text.Substring(spaceIndex + 1), out value)) {
 							value = 1L;
 						}
-						dictionary.Add(text.Substring(0, num4), value);
+						messageSizes.Add(text.Substring(0, spaceIndex), value);
 					}
 					this.wrStream.WriteLine("UIDL");
 					this.wrStream.Flush();
@@ -72,64 +72,64 @@ namespace MailClient.Pop3
 						if (text.Length == 0 || text[0] == '.') {
 							break;
 						}
-						int num5 = text.IndexOf(' ');
-						string text2 = text.Substring(num5 + 1);
-						string text3 = text.Substring(0, num5);
-						dictionary2.Add(text3, text2);
-						if (!dictionary.ContainsKey(text3)) {
+						int spaceIndex = text.IndexOf(' ');
+						string uid = text.Substring(spaceIndex + 1);
+						string messageNumber = text.Substring(0, spaceIndex);
+						messageUids.Add(messageNumber, uid);
+						if (!messageSizes.ContainsKey(messageNumber)) {
 							throw new OperationException(string.Format(Pop3_base.MessageListingFailedWith3, text));
 						}
 					}
-					List<UIDWithReceived> list2 = this.account.POP3Configuration.CheckUIDs(new List<string>(dictionary2.Values));
-					bool flag = false;
-					foreach (string current in dictionary2.Keys) {
-						foreach (UIDWithReceived current2 in list2) {
-							if (dictionary2[current] == current2.UID) {
-								flag = true;
-								dictionary3.Add(current, current2);
+					List<UIDWithReceived> knownUids = this.account.POP3Configuration.CheckUIDs(new List<string>(messageUids.Values));
+					bool known = false;
+					foreach (string messageNumber in messageUids.Keys) {
+						foreach (UIDWithReceived knownUid in knownUids) {
+							if (messageUids[messageNumber] == knownUid.UID) {
+								known = true;
+								knownMessages.Add(messageNumber, knownUid);
 								break;
 							}
 						}
-						if (!flag) {
-							num++;
-							num2 += dictionary[current];
+						if (!known) {
+							newMessageCount++;
+							newMessagesSize += messageSizes[messageNumber];
 						} else {
-							flag = false;
+							known = false;
 						}
 					}
 					status.UpdateStatus(Pop3_base.DownloadingMessagesCaption, string.Format(Pop3_base.DownloadingMessagesDetail, this.account.Configuration.AccountName));
 					status.Progress = 0;
-					status.ProgressMaximum = ((num != 0) ? 100 : 0);
-					List<MailItem> list3 = new List<MailItem>();
+					status.ProgressMaximum = ((newMessageCount != 0) ? 100 : 0);
+					List<MailItem> receivedBatch = new List<MailItem>();
 					DateTime now = DateTime.Now;
-					foreach (string current3 in dictionary2.Keys) {
+					foreach (string messageNumber in messageUids.Keys) {
 						if (IsAborted()) {
 							break;
 						}
-						if (!dictionary3.ContainsKey(current3)) {
+						if (!knownMessages.ContainsKey(messageNumber)) {
 							this.wrStream.WriteLine("RETR {0}", new object[]
 							{
-								current3
+								messageNumber
 							});
 							this.wrStream.Flush();
 							text = this.ReadLine();
 							if (text.Length == 0 || text[0] != '+') {
 								throw new OperationException(string.Format(Pop3_base.CanTRetreivePOP3Message3, text));
 							}
-							MailItem mailItem = new MailItem(this.ReadMail(dictionary[current3], ref num3, num2, status), this.account, MailType.Received, DateTime.UtcNow, dictionary2[current3], null, null);
-							list3.Add(mailItem);
+							MailItem mailItem = new MailItem(this.ReadMail(messageSizes[messageNumber], ref downloadedBytes, newMessagesSize, status), this.account, MailType.Received, DateTime.UtcNow, messageUids[messageNumber], null, null);
+							receivedBatch.Add(mailItem);
 							if (DateTime.Now - now > new TimeSpan(0, 0, 0, 0, 1000)) {
 								if (this.ReceivedMails != null) {
-									this.ReceivedMails(this, new ItemEventArgs<MailItem>(list3));
+									this.ReceivedMails(this, new ItemEventArgs<MailItem>(receivedBatch));
 								}
-								list3.Clear();
+								receivedBatch.Clear();
 								now = DateTime.Now;
 							}
 							try {
-								if (this.decideMailDelete(dictionary2[current3])) {
+								if (this.decideMailDelete(messageUids[messageNumber])) {
 									this.wrStream.WriteLine("DELE {0}", new object[]
 									{
-										current3
+										messageNumber
 									});
 									this.wrStream.Flush();
 									text = this.ReadLine();
@@ -138,16 +138,16 @@ namespace MailClient.Pop3
 									}
 								}
 							} finally {
-								if (!this.account.POP3Configuration.CheckUID(dictionary2[current3])) {
-									this.account.POP3Configuration.AddUID(dictionary2[current3]);
+								if (!this.account.POP3Configuration.CheckUID(messageUids[messageNumber])) {
+									this.account.POP3Configuration.AddUID(messageUids[messageNumber]);
 								}
 							}
 						} else {
 							try {
-								if (this.decideMailDelete(dictionary3[current3], true)) {
+								if (this.decideMailDelete(knownMessages[messageNumber], true)) {
 									this.wrStream.WriteLine("DELE {0}", new object[]
 									{
-										current3
+										messageNumber
 									});
 									this.wrStream.Flush();
 									text = this.ReadLine();
@@ -156,17 +156,17 @@ namespace MailClient.Pop3
 									}
 								}
 							} finally {
-								if (!this.account.POP3Configuration.CheckUID(dictionary2[current3])) {
-									this.account.POP3Configuration.AddUID(dictionary2[current3]);
+								if (!this.account.POP3Configuration.CheckUID(messageUids[messageNumber])) {
+									this.account.POP3Configuration.AddUID(messageUids[messageNumber]);
 								}
 							}
 						}
 					}
-					if (list3.Count > 0) {
+					if (receivedBatch.Count > 0) {
 						if (this.ReceivedMails != null) {
-							this.ReceivedMails(this, new ItemEventArgs<MailItem>(list3));
+							this.ReceivedMails(this, new ItemEventArgs<MailItem>(receivedBatch));
 						}
-						list3.Clear();
+						receivedBatch.Clear();
 					}
 					this.wrStream.WriteLine("QUIT");
 					this.wrStream.Flush();
@@ -214,9 +214,9 @@ namespace MailClient.Pop3
 					this.wrStream.Flush();
 					text = this.ReadLine();
 					if (text.Length == 0 || text[0] == '+') {
-						SslStream sslStream2 = new SslStream(this.netStream, false, new RemoteCertificateValidationCallback(Pop3ReceiveCommand.CertificateValidationCallback));
-						sslStream2.AuthenticateAsClient(this.account.POP3Configuration.Host, null, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12, false);
-						this.netStream = sslStream2;
+						SslStream startTlsStream = new SslStream(this.netStream, false, new RemoteCertificateValidationCallback(Pop3ReceiveCommand.CertificateValidationCallback));
+						startTlsStream.AuthenticateAsClient(this.account.POP3Configuration.Host, null, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12, false);
+						this.netStream = startTlsStream;
 						this.wrStream = new StreamWriter(this.netStream) { NewLine = "\r\n" };
 					} else if (this.account.POP3Configuration.SSL == TlsType.UseTlsAlways) {
 						throw new MailExceptions.Exception(Pop3_base.CanTOpenTLSSSLSession);
@@ -231,44 +231,44 @@ namespace MailClient.Pop3
 		}
 		private void Authenticate(Stream NetStream, TextWriter WrStream)
 		{
-			bool flag = false;
-			int num = 0;
+			bool authenticated = false;
+			int attempts = 0;
 			formLogin formLogin = new formLogin(this.account.Configuration.AccountName, Pop3_base.POP3Receive);
 			formLogin.UserName = this.credentials.UserName;
 			formLogin.Password = this.credentials.Password;
 			formLogin.SavePassword = this.credentials.PasswordIsSet;
-			while (!flag) {
-				if (!this.credentials.PasswordIsSet || num > 0) {
+			while (!authenticated) {
+				if (!this.credentials.PasswordIsSet || attempts > 0) {
 					formLogin.ShowDialog();
 					if (formLogin.DialogResult != System.Windows.Forms.DialogResult.OK) {
 						throw new AbortedException(Pop3_base.AuthenticationAborted);
 					}
 				}
-				string text = formLogin.UserName;
-				string text2 = formLogin.Password;
-				num++;
+				string userName = formLogin.UserName;
+				string password = formLogin.Password;
+				attempts++;
 				WrStream.WriteLine("USER {0}", new object[]
 				{
-					text
+					userName
 				});
 				WrStream.Flush();
-				string text3 = this.ReadLine();
-				if (text3.Length == 0) {
+				string response = this.ReadLine();
+				if (response.Length == 0) {
 					throw new ConnectionException(this.account, Pop3_base.ProtocolErrorOccured);
 				}
-				if (text3[0] == '+') {
+				if (response[0] == '+') {
 					WrStream.WriteLine("PASS {0}", new object[]
 					{
-						text2
+						password
 					});
 					WrStream.Flush();
-					text3 = this.ReadLine();
-					if (text3.Length == 0) {
+					response = this.ReadLine();
+					if (response.Length == 0) {
 						throw new ConnectionException(this.account, Pop3_base.ProtocolErrorOccured);
 					}
-					if (text3[0] == '+') {
-						flag = true;
-						if (!this.credentials.PasswordIsSet || num > 1) {
+					if (response[0] == '+') {
+						authenticated = true;
+						if (!this.credentials.PasswordIsSet || attempts > 1) {
 							if (formLogin.SavePassword) {
 								this.credentials.UserName = formLogin.UserName;
 								this.credentials.Password = formLogin.Password;
@@ -287,7 +287,7 @@ namespace MailClient.Pop3
 		private IMail ReadMail(long messageSize, ref long downloadedBytes, long totalBytes, WorkerStatus status)
 		{
 			System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
-			long num = downloadedBytes + messageSize;
+			long messageEnd = downloadedBytes + messageSize;
 			string text;
 			while (true) {
 				if (IsAborted()) {
@@ -304,10 +304,10 @@ namespace MailClient.Pop3
 				}
 				memoryStream.WriteByte(13);
 				memoryStream.WriteByte(10);
-				downloadedBytes = Math.Min(downloadedBytes + (long)text.Length + 2L, num);
-				int num2 = Math.Min(Math.Max(0, (int)((double)downloadedBytes / (double)totalBytes * 100.0)), 100);
-				if (status.Progress != num2) {
-					status.Progress = num2;
+				downloadedBytes = Math.Min(downloadedBytes + text.Length + 2L, messageEnd);
+				int progress = Math.Min(Math.Max(0, (int)((double)downloadedBytes / (double)totalBytes * 100.0)), 100);
+				if (status.Progress != progress) {
+					status.Progress = progress;
 				}
 			}
 			memoryStream.Position = 0L;
@@ -336,7 +336,7 @@ namespace MailClient.Pop3
 				return true;
 			}
 			TimeSpan timeSpan = DateTime.Now - uidwithreceived.Received;
-			if (this.account.POP3Configuration.DeleteMessageInDays > 0 && timeSpan.TotalDays > (double)this.account.POP3Configuration.DeleteMessageInDays) {
+			if (this.account.POP3Configuration.DeleteMessageInDays > 0 && timeSpan.TotalDays > this.account.POP3Configuration.DeleteMessageInDays) {
 				return true;
 			}
 			if (checkWhetherDeleted && this.account.POP3Configuration.RemoveWhenDeleted && Utils.Accounts.GetBindingMailAccount(this.account) != null) {
