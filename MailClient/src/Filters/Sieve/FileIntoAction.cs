@@ -32,42 +32,32 @@ namespace MailClient.Filters.Sieve
 		private Folder GetDestinationFolder()
 		{
 			MailItem mailItem = this.mail as MailItem;
-			Folder result;
-			bool flag = this.destination == "special://Trash";
-			if (flag)
+			if (this.destination == "special://Trash")
 			{
-				bool flag2 = mailItem != null;
-				if (flag2)
+				if (mailItem != null)
 				{
 					MailAccount bindingMailAccount = MailClient.Utils.Accounts.GetBindingMailAccount(mailItem.Account);
-					bool flag3 = bindingMailAccount != null;
-					if (flag3)
+					if (bindingMailAccount != null)
 					{
-						result = bindingMailAccount.GetSpecialFolder(SpecialFolderType.Trash);
-						return result;
+						return bindingMailAccount.GetSpecialFolder(SpecialFolderType.Trash);
 					}
 				}
 			}
 			else
 			{
-				bool flag4 = this.destination == "special://Spam";
-				if (flag4)
+				if (this.destination == "special://Spam")
 				{
-					bool flag5 = mailItem != null;
-					if (flag5)
+					if (mailItem != null)
 					{
-						MailAccount bindingMailAccount2 = MailClient.Utils.Accounts.GetBindingMailAccount(mailItem.Account);
-						bool flag6 = bindingMailAccount2 != null;
-						if (flag6)
+						MailAccount bindingMailAccount = MailClient.Utils.Accounts.GetBindingMailAccount(mailItem.Account);
+						if (bindingMailAccount != null)
 						{
-							result = bindingMailAccount2.GetSpecialFolder(SpecialFolderType.Spam);
-							return result;
+							return bindingMailAccount.GetSpecialFolder(SpecialFolderType.Spam);
 						}
 					}
 				}
 			}
-			result = Folder.GetFolder(this.destination);
-			return result;
+			return Folder.GetFolder(this.destination);
 		}
 
 		public void PerformMove()
@@ -78,14 +68,12 @@ namespace MailClient.Filters.Sieve
 				// A message that is not a MailItem throws InvalidCastException here, and the catch
 				// below does not wrap it.
 				MailItem mailItem = (MailItem)this.mail;
-				bool flag = destinationFolder == null;
-				if (flag)
+				if (destinationFolder == null)
 				{
 					throw new SieveException(string.Format(Resources.Filters.Sieve.DestinationFolderForFileinto, this.destination));
 				}
 				// Moving requires a mail folder. Perform does not check this.
-				bool flag2 = (destinationFolder.Type & FolderType.Mail) == 0;
-				if (flag2)
+				if ((destinationFolder.Type & FolderType.Mail) == 0)
 				{
 					throw new SieveException(string.Format(Resources.Filters.Sieve.DestinationFolderForFileinto1, this.destination));
 				}
@@ -104,13 +92,11 @@ namespace MailClient.Filters.Sieve
 			{
 				Folder destinationFolder = this.GetDestinationFolder();
 				MailItem mailItem = this.mail as MailItem;
-				bool flag = destinationFolder == null;
-				if (flag)
+				if (destinationFolder == null)
 				{
 					throw new SieveException(string.Format(Resources.Filters.Sieve.DestinationFolderForFileinto, this.destination));
 				}
-				bool flag2 = mailItem != null;
-				if (flag2)
+				if (mailItem != null)
 				{
 					mailItem.Flags = this.flags;
 				}
@@ -127,9 +113,8 @@ namespace MailClient.Filters.Sieve
 		public override string ToString()
 		{
 			// Only the flags that have an IMAP name are listed.
-			bool flag = MailClient.Imap.ImapFlags.FromMailFlags(this.flags).Length != 0;
 			string result;
-			if (flag)
+			if (MailClient.Imap.ImapFlags.FromMailFlags(this.flags).Length != 0)
 			{
 				result = string.Format("fileinto with flags {1} -> {0}", this.destination, MailClient.Imap.ImapFlags.FromMailFlags(this.flags));
 			}
