@@ -106,11 +106,11 @@ namespace MailClient.Filters.UserRules
       {
         if (rule.Active && rule.Invocation == invocation)
         {
-          bool flag = false;
+          bool inScope = false;
           switch (rule.Scope)
           {
             case Rule.RuleScope.AllAccounts:
-              flag = true;
+              inScope = true;
               break;
             case Rule.RuleScope.AllLocalAccounts:
               MailItem localMailItem = filterArgs.TargetMail as MailItem;
@@ -118,7 +118,7 @@ namespace MailClient.Filters.UserRules
               // synchronizable.
               if (localMailItem == null || !(localMailItem.Account is ISynchronizableAccount))
               {
-                flag = true;
+                inScope = true;
                 break;
               }
               else
@@ -128,13 +128,13 @@ namespace MailClient.Filters.UserRules
               // For SpecifiedAccount, an item that is not a MailItem never matches.
               if (boundMailItem != null)
               {
-                flag = Utils.Accounts.GetBindingMailAccount(boundMailItem.Account) == rule.Account;
+                inScope = Utils.Accounts.GetBindingMailAccount(boundMailItem.Account) == rule.Account;
                 break;
               }
               else
                 break;
           }
-          if (flag)
+          if (inScope)
           {
             Rule.RuleResult ruleResult = rule.Execute(filterArgs.TargetMail);
             // The first non-Keep action wins; later rules can only raise Delete to
@@ -221,15 +221,15 @@ namespace MailClient.Filters.UserRules
         int key = this.ruleList.Count <= 0 ? 1 : this.ruleList.Keys[this.ruleList.Count - 1] + 1;
                 // The row is inserted first so the rule is built with its database id.
                 int id = (int)Database.Instance.InsertWithId("Rules",
-                    new DatabaseParameter("name", (object)name),
-                    new DatabaseParameter("order", (object)key.ToString()),
-                    new DatabaseParameter("active", active ? (object)"1" : (object)"0"),
-                    new DatabaseParameter("invocation", (object)((int)invocation).ToString()),
-                    new DatabaseParameter("code", (object)sieveCode),
-                    new DatabaseParameter("scope", (object)((int)scope).ToString()),
-                    new DatabaseParameter("boundAccount", account == null ? (object)null : (object)configuration.Id.ToString()),
-                    new DatabaseParameter("composedRule", composedRule ? (object)"1" : (object)"0"),
-                    new DatabaseParameter("composeRuleXml", (object)composeRuleXml));
+                    new DatabaseParameter("name", name),
+                    new DatabaseParameter("order", key.ToString()),
+                    new DatabaseParameter("active", active ? "1" : "0"),
+                    new DatabaseParameter("invocation", ((int)invocation).ToString()),
+                    new DatabaseParameter("code", sieveCode),
+                    new DatabaseParameter("scope", ((int)scope).ToString()),
+                    new DatabaseParameter("boundAccount", account == null ? null : configuration.Id.ToString()),
+                    new DatabaseParameter("composedRule", composedRule ? "1" : "0"),
+                    new DatabaseParameter("composeRuleXml", composeRuleXml));
 
                 Rule rule = new Rule(id, name, active, invocation, sieveCode, scope, account, composedRule, composeRuleXml);
         this.ruleList[key] = rule;
@@ -255,7 +255,7 @@ namespace MailClient.Filters.UserRules
     {
       lock (this.ruleManipulationLock)
       {
-        Database.Instance.CommandNonQuery("delete from \"Rules\" where \"id\"=" + (object) rule.Id);
+        Database.Instance.CommandNonQuery("delete from \"Rules\" where \"id\"=" + rule.Id);
         this.ruleList.RemoveAt(this.ruleList.IndexOfValue(rule));
       }
       this.RuleRemoved?.Invoke(this, new RuleEventArgs(new IRule[] { rule }));
@@ -281,8 +281,8 @@ namespace MailClient.Filters.UserRules
         // with keys 1 and 4, the rule at 4 moves to 1 and the other moves to 4.
         this.ruleList[key1] = this.ruleList[key2];
         this.ruleList[key2] = rule;
-        Database.Instance.Update("Rules", new DatabaseParameter("id", (object) this.ruleList[key1].Id), new DatabaseParameter("order", (object) key1));
-        Database.Instance.Update("Rules", new DatabaseParameter("id", (object) rule.Id), new DatabaseParameter("order", (object) key2));
+        Database.Instance.Update("Rules", new DatabaseParameter("id", this.ruleList[key1].Id), new DatabaseParameter("order", key1));
+        Database.Instance.Update("Rules", new DatabaseParameter("id", rule.Id), new DatabaseParameter("order", key2));
       }
     }
 
@@ -302,8 +302,8 @@ namespace MailClient.Filters.UserRules
         int key2 = this.ruleList.Keys[index + 1];
         this.ruleList[key1] = this.ruleList[key2];
         this.ruleList[key2] = rule;
-        Database.Instance.Update("Rules", new DatabaseParameter("id", (object) this.ruleList[key1].Id), new DatabaseParameter("order", (object) key1));
-        Database.Instance.Update("Rules", new DatabaseParameter("id", (object) rule.Id), new DatabaseParameter("order", (object) key2));
+        Database.Instance.Update("Rules", new DatabaseParameter("id", this.ruleList[key1].Id), new DatabaseParameter("order", key1));
+        Database.Instance.Update("Rules", new DatabaseParameter("id", rule.Id), new DatabaseParameter("order", key2));
       }
     }
 
