@@ -26,10 +26,10 @@ namespace MailClient.Imap
 				// Requires a ";name=value" part; segments without one are mailbox path text.
 				if (firstdelim != -1 && firsteq > firstdelim)
 				{
-					string praram = segment.Substring(firstdelim + 1, firsteq - firstdelim - 1);
+					string paramName = segment.Substring(firstdelim + 1, firsteq - firstdelim - 1);
 					string pvalue = segment.Substring(firsteq + 1).TrimEnd('/');
 
-					if (String.Compare(praram, "UIDVALIDITY",
+					if (String.Compare(paramName, "UIDVALIDITY",
 						StringComparison.InvariantCultureIgnoreCase) == 0)
 					{
 						// UIDVALIDITY trails the mailbox name, e.g. "INBOX;UIDVALIDITY=385759045/"
@@ -48,18 +48,18 @@ namespace MailClient.Imap
 					}
 					else if (firstdelim == 0)
 					{
-						if (String.Compare(praram, "UID",
+						if (String.Compare(paramName, "UID",
 							StringComparison.InvariantCultureIgnoreCase) == 0)
 						{
 							this.uid = UInt32.Parse(pvalue,
 								CultureInfo.InvariantCulture);
 						}
-						else if (String.Compare(praram, "SECTION",
+						else if (String.Compare(paramName, "SECTION",
 							StringComparison.InvariantCultureIgnoreCase) == 0)
 						{
 							this.section = pvalue;
 						}
-						else if (String.Compare(praram, "PARTIAL",
+						else if (String.Compare(paramName, "PARTIAL",
 							StringComparison.InvariantCultureIgnoreCase) == 0)
 						{
 							this.partial = pvalue;

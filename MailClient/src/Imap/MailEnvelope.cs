@@ -120,19 +120,19 @@ namespace MailClient.Imap
 			if (addressList is ListParameter) {
 				MailAddressCollection mailAddressCollection = new MailAddressCollection();
 				ListParameter listParameter = addressList as ListParameter;
-				foreach (object current in listParameter) {
-					ListParameter listParameter2 = current as ListParameter;
-					if (listParameter2 == null) {
+				foreach (object item in listParameter) {
+					ListParameter addressParameter = item as ListParameter;
+					if (addressParameter == null) {
 						break;
 					}
-					string text = MailHeaderDictionary.DecodeRfc2047Value(MailEnvelope.StringFromListObject(listParameter2[0]));
-					string text2;
-					if (listParameter2[3] is NilParameter) {
-						text2 = MailEnvelope.StringFromListObject(listParameter2[2]);
+					string displayName = MailHeaderDictionary.DecodeRfc2047Value(MailEnvelope.StringFromListObject(addressParameter[0]));
+					string address;
+					if (addressParameter[3] is NilParameter) {
+						address = MailEnvelope.StringFromListObject(addressParameter[2]);
 					} else {
-						text2 = MailEnvelope.StringFromListObject(listParameter2[2]) + "@" + MailEnvelope.StringFromListObject(listParameter2[3]);
+						address = MailEnvelope.StringFromListObject(addressParameter[2]) + "@" + MailEnvelope.StringFromListObject(addressParameter[3]);
 					}
-					mailAddressCollection.Add(new MailAddress(text, text2));
+					mailAddressCollection.Add(new MailAddress(displayName, address));
 				}
 				return mailAddressCollection;
 			}
