@@ -51,7 +51,7 @@ namespace MailClient.Importers.Dbx
                     FolderInfo fi = new FolderInfo(dbxStream, p);
                     MailFolder mf = new MailFolder(path, fi);
                     // Throws if two entries share an id.
-                    directory.Add((long)fi.Id, mf);
+                    directory.Add(fi.Id, mf);
                 }
 
                 // Links are made in a second pass because a parent may be read after its children

@@ -37,7 +37,7 @@ namespace MailClient.Importers.Ics
 		private System.Exception downloadError;
 
 		private int actualPercent;
-		private string acutalMessage;
+		private string actualMessage;
 		private Boolean changedPercent;
 		private Boolean changedMessage;
 
@@ -111,7 +111,7 @@ namespace MailClient.Importers.Ics
 
 		protected void updateProgressMessage()
 		{
-			this.acutalMessage = String.Format(Resources.Importers.Ics.ActionMessage, this.progressFile,
+			this.actualMessage = String.Format(Resources.Importers.Ics.ActionMessage, this.progressFile,
 				this.progressAction, this.itemsDone + 1, this.itemsTodo);
 			this.changedMessage = true;
 		}
@@ -124,7 +124,7 @@ namespace MailClient.Importers.Ics
 		{
 			if (this.changedMessage)
 			{
-				this.worker.ReportProgress(this.actualPercent, this.acutalMessage);
+				this.worker.ReportProgress(this.actualPercent, this.actualMessage);
 				this.changedPercent = false;
 				this.changedMessage = false;
 			}

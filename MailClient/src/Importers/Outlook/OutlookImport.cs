@@ -755,16 +755,16 @@ namespace MailClient.Importers.Outlook
                                     envelope = new MailEnvelope((mailitem.SentOn.Year < 4000) ? mailitem.SentOn : mailitem.ReceivedTime, mailitem.Subject ?? string.Empty, sender, sender, replyTo, to, cc, bcc, null, null);
                                 }
 
-                                MailItem mailItemVAL10 = new MailItem(
+                                MailItem importedMail = new MailItem(
                                     new Mail.MailComposer(envelope, bodyComposer.GenerateStructure()),
                                     AccountManager.Instance.FallbackMailAccount, MailType.Received, mailitem.ReceivedTime, null, null, null);
                                 if (mailitem.UnRead == false)
                                 {
-                                    mailItemVAL10.Flags |= MailFlags.HasBeenRead;
+                                    importedMail.Flags |= MailFlags.HasBeenRead;
                                 }
                                 if (mailitem.FlagStatus != OlFlagStatus.olNoFlag)
                                 {
-                                    mailItemVAL10.Flags |= MailFlags.Flagged;
+                                    importedMail.Flags |= MailFlags.Flagged;
                                 }
 
                                 // once we have stored at least one message - UNSAFE region begins here
@@ -773,10 +773,10 @@ namespace MailClient.Importers.Outlook
                                 this.alreadyDone++;
                                 itemdone++;
 
-                                chunk.Add(mailItemVAL10);
+                                chunk.Add(importedMail);
 
                                 //stats for memory saving
-                                chunksize += mailItemVAL10.Size;    
+                                chunksize += importedMail.Size;    
                                 // Items are flushed to storage in chunks once more than 1 MiB
                                 // (1,048,576 bytes) has built up, or once the overall counter
                                 // reaches the total, so memory stays bounded on large folders.
