@@ -707,8 +707,8 @@ public class RealPosition : Component, IExtenderProvider, ISupportInitialize
                     moveIntoScreen(targetScreen);
                 }
                 float ratio = form.GetScaleFactor().Width / monitorScale;
-                targetWidth = (int)Math.Round((double)(targetWidth * ratio));
-                targetHeight = (int)Math.Round((double)(targetHeight * ratio));
+                targetWidth = (int)Math.Round(targetWidth * ratio);
+                targetHeight = (int)Math.Round(targetHeight * ratio);
             }
 
             form.SetBounds(placement.rcNormalPosition.Left, placement.rcNormalPosition.Top, targetWidth, targetHeight, BoundsSpecified.All);
