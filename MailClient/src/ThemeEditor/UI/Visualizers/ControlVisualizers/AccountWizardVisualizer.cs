@@ -73,22 +73,22 @@ namespace MailClient.ThemeEditor.UI.Visualizers.ControlVisualizers
 		/// </summary>
 		private bool ExpandPanel(System.Windows.Forms.Control parent)
 		{
-			bool flag = false;
-			foreach (System.Windows.Forms.Control item in parent.Controls)
+			bool found = false;
+			foreach (System.Windows.Forms.Control control in parent.Controls)
 			{
-				if (item is ControlExpandablePanelOptions)
+				if (control is ControlExpandablePanelOptions)
 				{
-					(item as ControlExpandablePanelOptions).Expanded = true;
-					flag = true;
+					(control as ControlExpandablePanelOptions).Expanded = true;
+					found = true;
 					break;
 				}
-				flag = this.ExpandPanel(item);
-				if (flag)
+				found = this.ExpandPanel(control);
+				if (found)
 				{
-					return flag;
+					return found;
 				}
 			}
-			return flag;
+			return found;
 		}
 
 		/// <summary>
@@ -97,25 +97,25 @@ namespace MailClient.ThemeEditor.UI.Visualizers.ControlVisualizers
 		/// </summary>
 		private bool DisableAutodiscover(System.Windows.Forms.Control parent)
 		{
-			bool flag = false;
-			foreach (System.Windows.Forms.Control item in parent.Controls)
+			bool found = false;
+			foreach (System.Windows.Forms.Control control in parent.Controls)
 			{
-				if (item is ControlExpandablePanelAutodiscover)
+				if (control is ControlExpandablePanelAutodiscover)
 				{
-					foreach (object item2 in item.Controls)
+					foreach (object child in control.Controls)
 					{
-						(item2 as System.Windows.Forms.Control).Enabled = false;
+						(child as System.Windows.Forms.Control).Enabled = false;
 					}
-					flag = true;
+					found = true;
 					break;
 				}
-				flag = this.DisableAutodiscover(item);
-				if (flag)
+				found = this.DisableAutodiscover(control);
+				if (found)
 				{
-					return flag;
+					return found;
 				}
 			}
-			return flag;
+			return found;
 		}
 
 		public override void ApplyTheme(SerializableColorTheme theme)

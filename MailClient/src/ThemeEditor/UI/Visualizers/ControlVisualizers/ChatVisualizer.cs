@@ -81,20 +81,20 @@ namespace MailClient.ThemeEditor.UI.Visualizers.ControlVisualizers
 				ContactItem lastSeen = ContactsProvider.GetContactFolder().ContactItems.Skip(1).First();
 				// First message is incoming, 15 minutes before the second, and mentions the member
 				// by link.
-				IMMessageComposer item = new IMMessageComposer(lastSeen.DataObject.Oid, contactItem, lastSeen, IMType.MailClient, contactItem.PrimaryIM.Uin, IMFlags.Incoming, DateTime.UtcNow.AddMinutes(-15.0), string.Empty, string.Empty, $"Hello <a class=\"mention\" href=\"contact://{member.PrimaryIM.Uin}\" contact=\"{member.PrimaryIM.Uin}\">Jim Faulkner</a>, how are you?");
+				IMMessageComposer greeting = new IMMessageComposer(lastSeen.DataObject.Oid, contactItem, lastSeen, IMType.MailClient, contactItem.PrimaryIM.Uin, IMFlags.Incoming, DateTime.UtcNow.AddMinutes(-15.0), string.Empty, string.Empty, $"Hello <a class=\"mention\" href=\"contact://{member.PrimaryIM.Uin}\" contact=\"{member.PrimaryIM.Uin}\">Jim Faulkner</a>, how are you?");
 				// Reply is outgoing and stamped now, with a link that mentions the first contact
 				// back.
-				IMMessageComposer item2 = new IMMessageComposer(lastSeen.DataObject.Oid, member, lastSeen, IMType.MailClient, member.PrimaryIM.Uin, IMFlags.Outgoing, DateTime.UtcNow, string.Empty, string.Empty, $"I'm fine, thanks for asking <a class=\"mention_me\" href=\"contact://{contactItem.PrimaryIM.Uin}\" contact=\"{contactItem.PrimaryIM.Uin}\">John Doe</a>.");
-				return Task.FromResult((IM.ChatPage)new IM.ChatPage(new List<MailClient.IM.IIMMessage>
+				IMMessageComposer reply = new IMMessageComposer(lastSeen.DataObject.Oid, member, lastSeen, IMType.MailClient, member.PrimaryIM.Uin, IMFlags.Outgoing, DateTime.UtcNow, string.Empty, string.Empty, $"I'm fine, thanks for asking <a class=\"mention_me\" href=\"contact://{contactItem.PrimaryIM.Uin}\" contact=\"{contactItem.PrimaryIM.Uin}\">John Doe</a>.");
+				return Task.FromResult(new IM.ChatPage(new List<MailClient.IM.IIMMessage>
 				{
-					item,
-					item2
+					greeting,
+					reply
 				}));
 			}
 
 			public Task<IM.ChatPage> GetLaterMessages(CancellationToken cancellationToken)
 			{
-				return Task.FromResult((IM.ChatPage)new IM.ChatPage(new List<MailClient.IM.IIMMessage>()));
+				return Task.FromResult(new IM.ChatPage(new List<MailClient.IM.IIMMessage>()));
 			}
 
 			protected virtual Task<IM.ChatPage> GetOlderMessagesInt(CancellationToken cancellationToken)
