@@ -104,36 +104,34 @@ namespace MailClient.iCalendar
 		}
 
 		/// <summary>
-		/// The name runs up to the first ';' or ':'. For "SUMMARY;LANGUAGE=en:Hi", num is 7 at the
-		/// ';'. The parameters are read from index 8, which leaves num at the ':' on index 19, so
+		/// The name runs up to the first ';' or ':'. For "SUMMARY;LANGUAGE=en:Hi", pos is 7 at the
+		/// ';'. The parameters are read from index 8, which leaves pos at the ':' on index 19, so
 		/// the value starts at index 20 and is "Hi".
 		/// </summary>
 		private void LoadProperty(string propertyLine, MailClient.iCalendar.CalendarStreamReader reader)
 		{
-			int num = propertyLine.IndexOfAny(new char[]
+			int pos = propertyLine.IndexOfAny(new char[]
 			{
 				';',
 				':'
 			});
 			// A line with neither ';' nor ':' has no value separator and is rejected as a whole.
-			bool flag = num == -1;
-			if (flag)
+			if (pos == -1)
 			{
 				throw new FormatException(string.Format(MailClient.Resources.iCalendar_base.ICalendarPropertyNotValid, propertyLine));
 			}
-			this.LoadPropertyName(propertyLine.Substring(0, num));
-			// After a ';', LoadParameters leaves num on the ':' that ends the parameter list. A
+			this.LoadPropertyName(propertyLine.Substring(0, pos));
+			// After a ';', LoadParameters leaves pos on the ':' that ends the parameter list. A
 			// ':' inside a quoted parameter value is skipped over there, so the increment below
 			// always lands on the first value character.
-			bool flag2 = propertyLine[num] == ';';
-			if (flag2)
+			if (propertyLine[pos] == ';')
 			{
-				num++;
-				this.LoadParameters(ref num, propertyLine);
+				pos++;
+				this.LoadParameters(ref pos, propertyLine);
 			}
-			// Steps over the ':'. With no parameters, num is already on it from the first search.
-			num++;
-			string data = propertyLine.Substring(num);
+			// Steps over the ':'. With no parameters, pos is already on it from the first search.
+			pos++;
+			string data = propertyLine.Substring(pos);
 			// The parameters must be loaded before this call. CreatePropertyValue picks the value
 			// type and the decoding from ENCODING, CHARSET and VALUE.
 			this.values.AddRange(this.CreatePropertyValue(data, reader));
@@ -147,18 +145,16 @@ namespace MailClient.iCalendar
 		private void LoadPropertyName(string propertyName)
 		{
 			propertyName = propertyName.ToUpper();
-			int num = propertyName.IndexOf('.');
-			bool flag = num != -1;
-			if (flag)
+			int dotIndex = propertyName.IndexOf('.');
+			if (dotIndex != -1)
 			{
 				// A trailing dot, as in "ITEM1.", would leave an empty name, so it is rejected.
-				bool flag2 = num + 1 >= propertyName.Length;
-				if (flag2)
+				if (dotIndex + 1 >= propertyName.Length)
 				{
 					throw new FormatException(string.Format(MailClient.Resources.iCalendar_base.ICalendarPropertyNotValid, propertyName));
 				}
-				this.name = propertyName.Substring(num + 1);
-				this.group = propertyName.Substring(0, num);
+				this.name = propertyName.Substring(dotIndex + 1);
+				this.group = propertyName.Substring(0, dotIndex);
 				// The group is also stored as a parameter named after it, with no values. Compose
 				// writes only the name and the parameters, so this parameter is the only way the
 				// group reaches the output.
@@ -180,22 +176,20 @@ namespace MailClient.iCalendar
 		{
 			// Each input character yields at most one byte, so a buffer as long as the input is
 			// always enough. It is trimmed to the used length at the end.
-			byte[] array = new byte[qpString.Length];
-			int num = 0;
+			byte[] buffer = new byte[qpString.Length];
+			int length = 0;
 			int i = 0;
 			while (i < qpString.Length)
 			{
 				char c = qpString[i];
 				// A '=' as the last character has nothing after it to decode and falls through to
 				// be copied literally.
-				bool flag = c == '=' && i + 1 < qpString.Length;
-				if (flag)
+				if (c == '=' && i + 1 < qpString.Length)
 				{
 					// "=\r" is a soft line break. The '=' and every CR or LF that follows are
 					// dropped, so "ab=\r\ncd" decodes to "abcd". This is the exact form
 					// CreatePropertyValue produces when it joins continuation lines.
-					bool flag2 = qpString[i + 1] == '\r';
-					if (flag2)
+					if (qpString[i + 1] == '\r')
 					{
 						i += 2;
 						while (i < qpString.Length && (qpString[i] == '\n' || qpString[i] == '\r'))
@@ -206,8 +200,7 @@ namespace MailClient.iCalendar
 					}
 					// Two characters must follow the '='. A short tail such as "=4" at the very
 					// end is copied as it is.
-					bool flag4 = i + 2 < qpString.Length;
-					if (flag4)
+					if (i + 2 < qpString.Length)
 					{
 						string value = qpString.Substring(i + 1, 2);
 						try
@@ -216,7 +209,7 @@ namespace MailClient.iCalendar
 							// The '=' is then copied literally, and the two characters after it
 							// are handled as ordinary input on the next passes.
 							int code = int.Parse(value, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-							array[num++] = (byte)code;
+							buffer[length++] = (byte)code;
 							i += 3;
 							continue;
 						}
@@ -227,12 +220,12 @@ namespace MailClient.iCalendar
 				}
 				// Literal characters are stored by their low 8 bits only, so any character above
 				// 0xFF loses its upper bits.
-				array[num++] = (byte)qpString[i];
+				buffer[length++] = (byte)qpString[i];
 				i++;
 			}
-			byte[] array2 = new byte[num];
-			Array.Copy(array, array2, num);
-			return array2;
+			byte[] result = new byte[length];
+			Array.Copy(buffer, result, length);
+			return result;
 		}
 
 		/// <summary>
@@ -250,8 +243,7 @@ namespace MailClient.iCalendar
 			// Decoding needs both ENCODING and CHARSET, each with exactly one value.
 			// ENCODING=QUOTED-PRINTABLE without a CHARSET leaves the data undecoded, and it then
 			// goes to the value types as raw text.
-			bool flag = enc != null && enc.Values.Count == 1 && charset != null && charset.Values.Count == 1;
-			if (flag)
+			if (enc != null && enc.Values.Count == 1 && charset != null && charset.Values.Count == 1)
 			{
 				string charset2 = charset.Values[0].Data;
 				Encoding enc2;
@@ -269,8 +261,7 @@ namespace MailClient.iCalendar
 				// parameter except DELEGATED-TO and DELEGATED-FROM. Lower-casing makes the
 				// encoding name match in any case.
 				string value = ((MailClient.iCalendar.ParameterValue)enc.Values[0]).ParameterData.ToLowerInvariant();
-				bool flag2 = value == "quoted-printable";
-				if (flag2)
+				if (value == "quoted-printable")
 				{
 					// A value that ends in '=' continues on the next physical line. Each
 					// continuation is joined with CRLF so the decoder sees "=\r" and drops it as a
@@ -288,8 +279,7 @@ namespace MailClient.iCalendar
 				}
 			}
 			IList<MailClient.iCalendar.IValue> list = null;
-			bool flag4 = this.name == "METHOD";
-			if (flag4)
+			if (this.name == "METHOD")
 			{
 				list = new MailClient.iCalendar.Value[]
 				{
@@ -298,8 +288,7 @@ namespace MailClient.iCalendar
 			}
 			else
 			{
-				bool flag5 = this.name == "CATEGORIES";
-				if (flag5)
+				if (this.name == "CATEGORIES")
 				{
 					// CATEGORIES is a comma list, and each item becomes its own TextValue. The
 					// split ignores commas escaped with a backslash.
@@ -312,8 +301,7 @@ namespace MailClient.iCalendar
 				}
 				else
 				{
-					bool flag6 = this.name == "CLASS";
-					if (flag6)
+					if (this.name == "CLASS")
 					{
 						list = new MailClient.iCalendar.Value[]
 						{
@@ -322,8 +310,7 @@ namespace MailClient.iCalendar
 					}
 					else
 					{
-						bool flag7 = this.name == "COMMENT";
-						if (flag7)
+						if (this.name == "COMMENT")
 						{
 							list = new MailClient.iCalendar.Value[]
 							{
@@ -332,8 +319,7 @@ namespace MailClient.iCalendar
 						}
 						else
 						{
-							bool flag8 = this.name == "DESCRIPTION";
-							if (flag8)
+							if (this.name == "DESCRIPTION")
 							{
 								list = new MailClient.iCalendar.Value[]
 								{
@@ -342,8 +328,7 @@ namespace MailClient.iCalendar
 							}
 							else
 							{
-								bool flag9 = this.name == "LOCATION";
-								if (flag9)
+								if (this.name == "LOCATION")
 								{
 									list = new MailClient.iCalendar.Value[]
 									{
@@ -352,8 +337,7 @@ namespace MailClient.iCalendar
 								}
 								else
 								{
-									bool flag10 = this.name == "PERCENT-COMPLETE";
-									if (flag10)
+									if (this.name == "PERCENT-COMPLETE")
 									{
 										list = new MailClient.iCalendar.Value[]
 										{
@@ -362,8 +346,7 @@ namespace MailClient.iCalendar
 									}
 									else
 									{
-										bool flag11 = this.name == "PRIORITY";
-										if (flag11)
+										if (this.name == "PRIORITY")
 										{
 											list = new MailClient.iCalendar.Value[]
 											{
@@ -372,8 +355,7 @@ namespace MailClient.iCalendar
 										}
 										else
 										{
-											bool flag12 = this.name == "RESOURCES";
-											if (flag12)
+											if (this.name == "RESOURCES")
 											{
 												list = new MailClient.iCalendar.Value[]
 												{
@@ -382,8 +364,7 @@ namespace MailClient.iCalendar
 											}
 											else
 											{
-												bool flag13 = this.name == "STATUS";
-												if (flag13)
+												if (this.name == "STATUS")
 												{
 													list = new MailClient.iCalendar.Value[]
 													{
@@ -392,8 +373,7 @@ namespace MailClient.iCalendar
 												}
 												else
 												{
-													bool flag14 = this.name == "SUMMARY";
-													if (flag14)
+													if (this.name == "SUMMARY")
 													{
 														list = new MailClient.iCalendar.Value[]
 														{
@@ -402,8 +382,7 @@ namespace MailClient.iCalendar
 													}
 													else
 													{
-														bool flag15 = this.name == "COMPLETED";
-														if (flag15)
+														if (this.name == "COMPLETED")
 														{
 															list = new MailClient.iCalendar.Value[]
 															{
@@ -412,15 +391,13 @@ namespace MailClient.iCalendar
 														}
 														else
 														{
-															bool flag16 = this.name == "DTEND";
-															if (flag16)
+															if (this.name == "DTEND")
 															{
 																MailClient.iCalendar.IParameter parameter = this.parameters.Find("VALUE");
 																// DTEND is a date only when VALUE has exactly one
 																// value equal to DATE in any case. A missing or
 																// multi-valued VALUE gives a date-time.
-																bool flag17 = parameter != null && parameter.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter.Values[0]).ParameterData.Equals("DATE", StringComparison.InvariantCultureIgnoreCase);
-																if (flag17)
+																if (parameter != null && parameter.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter.Values[0]).ParameterData.Equals("DATE", StringComparison.InvariantCultureIgnoreCase))
 																{
 																	list = new MailClient.iCalendar.Value[]
 																	{
@@ -437,8 +414,7 @@ namespace MailClient.iCalendar
 															}
 															else
 															{
-																bool flag18 = this.name == "DUE";
-																if (flag18)
+																if (this.name == "DUE")
 																{
 																	list = new MailClient.iCalendar.Value[]
 																	{
@@ -447,14 +423,12 @@ namespace MailClient.iCalendar
 																}
 																else
 																{
-																	bool flag19 = this.name == "DTSTART";
-																	if (flag19)
+																	if (this.name == "DTSTART")
 																	{
 																		MailClient.iCalendar.IParameter parameter2 = this.parameters.Find("VALUE");
 																		// Same rule as DTEND: only a single VALUE=DATE gives
 																		// a DateValue.
-																		bool flag20 = parameter2 != null && parameter2.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter2.Values[0]).ParameterData.Equals("DATE", StringComparison.InvariantCultureIgnoreCase);
-																		if (flag20)
+																		if (parameter2 != null && parameter2.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter2.Values[0]).ParameterData.Equals("DATE", StringComparison.InvariantCultureIgnoreCase))
 																		{
 																			list = new MailClient.iCalendar.Value[]
 																			{
@@ -471,8 +445,7 @@ namespace MailClient.iCalendar
 																	}
 																	else
 																	{
-																		bool flag21 = this.name == "DURATION";
-																		if (flag21)
+																		if (this.name == "DURATION")
 																		{
 																			list = new MailClient.iCalendar.Value[]
 																			{
@@ -481,8 +454,7 @@ namespace MailClient.iCalendar
 																		}
 																		else
 																		{
-																			bool flag22 = this.name == "FREEBUSY";
-																			if (flag22)
+																			if (this.name == "FREEBUSY")
 																			{
 																				// FREEBUSY may list several comma-separated periods,
 																				// each of which becomes its own value.
@@ -490,8 +462,7 @@ namespace MailClient.iCalendar
 																			}
 																			else
 																			{
-																				bool flag23 = this.name == "TRANSP";
-																				if (flag23)
+																				if (this.name == "TRANSP")
 																				{
 																					list = new MailClient.iCalendar.Value[]
 																					{
@@ -500,8 +471,7 @@ namespace MailClient.iCalendar
 																				}
 																				else
 																				{
-																					bool flag24 = this.name == "ATTENDEE";
-																					if (flag24)
+																					if (this.name == "ATTENDEE")
 																					{
 																						list = new MailClient.iCalendar.Value[]
 																						{
@@ -510,8 +480,7 @@ namespace MailClient.iCalendar
 																					}
 																					else
 																					{
-																						bool flag25 = this.name == "CONTACT";
-																						if (flag25)
+																						if (this.name == "CONTACT")
 																						{
 																							list = new MailClient.iCalendar.Value[]
 																							{
@@ -520,8 +489,7 @@ namespace MailClient.iCalendar
 																						}
 																						else
 																						{
-																							bool flag26 = this.name == "ORGANIZER";
-																							if (flag26)
+																							if (this.name == "ORGANIZER")
 																							{
 																								list = new MailClient.iCalendar.Value[]
 																								{
@@ -530,8 +498,7 @@ namespace MailClient.iCalendar
 																							}
 																							else
 																							{
-																								bool flag27 = this.name == "RECURRENCE-ID";
-																								if (flag27)
+																								if (this.name == "RECURRENCE-ID")
 																								{
 																									list = new MailClient.iCalendar.Value[]
 																									{
@@ -540,8 +507,7 @@ namespace MailClient.iCalendar
 																								}
 																								else
 																								{
-																									bool flag28 = this.name == "RELATED-TO";
-																									if (flag28)
+																									if (this.name == "RELATED-TO")
 																									{
 																										list = new MailClient.iCalendar.Value[]
 																										{
@@ -550,8 +516,7 @@ namespace MailClient.iCalendar
 																									}
 																									else
 																									{
-																										bool flag29 = this.name == "UID";
-																										if (flag29)
+																										if (this.name == "UID")
 																										{
 																											list = new MailClient.iCalendar.Value[]
 																											{
@@ -560,8 +525,7 @@ namespace MailClient.iCalendar
 																										}
 																										else
 																										{
-																											bool flag30 = this.name == "CREATED";
-																											if (flag30)
+																											if (this.name == "CREATED")
 																											{
 																												list = new MailClient.iCalendar.Value[]
 																												{
@@ -570,8 +534,7 @@ namespace MailClient.iCalendar
 																											}
 																											else
 																											{
-																												bool flag31 = this.name == "DTSTAMP";
-																												if (flag31)
+																												if (this.name == "DTSTAMP")
 																												{
 																													list = new MailClient.iCalendar.Value[]
 																													{
@@ -580,8 +543,7 @@ namespace MailClient.iCalendar
 																												}
 																												else
 																												{
-																													bool flag32 = this.name == "LAST-MODIFIED";
-																													if (flag32)
+																													if (this.name == "LAST-MODIFIED")
 																													{
 																														list = new MailClient.iCalendar.Value[]
 																														{
@@ -590,8 +552,7 @@ namespace MailClient.iCalendar
 																													}
 																													else
 																													{
-																														bool flag33 = this.name == "SEQUENCE";
-																														if (flag33)
+																														if (this.name == "SEQUENCE")
 																														{
 																															list = new MailClient.iCalendar.Value[]
 																															{
@@ -600,8 +561,7 @@ namespace MailClient.iCalendar
 																														}
 																														else
 																														{
-																															bool flag34 = this.name == "REQUEST-STATUS";
-																															if (flag34)
+																															if (this.name == "REQUEST-STATUS")
 																															{
 																																list = new MailClient.iCalendar.Value[]
 																																{
@@ -610,8 +570,7 @@ namespace MailClient.iCalendar
 																															}
 																															else
 																															{
-																																bool flag35 = this.name == "ACTION";
-																																if (flag35)
+																																if (this.name == "ACTION")
 																																{
 																																	list = new MailClient.iCalendar.Value[]
 																																	{
@@ -620,14 +579,12 @@ namespace MailClient.iCalendar
 																																}
 																																else
 																																{
-																																	bool flag36 = this.name == "TRIGGER";
-																																	if (flag36)
+																																	if (this.name == "TRIGGER")
 																																	{
 																																		MailClient.iCalendar.IParameter parameter3 = this.parameters.Find("VALUE");
 																																		// TRIGGER defaults to a duration. Only a single
 																																		// VALUE=DATE-TIME makes it a DateTimeValue.
-																																		bool flag37 = parameter3 != null && parameter3.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter3.Values[0]).ParameterData.Equals("DATE-TIME", StringComparison.InvariantCultureIgnoreCase);
-																																		if (flag37)
+																																		if (parameter3 != null && parameter3.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter3.Values[0]).ParameterData.Equals("DATE-TIME", StringComparison.InvariantCultureIgnoreCase))
 																																		{
 																																			list = new MailClient.iCalendar.Value[]
 																																			{
@@ -644,8 +601,7 @@ namespace MailClient.iCalendar
 																																	}
 																																	else
 																																	{
-																																		bool flag38 = this.name == "REPEAT";
-																																		if (flag38)
+																																		if (this.name == "REPEAT")
 																																		{
 																																			list = new MailClient.iCalendar.Value[]
 																																			{
@@ -654,8 +610,7 @@ namespace MailClient.iCalendar
 																																		}
 																																		else
 																																		{
-																																			bool flag39 = this.name == "RELATED";
-																																			if (flag39)
+																																			if (this.name == "RELATED")
 																																			{
 																																				list = new MailClient.iCalendar.Value[]
 																																				{
@@ -664,15 +619,13 @@ namespace MailClient.iCalendar
 																																			}
 																																			else
 																																			{
-																																				bool flag40 = this.name == "ATTACH";
-																																				if (flag40)
+																																				if (this.name == "ATTACH")
 																																				{
 																																					MailClient.iCalendar.IParameter parameter4 = this.parameters.Find("ENCODING");
 																																					// ATTACH is inline binary only with a single
 																																					// ENCODING=BASE64. Any other encoding, or none,
 																																					// reads the text as a URI.
-																																					bool flag41 = parameter4 != null && parameter4.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter4.Values[0]).ParameterData.Equals("BASE64", StringComparison.InvariantCultureIgnoreCase);
-																																					if (flag41)
+																																					if (parameter4 != null && parameter4.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter4.Values[0]).ParameterData.Equals("BASE64", StringComparison.InvariantCultureIgnoreCase))
 																																					{
 																																						list = new MailClient.iCalendar.Value[]
 																																						{
@@ -689,8 +642,7 @@ namespace MailClient.iCalendar
 																																				}
 																																				else
 																																				{
-																																					bool flag42 = this.name == "RRULE";
-																																					if (flag42)
+																																					if (this.name == "RRULE")
 																																					{
 																																						list = new MailClient.iCalendar.Value[]
 																																						{
@@ -699,8 +651,7 @@ namespace MailClient.iCalendar
 																																					}
 																																					else
 																																					{
-																																						bool flag43 = this.name == "EXDATE";
-																																						if (flag43)
+																																						if (this.name == "EXDATE")
 																																						{
 																																							// EXDATE splits on every comma with no escape
 																																							// handling, unlike CATEGORIES. Each piece goes to
@@ -717,8 +668,7 @@ namespace MailClient.iCalendar
 																																						}
 																																						else
 																																						{
-																																							bool flag44 = this.name == "TZID";
-																																							if (flag44)
+																																							if (this.name == "TZID")
 																																							{
 																																								list = new MailClient.iCalendar.Value[]
 																																								{
@@ -727,8 +677,7 @@ namespace MailClient.iCalendar
 																																							}
 																																							else
 																																							{
-																																								bool flag45 = this.name == "TZOFFSETFROM";
-																																								if (flag45)
+																																								if (this.name == "TZOFFSETFROM")
 																																								{
 																																									list = new MailClient.iCalendar.Value[]
 																																									{
@@ -737,8 +686,7 @@ namespace MailClient.iCalendar
 																																								}
 																																								else
 																																								{
-																																									bool flag46 = this.name == "TZOFFSETTO";
-																																									if (flag46)
+																																									if (this.name == "TZOFFSETTO")
 																																									{
 																																										list = new MailClient.iCalendar.Value[]
 																																										{
@@ -747,8 +695,7 @@ namespace MailClient.iCalendar
 																																									}
 																																									else
 																																									{
-																																										bool flag47 = this.name == "TZNAME";
-																																										if (flag47)
+																																										if (this.name == "TZNAME")
 																																										{
 																																											list = new MailClient.iCalendar.Value[]
 																																											{
@@ -757,8 +704,7 @@ namespace MailClient.iCalendar
 																																										}
 																																										else
 																																										{
-																																											bool flag48 = this.name == "SOURCE";
-																																											if (flag48)
+																																											if (this.name == "SOURCE")
 																																											{
 																																												list = new MailClient.iCalendar.Value[]
 																																												{
@@ -767,8 +713,7 @@ namespace MailClient.iCalendar
 																																											}
 																																											else
 																																											{
-																																												bool flag49 = this.name == "NAME";
-																																												if (flag49)
+																																												if (this.name == "NAME")
 																																												{
 																																													list = new MailClient.iCalendar.Value[]
 																																													{
@@ -777,8 +722,7 @@ namespace MailClient.iCalendar
 																																												}
 																																												else
 																																												{
-																																													bool flag50 = this.name == "KIND";
-																																													if (flag50)
+																																													if (this.name == "KIND")
 																																													{
 																																														list = new MailClient.iCalendar.Value[]
 																																														{
@@ -787,8 +731,7 @@ namespace MailClient.iCalendar
 																																													}
 																																													else
 																																													{
-																																														bool flag51 = this.name == "FN";
-																																														if (flag51)
+																																														if (this.name == "FN")
 																																														{
 																																															list = new MailClient.iCalendar.Value[]
 																																															{
@@ -797,8 +740,7 @@ namespace MailClient.iCalendar
 																																														}
 																																														else
 																																														{
-																																															bool flag52 = this.name == "N";
-																																															if (flag52)
+																																															if (this.name == "N")
 																																															{
 																																																// N, ADR and ORG are read as multi-component
 																																																// structured values rather than as single text.
@@ -809,8 +751,7 @@ namespace MailClient.iCalendar
 																																															}
 																																															else
 																																															{
-																																																bool flag53 = this.name == "NICKNAME";
-																																																if (flag53)
+																																																if (this.name == "NICKNAME")
 																																																{
 																																																	List<MailClient.iCalendar.IValue> list3 = new List<MailClient.iCalendar.IValue>();
 																																																	// Split the same way as CATEGORIES. Each nickname is
@@ -824,15 +765,13 @@ namespace MailClient.iCalendar
 																																																}
 																																																else
 																																																{
-																																																	bool flag54 = this.name == "PHOTO";
-																																																	if (flag54)
+																																																	if (this.name == "PHOTO")
 																																																	{
 																																																		// PHOTO accepts ENCODING "b" or "BASE64", while
 																																																		// LOGO, SOUND and KEY accept only "b". A
 																																																		// quoted-printable PHOTO has neither value, so it
 																																																		// ends up as a URIValue.
-																																																		bool flag55 = enc != null && enc.Values.Count == 1 && (((MailClient.iCalendar.ParameterValue)enc.Values[0]).ParameterData.Equals("b", StringComparison.OrdinalIgnoreCase) || ((MailClient.iCalendar.ParameterValue)enc.Values[0]).ParameterData.Equals("BASE64", StringComparison.OrdinalIgnoreCase));
-																																																		if (flag55)
+																																																		if (enc != null && enc.Values.Count == 1 && (((MailClient.iCalendar.ParameterValue)enc.Values[0]).ParameterData.Equals("b", StringComparison.OrdinalIgnoreCase) || ((MailClient.iCalendar.ParameterValue)enc.Values[0]).ParameterData.Equals("BASE64", StringComparison.OrdinalIgnoreCase)))
 																																																		{
 																																																			list = new MailClient.iCalendar.Value[]
 																																																			{
@@ -849,15 +788,13 @@ namespace MailClient.iCalendar
 																																																	}
 																																																	else
 																																																	{
-																																																		bool flag56 = this.name == "BDAY";
-																																																		if (flag56)
+																																																		if (this.name == "BDAY")
 																																																		{
 																																																			MailClient.iCalendar.IParameter parameter5 = this.parameters.Find("VALUE");
 																																																			// With a single VALUE=text, the text is kept as
 																																																			// written. Otherwise it is read as a date-time. DDAY
 																																																			// and ANNIVERSARY follow the same rule.
-																																																			bool flag57 = parameter5 != null && parameter5.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter5.Values[0]).ParameterData.Equals("text", StringComparison.OrdinalIgnoreCase);
-																																																			if (flag57)
+																																																			if (parameter5 != null && parameter5.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter5.Values[0]).ParameterData.Equals("text", StringComparison.OrdinalIgnoreCase))
 																																																			{
 																																																				list = new MailClient.iCalendar.Value[]
 																																																				{
@@ -874,12 +811,10 @@ namespace MailClient.iCalendar
 																																																		}
 																																																		else
 																																																		{
-																																																			bool flag58 = this.name == "DDAY";
-																																																			if (flag58)
+																																																			if (this.name == "DDAY")
 																																																			{
 																																																				MailClient.iCalendar.IParameter parameter6 = this.parameters.Find("VALUE");
-																																																				bool flag59 = parameter6 != null && parameter6.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter6.Values[0]).ParameterData.Equals("text", StringComparison.OrdinalIgnoreCase);
-																																																				if (flag59)
+																																																				if (parameter6 != null && parameter6.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter6.Values[0]).ParameterData.Equals("text", StringComparison.OrdinalIgnoreCase))
 																																																				{
 																																																					list = new MailClient.iCalendar.Value[]
 																																																					{
@@ -896,8 +831,7 @@ namespace MailClient.iCalendar
 																																																			}
 																																																			else
 																																																			{
-																																																				bool flag60 = this.name == "BIRTH";
-																																																				if (flag60)
+																																																				if (this.name == "BIRTH")
 																																																				{
 																																																					list = new MailClient.iCalendar.Value[]
 																																																					{
@@ -906,8 +840,7 @@ namespace MailClient.iCalendar
 																																																				}
 																																																				else
 																																																				{
-																																																					bool flag61 = this.name == "DEATH";
-																																																					if (flag61)
+																																																					if (this.name == "DEATH")
 																																																					{
 																																																						list = new MailClient.iCalendar.Value[]
 																																																						{
@@ -916,8 +849,7 @@ namespace MailClient.iCalendar
 																																																					}
 																																																					else
 																																																					{
-																																																						bool flag62 = this.name == "GENDER";
-																																																						if (flag62)
+																																																						if (this.name == "GENDER")
 																																																						{
 																																																							list = new MailClient.iCalendar.Value[]
 																																																							{
@@ -926,8 +858,7 @@ namespace MailClient.iCalendar
 																																																						}
 																																																						else
 																																																						{
-																																																							bool flag63 = this.name == "ADR";
-																																																							if (flag63)
+																																																							if (this.name == "ADR")
 																																																							{
 																																																								list = new MailClient.iCalendar.Value[]
 																																																								{
@@ -936,8 +867,7 @@ namespace MailClient.iCalendar
 																																																							}
 																																																							else
 																																																							{
-																																																								bool flag64 = this.name == "LABEL";
-																																																								if (flag64)
+																																																								if (this.name == "LABEL")
 																																																								{
 																																																									list = new MailClient.iCalendar.Value[]
 																																																									{
@@ -946,8 +876,7 @@ namespace MailClient.iCalendar
 																																																								}
 																																																								else
 																																																								{
-																																																									bool flag65 = this.name == "TEL";
-																																																									if (flag65)
+																																																									if (this.name == "TEL")
 																																																									{
 																																																										list = new MailClient.iCalendar.Value[]
 																																																										{
@@ -956,8 +885,7 @@ namespace MailClient.iCalendar
 																																																									}
 																																																									else
 																																																									{
-																																																										bool flag66 = this.name == "EMAIL";
-																																																										if (flag66)
+																																																										if (this.name == "EMAIL")
 																																																										{
 																																																											list = new MailClient.iCalendar.Value[]
 																																																											{
@@ -966,8 +894,7 @@ namespace MailClient.iCalendar
 																																																										}
 																																																										else
 																																																										{
-																																																											bool flag67 = this.name == "IMPP";
-																																																											if (flag67)
+																																																											if (this.name == "IMPP")
 																																																											{
 																																																												list = new MailClient.iCalendar.Value[]
 																																																												{
@@ -976,8 +903,7 @@ namespace MailClient.iCalendar
 																																																											}
 																																																											else
 																																																											{
-																																																												bool flag68 = this.name == "LANG";
-																																																												if (flag68)
+																																																												if (this.name == "LANG")
 																																																												{
 																																																													list = new MailClient.iCalendar.Value[]
 																																																													{
@@ -986,8 +912,7 @@ namespace MailClient.iCalendar
 																																																												}
 																																																												else
 																																																												{
-																																																													bool flag69 = this.name == "TZ";
-																																																													if (flag69)
+																																																													if (this.name == "TZ")
 																																																													{
 																																																														list = new MailClient.iCalendar.Value[]
 																																																														{
@@ -996,8 +921,7 @@ namespace MailClient.iCalendar
 																																																													}
 																																																													else
 																																																													{
-																																																														bool flag70 = this.name == "GEO";
-																																																														if (flag70)
+																																																														if (this.name == "GEO")
 																																																														{
 																																																															list = new MailClient.iCalendar.Value[]
 																																																															{
@@ -1006,8 +930,7 @@ namespace MailClient.iCalendar
 																																																														}
 																																																														else
 																																																														{
-																																																															bool flag71 = this.name == "TITLE";
-																																																															if (flag71)
+																																																															if (this.name == "TITLE")
 																																																															{
 																																																																list = new MailClient.iCalendar.Value[]
 																																																																{
@@ -1016,8 +939,7 @@ namespace MailClient.iCalendar
 																																																															}
 																																																															else
 																																																															{
-																																																																bool flag72 = this.name == "ROLE";
-																																																																if (flag72)
+																																																																if (this.name == "ROLE")
 																																																																{
 																																																																	list = new MailClient.iCalendar.Value[]
 																																																																	{
@@ -1026,11 +948,9 @@ namespace MailClient.iCalendar
 																																																																}
 																																																																else
 																																																																{
-																																																																	bool flag73 = this.name == "LOGO";
-																																																																	if (flag73)
+																																																																	if (this.name == "LOGO")
 																																																																	{
-																																																																		bool flag74 = enc != null && enc.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)enc.Values[0]).ParameterData.Equals("b", StringComparison.OrdinalIgnoreCase);
-																																																																		if (flag74)
+																																																																		if (enc != null && enc.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)enc.Values[0]).ParameterData.Equals("b", StringComparison.OrdinalIgnoreCase))
 																																																																		{
 																																																																			list = new MailClient.iCalendar.Value[]
 																																																																			{
@@ -1047,8 +967,7 @@ namespace MailClient.iCalendar
 																																																																	}
 																																																																	else
 																																																																	{
-																																																																		bool flag75 = this.name == "ORG";
-																																																																		if (flag75)
+																																																																		if (this.name == "ORG")
 																																																																		{
 																																																																			list = new MailClient.iCalendar.Value[]
 																																																																			{
@@ -1057,8 +976,7 @@ namespace MailClient.iCalendar
 																																																																		}
 																																																																		else
 																																																																		{
-																																																																			bool flag76 = this.name == "MEMBER";
-																																																																			if (flag76)
+																																																																			if (this.name == "MEMBER")
 																																																																			{
 																																																																				list = new MailClient.iCalendar.Value[]
 																																																																				{
@@ -1067,8 +985,7 @@ namespace MailClient.iCalendar
 																																																																			}
 																																																																			else
 																																																																			{
-																																																																				bool flag77 = this.name == "NOTE";
-																																																																				if (flag77)
+																																																																				if (this.name == "NOTE")
 																																																																				{
 																																																																					list = new MailClient.iCalendar.Value[]
 																																																																					{
@@ -1077,8 +994,7 @@ namespace MailClient.iCalendar
 																																																																				}
 																																																																				else
 																																																																				{
-																																																																					bool flag78 = this.name == "PRODID";
-																																																																					if (flag78)
+																																																																					if (this.name == "PRODID")
 																																																																					{
 																																																																						list = new MailClient.iCalendar.Value[]
 																																																																						{
@@ -1087,8 +1003,7 @@ namespace MailClient.iCalendar
 																																																																					}
 																																																																					else
 																																																																					{
-																																																																						bool flag79 = this.name == "REV";
-																																																																						if (flag79)
+																																																																						if (this.name == "REV")
 																																																																						{
 																																																																							list = new MailClient.iCalendar.Value[]
 																																																																							{
@@ -1097,8 +1012,7 @@ namespace MailClient.iCalendar
 																																																																						}
 																																																																						else
 																																																																						{
-																																																																							bool flag80 = this.name == "SORT-STRING";
-																																																																							if (flag80)
+																																																																							if (this.name == "SORT-STRING")
 																																																																							{
 																																																																								// SORT-STRING always passes true, even when the text
 																																																																								// was just decoded from quoted-printable.
@@ -1109,11 +1023,9 @@ namespace MailClient.iCalendar
 																																																																							}
 																																																																							else
 																																																																							{
-																																																																								bool flag81 = this.name == "SOUND";
-																																																																								if (flag81)
+																																																																								if (this.name == "SOUND")
 																																																																								{
-																																																																									bool flag82 = enc != null && enc.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)enc.Values[0]).ParameterData.Equals("b", StringComparison.OrdinalIgnoreCase);
-																																																																									if (flag82)
+																																																																									if (enc != null && enc.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)enc.Values[0]).ParameterData.Equals("b", StringComparison.OrdinalIgnoreCase))
 																																																																									{
 																																																																										list = new MailClient.iCalendar.Value[]
 																																																																										{
@@ -1130,8 +1042,7 @@ namespace MailClient.iCalendar
 																																																																								}
 																																																																								else
 																																																																								{
-																																																																									bool flag83 = this.name == "URL";
-																																																																									if (flag83)
+																																																																									if (this.name == "URL")
 																																																																									{
 																																																																										list = new MailClient.iCalendar.Value[]
 																																																																										{
@@ -1140,8 +1051,7 @@ namespace MailClient.iCalendar
 																																																																									}
 																																																																									else
 																																																																									{
-																																																																										bool flag84 = this.name == "VERSION";
-																																																																										if (flag84)
+																																																																										if (this.name == "VERSION")
 																																																																										{
 																																																																											list = new MailClient.iCalendar.Value[]
 																																																																											{
@@ -1150,11 +1060,9 @@ namespace MailClient.iCalendar
 																																																																										}
 																																																																										else
 																																																																										{
-																																																																											bool flag85 = this.name == "KEY";
-																																																																											if (flag85)
+																																																																											if (this.name == "KEY")
 																																																																											{
-																																																																												bool flag86 = enc != null && enc.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)enc.Values[0]).ParameterData.Equals("b", StringComparison.OrdinalIgnoreCase);
-																																																																												if (flag86)
+																																																																												if (enc != null && enc.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)enc.Values[0]).ParameterData.Equals("b", StringComparison.OrdinalIgnoreCase))
 																																																																												{
 																																																																													list = new MailClient.iCalendar.Value[]
 																																																																													{
@@ -1173,8 +1081,7 @@ namespace MailClient.iCalendar
 																																																																											}
 																																																																											else
 																																																																											{
-																																																																												bool flag87 = this.name == "FBURL";
-																																																																												if (flag87)
+																																																																												if (this.name == "FBURL")
 																																																																												{
 																																																																													list = new MailClient.iCalendar.Value[]
 																																																																													{
@@ -1183,8 +1090,7 @@ namespace MailClient.iCalendar
 																																																																												}
 																																																																												else
 																																																																												{
-																																																																													bool flag88 = this.name == "CALADRURI";
-																																																																													if (flag88)
+																																																																													if (this.name == "CALADRURI")
 																																																																													{
 																																																																														list = new MailClient.iCalendar.Value[]
 																																																																														{
@@ -1193,8 +1099,7 @@ namespace MailClient.iCalendar
 																																																																													}
 																																																																													else
 																																																																													{
-																																																																														bool flag89 = this.name == "CALURI";
-																																																																														if (flag89)
+																																																																														if (this.name == "CALURI")
 																																																																														{
 																																																																															list = new MailClient.iCalendar.Value[]
 																																																																															{
@@ -1203,12 +1108,10 @@ namespace MailClient.iCalendar
 																																																																														}
 																																																																														else
 																																																																														{
-																																																																															bool flag90 = this.name == "ANNIVERSARY";
-																																																																															if (flag90)
+																																																																															if (this.name == "ANNIVERSARY")
 																																																																															{
 																																																																																MailClient.iCalendar.IParameter parameter7 = this.parameters.Find("VALUE");
-																																																																																bool flag91 = parameter7 != null && parameter7.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter7.Values[0]).ParameterData.Equals("text", StringComparison.OrdinalIgnoreCase);
-																																																																																if (flag91)
+																																																																																if (parameter7 != null && parameter7.Values.Count == 1 && ((MailClient.iCalendar.ParameterValue)parameter7.Values[0]).ParameterData.Equals("text", StringComparison.OrdinalIgnoreCase))
 																																																																																{
 																																																																																	list = new MailClient.iCalendar.Value[]
 																																																																																	{
@@ -1225,8 +1128,7 @@ namespace MailClient.iCalendar
 																																																																															}
 																																																																															else
 																																																																															{
-																																																																																bool flag92 = this.name == "X-MOZ-LASTACK";
-																																																																																if (flag92)
+																																																																																if (this.name == "X-MOZ-LASTACK")
 																																																																																{
 																																																																																	list = new MailClient.iCalendar.Value[]
 																																																																																	{
@@ -1235,8 +1137,7 @@ namespace MailClient.iCalendar
 																																																																																}
 																																																																																else
 																																																																																{
-																																																																																	bool flag93 = this.name == "X-OUTLOOK-APPOINTMENT-COLOR";
-																																																																																	if (flag93)
+																																																																																	if (this.name == "X-OUTLOOK-APPOINTMENT-COLOR")
 																																																																																	{
 																																																																																		list = new MailClient.iCalendar.Value[]
 																																																																																		{
@@ -1245,8 +1146,7 @@ namespace MailClient.iCalendar
 																																																																																	}
 																																																																																	else
 																																																																																	{
-																																																																																		bool flag94 = this.name == "OFFICE";
-																																																																																		if (flag94)
+																																																																																		if (this.name == "OFFICE")
 																																																																																		{
 																																																																																			list = new MailClient.iCalendar.Value[]
 																																																																																			{
@@ -1255,8 +1155,7 @@ namespace MailClient.iCalendar
 																																																																																		}
 																																																																																		else
 																																																																																		{
-																																																																																			bool flag95 = this.name == "X-EM-BANKACCOUNT";
-																																																																																			if (flag95)
+																																																																																			if (this.name == "X-EM-BANKACCOUNT")
 																																																																																			{
 																																																																																				list = new MailClient.iCalendar.Value[]
 																																																																																				{
@@ -1265,8 +1164,7 @@ namespace MailClient.iCalendar
 																																																																																			}
 																																																																																			else
 																																																																																			{
-																																																																																				bool flag96 = this.name == "X-MS-INTERESTS";
-																																																																																				if (flag96)
+																																																																																				if (this.name == "X-MS-INTERESTS")
 																																																																																				{
 																																																																																					list = new MailClient.iCalendar.Value[]
 																																																																																					{
@@ -1275,8 +1173,7 @@ namespace MailClient.iCalendar
 																																																																																				}
 																																																																																				else
 																																																																																				{
-																																																																																					bool flag97 = this.name == "X-SALUTATION";
-																																																																																					if (flag97)
+																																																																																					if (this.name == "X-SALUTATION")
 																																																																																					{
 																																																																																						list = new MailClient.iCalendar.Value[]
 																																																																																						{
@@ -1385,42 +1282,40 @@ namespace MailClient.iCalendar
 		private static IEnumerable<string> SplitValues(string data)
 		{
 			List<string> list = new List<string>();
-			int num = 0;
+			int pieceStart = 0;
 			for (int i = 0; i < data.Length; i++)
 			{
-				bool flag = false;
+				bool escaped = false;
 				// i jumps to the next comma, or to -1 when there is none. The loop's increment
 				// then starts the next search after that comma, which is how an escaped comma is
 				// stepped over.
 				i = data.IndexOf(',', i);
-				int num2 = i - 1;
+				int backslashIndex = i - 1;
 				// Counts the run of backslashes just before the comma, and an odd count means the
 				// comma is escaped. In "a\\,b" the two backslashes cancel out, so it splits into
 				// "a\\" and "b".
-				while (num2 > 0 && data[num2--].Equals('\\'))
+				while (backslashIndex > 0 && data[backslashIndex--].Equals('\\'))
 				{
-					flag = !flag;
+					escaped = !escaped;
 				}
-				bool flag2 = !flag;
-				if (flag2)
+				if (!escaped)
 				{
 					// With no comma left, i is set to the end to stop the loop. The remainder is
 					// added after the loop.
-					bool flag3 = i == -1;
-					if (flag3)
+					if (i == -1)
 					{
 						i = data.Length;
 					}
 					else
 					{
-						list.Add(data.Substring(num, i - num));
-						num = i + 1;
+						list.Add(data.Substring(pieceStart, i - pieceStart));
+						pieceStart = i + 1;
 					}
 				}
 			}
 			// The last piece is always added. If no unescaped comma was found, it is the whole
 			// input.
-			list.Add(data.Substring(num));
+			list.Add(data.Substring(pieceStart));
 			return list;
 		}
 
@@ -1435,8 +1330,7 @@ namespace MailClient.iCalendar
 				this.ReadParameter(ref pos, parametersString);
 				// ReadParameter always returns with pos on a ';' or a ':', so this index is in
 				// range.
-				bool flag = parametersString[pos] == ':';
-				if (flag)
+				if (parametersString[pos] == ':')
 				{
 					return;
 				}
@@ -1454,75 +1348,68 @@ namespace MailClient.iCalendar
 			MailClient.iCalendar.ValueCollection valueCollection = new MailClient.iCalendar.ValueCollection();
 			// The parameter name ends at the first ';', ':' or '='. A quote before that point is
 			// not treated specially.
-			int num = parametersString.IndexOfAny(new char[]
+			int nameEnd = parametersString.IndexOfAny(new char[]
 			{
 				';',
 				':',
 				'='
 			}, pos);
-			bool flag = num == -1;
-			if (flag)
+			if (nameEnd == -1)
 			{
 				throw new FormatException(string.Format(MailClient.Resources.iCalendar_base.ICalendarPropertyNotValid, parametersString));
 			}
 			// The parameter name is kept as written, not upper-cased.
-			string value = parametersString.Substring(pos, num - pos);
-			bool flag2 = parametersString[num] == '=';
-			if (flag2)
+			string parameterName = parametersString.Substring(pos, nameEnd - pos);
+			if (parametersString[nameEnd] == '=')
 			{
-				pos = num + 1;
+				pos = nameEnd + 1;
 				while (pos < parametersString.Length)
 				{
 					char c = parametersString[pos];
 					// A ';' or ':' outside quotes ends the parameter. The values collected so far
 					// are stored, and there may be none, as in "X=;".
-					bool flag3 = c == ';' || c == ':';
-					if (flag3)
+					if (c == ';' || c == ':')
 					{
-						this.parameters.Add(new Parameter(value, valueCollection));
+						this.parameters.Add(new Parameter(parameterName, valueCollection));
 						return;
 					}
-					bool flag4 = c == ',';
-					if (flag4)
+					if (c == ',')
 					{
 						// Commas separate the values. Empty entries between commas add nothing.
 						pos++;
 					}
 					else
 					{
-						bool flag5 = c == '"';
-						if (flag5)
+						if (c == '"')
 						{
 							// A quoted value runs to the next '"', so ';', ':' and ',' inside it
 							// belong to the value. The stored text includes both quote marks. An
 							// unclosed quote throws.
-							int num2 = parametersString.IndexOf('"', pos + 1);
-							bool flag6 = num2 == -1;
-							if (flag6)
+							int closingQuote = parametersString.IndexOf('"', pos + 1);
+							if (closingQuote == -1)
 							{
 								throw new FormatException(string.Format(MailClient.Resources.iCalendar_base.ICalendarParameterNotValid, parametersString));
 							}
-							valueCollection.Add(Property.CreateParameterValue(value, parametersString.Substring(pos, num2 - pos + 1)));
-							pos = num2 + 1;
+							valueCollection.Add(Property.CreateParameterValue(parameterName, parametersString.Substring(pos, closingQuote - pos + 1)));
+							pos = closingQuote + 1;
 						}
 						else
 						{
 							// An unquoted value ends at ',', ';' or ':'. If none of them follows,
 							// no ':' starts the property value, so it throws.
-							int num3 = parametersString.IndexOfAny(new char[]
+							int valueEnd = parametersString.IndexOfAny(new char[]
 							{
 								',',
 								';',
 								':'
 							}, pos);
-							bool flag7 = num3 == -1;
-							if (flag7)
+							if (valueEnd == -1)
 							{
 								throw new FormatException(string.Format(MailClient.Resources.iCalendar_base.ICalendarPropertyNotValid, parametersString));
 							}
-							string data = parametersString.Substring(pos, num3 - pos);
-							pos = num3;
-							valueCollection.Add(Property.CreateParameterValue(value, data));
+							string data = parametersString.Substring(pos, valueEnd - pos);
+							pos = valueEnd;
+							valueCollection.Add(Property.CreateParameterValue(parameterName, data));
 						}
 					}
 				}
@@ -1532,8 +1419,8 @@ namespace MailClient.iCalendar
 			// With no '=', the parameter has no values. For example, "TEL;HOME:…" yields a HOME
 			// parameter with an empty collection. pos is left on the following ';' or ':' for
 			// LoadParameters.
-			pos = num;
-			this.parameters.Add(new Parameter(value, valueCollection));
+			pos = nameEnd;
+			this.parameters.Add(new Parameter(parameterName, valueCollection));
 		}
 
 		/// <summary>
