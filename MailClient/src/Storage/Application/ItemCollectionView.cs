@@ -35,24 +35,24 @@ namespace MailClient.Storage.Application
 				for (int i = 0; i < this.sortFields.Length; i++)
 				{
 					SortField sortField = this.sortFields[i];
-					int num = 0;
+					int result = 0;
 					// When a field has a localization callback, the mapped value is compared
 					// instead of the stored one. That is why Resort is needed once the mapping
 					// changes.
-					IComparable x2 = (sortField.LocalizationCallback != null) ? sortField.LocalizationCallback(x.Keys[i]) : x.Keys[i];
-					IComparable y2 = (sortField.LocalizationCallback != null) ? sortField.LocalizationCallback(y.Keys[i]) : y.Keys[i];
-					if (x2 is string)
+					IComparable xKey = (sortField.LocalizationCallback != null) ? sortField.LocalizationCallback(x.Keys[i]) : x.Keys[i];
+					IComparable yKey = (sortField.LocalizationCallback != null) ? sortField.LocalizationCallback(y.Keys[i]) : y.Keys[i];
+					if (xKey is string)
 					{
-						num = string.Compare(x2 as string, y2 as string, true);
+						result = string.Compare(xKey as string, yKey as string, true);
 					}
 					else
 					{
-						num = x2.CompareTo(y2);
+						result = xKey.CompareTo(yKey);
 					}
-					if (num != 0)
+					if (result != 0)
 					{
 						// Descending fields flip the sign, so a field that compares 3 becomes -3.
-						return (sortField.Sort != SortField.SortOrder.Descending) ? num : (-num);
+						return (sortField.Sort != SortField.SortOrder.Descending) ? result : (-result);
 					}
 				}
 				return (int)(x.Oid - y.Oid);
@@ -131,10 +131,9 @@ namespace MailClient.Storage.Application
 			this.comparer = new KeyComparer(this.sortFields);
 			this.ghostItem = Activator.CreateInstance<TItem>();
 			this.sortProperties = new List<string>();
-			SortField[] array = this.sortFields;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < this.sortFields.Length; i++)
 			{
-				SortField sortField = array[i];
+				SortField sortField = this.sortFields[i];
 				this.sortProperties.AddRange(sortField.Fields);
 			}
 			// Must stay sorted: folder_RefreshItems uses BinarySearch on this list.
@@ -169,12 +168,12 @@ namespace MailClient.Storage.Application
 		/// </summary>
 		private SortKey CreateSortKey(TItem item)
 		{
-			IComparable[] array = new IComparable[this.sortFields.Length];
+			IComparable[] keys = new IComparable[this.sortFields.Length];
 			for (int i = 0; i < this.sortFields.Length; i++)
 			{
-				array[i] = item.GetKeyFromObject(this.sortFields[i]);
+				keys[i] = item.GetKeyFromObject(this.sortFields[i]);
 			}
-			return new SortKey(item.DataObject.Oid, array);
+			return new SortKey(item.DataObject.Oid, keys);
 		}
 
 		private void UpdateAndNotify(NotifyCollectionChangedEventArgs<TItem> changeEvent)
@@ -186,43 +185,43 @@ namespace MailClient.Storage.Application
 				// items, then 9 starts a new run.
 				if (changeEvent.Action == NotifyCollectionChangedAction.Change)
 				{
-					int num = -1;
-					int num2 = -1;
-					List<TItem> list = new List<TItem>();
+					int runStart = -1;
+					int index = -1;
+					List<TItem> run = new List<TItem>();
 					using (IEnumerator<TItem> enumerator = changeEvent.OldItems.GetEnumerator())
 					{
 						while (enumerator.MoveNext())
 						{
 							TItem item = enumerator.Current;
-							num2 = this.sortedIds.BinarySearch(this.CreateSortKey(item), this.comparer);
-							if (num2 < 0)
+							index = this.sortedIds.BinarySearch(this.CreateSortKey(item), this.comparer);
+							if (index < 0)
 							{
 								// The stored key may no longer match, so fall back to a linear Oid
 								// scan.
-								num2 = this.sortedIds.FindIndex((SortKey i) => i.Oid == item.DataObject.Oid);
+								index = this.sortedIds.FindIndex((SortKey i) => i.Oid == item.DataObject.Oid);
 							}
-							if (num2 != -1 && this.collectionChanged != null)
+							if (index != -1 && this.collectionChanged != null)
 							{
-								if (num != -1)
+								if (runStart != -1)
 								{
-									if (num2 < num || num2 > num + list.Count)
+									if (index < runStart || index > runStart + run.Count)
 									{
-										this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(changeEvent.Action, list, list, num));
-										list.Clear();
-										num = -1;
+										this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(changeEvent.Action, run, run, runStart));
+										run.Clear();
+										runStart = -1;
 									}
 								}
-								if (num == -1)
+								if (runStart == -1)
 								{
-									num = num2;
+									runStart = index;
 								}
-								list.Insert(num2 - num, item);
+								run.Insert(index - runStart, item);
 							}
 						}
 					}
 					if (this.collectionChanged != null)
 					{
-						this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(changeEvent.Action, list, list, num));
+						this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(changeEvent.Action, run, run, runStart));
 					}
 				}
 				else
@@ -232,24 +231,24 @@ namespace MailClient.Storage.Application
 					// index and the old one.
 					if (changeEvent.Action == NotifyCollectionChangedAction.Replace)
 					{
-						using (IEnumerator<TItem> enumerator2 = changeEvent.OldItems.GetEnumerator())
+						using (IEnumerator<TItem> enumerator = changeEvent.OldItems.GetEnumerator())
 						{
-							while (enumerator2.MoveNext())
+							while (enumerator.MoveNext())
 							{
-								TItem item2 = enumerator2.Current;
-								int num3 = this.sortedIds.FindIndex((SortKey i) => i.Oid == item2.DataObject.Oid);
-								if (num3 != -1)
+								TItem item = enumerator.Current;
+								int oldIndex = this.sortedIds.FindIndex((SortKey i) => i.Oid == item.DataObject.Oid);
+								if (oldIndex != -1)
 								{
-									this.sortedIds.RemoveAt(num3);
-									SortKey sortKey = this.CreateSortKey(item2);
-									int num4 = this.sortedIds.BinarySearch(sortKey, this.comparer);
+									this.sortedIds.RemoveAt(oldIndex);
+									SortKey sortKey = this.CreateSortKey(item);
+									int searchResult = this.sortedIds.BinarySearch(sortKey, this.comparer);
 									// The entry was just removed and ties break on Oid, so
 									// BinarySearch is negative and its complement is the insertion
 									// point.
-									this.sortedIds.Insert(~num4, sortKey);
+									this.sortedIds.Insert(~searchResult, sortKey);
 									if (this.collectionChanged != null)
 									{
-										this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Replace, item2, ~num4, num3));
+										this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Replace, item, ~searchResult, oldIndex));
 									}
 								}
 							}
@@ -259,43 +258,43 @@ namespace MailClient.Storage.Application
 					}
 					if (changeEvent.OldItems != null)
 					{
-						int num5 = -1;
-						List<TItem> list2 = new List<TItem>();
-						using (IEnumerator<TItem> enumerator3 = changeEvent.OldItems.GetEnumerator())
+						int runStart = -1;
+						List<TItem> run = new List<TItem>();
+						using (IEnumerator<TItem> enumerator = changeEvent.OldItems.GetEnumerator())
 						{
-							while (enumerator3.MoveNext())
+							while (enumerator.MoveNext())
 							{
-								TItem item3 = enumerator3.Current;
-								int num6 = this.sortedIds.BinarySearch(this.CreateSortKey(item3), this.comparer);
-								if (num6 < 0)
+								TItem item = enumerator.Current;
+								int index = this.sortedIds.BinarySearch(this.CreateSortKey(item), this.comparer);
+								if (index < 0)
 								{
-									num6 = this.sortedIds.FindIndex((SortKey i) => i.Oid == item3.DataObject.Oid);
+									index = this.sortedIds.FindIndex((SortKey i) => i.Oid == item.DataObject.Oid);
 								}
-								if (num6 != -1)
+								if (index != -1)
 								{
 									// Indexes are measured after earlier removals, so the next
-									// item of a run starting at num5 turns up at num5 itself.
-									this.sortedIds.RemoveAt(num6);
+									// item of a run starting at runStart turns up at runStart itself.
+									this.sortedIds.RemoveAt(index);
 									if (this.collectionChanged != null)
 									{
-										if (num5 != -1 && num5 != num6 + 1 && num5 != num6)
+										if (runStart != -1 && runStart != index + 1 && runStart != index)
 										{
-											this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Remove, list2, num5));
-											list2.Clear();
-											num5 = -1;
+											this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Remove, run, runStart));
+											run.Clear();
+											runStart = -1;
 										}
-										if (num5 == num6 || num5 == -1)
+										if (runStart == index || runStart == -1)
 										{
-											list2.Add(item3);
-											if (num5 == -1)
+											run.Add(item);
+											if (runStart == -1)
 											{
-												num5 = num6;
+												runStart = index;
 											}
 										}
 										else
 										{
-											list2.Insert(0, item3);
-											num5--;
+											run.Insert(0, item);
+											runStart--;
 										}
 									}
 								}
@@ -303,45 +302,45 @@ namespace MailClient.Storage.Application
 						}
 						if (this.collectionChanged != null)
 						{
-							this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Remove, list2, num5));
+							this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Remove, run, runStart));
 						}
 					}
 					if (changeEvent.NewItems != null)
 					{
-						int num7 = -1;
-						List<TItem> list3 = new List<TItem>();
+						int runStart = -1;
+						List<TItem> run = new List<TItem>();
 						foreach (TItem current in changeEvent.NewItems)
 						{
-							SortKey sortKey2 = this.CreateSortKey(current);
+							SortKey sortKey = this.CreateSortKey(current);
 							// A key already present gives a non-negative search result, so this is
 							// negative and the item is skipped. An add therefore never duplicates
 							// an entry.
-							int num8 = ~this.sortedIds.BinarySearch(sortKey2, this.comparer);
-							if (num8 >= 0)
+							int index = ~this.sortedIds.BinarySearch(sortKey, this.comparer);
+							if (index >= 0)
 							{
-								this.sortedIds.Insert(num8, sortKey2);
+								this.sortedIds.Insert(index, sortKey);
 								if (this.collectionChanged != null)
 								{
 									// Continue the run only if the new index lies within it or
 									// right after it. Run at 3 with 2 items: 5 appends, 8 flushes
 									// it and starts anew.
-									if (num7 != -1 && (num8 < num7 || num8 > num7 + list3.Count))
+									if (runStart != -1 && (index < runStart || index > runStart + run.Count))
 									{
-										this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Add, list3, num7));
-										list3.Clear();
-										num7 = -1;
+										this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Add, run, runStart));
+										run.Clear();
+										runStart = -1;
 									}
-									if (num7 == -1)
+									if (runStart == -1)
 									{
-										num7 = num8;
+										runStart = index;
 									}
-									list3.Insert(num8 - num7, current);
+									run.Insert(index - runStart, current);
 								}
 							}
 						}
 						if (this.collectionChanged != null)
 						{
-							this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Add, list3, num7));
+							this.collectionChanged(this, new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Add, run, runStart));
 						}
 					}
 				}
@@ -385,26 +384,26 @@ namespace MailClient.Storage.Application
 			string[] propertyNames = new List<string>(e.PropertyNames).ToArray();
 			for (int i = 0; i < propertyNames.Length; i++)
 			{
-				string text = propertyNames[i];
+				string propertyName = propertyNames[i];
 				// Version, sync flags and part content or headers alone raise no event. The first
 				// other name sends one event for the whole batch.
-				if (!text.Equals("versionId") && !text.Equals("syncFlags") && !text.StartsWith("partContent:") && !text.StartsWith("partHeader:"))
+				if (!propertyName.Equals("versionId") && !propertyName.Equals("syncFlags") && !propertyName.StartsWith("partContent:") && !propertyName.StartsWith("partHeader:"))
 				{
-					bool flag = false;
-					string[] propertyNames2 = new List<string>(e.PropertyNames).ToArray();
-					for (int j = 0; j < propertyNames2.Length; j++)
+					bool sortPropertyChanged = false;
+					string[] changedNames = new List<string>(e.PropertyNames).ToArray();
+					for (int j = 0; j < changedNames.Length; j++)
 					{
-						string text2 = propertyNames2[j];
-						if (this.sortProperties.BinarySearch(text2) >= 0)
+						string changedName = changedNames[j];
+						if (this.sortProperties.BinarySearch(changedName) >= 0)
 						{
-							flag = true;
+							sortPropertyChanged = true;
 							break;
 						}
 					}
 					NotifyCollectionChangedEventArgs<TItem> changeEvent;
 					// If any changed name is a sort property, positions may shift (Replace).
 					// Otherwise only contents changed.
-					if (flag)
+					if (sortPropertyChanged)
 					{
 						changeEvent = new NotifyCollectionChangedEventArgs<TItem>(NotifyCollectionChangedAction.Replace, e.Items, e.Items);
 					}
@@ -432,8 +431,8 @@ namespace MailClient.Storage.Application
 			{
 				// Uses the item's current values, so an item edited since its key was stored can
 				// give -1.
-				int num = this.sortedIds.BinarySearch(this.CreateSortKey(item), this.comparer);
-				return (num < 0) ? -1 : num;
+				int index = this.sortedIds.BinarySearch(this.CreateSortKey(item), this.comparer);
+				return (index < 0) ? -1 : index;
 			}
 		}
 
@@ -453,10 +452,10 @@ namespace MailClient.Storage.Application
 			{
 				lock (this.listLock)
 				{
-					TStorageItem tStorageItem = this.Repository.FindByOid(this.sortedIds[index].Oid);
-					if (tStorageItem != null)
+					TStorageItem storageItem = this.Repository.FindByOid(this.sortedIds[index].Oid);
+					if (storageItem != null)
 					{
-						return this.items.CreateItemObject(tStorageItem);
+						return this.items.CreateItemObject(storageItem);
 					}
 					// The Oid may have been deleted from the store since it was listed. The shared
 					// ghost item stands in for it.
@@ -530,8 +529,8 @@ namespace MailClient.Storage.Application
 
 			foreach (SortKey sortKey in sortedIdsCopy)
 			{
-				TStorageItem tStorageItem = this.Repository.FindByOid(sortKey.Oid);
-				yield return (tStorageItem != null) ? items.CreateItemObject(tStorageItem) : this.ghostItem;
+				TStorageItem storageItem = this.Repository.FindByOid(sortKey.Oid);
+				yield return (storageItem != null) ? items.CreateItemObject(storageItem) : this.ghostItem;
 			}
 		}
 
@@ -577,10 +576,9 @@ namespace MailClient.Storage.Application
 		/// </summary>
 		public void Resort()
 		{
-			SortField[] array = this.sortFields;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < this.sortFields.Length; i++)
 			{
-				SortField sortField = array[i];
+				SortField sortField = this.sortFields[i];
 				if (sortField.LocalizationCallback != null)
 				{
 					lock (this.listLock)
