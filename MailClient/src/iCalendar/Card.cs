@@ -468,21 +468,21 @@ namespace MailClient.iCalendar
                     if (!string.IsNullOrEmpty(telephone.Description))
                     {
                         // description in this case overrides composed property
-                        Property p1 = new Property(telephone.Description, (CalendarStreamReader)null);
+                        Property descriptionProperty = new Property(telephone.Description, (CalendarStreamReader)null);
                         // A description is parsed as a whole property line, and its parameters are
                         // copied in place of the default parameters for the purpose group.
-                        foreach (IParameter par1 in p1.Parameters)
+                        foreach (IParameter parameter in descriptionProperty.Parameters)
                         {
-                            p.Parameters.Add(par1);
+                            p.Parameters.Add(parameter);
                         }
                     }
                     else
                     {
                         // it is not necessary, and even should not be, to add parameters defined in Property specification
                         // (e.g. HOME corresponding to "Home" group, or CAR corresponding to "Car" group)
-                        foreach (IParameter par1 in GetDefaultPhoneParamsFromGroup(telephone.Purpose))
+                        foreach (IParameter parameter in GetDefaultPhoneParamsFromGroup(telephone.Purpose))
                         {
-                            p.Parameters.Add(par1);
+                            p.Parameters.Add(parameter);
                         }
                     }
 

@@ -118,18 +118,18 @@ namespace MailClient.iCalendar
             if (Rule.ByDay.Length > 0)
             {
                 builder.Append("BYDAY=");
-                foreach (WeekDayNum num in Rule.ByDay)
+                foreach (WeekDayNum dayNum in Rule.ByDay)
                 {
-                    string str2 = DayOfWeekToString(num.Day);
+                    string dayCode = DayOfWeekToString(dayNum.Day);
                     // An order of 0 writes only the two-letter code. Any other order is written in
                     // front of the code.
-                    if (num.OrderWeek != 0)
+                    if (dayNum.OrderWeek != 0)
                     {
-                        builder.AppendFormat("{0}{1},", new IntegerValue(num.OrderWeek).Data, str2);
+                        builder.AppendFormat("{0}{1},", new IntegerValue(dayNum.OrderWeek).Data, dayCode);
                     }
                     else
                     {
-                        builder.AppendFormat("{0},", str2);
+                        builder.AppendFormat("{0},", dayCode);
                     }
                 }
                 // Replaces the comma after the last day with ';'. ByDay is non-empty here, so
@@ -230,9 +230,9 @@ namespace MailClient.iCalendar
             if (startIndex != -1)
             {
                 startIndex += 6;
-                int num = this.data.IndexOf(';', startIndex);
-                string str3 = this.data.Substring(startIndex, (num == -1) ? (this.data.Length - startIndex) : (num - startIndex));
-                until = new DateTimeValue(str3).DateTimeData;
+                int endIndex = this.data.IndexOf(';', startIndex);
+                string untilText = this.data.Substring(startIndex, (endIndex == -1) ? (this.data.Length - startIndex) : (endIndex - startIndex));
+                until = new DateTimeValue(untilText).DateTimeData;
             }
             else
             {
@@ -244,9 +244,9 @@ namespace MailClient.iCalendar
             if ((until == DateTime.MinValue) && (startIndex != -1))
             {
                 startIndex += 6;
-                int num2 = this.data.IndexOf(';', startIndex);
-                string str4 = this.data.Substring(startIndex, (num2 == -1) ? (this.data.Length - startIndex) : (num2 - startIndex));
-                count = new IntegerValue(str4).IntegerData;
+                int endIndex = this.data.IndexOf(';', startIndex);
+                string countText = this.data.Substring(startIndex, (endIndex == -1) ? (this.data.Length - startIndex) : (endIndex - startIndex));
+                count = new IntegerValue(countText).IntegerData;
             }
             else
             {
@@ -256,9 +256,9 @@ namespace MailClient.iCalendar
             if (startIndex != -1)
             {
                 startIndex += 9;
-                int num3 = this.data.IndexOf(';', startIndex);
-                string str5 = this.data.Substring(startIndex, (num3 == -1) ? (this.data.Length - startIndex) : (num3 - startIndex));
-                interval = new IntegerValue(str5).IntegerData;
+                int endIndex = this.data.IndexOf(';', startIndex);
+                string intervalText = this.data.Substring(startIndex, (endIndex == -1) ? (this.data.Length - startIndex) : (endIndex - startIndex));
+                interval = new IntegerValue(intervalText).IntegerData;
             }
             else
             {
@@ -273,8 +273,8 @@ namespace MailClient.iCalendar
             if (startIndex != -1)
             {
                 startIndex += 6;
-                int num4 = this.data.IndexOf(';', startIndex);
-                string[] strArray = this.data.Substring(startIndex, (num4 == -1) ? (this.data.Length - startIndex) : (num4 - startIndex)).Split(new char[] { ',' });
+                int endIndex = this.data.IndexOf(';', startIndex);
+                string[] strArray = this.data.Substring(startIndex, (endIndex == -1) ? (this.data.Length - startIndex) : (endIndex - startIndex)).Split(new char[] { ',' });
                 byday = new WeekDayNum[strArray.Length];
                 for (int i = 0; i < strArray.Length; i++)
                 {
@@ -303,8 +303,8 @@ namespace MailClient.iCalendar
                         while (char.IsDigit(strArray[i][index]));
                         orderWeek = new IntegerValue(strArray[i].Substring(0, index)).IntegerData;
                     }
-                    string str8 = strArray[i].Substring(index);
-                    DayOfWeek day = this.DayOfWeekFromString(str8);
+                    string dayCode = strArray[i].Substring(index);
+                    DayOfWeek day = this.DayOfWeekFromString(dayCode);
                     byday[i] = new WeekDayNum(orderWeek, day);
                 }
             }
@@ -321,9 +321,9 @@ namespace MailClient.iCalendar
             if (startIndex != -1)
             {
                 startIndex += 5;
-                int num5 = this.data.IndexOf(';', startIndex);
-                string str7 = this.data.Substring(startIndex, (num5 == -1) ? (this.data.Length - startIndex) : (num5 - startIndex));
-                wkst = this.DayOfWeekFromString(str7);
+                int endIndex = this.data.IndexOf(';', startIndex);
+                string weekStartText = this.data.Substring(startIndex, (endIndex == -1) ? (this.data.Length - startIndex) : (endIndex - startIndex));
+                wkst = this.DayOfWeekFromString(weekStartText);
             }
             else
             {
@@ -359,14 +359,14 @@ namespace MailClient.iCalendar
             if (startIndex != -1)
             {
                 startIndex += name.Length;
-                int num2 = data.IndexOf(';', startIndex);
-                string[] strArray = data.Substring(startIndex, (num2 == -1) ? (data.Length - startIndex) : (num2 - startIndex)).Split(new char[] { ',' });
-                int[] numArray = new int[strArray.Length];
+                int endIndex = data.IndexOf(';', startIndex);
+                string[] strArray = data.Substring(startIndex, (endIndex == -1) ? (data.Length - startIndex) : (endIndex - startIndex)).Split(new char[] { ',' });
+                int[] values = new int[strArray.Length];
                 for (int i = 0; i < strArray.Length; i++)
                 {
-                    numArray[i] = new IntegerValue(strArray[i]).IntegerData;
+                    values[i] = new IntegerValue(strArray[i]).IntegerData;
                 }
-                return numArray;
+                return values;
             }
             return new int[0];
         }

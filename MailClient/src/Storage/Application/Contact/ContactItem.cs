@@ -145,10 +145,10 @@ namespace MailClient.Storage.Application.Contact
 
             // When the source is itself a ContactItem, all of its flags are copied, replacing the
             // value computed above.
-            ContactItem item2 = item as ContactItem;
-            if (item2 != null)
+            ContactItem sourceContact = item as ContactItem;
+            if (sourceContact != null)
             {
-                this.dataObject.Flags = item2.Flags;
+                this.dataObject.Flags = sourceContact.Flags;
             }
 		}
 
