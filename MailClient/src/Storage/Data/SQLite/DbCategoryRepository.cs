@@ -129,42 +129,42 @@ namespace MailClient.Storage.Data.SQLite
     {
       if (this.addingRelations == null)
         return;
-      this.addingRelations((object) this, args);
+      this.addingRelations(this, args);
     }
 
     protected void OnAddedRelations(ItemEventArgs<ICategorizableRepositoryItem> args)
     {
       if (this.addedRelations == null)
         return;
-      this.addedRelations((object) this, args);
+      this.addedRelations(this, args);
     }
 
     protected void OnRemovingRelations(ItemEventArgs<CategoryRelation> args)
     {
       if (this.removingRelations == null)
         return;
-      this.removingRelations((object) this, args);
+      this.removingRelations(this, args);
     }
 
     protected void OnRemovedRelations(ItemEventArgs<CategoryRelation> args)
     {
       if (this.removedRelations == null)
         return;
-      this.removedRelations((object) this, args);
+      this.removedRelations(this, args);
     }
 
     protected void OnModifyingRelations(ItemPropertyChangedEventArgs<CategoryRelation> args)
     {
       if (this.modifyingRelations == null)
         return;
-      this.modifyingRelations((object) this, args);
+      this.modifyingRelations(this, args);
     }
 
     protected void OnModifiedRelations(ItemPropertyChangedEventArgs<CategoryRelation> args)
     {
       if (this.modifiedRelations == null)
         return;
-      this.modifiedRelations((object) this, args);
+      this.modifiedRelations(this, args);
     }
 
     /// <summary>
@@ -175,9 +175,9 @@ namespace MailClient.Storage.Data.SQLite
     protected override void OnModifyingItems(object sender, ItemPropertyChangedEventArgs<ICategoryRepositoryItem> args)
     {
       base.OnModifyingItems(sender, args);
-      CategoryRelationList categoryRelationList = this.LoadRelations((IEnumerable<ICategoryRepositoryItem>) args.Items);
+      CategoryRelationList categoryRelationList = this.LoadRelations(args.Items);
       ICollection<string> propertyNames = ItemPropertyChangedEventArgs<object>.PrependClassName("Category", args.PropertyNames);
-      this.OnModifyingRelations(new ItemPropertyChangedEventArgs<CategoryRelation>((IEnumerable<CategoryRelation>) categoryRelationList, propertyNames));
+      this.OnModifyingRelations(new ItemPropertyChangedEventArgs<CategoryRelation>(categoryRelationList, propertyNames));
     }
 
     /// <summary>
@@ -187,9 +187,9 @@ namespace MailClient.Storage.Data.SQLite
     protected override void OnModifiedItems(object sender, ItemPropertyChangedEventArgs<ICategoryRepositoryItem> args)
     {
       base.OnModifiedItems(sender, args);
-      CategoryRelationList categoryRelationList = this.LoadRelations((IEnumerable<ICategoryRepositoryItem>) args.Items);
+      CategoryRelationList categoryRelationList = this.LoadRelations(args.Items);
       ICollection<string> propertyNames = ItemPropertyChangedEventArgs<object>.PrependClassName("Category", args.PropertyNames);
-      this.OnModifiedRelations(new ItemPropertyChangedEventArgs<CategoryRelation>((IEnumerable<CategoryRelation>) categoryRelationList, propertyNames));
+      this.OnModifiedRelations(new ItemPropertyChangedEventArgs<CategoryRelation>(categoryRelationList, propertyNames));
     }
 
     public DbCategoryRepository(Compactor compactor)
@@ -262,22 +262,22 @@ namespace MailClient.Storage.Data.SQLite
     {
       // Colours are stored as 24-bit RGB, so the alpha byte is forced back to opaque on load: a
       // stored 0x3366CC becomes 0xFF3366CC (OR with -16777216, which is 0xFF000000 as an int).
-      return (ICategoryRepositoryItem) new DbCategoryRepositoryItem((ulong) reader.GetInt64(this.ordinalId), this, (CategoryObjectFlags) reader.GetInt64(this.ordinalFlags), reader.GetString(this.ordinalName), reader.GetString(this.ordinalFixedName), new ColorPreset(Color.FromArgb(reader.GetInt32(this.ordinalColor) | -16777216)), reader.GetInt32(this.ordinalPriority));
+      return new DbCategoryRepositoryItem((ulong) reader.GetInt64(this.ordinalId), this, (CategoryObjectFlags) reader.GetInt64(this.ordinalFlags), reader.GetString(this.ordinalName), reader.GetString(this.ordinalFixedName), new ColorPreset(Color.FromArgb(reader.GetInt32(this.ordinalColor) | -16777216)), reader.GetInt32(this.ordinalPriority));
     }
 
     protected override ICategoryRepositoryItem Store(ICategoryRepositoryItem item)
     {
       this.addCommand.Parameters.Clear();
-      MailClient.Db.Database.AddParameter(this.addCommand, "@name", (object) item.Name);
-      MailClient.Db.Database.AddParameter(this.addCommand, "@fixedName", (object) item.FixedName);
+      MailClient.Db.Database.AddParameter(this.addCommand, "@name", item.Name);
+      MailClient.Db.Database.AddParameter(this.addCommand, "@fixedName", item.FixedName);
       // Only the RGB part is stored; masking with 0xFFFFFF drops alpha, so 0xFF3366CC is written
       // as 3368652 (0x3366CC). Load restores the opaque alpha, so colours with partial alpha don't
       // round-trip.
-      MailClient.Db.Database.AddParameter(this.addCommand, "@color", (object) ((long) item.ColorPreset.BaseColor.ToArgb() & 16777215L));
-      MailClient.Db.Database.AddParameter(this.addCommand, "@flags", (object) (long) item.Flags);
-      MailClient.Db.Database.AddParameter(this.addCommand, "@priority", (object) item.Priority);
+      MailClient.Db.Database.AddParameter(this.addCommand, "@color", ((long) item.ColorPreset.BaseColor.ToArgb() & 16777215L));
+      MailClient.Db.Database.AddParameter(this.addCommand, "@flags", (long) item.Flags);
+      MailClient.Db.Database.AddParameter(this.addCommand, "@priority", item.Priority);
       ulong oid = (ulong) (long) this.addCommand.ExecuteScalar();
-      return (ICategoryRepositoryItem) new DbCategoryRepositoryItem(oid, this, item);
+      return new DbCategoryRepositoryItem(oid, this, item);
     }
 
     /// <summary>
@@ -295,28 +295,28 @@ namespace MailClient.Storage.Data.SQLite
           foreach (string propertyName in propertyNames)
           {
             string str = "@" + propertyName;
-            stringBuilder.AppendFormat("{0}={1},", (object) propertyName, (object) str);
+            stringBuilder.AppendFormat("{0}={1},", propertyName, str);
             string index;
             if ((index = propertyName) != null)
             {
               switch (index)
               {
                 case "name":
-                  MailClient.Db.Database.AddParameter(dbCommand, str, (object) repositoryItem.Name);
+                  MailClient.Db.Database.AddParameter(dbCommand, str, repositoryItem.Name);
                   continue;
                 case "fixedName":
-                  MailClient.Db.Database.AddParameter(dbCommand, str, (object) repositoryItem.FixedName);
+                  MailClient.Db.Database.AddParameter(dbCommand, str, repositoryItem.FixedName);
                   continue;
                 case "color":
                   // Same 24-bit masking as Store, so updated colours read back opaque like newly
                   // added ones.
-                  MailClient.Db.Database.AddParameter(dbCommand, str, (object) ((long) repositoryItem.ColorPreset.BaseColor.ToArgb() & 16777215L));
+                  MailClient.Db.Database.AddParameter(dbCommand, str, ((long) repositoryItem.ColorPreset.BaseColor.ToArgb() & 16777215L));
                   continue;
                 case "flags":
-                  MailClient.Db.Database.AddParameter(dbCommand, str, (object) (long) repositoryItem.Flags);
+                  MailClient.Db.Database.AddParameter(dbCommand, str, (long) repositoryItem.Flags);
                   continue;
                 case "priority":
-                  MailClient.Db.Database.AddParameter(dbCommand, str, (object) repositoryItem.Priority);
+                  MailClient.Db.Database.AddParameter(dbCommand, str, repositoryItem.Priority);
                   continue;
               }
             }
@@ -327,8 +327,8 @@ namespace MailClient.Storage.Data.SQLite
           stringBuilder.Remove(stringBuilder.Length - 1, 1);
           // Property names are spliced into the SQL text; only names that passed the switch above
           // reach this point, because any other name throws.
-          dbCommand.CommandText = string.Format("UPDATE " + this.indexTable + " SET {0} WHERE id=@id", (object) stringBuilder.ToString());
-          MailClient.Db.Database.AddParameter(dbCommand, "@id", (object) repositoryItem.Oid);
+          dbCommand.CommandText = string.Format("UPDATE " + this.indexTable + " SET {0} WHERE id=@id", stringBuilder.ToString());
+          MailClient.Db.Database.AddParameter(dbCommand, "@id", repositoryItem.Oid);
           dbCommand.ExecuteNonQuery();
         }
       }
@@ -351,7 +351,7 @@ namespace MailClient.Storage.Data.SQLite
         try
         {
           StringBuilder stringBuilder = new StringBuilder();
-          stringBuilder.AppendFormat("DELETE FROM {0} WHERE oid IN (", (object) tableName);
+          stringBuilder.AppendFormat("DELETE FROM {0} WHERE oid IN (", tableName);
           foreach (T obj in items)
           {
             stringBuilder.Append(obj.Oid.ToString());
@@ -435,7 +435,7 @@ namespace MailClient.Storage.Data.SQLite
             throw;
           }
           this.OnAddedRelations(new ItemEventArgs<ICategorizableRepositoryItem>(parentItem));
-          return (IEnumerable<CategoryRelation>) list;
+          return list;
         }
       }
     }
@@ -451,14 +451,14 @@ namespace MailClient.Storage.Data.SQLite
       lock (this.databaseConnection)
       {
         this.loadRelationCommand.Parameters.Clear();
-        MailClient.Db.Database.AddParameter(this.loadRelationCommand, "@parentId", (object) parentItem.Oid);
-        MailClient.Db.Database.AddParameter(this.loadRelationCommand, "@parentType", (object) (long) parentType);
+        MailClient.Db.Database.AddParameter(this.loadRelationCommand, "@parentId", parentItem.Oid);
+        MailClient.Db.Database.AddParameter(this.loadRelationCommand, "@parentType", (long) parentType);
         using (IDataReader dataReader = this.loadRelationCommand.ExecuteReader())
         {
           // Each relation's category is resolved through FindByOid, so the category object comes
           // from this repository rather than from the joined columns.
           while (dataReader.Read())
-            categoryRelationList.Add((CategoryRelation) new DbCategoryRelation((ulong) (long) dataReader["id"], parentItem.Oid, parentType, this.FindByOid((ulong) (long) dataReader["categoryId"]), (CategoryRelationshipFlags) (long) dataReader["flags"]));
+            categoryRelationList.Add(new DbCategoryRelation((ulong) (long) dataReader["id"], parentItem.Oid, parentType, this.FindByOid((ulong) (long) dataReader["categoryId"]), (CategoryRelationshipFlags) (long) dataReader["flags"]));
         }
       }
       return categoryRelationList;
@@ -484,7 +484,7 @@ namespace MailClient.Storage.Data.SQLite
           using (IDataReader dataReader = dbCommand.ExecuteReader())
           {
             while (dataReader.Read())
-              categoryRelationList.Add((CategoryRelation) new DbCategoryRelation((ulong) (long) dataReader["id"], (ulong) (long) dataReader["parentId"], (CategoryParentTypes) (long) dataReader["parentType"], this.FindByOid((ulong) (long) dataReader["categoryId"]), (CategoryRelationshipFlags) (long) dataReader["flags"]));
+              categoryRelationList.Add(new DbCategoryRelation((ulong) (long) dataReader["id"], (ulong) (long) dataReader["parentId"], (CategoryParentTypes) (long) dataReader["parentType"], this.FindByOid((ulong) (long) dataReader["categoryId"]), (CategoryRelationshipFlags) (long) dataReader["flags"]));
           }
         }
       }
@@ -497,8 +497,8 @@ namespace MailClient.Storage.Data.SQLite
       lock (this.databaseConnection)
       {
         this.countRelationCommand.Parameters.Clear();
-        MailClient.Db.Database.AddParameter(this.countRelationCommand, "@parentId", (object) parentItem.Oid);
-        MailClient.Db.Database.AddParameter(this.countRelationCommand, "@parentType", (object) (long) parentType);
+        MailClient.Db.Database.AddParameter(this.countRelationCommand, "@parentId", parentItem.Oid);
+        MailClient.Db.Database.AddParameter(this.countRelationCommand, "@parentType", (long) parentType);
         // COUNT(*) comes back from SQLite as a 64-bit value and is narrowed to int here.
         return (int) (long) this.countRelationCommand.ExecuteScalar();
       }
@@ -519,14 +519,14 @@ namespace MailClient.Storage.Data.SQLite
       lock (this.databaseConnection)
       {
         this.addRelationCommand.Parameters.Clear();
-        MailClient.Db.Database.AddParameter(this.addRelationCommand, "@parentId", (object) parentItem.Oid);
-        MailClient.Db.Database.AddParameter(this.addRelationCommand, "@parentType", (object) (long) DbCategoryRepository.GetParentType(parentItem));
-        MailClient.Db.Database.AddParameter(this.addRelationCommand, "@categoryId", (object) relation.Category.Oid);
-        MailClient.Db.Database.AddParameter(this.addRelationCommand, "@flags", (object) relation.Flags);
+        MailClient.Db.Database.AddParameter(this.addRelationCommand, "@parentId", parentItem.Oid);
+        MailClient.Db.Database.AddParameter(this.addRelationCommand, "@parentType", (long) DbCategoryRepository.GetParentType(parentItem));
+        MailClient.Db.Database.AddParameter(this.addRelationCommand, "@categoryId", relation.Category.Oid);
+        MailClient.Db.Database.AddParameter(this.addRelationCommand, "@flags", relation.Flags);
         ulong oid = (ulong) (long) this.addRelationCommand.ExecuteScalar();
         // Keeps the parent's own CategoryParentType; GetParentType has already rejected All when
         // the parameters were built.
-        return (CategoryRelation) new DbCategoryRelation(oid, parentItem.Oid, parentItem.CategoryParentType, relation);
+        return new DbCategoryRelation(oid, parentItem.Oid, parentItem.CategoryParentType, relation);
       }
     }
 
@@ -546,16 +546,16 @@ namespace MailClient.Storage.Data.SQLite
             foreach (string propertyName in propertyNames)
             {
               string str = "@" + propertyName;
-              stringBuilder.AppendFormat("{0}={1},", (object) propertyName, (object) str);
+              stringBuilder.AppendFormat("{0}={1},", propertyName, str);
               string index;
               if ((index = propertyName) != null && index == "flags")
-                MailClient.Db.Database.AddParameter(dbCommand, str, (object) relation.Flags);
+                MailClient.Db.Database.AddParameter(dbCommand, str, relation.Flags);
               else
                 throw new NotImplementedException("TODO_STORAGE: CategoryRelation");
             }
             stringBuilder.Remove(stringBuilder.Length - 1, 1);
-            dbCommand.CommandText = string.Format("UPDATE  category_index.CategoryRelations SET {0} WHERE id=@id", (object) stringBuilder.ToString());
-            MailClient.Db.Database.AddParameter(dbCommand, "@id", (object) relation.Oid);
+            dbCommand.CommandText = string.Format("UPDATE  category_index.CategoryRelations SET {0} WHERE id=@id", stringBuilder.ToString());
+            MailClient.Db.Database.AddParameter(dbCommand, "@id", relation.Oid);
             dbCommand.ExecuteNonQuery();
           }
         }
@@ -586,7 +586,7 @@ namespace MailClient.Storage.Data.SQLite
       Dictionary<long, List<string>> dictionary = new Dictionary<long, List<string>>();
       foreach (TItem parentItem in items)
       {
-        long key = (long) DbCategoryRepository.GetParentType((ICategorizableRepositoryItem) parentItem);
+        long key = (long) DbCategoryRepository.GetParentType(parentItem);
         if (!dictionary.ContainsKey(key))
           dictionary[key] = new List<string>();
         dictionary[key].Add(parentItem.Oid.ToString());
@@ -638,13 +638,13 @@ namespace MailClient.Storage.Data.SQLite
       List<string> stringList = new List<string>(relations.Count);
       foreach (CategoryRelation relation in (IEnumerable<CategoryRelation>) relations)
         stringList.Add(relation.Oid.ToString());
-      string str = string.Join(",", stringList.ToArray());
+      string relationOidList = string.Join(",", stringList.ToArray());
       List<ulong> ulongList = new List<ulong>();
       lock (this.databaseConnection)
       {
         using (IDbCommand dbCommand = this.databaseConnection.CreateCommand())
         {
-          dbCommand.CommandText = "SELECT DISTINCT parentId FROM category_index.CategoryRelations WHERE id IN (" + str + ") AND parentType=" + ((long) parentType).ToString() + ";";
+          dbCommand.CommandText = "SELECT DISTINCT parentId FROM category_index.CategoryRelations WHERE id IN (" + relationOidList + ") AND parentType=" + ((long) parentType).ToString() + ";";
           using (IDataReader dataReader = dbCommand.ExecuteReader())
           {
             while (dataReader.Read())
@@ -652,7 +652,7 @@ namespace MailClient.Storage.Data.SQLite
           }
         }
       }
-      return (IList<ulong>) ulongList;
+      return ulongList;
     }
 
     /// <summary>
@@ -661,13 +661,13 @@ namespace MailClient.Storage.Data.SQLite
     /// </summary>
     public IList<ulong> GetParentOidsForCategories(ICollection<ICategoryRepositoryItem> categories, CategoryParentTypes parentType)
     {
-      string str1 = DbCategoryRepository.buildOidList((IEnumerable<ICategoryRepositoryItem>) categories);
+      string categoryOidList = DbCategoryRepository.buildOidList(categories);
       List<ulong> ulongList = new List<ulong>();
       lock (this.databaseConnection)
       {
         using (IDbCommand dbCommand = this.databaseConnection.CreateCommand())
         {
-          dbCommand.CommandText = "SELECT DISTINCT parentId FROM category_index.CategoryRelations WHERE categoryId IN (" + str1 + ") AND parentType=" + ((long) parentType).ToString() + ";";
+          dbCommand.CommandText = "SELECT DISTINCT parentId FROM category_index.CategoryRelations WHERE categoryId IN (" + categoryOidList + ") AND parentType=" + ((long) parentType).ToString() + ";";
           using (IDataReader dataReader = dbCommand.ExecuteReader())
           {
             while (dataReader.Read())
@@ -675,7 +675,7 @@ namespace MailClient.Storage.Data.SQLite
           }
         }
       }
-      return (IList<ulong>) ulongList;
+      return ulongList;
     }
 
     public override IEnumerable<ICategoryRepositoryItem> Add<ST>(object senderContext, IEnumerable<ST> items)
