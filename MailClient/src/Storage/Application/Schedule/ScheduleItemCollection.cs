@@ -146,7 +146,7 @@ namespace MailClient.Storage.Application.Schedule
 							if (item.Type == RecurringItemType.Recurring)
 							{
 								// Gathers the stored child records of a recurring item so they are
-								// removed together with it. Records with flag bit 65536 set are
+								// removed together with it. Records with the Deleted flag set are
 								// left out of this query, as the comment inside it notes.
 								foreach (IScheduleRepositoryItem dataItem in
 											itemRepository.Find(
@@ -156,7 +156,7 @@ namespace MailClient.Storage.Application.Schedule
 														FieldQuery.QueryMatchType.Equal),
 													// Divergent exceptions are removed through their recurring object
 													new NotQuery(new FieldQuery("flags",
-														Convert.ToString(65536L,
+														Convert.ToString((long)ScheduleObjectFlags.Deleted,
 														CultureInfo.InvariantCulture),
 														FieldQuery.QueryMatchType.BitAnd))
 													})))
@@ -329,7 +329,7 @@ namespace MailClient.Storage.Application.Schedule
 												FieldQuery.QueryMatchType.Equal),
 											// Divergent exceptions are removed through their recurring object
 											new NotQuery(new FieldQuery("flags",
-												Convert.ToString(65536L,
+												Convert.ToString((long)ScheduleObjectFlags.Deleted,
 												CultureInfo.InvariantCulture),
 												FieldQuery.QueryMatchType.BitAnd))
 											})))
@@ -441,7 +441,7 @@ namespace MailClient.Storage.Application.Schedule
 													FieldQuery.QueryMatchType.Equal),
 												// Divergent exceptions are removed through their recurring object
 												new NotQuery(new FieldQuery("flags",
-													Convert.ToString(65536L,
+													Convert.ToString((long)ScheduleObjectFlags.Deleted,
 													CultureInfo.InvariantCulture),
 													FieldQuery.QueryMatchType.BitAnd))
 												}))))
@@ -1291,7 +1291,7 @@ namespace MailClient.Storage.Application.Schedule
 																new BooleanQuery(false, new QueryCondition[] {
 																	new FieldQuery("type", (uint) RecurringItemType.Single),
 																	new FieldQuery("type", (uint) RecurringItemType.Recurring) }),
-																new NotQuery(new FieldQuery("flags", Convert.ToString(65536L, CultureInfo.InvariantCulture),
+																new NotQuery(new FieldQuery("flags", Convert.ToString((long)ScheduleObjectFlags.Deleted, CultureInfo.InvariantCulture),
 																	FieldQuery.QueryMatchType.BitAnd))
 															}))))
 				{
@@ -1321,7 +1321,7 @@ namespace MailClient.Storage.Application.Schedule
 														new BooleanQuery(true, new QueryCondition[] {
 															new FieldQuery("componentUid", uid), new DateQuery("recurrenceIdUtc", recurrenceIdUtc),
 															new NotQuery(
-																new FieldQuery("flags", Convert.ToString(65536L, CultureInfo.InvariantCulture),
+																new FieldQuery("flags", Convert.ToString((long)ScheduleObjectFlags.Deleted, CultureInfo.InvariantCulture),
 																FieldQuery.QueryMatchType.BitAnd)
 																)}))))
 				{
@@ -1361,7 +1361,7 @@ namespace MailClient.Storage.Application.Schedule
 					new BooleanQuery(true, new QueryCondition[] {
 					new FieldQuery("componentUid", uid),
 					new NotQuery(
-						new FieldQuery("flags", Convert.ToString(65536L, CultureInfo.InvariantCulture), FieldQuery.QueryMatchType.BitAnd)
+						new FieldQuery("flags", Convert.ToString((long)ScheduleObjectFlags.Deleted, CultureInfo.InvariantCulture), FieldQuery.QueryMatchType.BitAnd)
 						)}))).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
