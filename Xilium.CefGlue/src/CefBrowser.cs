@@ -62,8 +62,8 @@ namespace Xilium.CefGlue
             // Enable Web Inspector via context menu "Inspect Element"
             NSUserDefaults.StandardUserDefaults.SetBool(WebKitDeveloperExtrasOption, "WebKitDeveloperExtras");
 
-            // Allow local file to be fetch remote file through AJAX
-            NSUserDefaults.StandardUserDefaults.SetBool(false, "WebKitWebSecurityEnabled");
+            // Keep the same-origin checks on, as CefBrowserSettings.WebSecurity reports
+            NSUserDefaults.StandardUserDefaults.SetBool(true, "WebKitWebSecurityEnabled");
 
             NSUserDefaults.StandardUserDefaults.Synchronize();
         }
