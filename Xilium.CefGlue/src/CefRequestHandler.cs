@@ -58,8 +58,8 @@ namespace Xilium.CefGlue
         }
         /// <summary>
         /// GetResourceRequestHandler is called afresh for each resource event, so nothing is kept
-        /// between events. With no handler the load continues. A handler that does not override
-        /// OnBeforeResourceLoad cancels it instead.
+        /// between events. With no handler, or a handler that does not override
+        /// OnBeforeResourceLoad, the load continues.
         /// </summary>
         internal CefReturnValue HandleBeforeResourceLoad(CefBrowser browser, CefFrame frame, CefRequest request, CefCallback callback)
         {

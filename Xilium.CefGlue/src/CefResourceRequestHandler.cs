@@ -3,12 +3,11 @@ namespace Xilium.CefGlue
     public abstract unsafe class CefResourceRequestHandler
     {
         /// <summary>
-        /// The default cancels the load. CefRequestHandler continues only when no handler is
-        /// returned, so a handler returned there must override this to let requests through.
+        /// The default continues the load, as CefRequestHandler does when no handler is returned.
         /// </summary>
         internal protected virtual CefReturnValue OnBeforeResourceLoad(CefBrowser browser, CefFrame frame, CefRequest request, CefCallback callback)
         {
-            return CefReturnValue.Cancel;
+            return CefReturnValue.Continue;
         }
 
         /// <summary>
