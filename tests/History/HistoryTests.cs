@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using MailClient.Contact;
+using MailClient.IM;
 using MailClient.Mail;
 using MailClient.Storage.Application;
 using MailClient.Storage.Application.Contact;
@@ -54,6 +55,12 @@ namespace MailClient.Tests.History
         public void AttachmentHistoryListsTheAttachmentsOfTheMailsWithAnAddress()
         {
             ProfileDomain.Run(ProfileDomain.NewProfile(), AttachmentHistoryOfAddress);
+        }
+
+        [Fact]
+        public void ContactHistoryCompletesWhenItsChatStoreCannotBeRead()
+        {
+            ProfileDomain.Run(ProfileDomain.NewProfile(), CommunicationHistoryWithDamagedChatStore);
         }
 
         private static void Store(Folder folder, string message, int day)
@@ -109,6 +116,28 @@ namespace MailClient.Tests.History
 
                 history.TypeFilter = CommunicationHistoryFilterOut.Email;
                 Assert.Empty(history.Items);
+            }
+        }
+
+        private static void CommunicationHistoryWithDamagedChatStore()
+        {
+            Folder inbox = Local.Root.CreateFolder(new Folder(FolderType.Mail, "Inbox"));
+            Store(inbox, Message("Alice <alice@example.org>", "Bob <bob@example.org>", "Figures"), 1);
+
+            ContactComposer alice = new ContactComposer(ContactType.Contact);
+            alice.Name.FirstName = "Alice";
+            alice.Emails.Add(new MailClient.Contact.ContactEmail(new MailAddress("Alice", "alice@example.org"), "EMAIL_1", "", true));
+            alice.InstantMessengers.Add(new MailClient.Contact.ContactIM("Alice", IMType.Jabber, "alice@example.org", "", "", null, OnlineStatus.Offline, "", "", null));
+            Folder contacts = Local.Root.CreateFolder(new Folder(FolderType.Contact, "Contacts"));
+            contacts.ContactItems.Add(new ContactItem(alice));
+            // The chat look-up fails on this file; the mails are still listed.
+            File.WriteAllText(ProfileDomain.Current + "im_data.dat", "Not a database.");
+
+            using (CommunicationHistory history = new CommunicationHistory())
+            {
+                Load(history, () => history.GetHistoryFor(contacts.ContactItems.Single()));
+
+                Assert.Equal(new[] { "Figures" }, history.Items.Select(i => i.Message).ToArray());
             }
         }
 

@@ -212,11 +212,11 @@ namespace MailClient.UI.History.Provider
 			BackgroundWorker work = (BackgroundWorker)sender;
 			HistoryOwner owner = null;
 
-			// A cancelled run's Result is never read, because reading it on a cancelled run
-			// throws.
+			// A cancelled or failed run's Result is never read, because reading it then throws. A
+			// failed run that was not cancelled was the current owner's, so it still counts.
 			if (!work.CancellationPending && !e.Cancelled)
 			{
-				owner = (e != null) ? (e.Result as HistoryOwner) : null;
+				owner = (e.Error != null) ? this.owner : (e.Result as HistoryOwner);
 			}
 
 			lock (thisLock)
