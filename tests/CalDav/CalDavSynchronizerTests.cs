@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using MailClient.CalDav;
+using MailClient.CalDav.QueryObjects;
 using MailClient.iCalendar;
 using MailClient.Storage.Application;
 using MailClient.Storage.Application.Event;
+using MailClient.Storage.Query;
 using Xunit;
 using Folder = MailClient.Storage.Application.Folder;
 
@@ -157,6 +159,20 @@ namespace MailClient.Tests.CalDav
 
 			// A resource already gone counts as deleted.
 			Assert.True(CalDavProfile.Get<bool>(CalDavProfile.Run(account, "DeleteCommand", new Uri(raw.Url("work/none.ics")), null), "Success"));
+		}
+
+		[Fact]
+		public void ACalendarQueryWithATextMatchListsOnlyTheMatchingEvents()
+		{
+			RawDav raw;
+			Folder work;
+			CalDavAccount account = this.Online("c8", out raw, out work);
+			raw.Put("work/plan.ics", CalDavProfile.Ics("plan-1@example.org", "Planning"));
+			raw.Put("work/lunch.ics", CalDavProfile.Ics("lunch-1@example.org", "Lunch"));
+
+			QueryCondition summary = new CompQuery(new CompQuery(new PropQuery(new TextQuery("Plan", null, false), "SUMMARY"), "VEVENT"), "VCALENDAR");
+			object response = CalDavProfile.Run(account, "CalendarQueryCommand", new Uri(raw.Url("work/")), summary);
+			Assert.Single(CalDavProfile.Get<Dictionary<string, string>>(response, "Items"));
 		}
 	}
 }

@@ -177,6 +177,7 @@ namespace MailClient.CalDav.QueryObjects
                     outputWriter.WriteAttributeString("collation", textQuery.Collation);
                 if(textQuery.Negate)
                     outputWriter.WriteAttributeString("negate", "yes");
+                outputWriter.WriteString(textQuery.Match);
                 outputWriter.WriteEndElement();
             }
         }
