@@ -173,6 +173,11 @@ namespace MailClient.Tests.CalDav
 			QueryCondition summary = new CompQuery(new CompQuery(new PropQuery(new TextQuery("Plan", null, false), "SUMMARY"), "VEVENT"), "VCALENDAR");
 			object response = CalDavProfile.Run(account, "CalendarQueryCommand", new Uri(raw.Url("work/")), summary);
 			Assert.Single(CalDavProfile.Get<Dictionary<string, string>>(response, "Items"));
+
+			// A negated match lists the other event.
+			QueryCondition other = new CompQuery(new CompQuery(new PropQuery(new TextQuery("Plan", null, true), "SUMMARY"), "VEVENT"), "VCALENDAR");
+			response = CalDavProfile.Run(account, "CalendarQueryCommand", new Uri(raw.Url("work/")), other);
+			Assert.Contains("lunch.ics", Assert.Single(CalDavProfile.Get<Dictionary<string, string>>(response, "Items")).Value);
 		}
 	}
 }

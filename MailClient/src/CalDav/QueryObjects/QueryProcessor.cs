@@ -176,7 +176,7 @@ namespace MailClient.CalDav.QueryObjects
                 if(!string.IsNullOrEmpty(textQuery.Collation))
                     outputWriter.WriteAttributeString("collation", textQuery.Collation);
                 if(textQuery.Negate)
-                    outputWriter.WriteAttributeString("negate", "yes");
+                    outputWriter.WriteAttributeString("negate-condition", "yes");
                 outputWriter.WriteString(textQuery.Match);
                 outputWriter.WriteEndElement();
             }
