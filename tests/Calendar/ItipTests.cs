@@ -119,5 +119,14 @@ namespace MailClient.Tests.Calendar
 
             Assert.Equal(ItipMessageItemType.Outdated, ItipProcessor.ProcessMessage(Parse(Request), Uid, bob).MasterItem.Type);
         }
+
+        [Fact]
+        public void AnItemMarkedProcessedIsNotMarkedAsADelegation()
+        {
+            ItipMessageItem item = ItipProcessor.ProcessMessage(Parse(Request), Uid, new ItipContext(new MemoryStore(), new MailAddress("bob@example.org"))).MasterItem;
+            item.Flags |= ItipMessageItemFlags.SchedulingProcessed;
+
+            Assert.Equal((ItipMessageItemFlags)0, item.Flags & ItipMessageItemFlags.Delegation);
+        }
     }
 }
