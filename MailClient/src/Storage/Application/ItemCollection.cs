@@ -377,8 +377,8 @@ namespace MailClient.Storage.Application
 								PrefetchPriority.Foreground,
 								e =>
 								{
-									prefetchCompleted.Set();
 									prefetchException = e.Exception;
+									prefetchCompleted.Set();
 								});
 
 							prefetchCompleted.WaitOne();
