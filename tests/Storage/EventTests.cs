@@ -93,5 +93,25 @@ namespace MailClient.Tests.Storage
             Assert.Same(june, items.Boundaries);
             Assert.Equal(new[] { 7, 14, 28 }, items.Select(e => e.StartUtc.Day).OrderBy(d => d).ToArray());
         }
+
+        [Fact]
+        public void AnOccurrenceOfAWeeklyEventIsCopied()
+        {
+            string profile = ProfileDomain.NewProfile();
+            ProfileDomain.Run(profile, Store);
+            ProfileDomain.Run(profile, CopyOccurrence);
+        }
+
+        private static void CopyOccurrence()
+        {
+            EventItemCollection items = Local.Get("Calendar").EventItems;
+            items.Boundaries = new[] { new TimeInterval(new DateTime(2021, 6, 1, 0, 0, 0, DateTimeKind.Utc), new DateTime(2021, 6, 30, 0, 0, 0, DateTimeKind.Utc)) };
+            EventItem occurrence = items.Single(e => e.StartUtc.Day == 14);
+
+            EventItem copy = new EventItem(occurrence);
+
+            Assert.Equal("Team meeting", copy.Summary);
+            Assert.Equal(occurrence.StartUtc, copy.StartUtc);
+        }
     }
 }

@@ -172,8 +172,8 @@ namespace MailClient.Storage.Application.Schedule
             {
                 parentItem = convertedItem.ParentItem as TItem;
 
-                dataObject = new ScheduleRepositoryItem(convertedItem.dataObject.ParentItem, convertedItem.Flags, convertedItem.Type,
-                    new RepositoryRecurrenceRule((IRecurrenceRule)convertedItem.Recurrence), //recurrence
+                dataObject = new ScheduleRepositoryItem(parentItem != null ? parentItem.dataObject.Oid : convertedItem.dataObject.ParentItem, convertedItem.Flags, convertedItem.Type,
+                    parentItem != null ? null : new RepositoryRecurrenceRule((IRecurrenceRule)convertedItem.Recurrence), //recurrence
                     convertedItem.Created, //created
                     convertedItem.Start, //start
                     convertedItem.StartUtc, //startUtc
