@@ -43,5 +43,32 @@ namespace MailClient.Tests.Storage
             Assert.Equal(FolderType.Mail, projects.Type);
             Assert.Null(Local.Get("Job"));
         }
+
+        [Fact]
+        public void RenamingAFolderWithAnUnderscoreLeavesSimilarFoldersAlone()
+        {
+            string profile = ProfileDomain.NewProfile();
+            ProfileDomain.Run(profile, RenameUnderscored);
+            ProfileDomain.Run(profile, CheckUnderscored);
+        }
+
+        private static void RenameUnderscored()
+        {
+            Folder root = Local.Root;
+            Folder underscored = root.CreateFolder(new Folder(FolderType.Mail, "A_B"));
+            root.CreateFolder(new Folder(FolderType.Mail, "a_b"));
+            Folder other = root.CreateFolder(new Folder(FolderType.Mail, "AxB")).CreateFolder(new Folder(FolderType.Mail, "D"));
+
+            underscored.Name = "Q";
+            underscored.Name = "A_B";
+
+            Assert.Equal(root.Path + "/AxB/D", other.Path);
+        }
+
+        private static void CheckUnderscored()
+        {
+            Assert.Equal(new[] { "A_B", "AxB", "a_b" }, Local.Root.Subfolders.Select(f => f.Name).OrderBy(n => n, System.StringComparer.Ordinal).ToArray());
+            Assert.NotNull(Local.Get("AxB/D"));
+        }
     }
 }

@@ -259,24 +259,28 @@ namespace MailClient.Storage.Data.SQLite
                             // plus delimiter.
                             command.CommandText +=
     @";UPDATE folders.Folders SET ""path""=(SELECT ""path"" || ""delimiter"" FROM folders.Folders WHERE ""id""=@parentFolderId) || SUBSTR(""path"", @oldPrefixLength + 1, LENGTH(""path"") - @oldPrefixLength) 
-    WHERE (""path"" || ""delimiter"") LIKE (@oldPrefix || '%') ESCAPE '\';SELECT ""path"" FROM folders.Folders WHERE ""id""=@id";
-                            Database.AddParameter(command, "@oldPrefix", (item.Path + item.Delimiter).Replace("%", @"\%"));
+    WHERE SUBSTR(""path"" || ""delimiter"", 1, LENGTH(@oldPrefix)) = @oldPrefix;SELECT ""path"" FROM folders.Folders WHERE ""id""=@id";
+                            Database.AddParameter(command, "@oldPrefix", item.Path + item.Delimiter);
                             // This is the length of the old parent path including its delimiter.
                             // For path "A/B/C" with name "C" it is 4, so SUBSTR keeps "C" and any
                             // "/…" suffix, and that tail is appended to the new parent's path and
                             // delimiter.
                             Database.AddParameter(command, "@oldPrefixLength", item.Path.Length - item.Name.Length);
 
-                            int oldPath = item.Path.Length;
+                            string oldPath = item.Path;
 
                             // Path is assigned before the Find below, so the children are searched
-                            // under the new prefix. oldPath keeps the old length to cut the old
-                            // prefix off their paths.
+                            // under the new prefix. oldPath keeps the old path to cut off their paths;
+                            // the search ignores case and reads '_' as any character, so a found
+                            // folder not under the old path is left as it is.
                             item.Path = (string) command.ExecuteScalar();
 
                             foreach (IFolder child in Find(new MailClient.Storage.Query.QueryDefinition(new FieldQuery("path", item.Path + item.Delimiter, FieldQuery.QueryMatchType.StartsWith)), true))
                             {
-                                child.Path = item.Path + child.Path.Substring(oldPath);
+                                if (child.Path.StartsWith(oldPath + item.Delimiter, StringComparison.Ordinal))
+                                {
+                                    child.Path = item.Path + child.Path.Substring(oldPath.Length);
+                                }
                             }
                         }
                         else
@@ -287,20 +291,23 @@ namespace MailClient.Storage.Data.SQLite
                             // "A/B" to "X" turns "A/B/C" into "A/X/C".
                             command.CommandText +=
     @";UPDATE folders.Folders SET ""path""=(SELECT ""path"" || ""delimiter"" FROM folders.Folders WHERE ""id""=@parentFolderId) || @name || SUBSTR(""path"", @oldPrefixLength + 1, LENGTH(""path"") - @oldPrefixLength) 
-    WHERE (""path"" || ""delimiter"") LIKE (@oldPrefix || '%') ESCAPE '\';SELECT ""path"" FROM folders.Folders WHERE ""id""=@id";
-                            Database.AddParameter(command, "@oldPrefix", (item.Path + item.Delimiter).Replace("%", @"\%"));
+    WHERE SUBSTR(""path"" || ""delimiter"", 1, LENGTH(@oldPrefix)) = @oldPrefix;SELECT ""path"" FROM folders.Folders WHERE ""id""=@id";
+                            Database.AddParameter(command, "@oldPrefix", item.Path + item.Delimiter);
                             // The whole old path is cut here, unlike the move case, because the
                             // name itself is replaced.
                             Database.AddParameter(command, "@oldPrefixLength", item.Path.Length);
                             Database.AddParameter(command, "@parentFolderId", item.ParentFolderId);
 
-                            int oldPath = item.Path.Length;
+                            string oldPath = item.Path;
 
                             item.Path = (string) command.ExecuteScalar();
 
                             foreach (IFolder child in Find(new MailClient.Storage.Query.QueryDefinition(new FieldQuery("path", item.Path + item.Delimiter, FieldQuery.QueryMatchType.StartsWith)), true))
                             {
-                                child.Path = item.Path + child.Path.Substring(oldPath);
+                                if (child.Path.StartsWith(oldPath + item.Delimiter, StringComparison.Ordinal))
+                                {
+                                    child.Path = item.Path + child.Path.Substring(oldPath.Length);
+                                }
                             }
                         }
                         else
