@@ -125,6 +125,7 @@ namespace MailClient.Tests.Filters
 		[InlineData("header :is \"subject\" \"invoice\"", false)]
 		[InlineData("header :matches \"subject\" \"inv*f?r*\"", true)]
 		[InlineData("header :contains :comparator \"i;octet\" \"from\" \"ALICE\"", false)]
+		[InlineData("header :matches :comparator \"i;octet\" \"from\" \"ALICE*\"", false)]
 		[InlineData("header :mime :anychild :contenttype \"Content-Type\" \"application/pdf\"", true)]
 		[InlineData("header :mime :anychild :param [\"filename\"] :is \"Content-Disposition\" \"invoice.pdf\"", true)]
 		[InlineData("header :mime :type \"Content-Type\" \"multipart\"", true)]

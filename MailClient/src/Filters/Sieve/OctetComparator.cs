@@ -26,7 +26,7 @@ namespace MailClient.Filters.Sieve
         {
             // The argument order is swapped here: the key is the pattern and the value is the text
             // being matched.
-            return PatternMatcher.Match(key, value);
+            return PatternMatcher.Match(key, value, true);
         }
 
         public bool Contains(string value, string key)
