@@ -133,6 +133,7 @@ namespace MailClient.Tests.Filters
 		[InlineData("address :localpart :matches \"to\" \"m?\"", true)]
 		[InlineData("address :count \"ge\" :comparator \"i;ascii-numeric\" [\"to\", \"cc\"] \"2\"", true)]
 		[InlineData("address :value \"gt\" :all \"from\" \"alice@example.b\"", true)]
+		[InlineData("address :value \"gt\" :comparator \"i;octet\" :all \"from\" \"Bob@example.com\"", true)]
 		[InlineData("address :is :all :list \"cc\" \"aliases\"", false)]
 		[InlineData("addressme :is :all [\"to\", \"cc\"]", true)]
 		[InlineData("size :under 1K", true)]

@@ -19,7 +19,7 @@ namespace MailClient.Filters.Sieve
 
         public int Compare(string x, string y)
         {
-            return string.Compare(x, y, StringComparison.InvariantCulture);
+            return string.Compare(x, y, StringComparison.Ordinal);
         }
 
         public bool Matches(string value, string key)
