@@ -1,11 +1,17 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
+using MailClient.Accounts;
+using MailClient.Accounts.Rules;
+using MailClient.Commands;
 using MailClient.Filters;
 using MailClient.Filters.UserRules;
 using MailClient.Mail;
+using MailClient.Protocols.RalroVan;
 using MailClient.Storage;
 using MailClient.Storage.Application;
 using MailClient.Storage.Application.Mail;
@@ -23,7 +29,8 @@ namespace MailClient.Tests.Filters
 	/// <summary>
 	/// The rule wizard makes a local Sieve rule: a template, the values the preview's links ask
 	/// for, Finish; the rule is stored, the folder's "Apply rule" command runs it on the mail
-	/// there, and it opens in the wizard again to be changed.
+	/// there, and it opens in the wizard again to be changed. A rule for a server account is
+	/// turned into that server's rule with the same meaning.
 	/// </summary>
 	public class RuleWizardTests
 	{
@@ -186,6 +193,28 @@ namespace MailClient.Tests.Filters
 			Assert.Equal(Local.Get("Later").Path, form.ComposedRule.moveToFolderData);
 			form.Close();
 			Application.DoEvents();
+		}
+
+		/// <summary>
+		/// A server account that keeps its rules as conditions and actions of its own.
+		/// </summary>
+		private class ServerRulesAccount : RalroVanAccount, IServerRulesAccount
+		{
+			public IAccountConfiguration Configuration => null;
+			public SieveConversionOptions SieveConversionOptions => SieveConversionOptions.NoSpam;
+			public bool SupportsRuleDisable => false;
+			public event EventHandler<RuleEventArgs> RuleRemoved { add { } remove { } }
+			public IAccount GetBindingAccount() => null;
+			public CompletionEventArgs SetRule(IRule rule, CancellationToken cancellationToken) => null;
+		}
+
+		[Fact]
+		public void AServerRuleMatchesWhenAllItsConditionsDo()
+		{
+			UIRule composed = new UIRule { wordsInSubject = true, wordsInSubjectData = new[] { "Invoice" }, withSize = true, withSizeMin = 10, withSizeMax = 100, markAsRead = true };
+			RalroVanRule rule = (RalroVanRule)wizardRule.ConvertComposedRuleToServerRule(composed, new ServerRulesAccount());
+			Assert.Equal(3, rule.ServerRule.Conditions.Count);
+			Assert.Equal(MailClient.Protocols.RalroVan.Mail.Objects.ConditionType.And, rule.ServerRule.ConditionType);
 		}
 	}
 }

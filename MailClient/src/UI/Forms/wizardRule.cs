@@ -3067,7 +3067,7 @@ namespace MailClient.UI.Forms
 
 			RalroVanMail.Rule rule = new RalroVanMail.Rule
 			{
-				ConditionType = RalroVanMail.ConditionType.Or
+				ConditionType = RalroVanMail.ConditionType.And
 			};
 
 			List<RalroVanMail.RuleCondition> conditions = rule.Conditions;
