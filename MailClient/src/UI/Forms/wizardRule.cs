@@ -3453,7 +3453,6 @@ namespace MailClient.UI.Forms
 						{ (int)RuleException.UnlessSentToPeople, Resources.UI.Forms.RuleExceptTo },
 						{ (int)RuleException.UnlessWordsInBody, Resources.UI.Forms.RuleExceptBody },
 						{ (int)RuleException.UnlessWordsInSubjectOrBody, Resources.UI.Forms.RuleExceptBodyOrSubject },
-						{ (int)RuleException.UnlessWordsInHeader, Resources.UI.Forms.RuleExceptHeader },
 						{ (int)RuleException.UnlessWithSize, Resources.UI.Forms.RuleExceptSize },
 						{ (int)RuleException.UnlessHasAttachment, Resources.UI.Forms.RuleExceptAttachment }
 					});
