@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
 using MailClient.Protocols.Jabber.HTTPServer;
 using Xunit;
 
@@ -48,6 +49,18 @@ namespace MailClient.Tests.Jabber
 				server.Close();
 				File.Delete(file);
 			}
+		}
+
+		[Fact]
+		public void ClosingTheServerWhileItWaitsForAClientLeavesTheProcessRunning()
+		{
+			HTTPServer server = new HTTPServer(15237);
+			server.LocalAddress = IPAddress.Loopback;
+			server.Listen();
+			Assert.True(server.Listening);
+			server.Close();
+			// The pending accept ends on an I/O thread once the socket is closed.
+			Thread.Sleep(1000);
 		}
 	}
 }

@@ -162,11 +162,12 @@ namespace MailClient.Protocols.Jabber.HTTPServer
             }
             catch (ObjectDisposedException)
             {
-                throw;
+                // The server was closed: the pending accept ends here.
             }
-            catch (SocketException)
+            catch (SocketException e)
             {
-                throw;
+                if (this.OnError != null)
+                    this.OnError(this, new HTTPServerErrorEventArgs(string.Empty, string.Empty, null, e));
             }
         }
 
