@@ -194,16 +194,17 @@ namespace MailClient.Protocols.Jabber.HTTPServer
 
         public void Close()
         {
-            // The null check makes a second Close do nothing, so Closed is raised only once.
-            if (currentSocket != null)
+            // The socket is taken out at once, so a second Close, even one on another thread (a
+            // receive ending while the server closes it), does nothing and Closed is raised only once.
+            Socket socket = System.Threading.Interlocked.Exchange(ref currentSocket, null);
+            if (socket != null)
             {
                 try
                 {
-                    currentSocket.Shutdown(SocketShutdown.Both);
+                    socket.Shutdown(SocketShutdown.Both);
                 }
                 catch (SocketException) { }
-                currentSocket.Close();
-                currentSocket = null;
+                socket.Close();
                 if (internalClosed != null)
                     internalClosed(this, EventArgs.Empty);
             }
