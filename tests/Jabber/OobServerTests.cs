@@ -62,5 +62,34 @@ namespace MailClient.Tests.Jabber
 			// The pending accept ends on an I/O thread once the socket is closed.
 			Thread.Sleep(1000);
 		}
+
+		/// <summary>
+		/// The out-of-band manager closes the server after the last offer and starts it again for
+		/// the next one when it is not listening.
+		/// </summary>
+		[Fact]
+		public void AServerClosedAfterAnOfferListensAgainForTheNext()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "oob-" + Guid.NewGuid().ToString("N") + ".txt");
+			File.WriteAllText(file, "the next file");
+			HTTPServer server = new HTTPServer(15238);
+			server.LocalAddress = IPAddress.Loopback;
+			try
+			{
+				server.Listen();
+				server.Close();
+				server.AddFileMapping("next.txt", file);
+				if (!server.Listening)
+					server.Listen();
+
+				using (WebClient client = new WebClient())
+					Assert.Equal("the next file", Encoding.UTF8.GetString(client.DownloadData("http://127.0.0.1:15238/next.txt")));
+			}
+			finally
+			{
+				server.Close();
+				File.Delete(file);
+			}
+		}
 	}
 }

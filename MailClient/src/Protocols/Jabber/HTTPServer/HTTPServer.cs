@@ -139,6 +139,7 @@ namespace MailClient.Protocols.Jabber.HTTPServer
                     c.Close();
 			}
 			this.mainSocket.Close();
+			this.listening = false;
         }
 
         #region private methods
