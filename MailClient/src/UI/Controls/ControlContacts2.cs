@@ -1346,7 +1346,7 @@ namespace MailClient.UI.Controls {
 		}
 
 		private void menuItem_Context_GrantAuthorization_Click(object sender, EventArgs e) {
-			IMManager.Instance.RequestAuthorization((IContactIM)((ToolStripMenuItem)sender).Tag);
+			IMManager.Instance.GrantAuthorization((IContactIM)((ToolStripMenuItem)sender).Tag);
 		}
 
 		private void menuItem_Context_RemoveAuthorization_Click(object sender, EventArgs e) {
