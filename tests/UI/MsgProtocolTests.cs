@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using InternetProtocol;
 using MailClient.Mail;
+using MailClient.UI.Mail;
 using Xunit;
 
 namespace MailClient.Tests.UI
@@ -88,6 +90,17 @@ namespace MailClient.Tests.UI
 			{
 				MsgProtocol.RemoveMessage(id);
 			}
+		}
+
+		[Fact]
+		public void ASignedMessageWithoutPartsIsDecodedAsItCame()
+		{
+			IMail mail = new MailParser(new MemoryStream(Encoding.ASCII.GetBytes(
+				"From: anna@example.org\r\nSubject: Signed\r\nContent-Type: multipart/signed; boundary=\"s\"\r\n\r\nNo parts here.\r\n")));
+			Task<IMail> decoding = Task.Run(() => (IMail)new SMimeDecoder(mail));
+			Assert.True(decoding.Wait(10000));
+			Assert.Equal("multipart/signed", decoding.Result.MimeStructure.ContentType.MediaType);
+			Assert.Empty(decoding.Result.MimeStructure.Subparts);
 		}
 
 		[Fact]

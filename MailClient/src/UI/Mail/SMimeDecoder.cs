@@ -41,7 +41,7 @@ namespace MailClient.UI.Mail
 			{
 				// Each pass peels one S/MIME layer, so a message that was signed and then
 				// encrypted loops twice; the loop ends at the first part that is neither
-				// multipart/signed nor pkcs7-mime.
+				// multipart/signed nor pkcs7-mime, or that its handler hands back unchanged.
 				ISMimeHandler handler;
 				string mediaType = mimeStructure.ContentType.MediaType;
 				// Media types are compared case-sensitively here, while the multipart check below
@@ -55,7 +55,10 @@ namespace MailClient.UI.Mail
 				else
 					break;
 
-				mimeStructure = handler.GetDisplayInformation(mimeStructure, this.smimeInfo);
+				IMimePart decoded = handler.GetDisplayInformation(mimeStructure, this.smimeInfo);
+				if (decoded == mimeStructure)
+					break;
+				mimeStructure = decoded;
 			}
 
 			// if it is still a container, process the sub-parts
