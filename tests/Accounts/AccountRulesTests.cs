@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using MailClient.Accounts;
 using MailClient.Accounts.AutoDiscover;
@@ -150,6 +153,47 @@ namespace MailClient.Tests.Accounts
 
 			Assert.Equal(AutoDiscoverStatus.NotSupported, XmlProvider.TryCreateAccount(null, new[] { protocols[2] },
 				new MailAddress("jo@isp.test"), null, out identity));
+		}
+
+		[Fact]
+		public void AutodiscoverGivesTheCredentialsOnlyToAHostOfTheAddressDomain()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			List<string> authorizations = new List<string>();
+			using (HttpListener listener = new HttpListener())
+			{
+				listener.Prefixes.Add("http://*:" + port + "/");
+				listener.Start();
+				Thread server = new Thread(delegate()
+				{
+					while (true)
+					{
+						HttpListenerContext context;
+						try { context = listener.GetContext(); }
+						catch (Exception) { return; }
+						lock (authorizations)
+							authorizations.Add(context.Request.Headers["Authorization"]);
+						context.Response.StatusCode = 401;
+						context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"mail\"");
+						context.Response.Close();
+					}
+				});
+				server.IsBackground = true;
+				server.Start();
+
+				MethodInfo discover = typeof(XmlProviderAutodiscover).GetMethod("TryDiscoverUrl", BindingFlags.NonPublic | BindingFlags.Static);
+				object[] foreign = { new MailAddress("jane@isp.test"), new NetworkCredential("jane", "secret"), new Uri("http://localhost:" + port + "/autodiscover/autodiscover.xml"), null };
+				Assert.Equal(AutoDiscoverStatus.Unauthorized, discover.Invoke(null, foreign));
+				lock (authorizations)
+					Assert.Equal(new string[] { null }, authorizations);
+				object[] own = { new MailAddress("jane@localhost"), foreign[1], foreign[2], null };
+				Assert.Equal(AutoDiscoverStatus.Unauthorized, discover.Invoke(null, own));
+			}
+			lock (authorizations)
+				Assert.Contains("Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("jane:secret")), authorizations);
 		}
 
 		[Fact]

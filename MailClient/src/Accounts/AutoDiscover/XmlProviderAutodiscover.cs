@@ -140,8 +140,9 @@ namespace MailClient.Accounts.AutoDiscover
                 // build
                 var req = WebRequest.Create(uri);
 
-                // credentials
-                if (credentials != null)
+                // credentials, only for the address's own domain: a host that SRV or MX records
+                // name elsewhere gets none
+                if (credentials != null && (uri.Host.Equals(email.Host, StringComparison.OrdinalIgnoreCase) || uri.Host.EndsWith("." + email.Host, StringComparison.OrdinalIgnoreCase)))
                 {
                     req.PreAuthenticate = true;
                     req.Credentials = credentials;
