@@ -64,7 +64,16 @@ namespace MailClient.Smtp
 					// built but not queued.
 					if (Interlocked.CompareExchange(ref sendCommand, command, null) == null)
 					{
-						tmpQueue.AddCommand(command);
+						try
+						{
+							tmpQueue.AddCommand(command);
+						}
+						catch (ObjectDisposedException)
+						{
+							// Never queued, so it would never complete: aborting completes it, which
+							// clears the field for later sends and releases a waiting Send.
+							command.Abort();
+						}
 					}
 				}
 			}
