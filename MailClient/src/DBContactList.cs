@@ -426,7 +426,14 @@ namespace MailClient
 
 
                                 int key = contacts.IsDBNull(0) ? 0 : contacts.GetInt32(0);
-                                current = new DBContact(key, enumeratedContactList, enumeratedContact == null ? null : (Contact)enumeratedContact, contacts.IsDBNull(3) ? 0 : (Contact.ContactType)contacts.GetInt32(3), contacts.IsDBNull(4) ? string.Empty : contacts.GetString(4),
+                                // Enumerating the whole list, the parent is the cached contact of
+                                // the stored parentId, or null when it is not loaded.
+                                DBContact parent = enumeratedContact;
+                                if (parent == null && !contacts.IsDBNull(2))
+                                {
+                                    enumeratedContactList.contactList.TryGetValue(contacts.GetInt32(2), out parent);
+                                }
+                                current = new DBContact(key, enumeratedContactList, parent, contacts.IsDBNull(3) ? 0 : (Contact.ContactType)contacts.GetInt32(3), contacts.IsDBNull(4) ? string.Empty : contacts.GetString(4),
                                 contacts.IsDBNull(5) ? string.Empty : contacts.GetString(5), contacts.IsDBNull(6) ? string.Empty : contacts.GetString(6), contacts.IsDBNull(7) ? string.Empty : contacts.GetString(7), contacts.IsDBNull(8) ? string.Empty : contacts.GetString(8), contacts.IsDBNull(9) ? string.Empty : contacts.GetString(9),
                                 contacts.IsDBNull(10) ? 0 : (Contact.ShowOrder)contacts.GetInt32(10), contacts.IsDBNull(11) ? string.Empty : contacts.GetString(11), photo, EmailsFromDB(key, current), contacts.IsDBNull(13) ? string.Empty : contacts.GetString(13),
                                 contacts.IsDBNull(14) ? string.Empty : contacts.GetString(14), contacts.IsDBNull(15) ? string.Empty : contacts.GetString(15), contacts.IsDBNull(16) ? false : contacts.GetInt32(16) == 1, HomepagesFromDB(key), TelephonesFromDB(key), AddressesFromDB(key), Encoding.UTF8.GetString(comment), Encoding.UTF8.GetString(description), contacts.IsDBNull(19) ? string.Empty : contacts.GetString(19), contacts.IsDBNull(20) ? string.Empty : contacts.GetString(20),

@@ -68,6 +68,22 @@ namespace MailClient.Tests.CalDav
 		}
 
 		[Fact]
+		public void ATaskPutOnTheServerAppearsInItsTaskFolder()
+		{
+			RawDav raw = this.profile.Raw("c9");
+			raw.Clear();
+			raw.MakeCalendar("todo/", "Todo", "VTODO");
+			CalDavAccount account = this.profile.CreateAccount("c9");
+			CalDavProfile.GoOnline(account, 1);
+			Folder todo = Folder.GetFolder(account.AccountFolder.Path + account.AccountFolder.Delimiter + "Todo");
+			raw.Put("todo/report.ics", CalDavProfile.Ics("report-1@example.org", "Report", "VTODO"));
+
+			CalDavProfile.Synchronize(todo);
+
+			Assert.Equal("Report", Assert.Single(todo.TaskItems).Summary);
+		}
+
+		[Fact]
 		public void ALocalEventIsUploadedOnce()
 		{
 			RawDav raw;

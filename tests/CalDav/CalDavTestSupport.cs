@@ -81,7 +81,7 @@ namespace MailClient.Tests.CalDav
 		}
 
 		/// <summary>
-		/// Synchronizes a folder and waits until it is done.
+		/// Synchronizes a calendar or task folder and waits until it is done.
 		/// </summary>
 		public static void Synchronize(Folder folder)
 		{
@@ -89,7 +89,10 @@ namespace MailClient.Tests.CalDav
 			// the account goes offline) and sets it.
 			ManualResetEvent done = new ManualResetEvent(false);
 			CompletionEventArgs result = null;
-			folder.EventItems.Synchronize(e => { result = e; done.Set(); });
+			if ((folder.Type & MailClient.Storage.Application.FolderType.Task) != 0)
+				folder.TaskItems.Synchronize(e => { result = e; done.Set(); });
+			else
+				folder.EventItems.Synchronize(e => { result = e; done.Set(); });
 			if (!done.WaitOne(60000)) throw new TimeoutException("synchronization of " + folder.Path);
 			if (result.Exception != null) throw new Exception("synchronization failed", result.Exception);
 		}

@@ -44,6 +44,25 @@ namespace MailClient.Tests.Calendar
             Assert.Equal(wallTime, prague.ConvertTimeFromUtc(utcTime));
         }
 
+        /// <summary>
+        /// A zone whose offset changed once, with no rules: a time before the change keeps the
+        /// offset of the first onset.
+        /// </summary>
+        [Fact]
+        public void AZoneWithSingleOnsetsUsesTheOneInForceAtTheTime()
+        {
+            string zone =
+                "BEGIN:VTIMEZONE\r\nTZID:Europe/Moscow\r\n" +
+                "BEGIN:STANDARD\r\nTZOFFSETFROM:+0300\r\nTZOFFSETTO:+0300\r\nDTSTART:19700101T000000\r\nEND:STANDARD\r\n" +
+                "BEGIN:STANDARD\r\nTZOFFSETFROM:+0300\r\nTZOFFSETTO:+0400\r\nDTSTART:20110327T020000\r\nEND:STANDARD\r\n" +
+                "END:VTIMEZONE\r\n";
+            TimeZoneInfo moscow = new TimeZoneInfo(new MailClient.iCalendar.TimeZone(new CalendarStreamReader(new MemoryStream(Encoding.UTF8.GetBytes(zone))), true));
+
+            Assert.Equal(new DateTime(2010, 1, 15, 9, 0, 0), moscow.ConvertTimeToUtc(new DateTime(2010, 1, 15, 12, 0, 0)));
+            Assert.Equal(new DateTime(2010, 1, 15, 12, 0, 0), moscow.ConvertTimeFromUtc(new DateTime(2010, 1, 15, 9, 0, 0)));
+            Assert.Equal(new DateTime(2012, 1, 15, 8, 0, 0), moscow.ConvertTimeToUtc(new DateTime(2012, 1, 15, 12, 0, 0)));
+        }
+
         [Fact]
         public void LocalZoneFollowsTheSystemZone()
         {

@@ -285,12 +285,16 @@ namespace MailClient.Tests.Dialogs
                 click<FormFirstIMConnection>("Yes");
                 // In the wizard: all of them created as new, Next, Finish.
                 WizardFileIMContacts wizard = shown<WizardFileIMContacts>(form => DialogSupport.Find<DataGridView>(form, "dgvContact").Rows.Count > 0);
+                object[] pairCells = null;
                 wizard.Invoke(new MethodInvoker(() =>
                 {
                     DialogSupport.Click(wizard, "buttonSelectAll");
+                    pairCells = DialogSupport.Find<DataGridView>(wizard, "dgvContact").Rows.Cast<DataGridViewRow>().Select(row => row.Cells[3].Value).ToArray();
                     DialogSupport.Click(wizard, "buttonNext");
                     DialogSupport.Click(wizard, "buttonFinish");
                 }));
+                // A row created as new pairs with nothing, so its pair cell holds no value outside its list.
+                Assert.All(pairCells, Assert.Null);
 
                 Folder addressBook = AccountManager.Instance.FallbackMailAccount.GetSpecialFolder(SpecialFolderType.DefaultContacts);
                 Assert.True(JabberServer.WaitFor(() => addressBook.ContactItems.Cast<ContactItem>().Any(item => item.InstantMessengers.Any(im => im.SpecificUin == Bob))),

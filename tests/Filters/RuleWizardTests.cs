@@ -196,7 +196,8 @@ namespace MailClient.Tests.Filters
 		}
 
 		/// <summary>
-		/// A server account that keeps its rules as conditions and actions of its own.
+		/// A server account that keeps its rules as conditions and actions of its own; its server
+		/// refuses every rule.
 		/// </summary>
 		private class ServerRulesAccount : RalroVanAccount, IServerRulesAccount
 		{
@@ -204,8 +205,8 @@ namespace MailClient.Tests.Filters
 			public SieveConversionOptions SieveConversionOptions => SieveConversionOptions.NoSpam;
 			public bool SupportsRuleDisable => false;
 			public event EventHandler<RuleEventArgs> RuleRemoved { add { } remove { } }
-			public IAccount GetBindingAccount() => null;
-			public CompletionEventArgs SetRule(IRule rule, CancellationToken cancellationToken) => null;
+			public IAccount GetBindingAccount() => new MailAccountConfiguration("server", "server", "server@localhost", string.Empty, "server", string.Empty, true, true).Account;
+			public CompletionEventArgs SetRule(IRule rule, CancellationToken cancellationToken) => new CompletionEventArgs(new InvalidOperationException("Refused"));
 		}
 
 		[Fact]
@@ -215,6 +216,47 @@ namespace MailClient.Tests.Filters
 			RalroVanRule rule = (RalroVanRule)wizardRule.ConvertComposedRuleToServerRule(composed, new ServerRulesAccount());
 			Assert.Equal(3, rule.ServerRule.Conditions.Count);
 			Assert.Equal(MailClient.Protocols.RalroVan.Mail.Objects.ConditionType.And, rule.ServerRule.ConditionType);
+		}
+
+		/// <summary>
+		/// A rule the server refuses leaves the wizard open, warning on the wizard's own thread.
+		/// </summary>
+		[Fact]
+		public void ARuleTheServerRefusesIsReportedOnTheWizardsThread()
+		{
+			ProfileDomain.Run(ProfileDomain.NewProfile(), RefusedServerRule);
+		}
+
+		private static void RefusedServerRule()
+		{
+			MailClient.UI.Marshaling.Initialize();
+			wizardRule.ShowWizard(null, (IRule)null, new ServerRulesAccount());
+			wizardRule form = Application.OpenForms.OfType<wizardRule>().Single();
+			Application.DoEvents();
+			form.ComposedRule.fromPeopleData = new[] { "boss@example.com" };
+			form.ComposedRule.moveToFolder = false;
+			form.ComposedRule.markAsRead = true;
+
+			// Another thread closes the warning, noting the thread that shows it.
+			int warningThread = 0;
+			ThreadPool.QueueUserWorkItem(state =>
+			{
+				Form warning = null;
+				SpinWait.SpinUntil(() =>
+				{
+					// The list can change while it is read here.
+					try { warning = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"); }
+					catch (InvalidOperationException) { }
+					return warning != null;
+				}, 20000);
+				warning?.Invoke(new MethodInvoker(() => { warningThread = Thread.CurrentThread.ManagedThreadId; warning.Close(); }));
+			});
+			form.Controls.OfType<Wizard>().Single().Finish();
+			SpinWait.SpinUntil(() => { Application.DoEvents(); return warningThread != 0; }, 20000);
+
+			Assert.Equal(Thread.CurrentThread.ManagedThreadId, warningThread);
+			Assert.False(form.IsDisposed);
+			form.Dispose();
 		}
 	}
 }

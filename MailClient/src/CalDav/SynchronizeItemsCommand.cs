@@ -14,6 +14,7 @@ using MailClient.Commands;
 using MailClient.Data;
 using MailClient.Storage.Query;
 using MailClient.Schedule.Event;
+using MailClient.Schedule.Task;
 using MailClient.iCalendar;
 using MailClient.Storage.Application.Event;
 using MailClient.Storage.Application.Task;
@@ -282,11 +283,17 @@ namespace MailClient.CalDav
 
 			foreach (iCalendar.Component component in response.Calendar.Components)
 			{
-				// Only iCalendar.Event components are stored. Other components in the resource are
-				// ignored.
+				// Only iCalendar.Event and iCalendar.Task components are stored. Other components in
+				// the resource are ignored.
 				if ((component is iCalendar.Event) && component != singleMasterComponent)
 				{
 					EventItem item = new EventItem(new CalDavEvent(response.Calendar, (iCalendar.Event)component, masterEventItem), response.Uri, response.ETag);
+					item.DataObject.FolderId = this.folderInfo.Folder.dataObject.Oid;
+					eventItemList.Add(item.DataObject);
+				}
+				else if (component is iCalendar.Task)
+				{
+					TaskItem item = new TaskItem(new TaskComposer(response.Calendar, (iCalendar.Task)component, null), response.Uri, response.ETag);
 					item.DataObject.FolderId = this.folderInfo.Folder.dataObject.Oid;
 					eventItemList.Add(item.DataObject);
 				}

@@ -36,8 +36,8 @@ namespace MailClient.TimeZone
 
 			/// <summary>
 			/// Returns the time elapsed since the latest onset at or before time. It searches the
-			/// past year first, then all history. TimeSpan.MaxValue means there is no onset yet, so
-			/// that observance never wins.
+			/// past year first, then all history. TimeSpan.MaxValue means there is no onset yet (a
+			/// rule with no occurrence, or a single onset after time), so that observance never wins.
 			/// </summary>
 			public TimeSpan GetSpanAfterOnset(DateTime time)
 			{
@@ -54,7 +54,7 @@ namespace MailClient.TimeZone
 					return TimeSpan.MaxValue;
 				}
 
-				return time - start;
+				return time >= start ? time - start : TimeSpan.MaxValue;
 			}
 
 			private ObservanceType type;

@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the radicale of tests/CalDav on 127.0.0.1:5232 unless it already runs, its calendars in a
-# temporary folder. Users c1..c8, c21, c22 share one password, made at the first start and kept in
+# temporary folder. Users c1..c9, c21, c22 share one password, made at the first start and kept in
 # <state>/password.
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
@@ -12,7 +12,7 @@ if [ ! -s "$state/password" ]; then
 fi
 password=$(cat "$state/password")
 : > "$state/users"
-for u in c1 c2 c3 c4 c5 c6 c7 c8 c21 c22; do echo "$u:$password" >> "$state/users"; done
+for u in c1 c2 c3 c4 c5 c6 c7 c8 c9 c21 c22; do echo "$u:$password" >> "$state/users"; done
 
 listening() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 

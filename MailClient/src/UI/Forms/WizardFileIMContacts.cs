@@ -685,7 +685,7 @@ namespace MailClient.UI.Forms {
 					}
 					else {
 						DataGridViewComboBoxCell comboboxcell = dgvContact[3, e.RowIndex] as DataGridViewComboBoxCell;
-						comboboxcell.Value = "";
+						comboboxcell.Value = null;
 						comboboxcell.ReadOnly = true;
 						guiContacts[e.RowIndex].IsCreateNew = true;
 						guiContacts[e.RowIndex].IsIgnore = false;

@@ -2664,9 +2664,9 @@ namespace MailClient.UI.Forms
 				serverRule.Active = this.composedRule.active;
 
 				// Captured on the UI thread before the operation starts, because the callback
-				// below runs on whatever thread the long operation uses and Close must be posted
-				// back here. If there is no current context, a successful save does not close the
-				// form.
+				// below runs on whatever thread the long operation uses and Close and the warning
+				// must be posted back here. If there is no current context, a successful save does
+				// not close the form and a failed one shows no warning.
 				var uiContext = SynchronizationContext.Current;
 
 				Program.LongOperationService.InitOperation(Resources.UI.Forms.SaveRule, cancellationToken =>
@@ -2683,12 +2683,12 @@ namespace MailClient.UI.Forms
 					}
 					else
 					{
-						MessageBox.Show(this,
+						uiContext?.Post(a => MessageBox.Show(this,
 							args.Exception?.Message ??
 								(args.CompletionStatus == CompletionStatus.Aborted ? Resources.UI.Forms.Cancelled : Resources.UI.Forms.UnknownError),
 							Resources.UI.Forms.CannotSaveRule,
 							MessageBoxButtons.OK,
-							MessageBoxIcon.Warning);
+							MessageBoxIcon.Warning), null);
 					}
 				});
 
